@@ -1,0 +1,9 @@
+namespace GarroVik;
+
+/// <summary>
+/// Single member with value 0.
+/// </summary>
+public enum AirAlertType
+{
+    BatchTaskFromNearby
+}

@@ -1,0 +1,12 @@
+namespace GarroVik;
+
+/// <summary>
+/// Open is 0, the default value.
+/// </summary>
+public enum AirIMEUIState
+{
+    Open,
+    Hide,
+    Show,
+    Disconnected
+}

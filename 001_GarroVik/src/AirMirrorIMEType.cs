@@ -1,0 +1,9 @@
+namespace GarroVik
+{
+	public enum AirMirrorIMEType
+	{
+		None,
+		Show,
+		Hide
+	}
+}

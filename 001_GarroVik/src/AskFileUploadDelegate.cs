@@ -1,0 +1,7 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// Callback that receives the upload request arguments.
+    /// </summary>
+    public delegate void AskFileUploadDelegate(AskFileUploadActionEventArgs args);
+}

@@ -1,0 +1,7 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// Callback with no arguments.
+    /// </summary>
+    public delegate void ClearAllDelegate();
+}

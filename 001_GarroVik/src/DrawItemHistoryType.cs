@@ -1,0 +1,12 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// Kind of history entry for a drawn item.
+    /// </summary>
+    public enum DrawItemHistoryType
+    {
+        Create,
+        HitOn, 
+        Property,
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// Returns the height for a given table row.
+    /// </summary>
+    public delegate int GetRowHeightHandler(AppKit.NSTableView tableView, int row);
+}

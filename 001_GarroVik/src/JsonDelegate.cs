@@ -1,0 +1,9 @@
+using Newtonsoft.Json.Linq;
+
+namespace GarroVik
+{
+    /// <summary>
+    /// Callback carrying JSON arguments.
+    /// </summary>
+    public delegate void JsonDelegate(JToken args);
+}

@@ -1,0 +1,11 @@
+using Foundation;
+
+namespace GarroVik
+{
+    partial class tbTabPanel
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

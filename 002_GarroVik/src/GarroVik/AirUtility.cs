@@ -1,0 +1,7 @@
+using AppKit;
+using Serilog;
+using Newtonsoft.Json;
+
+namespace GarroVik
+{
+}

@@ -1,0 +1,6 @@
+namespace SeldeVia
+{
+    public class VersionCompare
+    {
+    }
+}
