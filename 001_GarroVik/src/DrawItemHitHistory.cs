@@ -3,16 +3,6 @@ using System.Runtime.CompilerServices;
 
 namespace GarroVik
 {
-	public enum DrawItemHistoryType
-	{
-		/// <summary>
-		/// Starts at 1, so the default value 0 is not a valid type.
-		/// </summary>
-		Create = 1,
-		Points,
-		Color,
-   		Remove,
-	}
 
 	/// <summary>
 	/// One entry in the drawing history; it owns its drawn item and disposes it along with itself.

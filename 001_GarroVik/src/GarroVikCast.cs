@@ -574,7 +574,6 @@ namespace GarroVik
 		MustHide = 3
 	}
   
-    public delegate void  TaskActionDelegate(TaskInfo sender, EventArgs e);
 
     public enum TaskFileTypeEnum
 	{
