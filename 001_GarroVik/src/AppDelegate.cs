@@ -514,7 +514,7 @@ namespace GarroVik
                 IsWarn = true,
                 Action = new Action<nint, nint>((code, showAgain) =>
                 {
-                    if (code == (int)AlertModal.Second)
+                    if (code == (int)AirAlertButtonEnum.Alternate)
                     {
                         AirSocket.OnCallbackForSwitchAccount();
                     }
@@ -869,7 +869,7 @@ namespace GarroVik
                 {
                     Action = new Action<nint, nint>((code, showAgain) =>
                     {
-                        if (code == (int)AlertModal.Second)
+                        if (code == (int)AirAlertButtonEnum.Alternate)
                         {
                             _ShouldTerminate = true;
                             NSApplication.SharedApplication.Terminate(this);

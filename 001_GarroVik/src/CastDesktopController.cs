@@ -237,7 +237,7 @@ namespace GarroVik
             if (_airSocket.User.IsEmpty)
             {
                 AirAlert alert = new AirAlert("", "Common_OK".LocalString(), "Main_UseNeedLogin_Tip".LocalString());
-                alert.Alert.BeginSheet(this.Window);
+                alert.Alert.BeginSheetForResponse(this.Window, null);
                 return;
             }
             this.startLiving();
@@ -470,7 +470,7 @@ namespace GarroVik
             if (shareCode.Compare(this._airSocket.CastClient.TargetID))
             {
                 var alert = new AirAlert(SeldeVia.Common.App_Name, "Common_OK".LocalString(), "Cast_PCcast_WrongCode".LocalString());
-                alert.Alert.BeginSheet(this.Window);
+                alert.Alert.BeginSheetForResponse(this.Window, null);
 
                 return;
             }

@@ -578,13 +578,13 @@ namespace GarroVik
 						IsWarn = true,
 						Action = (code) =>
 						{
-							if (code == (int)AirAlertButton.Default)
+							if (code == (int)AirAlertButtonEnum.Default)
 							{
 								TD.Shares.Collect(_device, AirModelKey.MainWindow, AirModelKey.ClickExitChatOk);
 								AirDataCollector.Shares.SendUseLog(_device, 4, 0, 0);
 								CloseWindow(false, true, true, false);
 							}
-							else if (code == (int)AirAlertButton.Other)
+							else if (code == (int)AirAlertButtonEnum.Other)
 							{
 								AirHelper.GoWebGetTrial(AirPayFromType.Applytrial, (int)AirSource.MainControllerButton);
 								TD.Shares.Collect(_device, AirModelKey.MainWindow, AirModelKey.ClickExitCastFreeReceive);
@@ -598,7 +598,7 @@ namespace GarroVik
 						{
 							// Only the "Other" (free trial) button gets a custom look; returning
 							// null keeps the default button.
-							if (code == (int)AirAlertButton.Other)
+							if (code == (int)AirAlertButtonEnum.Other)
 							{
 								return getFreeReceviceMemberButton(title);
 							}

@@ -334,7 +334,7 @@ namespace GarroVik
             if (LocalizationExtensions.Compare(shareCode, airSocket.CastClient?.TargetID))
             {
                 AirAlert alert = new AirAlert(SeldeVia.Common.App_Name, LocalizationExtensions.LocalString("Common_OK"), LocalizationExtensions.LocalString("Cast_PCcast_WrongCode"));
-                alert.Alert.BeginSheet(Window);
+                alert.Alert.BeginSheetForResponse(Window, null);
                 return;
             }
             _runTimestamp = DateTimeHelper.CurrentUnixMilliseconds;

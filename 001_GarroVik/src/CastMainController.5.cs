@@ -737,7 +737,7 @@ namespace GarroVik
                 IsWarn = true, Action = (code, showAgain) =>
                 {
                     // Only the second button logs the user out. Cancel does nothing.
-                    if (code == (int) AirAlertResponseCodeEnum.SecondBtn)
+                    if (code == (int) AirAlertButtonEnum.Alternate)
                     {
                         airSocket.OnCallBack(AirMsgType.Logout);
                     }

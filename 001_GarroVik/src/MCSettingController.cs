@@ -387,7 +387,7 @@ namespace GarroVik
                 case "Language":
                     AirConfig.Shares.SaveSetting(false);
                     AirAlert restartAlert = new AirAlert(SeldeVia.Common.GetApplicationName(), "Common_gotit_tip".LocalString(), ResourcesHelper.GetString("Cast_Setting_DoNotDisturb_Restart"));
-                    restartAlert.Alert.RunSheetModal(Window);
+                    restartAlert.Alert.BeginSheetForResponse(Window, null);
                     break;
                 case "Back":
                 case "Home":

@@ -894,7 +894,7 @@ namespace GarroVik
 				// Maintenance failures show a modal sheet with the message text instead of a
 				// popover tip, so showView is turned off.
 				AirAlert alert = new AirAlert (string.Empty, ResourcesHelper.GetString ("Common_OK"), e.Msg.ToString ());
-				alert.Alert.RunSheetModal (Window);
+				alert.Alert.BeginSheetForResponse (Window, null);
 				break;
 			case AirMsgType.UserLoginFailedCountNimiety:
 				msg = ResourcesHelper.GetString ("Main_Signin_Fail_Later");
