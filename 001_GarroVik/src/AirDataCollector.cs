@@ -6,9 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using SeldeVia;
-using GarroVikLibraries.BusinessProcessLibraries;
-using GarroVikLibraries.CastProcessLibraries;
-using GarroVikLibraries.DeviceLibraries;
 using Newtonsoft.Json.Linq;
 using Serilog;
 

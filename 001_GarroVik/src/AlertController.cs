@@ -6,7 +6,6 @@ using AppKit;
 using Foundation;
 using CoreGraphics;
 
-using AirBase;
 
 namespace GarroVik
 {
@@ -584,6 +583,7 @@ namespace GarroVik
         }
 
         private int _cancelButton;
+        public const int Code1000 = 1000, Code1002 = 1002;
         /// <summary>
         /// A timer of zero or less falls back to the configured AutoCloseTimes. Each second the
         /// chosen button shows the remaining seconds, e.g. "OK(3)", then code 1000 is sent
@@ -592,7 +592,7 @@ namespace GarroVik
         public void StartAutoClose(int timer, AirAlertButtonEnum performClick = AirAlertButtonEnum.Default)
         {
             int index = 0;
-            var times = timer <= 0 ? AirBase.AirConfig.Shares.AutoCloseTimes : timer;
+            var times = timer <= 0 ? AirConfig.Shares.AutoCloseTimes : timer;
 
             var buttonTitle = performClick == AirAlertButtonEnum.Alternate 
                 ? _alternateButton

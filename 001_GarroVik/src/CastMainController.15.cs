@@ -5,7 +5,6 @@ using Serilog;
 using System.Collections.Generic;
 using SeldeVia;
 using static SeldeVia.Common;
-using ThirdPartyTools;
 using CoreGraphics;
 using static SeldeVia.MyBluetooth;
 using System.Collections.Concurrent;

@@ -9,7 +9,6 @@ using SeldeVia;
 using CoreAnimation;
 using System.Text;
 using System.Web;
-using GarroVikData;
 using System.Timers;
 using System.Runtime.CompilerServices;
 using ObjCRuntime;

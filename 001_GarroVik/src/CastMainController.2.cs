@@ -1,5 +1,4 @@
 using System;
-using GarroVik.Controllers;
 using SeldeVia;
 using AppKit;
 using CoreGraphics;

@@ -1,13 +1,8 @@
 using System;
 using AppKit;
 using CoreGraphics;
-using GarroVik.Controls.MainList;
-using GarroVikCommon;
-using GarroVikCore.Core;
-using GarroVikCore.Custom_Controls;
 using SeldeVia;
 using Foundation;
-using NumberPicker;
 using Serilog;
 using System.Drawing;
 using System.IO;

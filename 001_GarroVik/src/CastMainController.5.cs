@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using GarroVik.Resources;
 using SeldeVia;
 using AppKit;
 using CoreGraphics;

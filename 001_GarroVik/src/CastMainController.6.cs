@@ -5,7 +5,6 @@ using AppKit;
 using CoreGraphics;
 using Foundation;
 using CoreAnimation;
-using WinUIKit;
 using Serilog.Events;
 
 namespace GarroVik

@@ -7,7 +7,6 @@ using CoreLocation;
 using ObjCRuntime;
 
 using SeldeVia;
-using SeldeVia.Helper;
 
 using Newtonsoft.Json;
 using WebSocket4Net;

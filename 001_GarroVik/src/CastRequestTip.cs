@@ -5,7 +5,6 @@ using Foundation;
 using ObjCRuntime;
 using Serilog;
 using System;
-using GarroVik.UIKitHelper;
 namespace GarroVik {
 	[Register ("CastRequestTip")]
 	public class CastRequestTip : tbNSWindow {

@@ -4,7 +4,6 @@ using Foundation;
 using AppKit;
 using CoreGraphics;
 using Serilog;
-using WebSocketSupport;
 
 namespace GarroVik
 {

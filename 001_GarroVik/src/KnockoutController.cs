@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using GarroVik.GDDataSdk;
 
 namespace GarroVik
 {

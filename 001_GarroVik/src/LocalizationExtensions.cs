@@ -15,7 +15,7 @@ using Foundation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
-using WebHelper;
+using static GarroVik.WebHelper;
 using WebSocket4Net;
 namespace GarroVik
 {

@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
-using GarroVikLanguageTranslator.Mapping;
 using AppKit;
 using CoreGraphics;
 using Foundation;
 using ObjCRuntime;
 using SeldeVia;
-using PublicComponentDLL;
 using Serilog;
-using DataAccessLayer;
-using NativeUtility;
-using MonoUtility;
-using LocationHelper;
-using PublicEnumConstants;
 
 namespace GarroVik
 {

@@ -5,7 +5,6 @@ using AppKit;
 using CoreGraphics;
 
 using SeldeVia;
-using SeldeVia.Mac;
 
 namespace GarroVik
 {

@@ -3,7 +3,6 @@ using Foundation;
 using AppKit;
 using SeldeVia;
 using CoreGraphics;
-using GarroVik.Mac;
 using Serilog;
 
 namespace GarroVik

@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using CoreGraphics;
 using Foundation;
-using RbuCache;
 
 namespace GarroVik
 {

@@ -13,7 +13,6 @@ using Foundation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
-using AirCommon = SeldeVia.Common;
 
 namespace GarroVik
 {
@@ -368,7 +367,7 @@ namespace GarroVik
                 JObject dictFile = new JObject();
 
                 dictFile.Add("filetype", extension.IsEmpty() ? "garrovik" : extension);
-                dictFile.Add("filename", AirHelper.GetEncryptString(task.FileName, AirCommon.Get_Persion_Key));
+                dictFile.Add("filename", AirHelper.GetEncryptString(task.FileName, SeldeVia.Common.Get_Persion_Key));
                 dictFile.Add("hash", task.CloudHash);
                 dictFile.Add("size", task.FileSize);
                 jArray.Add(dictFile);
@@ -377,7 +376,7 @@ namespace GarroVik
 
                 // The whole request JSON is encrypted and placed in the URL, together with the
                 // account id.
-                string strRequestInfo = AirHelper.GetEncryptString(jObject.ToString(Newtonsoft.Json.Formatting.None), AirCommon.Get_Persion_Key);
+                string strRequestInfo = AirHelper.GetEncryptString(jObject.ToString(Newtonsoft.Json.Formatting.None), SeldeVia.Common.Get_Persion_Key);
 
                 string strPostUrl = string.Format(apiUrl, strRequestInfo, Socket.User.AccountId);
 
@@ -402,7 +401,7 @@ namespace GarroVik
                         return string.Empty;
                     }
 
-                    jsonResult = AirHelper.GetDecryptString(strResult, AirCommon.Get_Persion_Key);
+                    jsonResult = AirHelper.GetDecryptString(strResult, SeldeVia.Common.Get_Persion_Key);
 
                     Log.Information("TaskAction->Upload auth: {0}", jsonResult);
                 }
@@ -425,7 +424,7 @@ namespace GarroVik
                 JsonObject dictData = dictUploadAuth.GetObject("data");
 
                 _task.CloudType = cloud;
-                string boundary = AirCommon.RandomBoundary();
+                string boundary = SeldeVia.Common.RandomBoundary();
                 // One random boundary is used for both the Content-Type header and the multipart
                 // body, so the two must match.
                 request["Content-Type"] = "multipart/form-data; boundary=" + boundary;
@@ -726,7 +725,7 @@ namespace GarroVik
                 deviceInfo.Add("is_dir", isDirectory ? 1 : 0);     // 是否是文件夹
                 deviceInfo.Add("total_length", _task.FileSize);    // 目前是所有传输文件的大小多单个文件大小
                 deviceInfo.Add("unique_id", _task.Identify.ToLong());    // 任何文件的Identify ID 数值16位，与parent_id  = 0 合起来，区分数据。IDENTIFY字段包括，每一个文件都有流水号（包括父子文件）直传中，不包含顶层文件夹。LessPC，需要送过来。
-                deviceInfo.Add("device_model", AirCommon.GetComputerName()); 
+                deviceInfo.Add("device_model", SeldeVia.Common.GetComputerName()); 
                 // 5 tells the receiver the task is cancelled, 6 that it is a nearby retry, and 4
                 // that it is a first attempt.
                 deviceInfo.Add("verify_status", _task.IsCancelled ? 5 : _task.IsNearbyRetry ? 6 : 4);
@@ -940,9 +939,9 @@ namespace GarroVik
                     loginUser.Add("account_id", accountId);
                     loginUser.Add("mail", mail);
                     loginUser.Add("nick_name", nickName);
-                    loginUser.Add("name", AirCommon.GetComputerName());
+                    loginUser.Add("name", SeldeVia.Common.GetComputerName());
                     loginUser.Add("model", "Mac");
-                    loginUser.Add("local_ip", AirCommon.GetIPAddress());
+                    loginUser.Add("local_ip", SeldeVia.Common.GetIPAddress());
                     loginUser.Add("local_port", AirFileServer.FILE_SERVER_PORT.ToInt32());
 
                     JObject deviceInfo = new JObject();
@@ -954,10 +953,10 @@ namespace GarroVik
                     deviceInfo.Add("type", 4);  //Text
                     deviceInfo.Add("transfer_from", (int)_task.TransferFrom);  // transferType发送的  TransFrom 目前发送端
                     deviceInfo.Add("bid", _task.Identify.ToLong());  // 任何文件的Identify ID 数值16位，与parent_id   
-                    deviceInfo.Add("ver", AirCommon.GetVersionNumber());
+                    deviceInfo.Add("ver", SeldeVia.Common.GetVersionNumber());
                     deviceInfo.Add("device_info", loginUser);
                     JObject body = new JObject();
-                    body.Add("device_model", AirCommon.GetComputerName());
+                    body.Add("device_model", SeldeVia.Common.GetComputerName());
                     body.Add("msg", _task.Body);
                     body.Add("command_type", (int)0);
                     // The body is sent as a JSON string inside the header, not as a nested object.
@@ -1390,7 +1389,7 @@ namespace GarroVik
                 // request body empty.
                 string cloud = dictUploadAuth["cloud"].ToString();
                 _task.CloudType = cloud;
-                string boundary = AirCommon.RandomBoundary();
+                string boundary = SeldeVia.Common.RandomBoundary();
                 request["Content-Type"] = "multipart/form-data; boundary=" + boundary;
                 NameValueCollection formFields = new NameValueCollection();
 

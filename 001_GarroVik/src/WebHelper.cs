@@ -4,7 +4,6 @@ using System.Net;
 using System.Threading;
 using Foundation;
 using Newtonsoft.Json.Linq;
-using GarroVik.i18n;
 using SeldeVia;
 using System.Collections.Specialized;
 using System.Text;

@@ -3,7 +3,6 @@ using AppKit;
 using CoreGraphics;
 using Foundation;
 using ObjCRuntime;
-using RbuCache;
 using Serilog;
 
 namespace GarroVik

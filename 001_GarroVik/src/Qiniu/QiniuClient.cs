@@ -1,4 +1,3 @@
-using GarroVik.AirExits;
 using Newtonsoft.Json;
 using Serilog;
 using System;

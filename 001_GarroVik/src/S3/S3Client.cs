@@ -1,5 +1,4 @@
 using SeldeVia;
-using SeldeVia.Mac;
 using Foundation;
 using System;
 using System.IO;
