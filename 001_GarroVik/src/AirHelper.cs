@@ -917,7 +917,7 @@ namespace GarroVik
                                         strCurrVer = strCurrVer.Replace("GarroVik", Common.App_Name);
                                     }
                                     AirAlert alert = new AirAlert(Common.App_Name, ResourcesHelper.GetString("Common_OK"), strCurrVer);
-                                    alert.Alert.RunModal();
+                                    alert.Alert.ShowWindow(null);
                                 }
                                 FileHelper.DeleteUpdateCacheFolder();//删除缓存更新目录
                             }
