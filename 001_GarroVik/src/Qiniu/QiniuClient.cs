@@ -171,7 +171,7 @@ namespace GarroVik.Qiniu
         /// </summary>
         private BlkputRet ResumableBlockPut(byte[] body, int blkIdex, int blkSize)
         {
-            var crc = CRC32.CheckSumBytes(body, blkSize);
+            var crc = System.IO.Hashing.Crc32.HashToUInt32(new ReadOnlySpan<byte>(body, 0, blkSize));
             for (int tryTime = 0; tryTime < Extra.TryTimes; tryTime++)
             {
                 if (!_task.IsNotCancel)
