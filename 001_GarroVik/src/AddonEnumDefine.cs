@@ -20,7 +20,11 @@ public enum AddonFuncKeysEnum
     UpArrow = 0xA,
     DownArrow = 0xB,
     LeftArrow = 0xC,
-    RightArrow = 0xD
+    RightArrow = 0xD,
+    Notice,
+    ControlCenter,
+    ScrollUp,
+    ScrollDown
 }
 
 public enum AddonStatusEnum

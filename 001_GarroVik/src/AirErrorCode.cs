@@ -25,6 +25,7 @@ namespace GarroVik
 		SMSNotifySendSMS = -51000,
 		SMSSendSMSSucceed = -52000,
 		SendEmailSuccess = -71000,
-		UnSet = -9999999
+		UnSet = -9999999,
+		LocalError
 	}
 }

@@ -460,7 +460,7 @@ namespace GarroVik
             json.Add("uuid", uuid);
             json.Add("package_id", GarroVikSku);
             json.Add("expire", Expire.ToString());
-            json.Add("mode_type", (int)AirDeviceModeType.AirMirror);
+            json.Add("mode_type", (int)AirFeatureTypeEnum.AirMirror);
             json.Add("os_version", Common.GetMacOSVersion());
             json.Add("old_unique_id", Common.GetMacAddress());
             strData = json.ToString(Newtonsoft.Json.Formatting.None);
@@ -492,7 +492,7 @@ namespace GarroVik
             json.Add("uuid", Common.GetMacAddress());
             json.Add("package_id", GarroVikSku);
             json.Add("account_id", AirConfig.Shares.AccountID);
-            json.Add("mode_type", (int)AirDeviceModeType.AirMirror);
+            json.Add("mode_type", (int)AirFeatureTypeEnum.AirMirror);
             json.Add("old_unique_id", Common.GetMacAddress());
             string strData = "";
             strData = json.ToString(Newtonsoft.Json.Formatting.None);

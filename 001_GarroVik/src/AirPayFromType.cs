@@ -16,6 +16,10 @@ namespace GarroVik
         UpgradeControlForiOS = 928,
         Applytrial = 929,
         CastUsbPlayForAndroid = 931,
-        CastUsbPlayForiOS = 933
+        CastUsbPlayForiOS = 933,
+        OpenUsbAndroid = CastUsbPlayForAndroid,
+        OpenUsbIOS = CastUsbPlayForiOS,
+        ApplyTrialForControlLogin,
+        ApplyTrialForControlNotLogin
     }
 }

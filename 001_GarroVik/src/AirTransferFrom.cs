@@ -18,6 +18,7 @@ namespace GarroVik
         Home = 6,
         NonRoot = 7,
         RemoteSupport = 8,
+        Account,
     }
 
 }

@@ -1085,7 +1085,7 @@ namespace GarroVik
                 case AirMsgType.UnsupportTwoStepAuth:
                 case AirMsgType.UserLoginNetworkInvalid:
                     doGetTrialTask();
-                    if (airSocket.SocketState == GarroVikStateEnum.Normal)
+                    if (airSocket.SocketState == GarroVikStateEnum.None)
                     {
                         AirConfig.Shares.MainToken.Clear();
                         AirConfig.Shares.SaveSetting();
@@ -1189,11 +1189,11 @@ namespace GarroVik
                 if (!AirConfig.Shares.Exists("HotKeys"))
                 {
                     AirConfig.Shares.SetHotKeys("UnlockMouse", "2^" + 53);
-                    AirConfig.Shares.SetHotKeys("Home", ((int)KeyboardCode.F1).ToString());
-                    AirConfig.Shares.SetHotKeys("Recent", ((int)KeyboardCode.F2).ToString());
-                    AirConfig.Shares.SetHotKeys("Back", ((int)KeyboardCode.F3).ToString());
-                    AirConfig.Shares.SetHotKeys("ControlCenter", ((int)KeyboardCode.F4).ToString());
-                    AirConfig.Shares.SetHotKeys("Notice", ((int)KeyboardCode.F5).ToString());
+                    AirConfig.Shares.SetHotKeys("Home", ((int)KeyCodeString.F1).ToString());
+                    AirConfig.Shares.SetHotKeys("Recent", ((int)KeyCodeString.F2).ToString());
+                    AirConfig.Shares.SetHotKeys("Back", ((int)KeyCodeString.F3).ToString());
+                    AirConfig.Shares.SetHotKeys("ControlCenter", ((int)KeyCodeString.F4).ToString());
+                    AirConfig.Shares.SetHotKeys("Notice", ((int)KeyCodeString.F5).ToString());
                     AirConfig.Shares.SetHotKeys("ScrollUp", "1^" + 126);
                     AirConfig.Shares.SetHotKeys("ScrollDown", "1^" + 125);
                 }

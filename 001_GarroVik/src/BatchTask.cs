@@ -122,7 +122,7 @@ namespace GarroVik
                 {
                     // request takes priority, so a request is always sent as NeedVerify, whatever
                     // allows holds.
-                    var verify_status = request ? TaskVerifyType.NeedVerify : allows ? TaskVerifyType.Allow : TaskVerifyType.Refuse;
+                    var verify_status = request ? TaskVerifyType.RequestVerify : allows ? TaskVerifyType.Allows : TaskVerifyType.Refuse;
                     string account_id = string.Empty, uniqueDeviceId = string.Empty, account = string.Empty, nickName = string.Empty;
                     account_id = Socket.User.AccountId;
                     uniqueDeviceId = Socket.DeviceID;

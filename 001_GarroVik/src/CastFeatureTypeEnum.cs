@@ -10,6 +10,9 @@ namespace GarroVik
         AirPlay = 1 << 1,
         Control = 1 << 2,
         AirPlayAndControl = AirPlay | Control,
-        All = Base | AirPlayAndControl
+        All = Base | AirPlayAndControl,
+        Bluetooth = 1 << 3,
+        Formal = 1 << 4,
+        Remote = 1 << 5
     }
 }

@@ -350,7 +350,7 @@ namespace GarroVik
 						buttonLabel2 = "Common_Retry".LocalString();
 						action = (nint retCode) =>
 						{
-							if (retCode == (nint)(int)ButtonOption.Confirm)
+							if (retCode == (nint)(int)AirAlertButtonEnum.Alternate)
 							{
 								string targetCode = txtInputShareCode.StringValue.Replace(" ", "").Replace("-", "");
 								startShareDesktop(targetCode);

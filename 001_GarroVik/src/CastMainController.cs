@@ -594,7 +594,7 @@ namespace GarroVik
                     // The toolbar width is added to the fitted width. Only the part of the title
                     // height not already covered by _titleHeight is added. For example, with
                     // _titleHeight 0, a 391x847 fit becomes 437x875.
-                    size = new CGSize(size.Width + NNumber.ToFloat(_cntToolbarWidth), size.Height + (_cntTitleHeight - _titleHeight));
+                    size = new CGSize(size.Width + _cntToolbarWidth, size.Height + (_cntTitleHeight - _titleHeight));
                 }
 
                 this.setContentSize(new CGSize(size.Width, size.Height).ToInt());

@@ -8,6 +8,8 @@ namespace GarroVik
         Fail,
         Success,
         Finish,
-        Stop
+        Stop,
+        CloseControl,
+        StopControl
     }
 }

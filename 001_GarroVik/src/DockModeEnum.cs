@@ -8,6 +8,7 @@ namespace GarroVik
     {
         None = 0,
         Top = 1,
-        Bottom = 2
+        Bottom = 2,
+        Left
     }
 }

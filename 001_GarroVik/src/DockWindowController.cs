@@ -1254,7 +1254,7 @@ namespace GarroVik
                 if (index != -1)
                 {
                     var isShareDevice = currentDevice?.IsShareCast ?? false;
-                    var operate = buttonKey.Compare(_continueKey) ? BroadcastEnum.Resume : BroadcastEnum.Pause;
+                    var operate = buttonKey.Compare(_continueKey) ? BroadcastEnum.Continue : BroadcastEnum.Pause;
                     TD.Shares.Collect(null, AirModelKey.ShareDesktop, buttonKey.Compare(_continueKey) ? AirModelKey.ClickDesktopContinue : AirModelKey.ClickDesktopPause);
                     if (isShareDevice)
                     {

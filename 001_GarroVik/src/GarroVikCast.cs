@@ -383,7 +383,12 @@ namespace GarroVik
         closeWindow = 6,
         login = 7,
         getTrial = 8,
-        upgrade = 9
+        upgrade = 9,
+        allowConnectRemoteDevice = open,
+        refusedConnect = refuse,
+        concurrentConnect = maxConcurrent,
+        authentication,
+        gotIt
     }
 
 	/// <summary>
@@ -469,7 +474,9 @@ namespace GarroVik
 	{
 		Normal,
 		Sheet,
-		RunModal
+		RunModal,
+		BeginSheetModal = Sheet,
+		ShowWindow = Normal
 	}
 
     public enum ShowCastTipEnum
@@ -479,7 +486,10 @@ namespace GarroVik
         FreeUser,
         NotLoginUser,
         FreeCastPlay,
-        NeedUpgrade
+        NeedUpgrade,
+        FirstConnect = Request,
+        b_RequestRsKeyFreeForWan = FreeUser,
+        c_NotLoginFreeForWan = NotLoginUser
     }
 
     public delegate void ShowSendSMSItemDelegate(string args);
@@ -501,7 +511,10 @@ namespace GarroVik
 		Close = 1,
 		Minimize = 2,
 		Zoom = 4,
-		FullScreen = 8
+		FullScreen = 8,
+		CloseButton = Close,
+		TrafficLightButtons = Close | Minimize | Zoom,
+		All = Close | Minimize | Zoom | FullScreen
 	}
 
 	/// <summary>
@@ -545,7 +558,8 @@ namespace GarroVik
 		Fail = 0,
 		Ok = 1,
 		Finish = 2,
-		Interrupt = 3
+		Interrupt = 3,
+		Conncting
 	}
 
     public enum SwipeGesture
@@ -560,7 +574,10 @@ namespace GarroVik
         Unauthorized,
         Authorizing,
         Allowed,
-        Not_Allowed
+        Not_Allowed,
+        Unknow = None,
+        Init = None,
+        Denied = Not_Allowed
     }
 
     /// <summary>
@@ -593,7 +610,8 @@ namespace GarroVik
 		Success = 1,
 		Verifying = 2,
 		Cancelled = 3,
-		Allows = 4
+		Allows = 4,
+		Refused
 	}
 
     /// <summary>
@@ -637,7 +655,8 @@ namespace GarroVik
 		CancelledByOther = 10,
 		NotPermissions = 11,
 		NotRemoteAccess = 12,
-		Playing
+		Playing,
+		Ready
 	}
 
 	public enum TaskType
@@ -661,6 +680,8 @@ namespace GarroVik
         Directory = 3,
         Audio = 4,
         Tip = 5,
+        Image,
+        Video,
     }
 
 	public enum TaskVerifyType

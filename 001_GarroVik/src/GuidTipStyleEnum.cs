@@ -11,6 +11,8 @@ namespace GarroVik
         ImageTitleDescription = 1 << 1,
         Progress = 1 << 2,
         Text = 1 << 3,
-        Close=1 << 4
+        Close=1 << 4,
+        LeftWhiteStyle = 1 << 5,
+        ShowCloseButton = 1 << 6
     }
 }

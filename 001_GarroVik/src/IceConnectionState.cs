@@ -16,5 +16,6 @@ namespace GarroVik
         kIceConnectionDisconnected,
         kIceConnectionClosed,
         kIceConnectionMax,
+        kIceConnectionNone,
     };
 }

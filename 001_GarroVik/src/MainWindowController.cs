@@ -375,7 +375,7 @@ namespace GarroVik
 				// Failure replies only reach loginFail while the socket reports NotConnect. If the
 				// socket is in any other state, the reply is logged and the window is left
 				// unchanged.
-				if (airSocket.SocketState == AirSocketEnum.NotConnect) {
+				if (airSocket.SocketState == GarroVikStateEnum.None) {
 					loginFail (e);
 				}
 				break;
@@ -673,7 +673,7 @@ namespace GarroVik
 			btnShowPwd.Hidden = isEmptyPwd;
 			setbtnLoginImage (isEmptyPwd);
 			switch (e.EventType) {
-			case EventTypeEnum.DidEndEditing:
+			case EventTypeEnum.EndEditing:
 			case EventTypeEnum.KeyUp:
 				var enent = Window.CurrentEvent ();
 				if (enent != null) {

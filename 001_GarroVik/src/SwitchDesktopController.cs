@@ -121,7 +121,7 @@ namespace GarroVik
         private void initControls()
         {
             var frame = this.Window.Frame;
-            this.btnShareDesktop.ToObject<tbButton>().ToGreenStyle((string)"Cast_PCcast_Switch_Cast_Btn".LocalString(), frame.Width, 18f, 28f, 20f, WidthType.FixMinWidth, 100f, 0.0f);
+            this.btnShareDesktop.ToObject<tbButton>().ToGreenStyle((string)"Cast_PCcast_Switch_Cast_Btn".LocalString(), frame.Width, 18f, 28f, 20f, 0, 100f, 0.0f);
             this.initScreens();
         }
 

@@ -69,7 +69,7 @@ namespace GarroVik
 			// total.
 			if (TotalCount == 0)
 				HasFailure = false;
-			if (task.Status == TaskStatusEnum.Waiting)
+			if (task.Status == TaskStatusEnum.Wait)
 			{
 				TotalCount++;
 			}

@@ -887,7 +887,7 @@ namespace GarroVik
                                     if(a.ButtonSplit.IsNotEmpty())
                                     {
                                         NSImage imgBackground = null;
-                                        if(a.ButtonBackgroundStyle == ImageStyleEnum.ThreePart)
+                                        if(a.ButtonBackgroundStyle == DrawControlButtonBackgroundStyle.ThreePart)
                                         {
                                             imgBackground = a.ButtonBackground.GetThreePartImage(a.ButtonPosition.Width, a.ButtonSplit);
                                         }
