@@ -181,6 +181,32 @@ namespace GarroVik
         ClickCastBrokenGuid = 64000108,
         ClickShareDesktopWindow = 64000109,
         ClickSelecLivePlay = 64000110,
+        memberclick_Full_Mode_Window_btn_ScreenHelp = 64000111,
+        memberclick_scr_window_btn_ScreenHelp = 64000112,
+        memberclick_Full_Mode_Window_btn_Down = 64000113,
+        memberclick_scr_window_btn_Down = 64000114,
+        memberclick_Full_Mode_Window_btn_UP = 64000115,
+        memberclick_scr_window_btn_UP = 64000116,
+        memberclick_Full_Mode_Window_btn_Tips = 64000117,
+        memberclick_scr_window_btn_Help = 64000118,
+        memberclick_Full_Mode_Window_btn_PhonSettings = 64000119,
+        memberclick_scr_window_btn_PhoneSetting = 64000120,
+        memberclick_Full_Mode_Window_btn_Notifications = 64000121,
+        memberclick_scr_window_btn_Notify = 64000122,
+        memberclick_Full_Mode_Window_btn_RecentApps = 64000123,
+        memberclick_scr_window_btn_Recent = 64000124,
+        memberclick_Full_Mode_Window_btn_Home = 64000125,
+        memberclick_scr_window_btn_Home = 64000126,
+        memberclick_Full_Mode_Window_btn_Back = 64000127,
+        memberclick_scr_window_btn_Back = 64000128,
+        AndroidControlInFullScreen = 64000129,
+        IOSControlInFullScreen = 64000130,
+        AndroidControlInSmallWindow = 64000131,
+        IOSControlInSmallWindow = 64000132,
+        ScanFailByPaired = 64000133,
+        ScanFailByDisplayed = 64000134,
+        ScanFailByScanning = 64000135,
+        ScanFailByNotFound = 64000136,
 
         #endregion
 
@@ -294,6 +320,18 @@ namespace GarroVik
         ClickRequstRefused = 64070002,
         ClickRequstOk = 64070003,
         ClickRequstGetApplyTrial = 64070004,
+        ShowAlertForWanAndFreeUsbPlay = 64070005,
+        ShowAlertForWanAndFreeAirPlay = 64070006,
+        ShowAlertForWanAndNotLoginUsbPlay = 64070007,
+        ShowAlertForWanAndNotLoginAirPlay = 64070008,
+        ClickUpgradForWanAndFreeUsbPlay = 64070009,
+        ClickUpgradForWanAndFreeAirPlay = 64070010,
+        ClickLoginlForWanAndNotLoginUsbPlay = 64070011,
+        ClickLoginlForWanAndNotLoginAirPlay = 64070012,
+        ClickTrialForWanAndLoginUsbPlay = 64070013,
+        ClickTrialForWanAndLoginAirPlay = 64070014,
+        ClickTrialForWanAndNotLoginUsbPlay = 64070015,
+        ClickTrialForWanAndNotLoginolayAirPlay = 64070016,
         #endregion
 
         #region 分享屏幕
@@ -315,6 +353,20 @@ namespace GarroVik
         ClickCloseShareMic = 64080012,
         ClickStopShare = 64080013,
         ClickClearShareCodeHistory = 64080014,
+        ClickDesktopContinue = 64080015,
+        ClickDesktopPause = 64080016,
+        ClickTurnOnMicrophone = 64080017,
+        ClickTurnOffMicrophone = 64080018,
+        ClickAudioOn = 64080019,
+        ClickAudioOff = 64080020,
+        #endregion
+
+        #region AirPlay
+        /// <summary>
+        /// AirPlay receiving uses the 64090000 block.
+        /// </summary>
+        AirPlay = 64090000,
+        AirPlayEvent = 64090001,
         #endregion
 
         #region 其他

@@ -170,7 +170,15 @@ namespace SeldeVia
         iOS_Cast = 62,
         Win_Cast = 63,
         Mac_Cast = 64,
-        Web_Cast = 65
+        Web_Cast = 65,
+        AndroidUsb,
+        MagicCodeDevice,
+        Phone,
+        iPad,
+        // Other names the app gives the same device types.
+        Apple = iOS,
+        iPhone = iOS,
+        MacOS = Mac
     }
 
     /// <summary>
@@ -182,12 +190,45 @@ namespace SeldeVia
         Lan = 1,
         Wan = 2,
         OffLine = 3,
+        Connected,
+        Created,
+        DeviceNameChanged,
+        DeviceOff,
+        DeviceOhter,
+        DeviceOn,
+        Linked,
+        NoramalNAT,
+        Online,
+        Relinking,
+        Unlinked,
+        WithDesktopSharing,
+        // Other names the app sets or reads the same statuses by (the device pipe opens to a
+        // LAN or a remote device).
+        None = Default,
+        LAN = Lan,
+        Status_LAN = Lan,
+        MyNetwork = Lan,
+        WAN = Wan,
+        Status_WAN = Wan,
+        Remote = Wan,
+        Offline = OffLine,
     }
 
     public enum AirFeatureTypeEnum
     {
         AirMirror = 24,
         Camera = 25,
-        VirtualDisplay = 26
+        VirtualDisplay = 26,
+        AirControl,
+        Backup_AndroidDirect,
+        Image,
+        LAN,
+        RemoteSupport,
+        ScreenMirroringBufferRGB,
+        Share,
+        pcCast,
+        // The display modes the mirror sets, under the names its frames report them by.
+        CameraScreen = Camera,
+        VirtualDisplayScreen = VirtualDisplay
     }
 }

@@ -13,7 +13,55 @@ namespace SeldeVia
         WaitAuthorize,
         IceFailure,
         Offline,
-        Ready
+        Ready,
+        Abnormal,
+        Authenticating,
+        Busy,
+        Capturing,
+        ConfirmConnection,
+        Connected,
+        Connecting,
+        Disconnected,
+        Error,
+        Fail,
+        Free,
+        Initialization,
+        NetWorkError,
+        Nothing,
+        OK,
+        Play,
+        Playing,
+        Preparing,
+        ReadyToContinue,
+        Reconnecting,
+        RegisterWaiting,
+        Requesting,
+        Ring,
+        RingOk,
+        StartCastWating,
+        StartWebRTC,
+        Started,
+        Stopped,
+        SwitchDevice,
+        Unknown,
+        WaitForAccepting,
+        WaitForIpauth,
+        WaitingPCVerifyCode,
+        WebRTCConnect,
+        WebRTCConnectWaiting,
+        WebRTCConnecting,
+        active,
+        connectAccept,
+        initial,
+        screenCaptureRequest,
+        // The same states under the other spellings the app sets or reads them by.
+        Ok = OK,
+        Unknow = Unknown,
+        Contecting = Connecting,
+        connected = Connected,
+        disconnected = Disconnected,
+        offline = Offline,
+        fail = Fail
     }
     /// <summary>
     /// Backed by long, so a value must be cast to long, not int, when it is read or compared as a
@@ -257,6 +305,8 @@ namespace SeldeVia
         Left = 1 << 0,
         Right = 1 << 1,
         Middle = 1 << 2,
+        Touch = 1 << 3,
+        Cursor = 1 << 4,
     }
     public enum EventKeyboard : uint
     {
@@ -265,6 +315,8 @@ namespace SeldeVia
         /// </summary>
         KeyUp = 0,
         KeyDown = 1 << 0,
+        Down = KeyDown,
+        Key = KeyDown,
     }
     public enum EventTouch : uint
     {
@@ -277,6 +329,8 @@ namespace SeldeVia
         /// </summary>
         TouchUp = 0x0,
         Wheel = 1 << 2,
+        TouchPress = TouchMove,
+        TouchRoll = Wheel,
     }
     public enum EventControl : ushort
     {
@@ -318,6 +372,37 @@ namespace SeldeVia
         Left,
         Bottom,
         Right,
+        // Quarter turns are counted 0..3 (the app adds and casts them as numbers); the other
+        // names of each turn share its value.
+        None = Normal,
+        ROTATION_0 = Normal,
+        Rotation0 = Normal,
+        _0 = Normal,
+        ToNormal = Normal,
+        portrait = Normal,
+        ROTATION_90 = Left,
+        To90 = Left,
+        landscape = Left,
+        landscapeRight = Left,
+        Landscape = Left,
+        verticalAntiHome = Left,
+        ROTATION_180 = Bottom,
+        To180 = Bottom,
+        Flipped = Bottom,
+        reversePortrait = Bottom,
+        upsideDown = Bottom,
+        ReversePortrait = Bottom,
+        horizontalAntiHome = Bottom,
+        ROTATION_270 = Right,
+        To270 = Right,
+        reverseLandscape = Right,
+        landscapeLeft = Right,
+        ReverseLandScape = Right,
+        verticalHome = Right,
+        // Scroll directions of the screenshot view, apart from the turns.
+        Portrait,
+        PortraitInverted,
+        LandscapeInverted,
     }
     /// <summary>
     /// Units step by 1000, not 1024. Exabytes = 10^18 still fits in a long, but one more step of
