@@ -24,6 +24,15 @@ namespace GarroVik
 		}
 
 		/// <summary>
+		/// An Android phone the control feature works with: Android 7 or later (version number 700),
+		/// or any Android phone over USB, as the control check requires.
+		/// </summary>
+		public static Boolean IsAndroidSupportControlModels(this AirDeviceBase device)
+		{
+			return device.IsAndroid() && (device.IsUsbPlay || device.VersionNumber >= 700);
+		}
+
+		/// <summary>
 		/// 是否是Android手机投影中的从设备
 		/// </summary>
 		/// <returns>The android cast play.</returns>

@@ -2076,7 +2076,7 @@ namespace GarroVik
 			}
 		}
 
-		public void SendControlLog(ControlStatusEnum status, int errorCode, string errorText)
+		public void SendControlLog(ControlStatusEnum status, int errorCode, string errorText = "")
 		{
 			ControlWatch.Finish();
 			sendControlLog((int)status, errorCode, errorText);

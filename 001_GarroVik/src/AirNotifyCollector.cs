@@ -144,7 +144,7 @@ namespace GarroVik
 
                 ExecuteResult execResult = WebHelper.Shares.PostDataForTextHtml(AirSetting.UrlAppMsgStat, postData, 20);
 
-                if (execResult.Code == ExecuteResultCode.STATUS_OK)
+                if (execResult.Code == ExecuteResult.SUCCESS)
                 {
                     result = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(execResult.ToString()));
                 }

@@ -15,6 +15,11 @@ namespace GarroVik
 		public static string ReplaceDomain { get; set; } = "";
 
 		/// <summary>
+		/// 是否为中国大陆网络
+		/// </summary>
+		public static bool InChina { get; set; }
+
+		/// <summary>
 		/// Load domain
 		/// </summary>
 		public static void LoadDomain()

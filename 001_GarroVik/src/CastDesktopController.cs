@@ -447,7 +447,7 @@ namespace GarroVik
 
         private void txtShareCode_Activated(object sender, tbNSEventArgs e)
         {
-            if (e.EventType == tbNSEventArgs.EventTypeEnum.Enter)
+            if (e.EventType == EventTypeEnum.Enter)
             {
                 // The Activated path needs exactly nine digits. Either way, the history and clear
                 // buttons are updated from the stripped length.

@@ -307,7 +307,7 @@ namespace GarroVik
 			}
 		}
 
-		void sendAddOnrequest(bool state, Action action)
+		void sendAddOnrequest(bool state, Action action = null)
 		{
             string rs_key = _device.RS_Key;
             ThreadManager.Shares.Start("checkAddonStatus", ()=>

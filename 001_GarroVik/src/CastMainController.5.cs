@@ -278,7 +278,7 @@ namespace GarroVik
                 {
                     // Paired results split by phone app version: one branch asks the user to pair,
                     // the other says the device is already paired and shown.
-                    if (_device.AppVersion.IsIgnoreVersion(AirHelper.IgnorePairedIosVersion))
+                    if (_device.AppVersion.Compare(_ignoreAppVersion))
                     {
                         guidMsg = "ad_Zorro_pairedPrompt_title".LocalString();
                         msg = "ad_Zorro_pairedPrompt_detail".LocalString();

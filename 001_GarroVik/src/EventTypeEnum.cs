@@ -10,6 +10,7 @@ namespace GarroVik
         MouseDown,
         None,
         EndEditing,
-        KeyUp
+        KeyUp,
+        Enter
     }
 }

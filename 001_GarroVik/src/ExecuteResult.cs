@@ -4,6 +4,8 @@ namespace GarroVik
 
 	public class ExecuteResult
 	{
+		public const int SUCCESS = 1;
+
 		public int Code { get; set; }
 
 		public string Message { get; set; }

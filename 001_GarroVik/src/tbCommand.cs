@@ -65,6 +65,11 @@ namespace GarroVik
     public static class tbCommon
     {
         /// <summary>
+        /// Characters a device or file name may not contain, as shown to the user.
+        /// </summary>
+        public const string InvalidFileName = "\\/:*?\"<>|";
+
+        /// <summary>
         /// True only when the develop.dll marker file exists; any lookup error counts as not in
         /// developer mode.
         /// </summary>

@@ -4,6 +4,7 @@ using System.Reflection;
 using AppKit;
 using CoreAnimation;
 using CoreGraphics;
+using Foundation;
 
 namespace GarroVik
 {
@@ -114,6 +115,74 @@ namespace GarroVik
 
 			CATransaction.Flush();
 			CATransaction.Commit();
+		}
+
+		/// <summary>
+		/// Builds a popup menu from titles joined by "|", where "-" stands for a separator. keys,
+		/// joined the same way, gives each item its MenuKey, so a separator keeps an empty slot:
+		/// titles "Mute|-|Mute all" go with keys "disable||disable_all". Every item calls action
+		/// and carries tag and identifier.
+		/// </summary>
+		public static NSMenu CreatePopupMenu(string identifier, string titles, EventHandler action, int tag, string keys)
+		{
+			var menu = new tbNSMenu();
+			var titleParts = titles.Split('|');
+			var keyParts = (keys ?? "").Split('|');
+			for (int i = 0; i < titleParts.Length; i++)
+			{
+				if (titleParts[i] == "-")
+				{
+					menu.AddItem(NSMenuItem.SeparatorItem);
+					continue;
+				}
+				var item = new tbNSMenuItem(titleParts[i], action, tag, i < keyParts.Length ? keyParts[i] : "");
+				item.Identifier = identifier;
+				menu.AddItem(item);
+			}
+			return menu;
+		}
+
+		/// <summary>
+		/// Placeholder text for a text field in the system font of fontSize, in color (or the
+		/// usual placeholder grey when null). A lineHeight above 0 fixes the line height; with
+		/// centerVertically the text is raised to the middle of that line, as for a field whose
+		/// own text is larger than the placeholder.
+		/// </summary>
+		public static NSMutableAttributedString GetPlaceholderAttributedString(NSTextField textField, string placeholder, NSTextAlignment alignment,
+			int fontSize, NSColor color, int lineHeight, bool centerVertically, NSLineBreakMode lineBreakMode)
+		{
+			var font = ThemeFont.SystemFontOfSize(fontSize);
+			var text = new NSMutableAttributedString(placeholder ?? "");
+			var range = new NSRange(0, text.Length);
+			var paragraphStyle = new NSMutableParagraphStyle
+			{
+				LineBreakMode = lineBreakMode,
+				Alignment = alignment
+			};
+			if (lineHeight > 0)
+			{
+				paragraphStyle.MinimumLineHeight = lineHeight;
+				paragraphStyle.MaximumLineHeight = lineHeight;
+			}
+			text.BeginEditing();
+			text.AddAttribute(NSStringAttributeKey.Font, font, range);
+			text.AddAttribute(NSStringAttributeKey.ForegroundColor, color ?? ThemeColor.FromRgba(161, 177, 198, 1), range);
+			text.AddAttribute(NSStringAttributeKey.ParagraphStyle, paragraphStyle, range);
+			if (centerVertically && lineHeight > fontSize)
+			{
+				text.AddAttribute(NSStringAttributeKey.BaselineOffset, NSNumber.FromNFloat((lineHeight - fontSize) / 2f), range);
+			}
+			text.EndEditing();
+			return text;
+		}
+
+		/// <summary>
+		/// Shows the message the service sent with its error code (-99999) in an alert.
+		/// </summary>
+		public static void ShowServicesErrorTip(SeldeVia.JsonObject dict)
+		{
+			var alert = new AirAlert(SeldeVia.Common.App_Name, "Common_OK".LocalString(), dict.GetString("msg"));
+			alert.Alert.ShowWindow(null);
 		}
 	}
 }
