@@ -816,7 +816,7 @@ namespace GarroVik
             }
         }
 
-        public static void CheckSoftUpdate(bool showPrompt, string upgradeUrl, bool isForceCheck, bool allowsForceUpdate, Action action = null, string fromModule = "")
+        public static void CheckSoftUpdate(bool showPrompt, string upgradeUrl, bool isForceCheck, bool allowsForceUpdate = false, Action action = null, string fromModule = "")
         {
             Log.Information("CheckSoftUpdate->{0}", fromModule);
 

@@ -1594,7 +1594,7 @@ namespace GarroVik
                     {
                         string account = AirConfig.Shares.UserAccount;
                         string token = AirConfig.Shares.MainToken.Token;
-                        airSocket.Login(account, token);
+                        airSocket.Login(account, token, true);
                         break;
                     }
                     cAtempt++;
@@ -2518,7 +2518,7 @@ namespace GarroVik
                 _knockoutController = new KnockoutController(knockoutType);
                 _knockoutController.Window.WillClose += delegate (object sender, EventArgs e)
                 {
-                    switch (_knockoutController.CloseWindowMode)
+                    switch ((KnockoutResponse)_knockoutController.CloseWindowMode)
                     {
                         case KnockoutResponse.Login:
                             ShowMainWindow(true);

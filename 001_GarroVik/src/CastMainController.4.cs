@@ -698,7 +698,7 @@ namespace GarroVik
                 // it is added and connected only if CheckConnectCount allows it.
                 AppDelegate.Shares.RemoveHistoryWindow(device);
                 device.MirrorObject = null;
-                if (AppDelegate.Shares.CheckConnectCount(device))
+                if (AppDelegate.Shares.CheckConnectCount(device, null))
                 {
                     airSocket.AddCastDevice(device);
                     RemoteSupportConnect(device);
