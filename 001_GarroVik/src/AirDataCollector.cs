@@ -228,14 +228,14 @@ namespace GarroVik
 
                 // The JSON is encrypted and placed in the query string. The reply is decrypted
                 // before the success check.
-                string strPara = AirHelper.GetEncryptString(objectValues.ToSaveString(), null);
+                string strPara = AirHelper.GetEncryptString(objectValues.ToSaveString());
                 string strRequestUrl = string.Format(AirSetting.UrlPushCollect, strPara);
                 ExecuteResult result = WebHelper.Shares.GetString(strRequestUrl, AirSocket.Shares.SessionToken);
                 // A non-success HTTP code leaves blnResult true, so the task is not retried. Only
                 // a reply the server marks as failed causes a retry.
                 if (result.Code == ExecuteResult.SUCCESS)
                 {
-                    blnResult = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(result.ToString(), null));
+                    blnResult = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(result.ToString()));
                 }
 
                 GA.TrackEvent("SendPushClickStat", "SendPushClickStat");
@@ -445,14 +445,14 @@ namespace GarroVik
                 string strJson = array.ToSaveString();
                 // The encrypted text is upper-cased before sending, and the reply is decrypted
                 // before the success check.
-                strJson = AirHelper.GetEncryptString(strJson, null).ToUpper();
+                strJson = AirHelper.GetEncryptString(strJson).ToUpper();
                 ExecuteResult result = WebHelper.Shares.PostDataForTextHtml(AirSetting.UrlPushStat, strJson, PUSH_STAT_SEND_COUNT);
                 if (result.Code == ExecuteResult.SUCCESS)
                 {
                     string content = result.ToString();
                     if (content.IsNotEmpty())
                     {
-                        content = AirHelper.GetDecryptString(content, null);
+                        content = AirHelper.GetDecryptString(content);
                         return JSonHelper.IsStatSuccess(content);
                     }
                 }
@@ -1019,12 +1019,12 @@ namespace GarroVik
                     json.Add("ws_str", wsStr);//websocket服务器
                 }
 
-                string strJson = AirHelper.GetEncryptString(json.ToString(Newtonsoft.Json.Formatting.None), null);
+                string strJson = AirHelper.GetEncryptString(json.ToString(Newtonsoft.Json.Formatting.None));
                 string strUrl = string.Format(AirSetting.UrlLinkDeviceStat);
                 ExecuteResult result = WebHelper.Shares.PostDataForTextHtml(strUrl, strJson, PUSH_STAT_SEND_COUNT);
                 if (result.Code == ExecuteResult.SUCCESS)
                 {
-                    blnResult = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(result.ToString(), null));
+                    blnResult = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(result.ToString()));
                 }
             }
             catch (Exception ex)
@@ -1087,12 +1087,12 @@ namespace GarroVik
                 json.Add("app_version", client_version);
                 json.Add("event_time", DateTimeHelper.CurrentUnixSeconds);
                 json.Add("unique_id", SeldeVia.Common.Unique_ID);
-                string strJson = AirHelper.GetEncryptString(json.ToString(Newtonsoft.Json.Formatting.None), null);
+                string strJson = AirHelper.GetEncryptString(json.ToString(Newtonsoft.Json.Formatting.None));
                 string strUrl = string.Format(AirSetting.UrlErrorCollection, strJson);
                 string strResult = WebHelper.Shares.GetString(strUrl).ToString();
                 if (!strResult.IsEmpty())
                 {
-                    strResult = AirHelper.GetDecryptString(strResult, null);
+                    strResult = AirHelper.GetDecryptString(strResult);
                     blnResult = JSonHelper.IsStatSuccess(strResult);
                 }
                 // error_code must parse as an int. Otherwise the exception makes the handler
@@ -1259,14 +1259,14 @@ namespace GarroVik
                 json.Add("vnc_type", vnc_type);
                 json.Add("manu", manufacturer);
 
-                string strJson = AirHelper.GetEncryptString(json.ToString(Newtonsoft.Json.Formatting.None), null);
+                string strJson = AirHelper.GetEncryptString(json.ToString(Newtonsoft.Json.Formatting.None));
                 string sessionToken = AirSocket.Shares.User.SessionToken;
                 string strUrl = string.Format(AirSetting.UrlPhoneOpStat, strJson);
                 string strResult = WebHelper.Shares.GetString(strUrl, sessionToken).ToString();
 
                 if (!strResult.IsEmpty())
                 {
-                    strResult = AirHelper.GetDecryptString(strResult, null);
+                    strResult = AirHelper.GetDecryptString(strResult);
                     blnResult = JSonHelper.IsStatSuccess(strResult);
                 }
 
@@ -1418,14 +1418,14 @@ namespace GarroVik
                 test.Add("pc_device_id", strPcDeviceId);
                 test.Add("from_type", strFromType);//统计来源
 
-                string strJson = AirHelper.GetEncryptString(test.ToSaveString(), null);
+                string strJson = AirHelper.GetEncryptString(test.ToSaveString());
                 string strUrl = string.Format(AirSetting.UrlAirCloudStat, strJson);
                 // The second argument here is a number, not a session token as in the other GET
                 // calls.
                 string strResult = WebHelper.Shares.GetString(strUrl, 30).ToString();
                 if (strResult.IsNotEmpty())
                 {
-                    strResult = AirHelper.GetDecryptString(strResult, null);
+                    strResult = AirHelper.GetDecryptString(strResult);
                     blnResult = JSonHelper.IsStatSuccess(strResult);
                 }
             }
@@ -1550,7 +1550,7 @@ namespace GarroVik
                 json.Add("start_id", start_id);
                 json.Add("duration", duration);
 
-                string strJson = AirHelper.GetEncryptString(json.ToString(Newtonsoft.Json.Formatting.None), null);
+                string strJson = AirHelper.GetEncryptString(json.ToString(Newtonsoft.Json.Formatting.None));
 
                 string sessionToken = AirSocket.Shares.User.SessionToken;
                 string strUrl = string.Format(AirSetting.UrlAirIMEStat, strJson);
@@ -1558,7 +1558,7 @@ namespace GarroVik
 
                 if (!strResult.IsEmpty())
                 {
-                    strResult = AirHelper.GetDecryptString(strResult, null);
+                    strResult = AirHelper.GetDecryptString(strResult);
                     blnResult = JSonHelper.IsStatSuccess(strResult);
                 }
 
@@ -1648,13 +1648,13 @@ namespace GarroVik
                 JsonArray array = new JsonArray();
                 array.Add(objt);
 
-                string strJson = AirHelper.GetEncryptString(array.ToSaveString(), null);
+                string strJson = AirHelper.GetEncryptString(array.ToSaveString());
 
                 string strUrl = AirSetting.UrlLog;
                 ExecuteResult result = WebHelper.Shares.PostDataForTextHtml(strUrl, strJson, PUSH_STAT_SEND_COUNT);
                 if (result.Code == ExecuteResult.SUCCESS)
                 {
-                    blnResult = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(result.ToString(), null));
+                    blnResult = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(result.ToString()));
 
                     // The Crashed.dat file in the documents folder is deleted only after the
                     // server confirms the log.

@@ -206,7 +206,7 @@ CREATE TABLE [DBInfo] (
             try
             {
                 string ex = string.Empty;
-                SqlClass.ExecuteNoneQuery(sql, conn, null, null, ref ex);
+                SqlClass.ExecuteNoneQuery(sql, conn, null, null, out ex);
                 return string.IsNullOrEmpty(ex);
             }
             catch
@@ -255,7 +255,7 @@ CREATE TABLE [DBInfo] (
             try
             {
                 string ex = string.Empty;
-                SqlClass.ExecuteNoneQuery(sql, conn, null, null, ref ex);
+                SqlClass.ExecuteNoneQuery(sql, conn, null, null, out ex);
                 return string.IsNullOrEmpty(ex);
             }
             catch
@@ -351,7 +351,7 @@ WHERE
             {
                 string ex = string.Empty;
                 SqlClass.ExecuteNoneQuery(string.Format("INSERT INTO [DBInfo](keystate,value) VALUES({0},'{1}')", Convert.ToInt32(key.ToString("d")), value)
-                    , conn, null, null, ref ex);
+                    , conn, null, null, out ex);
                 bRet = ex.Length == 0 ? true : false;
             }
             catch { }
@@ -370,7 +370,7 @@ WHERE
             {
                 string ex = string.Empty;
                 SqlClass.ExecuteNoneQuery(string.Format("UPDATE [DBInfo] SET  value= '{0}' where keystate= {1}", value, Convert.ToInt32(key.ToString("d")))
-                   , mConn, null, null, ref ex);
+                   , mConn, null, null, out ex);
                 bRet = ex.Length == 0 ? true : false;
             }
             catch { }
@@ -467,7 +467,7 @@ WHERE
                 sbFieldName.Append(",IsDownload"); sbFieldValue.Append(",'" + (task.IsDownload ? "1" : "0") + "'");
 
                 strInsertSQL += string.Format(detectSql, sbFieldName.ToString().TrimStart(','), sbFieldValue.ToString().TrimStart(','));
-                SqlClass.ExecuteNoneQuery(strInsertSQL, conn, null, null, ref ex);
+                SqlClass.ExecuteNoneQuery(strInsertSQL, conn, null, null, out ex);
             }
             catch (Exception e)
             {
@@ -521,7 +521,7 @@ WHERE
                 {
                     sb.Append(string.Format(", Expire_Time='{0}'", GetNumberTime(taskInfo.ExpireTime)));
                 }
-                SqlClass.ExecuteNoneQuery(string.Format(sql, sb.ToString(), SqlClass.ReplaceSqlStr(taskInfo.Identify)), conn, null, null, ref ex);
+                SqlClass.ExecuteNoneQuery(string.Format(sql, sb.ToString(), SqlClass.ReplaceSqlStr(taskInfo.Identify)), conn, null, null, out ex);
             }
             catch (Exception e)
             {
@@ -549,7 +549,7 @@ WHERE
             SqliteConnection conn = SqlClass.CreateConnectionFromFile(mAirFileTransferDBFile);
             try
             {
-                SqlClass.ExecuteNoneQuery(string.Format("update [FileTransfer] set 'Commit'=1 where Identity='{0}';\r\n", SQLite3Class.ReplaceSqlStr(identity)), conn, null, null, ref ex);
+                SqlClass.ExecuteNoneQuery(string.Format("update [FileTransfer] set 'Commit'=1 where Identity='{0}';\r\n", SQLite3Class.ReplaceSqlStr(identity)), conn, null, null, out ex);
             }
             catch (Exception e)
             {
@@ -588,7 +588,7 @@ WHERE
             string ex = string.Empty;
             try
             {
-                SqlClass.ExecuteNoneQuery(string.Format("delete from [FileTransfer] where Identity='{0}';\r\n", SQLite3Class.ReplaceSqlStr(identity)), mConn, null, null, ref ex);
+                SqlClass.ExecuteNoneQuery(string.Format("delete from [FileTransfer] where Identity='{0}';\r\n", SQLite3Class.ReplaceSqlStr(identity)), mConn, null, null, out ex);
             }
             catch (Exception e)
             {
@@ -621,7 +621,7 @@ WHERE
                 SqlClass.ExecuteNoneQuery(string.Format(
                 "delete from [FileTransfer] where (UID is NULL or UID='{0}') AND DeviceID='{1}' and (State=2 or State=3 or State=5 or State=9 or State=11);\r\n"
 , Common.EncryptDES(this.UserID, mDesKey, mDesKey)
-, SQLite3Class.ReplaceSqlStr(strDeviceId)), mConn, null, null, ref ex);
+, SQLite3Class.ReplaceSqlStr(strDeviceId)), mConn, null, null, out ex);
             }
             catch (Exception e)
             {
@@ -681,7 +681,7 @@ WHERE
             string strTemplateSQL = $@"DELETE FROM [FileTransfer] WHERE (Type={(int)TaskTypeEnum.Image} OR Type={(int)TaskTypeEnum.Video}) And TransferFrom={(int)AirTransferFrom.Nearby} And State=3 And [From]=2";
 
             string ex = string.Empty;
-            SqlClass.ExecuteNoneQuery(strTemplateSQL, mConn, null, null, ref ex);
+            SqlClass.ExecuteNoneQuery(strTemplateSQL, mConn, null, null, out ex);
             return string.IsNullOrEmpty(ex);
         }
 
@@ -755,7 +755,7 @@ WHERE
         {
             string ex = string.Empty;
             //填补以前的Bug(状态不会自动结束),重写载入Table，强制结束掉所有的转填状态
-            SqlClass.ExecuteNoneQuery(@"update [FileTransfer] set State=2 where State=0 or State=1 or State=4 or State=6;", mConn, null, null, ref ex);
+            SqlClass.ExecuteNoneQuery(@"update [FileTransfer] set State=2 where State=0 or State=1 or State=4 or State=6;", mConn, null, null, out ex);
             return ex.Length == 0 ? true : false;
         }
 

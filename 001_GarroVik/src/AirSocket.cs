@@ -399,7 +399,7 @@ namespace GarroVik
 				jsonObject.Add("account_id", JToken.FromObject(mUser?.AccountId ?? ""));
 				jsonObject.Add("key", JToken.FromObject(key));
 				jsonObject.Add("id", JToken.FromObject(id));
-				string encryString = AirHelper.GetEncryptString(jsonObject.ToString(), null);
+				string encryString = AirHelper.GetEncryptString(jsonObject.ToString());
 				string url = string.Format(AirSetting.UrlCloudResponse, encryString);
 				string result = WebHelper.Shares.GetString(url, mSessionToken).ToString();
 				if (result.IsNotEmpty())

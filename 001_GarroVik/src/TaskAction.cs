@@ -1365,7 +1365,7 @@ namespace GarroVik
 
                     // Unlike the remote-support path, this reply is decrypted with a null key
                     // argument.
-                    jsonResult = AirHelper.GetDecryptString(strResult, null);
+                    jsonResult = AirHelper.GetDecryptString(strResult);
                     
                     Log.Debug("TaskAction->Upload auth: {0}", jsonResult);
                 }

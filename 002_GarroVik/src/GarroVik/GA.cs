@@ -17,7 +17,7 @@ namespace GarroVik
         /// Analytics failures, including missing category or action, are swallowed so tracking
         /// never interrupts the caller.
         /// </summary>
-        public static void TrackEvent(string category, string action, string label, string value = null)
+        public static void TrackEvent(string category, string action, string label = null, string value = null)
         {
             try
             {

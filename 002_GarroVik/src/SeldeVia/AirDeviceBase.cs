@@ -289,6 +289,15 @@ namespace SeldeVia
         }
 
         /// <summary>
+        /// Without replace, the same match as Equals(dev); with replace, the device ids alone are
+        /// compared with colons stripped, as Equals(string, true) does.
+        /// </summary>
+        public bool Equals(AirDeviceBase dev, bool replace)
+        {
+            return replace ? Equals(dev?.DeviceID, true) : Equals(dev);
+        }
+
+        /// <summary>
         /// An empty or null id never matches. With replace set, colons are stripped from both sides
         /// before comparing.
         /// </summary>

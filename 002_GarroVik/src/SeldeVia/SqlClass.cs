@@ -65,8 +65,9 @@ namespace SeldeVia
         /// <param name="conn"></param>
         /// <param name="errMsg"></param>
         /// <returns></returns>
-        public static Boolean CheckExistData(String sql, SqliteConnection conn, ref String errMsg)
+        public static Boolean CheckExistData(String sql, SqliteConnection conn, out String errMsg)
         {
+            errMsg = string.Empty;
             // A failed query and an empty result both give false; errMsg tells them apart.
             DataTable dataTable = ExecuteSQL(sql, conn, ref errMsg);
             if (dataTable == null || dataTable.Rows.Count <= 0)
@@ -270,8 +271,9 @@ namespace SeldeVia
         /// <param name="transaction"></param>
         /// <param name="errMsg"></param>
         /// <returns></returns>
-        public static int ExecuteNoneQuery(String sql, SqliteConnection conn, SqliteParameter[] paras, SqliteTransaction transaction, ref String errMsg)
+        public static int ExecuteNoneQuery(String sql, SqliteConnection conn, SqliteParameter[] paras, SqliteTransaction transaction, out String errMsg)
         {
+            errMsg = string.Empty;
             int count = 0;
             SqliteCommand comm = null;
             try
