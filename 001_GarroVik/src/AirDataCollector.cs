@@ -86,7 +86,7 @@ namespace GarroVik
         /// </summary>
         /// <param name="handler"></param>
         /// <param name="objData"></param>
-        public void AddTask(AirDataCollectorTaskHandler handler, object objData)
+        public void AddTask(AirDataCollectorTaskHandler handler, object objData = null)
         {
             try
             {

@@ -7,5 +7,6 @@ public enum AirMirrorCloseType
 {
     Unknow = -1,
     AskEveryTime,
-    Close
+    Close,
+    No
 }

@@ -168,7 +168,7 @@ namespace GarroVik
 
             int index = enType;
             joItem.Add("app", notify.ApkID);
-            joItem.Add("msg_time", notify.Date.ToUnixSeconds());
+            joItem.Add("msg_time", DateTimeHelper.ToUnixSeconds(notify.Date));
             joItem.Add("phone_sys_version", notify.Device.SDKApiLevel);
             joItem.Add("phone_app_version", notify.Device.AppVersion);
             joItem.Add("phone_modle", notify.Device.Model);

@@ -71,7 +71,7 @@ namespace GarroVik
 			_iceConnected = false;
 			// Disposal runs on a worker thread so the caller is not held up by the half-second
 			// wait in StopLiving.
-			ThreadManager.Shares.Start("StopLiving", () => StopLiving(target), threadPriority: System.Threading.ThreadPriority.Normal);
+			ThreadManager.Shares.Start("StopLiving", () => StopLiving(target), priority: System.Threading.ThreadPriority.Normal);
 
 		}
 
@@ -102,7 +102,7 @@ namespace GarroVik
 			_isStopped = false;
 			_isStarted = true;
 			_iceConnected = false;
-			ThreadManager.Shares.Start("LivingWebRTC", () => LivingWebRTC(_device.TargetID), threadPriority: System.Threading.ThreadPriority.Normal);
+			ThreadManager.Shares.Start("LivingWebRTC", () => LivingWebRTC(_device.TargetID), priority: System.Threading.ThreadPriority.Normal);
 		}
 
 		public void SetSpeaker(bool isOpen)

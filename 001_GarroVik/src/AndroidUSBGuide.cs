@@ -89,7 +89,7 @@ namespace GarroVik
             window.HasShadow = true;
             window.IsOpaque = false;
             window.MovableByWindowBackground = true;
-            window.Delegate = new TBWindowDelegate();
+            window.Delegate = new TBWindowDelegate(0);
 
             window.Title = "";
             Window.Identifier = "castguid";

@@ -1485,7 +1485,7 @@ namespace GarroVik
             long td = AirConfig.Shares.TerminateTime;
             if (ln != 0 && td != 0)
             {
-                AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendPCStartUpStat, ln, td - ln, "1");
+                AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendPCStartUpStat, new object[] { ln, td - ln, "1" });
             }
             AirConfig.Shares.LaunchTime = DateTimeHelper.CurrentUnixMilliseconds;
         }
@@ -2669,18 +2669,18 @@ namespace GarroVik
                 long OtherDayTime = AirConfig.Shares.OtherDayTime;
                 if (OtherDayTime.Equals(0))
                 {
-                    AirConfig.Shares.OtherDayTime = otherDay.ToUnixMilliseconds();
+                    AirConfig.Shares.OtherDayTime = DateTimeHelper.ToUnixMilliseconds(otherDay);
                 }
                 else
                 {
-                    otherDay = OtherDayTime.ToLocaltimeFromMilliseconds();
+                    otherDay = DateTimeHelper.ToLocaltimeFromMilliseconds(OtherDayTime);
                 }
 
                 if (DateTime.Now.Day != otherDay.Day)
                 {
                     AirConfig.Shares.OtherDayTime = DateTimeHelper.CurrentUnixMilliseconds;
 
-                    AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendPCStartUpStat, LaunchTime, TerminateTime - LaunchTime, "3");
+                    AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendPCStartUpStat, new object[] { LaunchTime, TerminateTime - LaunchTime, "3" });
                 }
             }
             catch (Exception ex)

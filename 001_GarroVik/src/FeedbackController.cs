@@ -296,13 +296,13 @@ namespace GarroVik
 
                     jsonList.Add("name", task.FileName);
                     jsonList.Add("size", FileHelper.FormatFileSize(task.FileSize));
-                    jsonList.Add("date", task.CreateTime.ToUnixMilliseconds());
+                    jsonList.Add("date", DateTimeHelper.ToUnixMilliseconds(task.CreateTime));
                     jsonList.Add("state", task.GetState().ToString());
                     // Endpoint codes for the page: 1 is this computer, 2 a device, 3 the cloud; an
                     // upload to the cloud shows from 1 to 3.
                     jsonList.Add("from", task.IsDownload ? (task.IsCloud ? "3" : "2") : "1");
                     jsonList.Add("to", task.IsDownload ? "1" : (task.IsCloud ? "3" : "2"));
-                    jsonList.Add("saveDay", task.ExpireTime.GetDayWithToDay());
+                    jsonList.Add("saveDay", DateTimeHelper.GetDayWithToDay(task.ExpireTime));
 
                     list.Add(jsonList);
                 }

@@ -306,7 +306,7 @@ namespace GarroVik
         /// Returns the first line of the version file, or an empty string when the file is missing,
         /// empty or unreadable.
         /// </summary>
-        public static string GetHtmlVersion(string file)
+        public static string GetHtmlVersion(string file = null)
         {
             var version = "";
             try

@@ -508,7 +508,7 @@ namespace GarroVik
 			window.HasShadow = true;
 			window.IsOpaque = false;
 			window.MovableByWindowBackground = false;
-			window.Delegate = new TBWindowDelegate(borderWidth: 0);
+			window.Delegate = new TBWindowDelegate(0);
 			window.Title = "";
 			Window.Identifier = "shareDesktop";
 			window.ReleasedWhenClosed = true;

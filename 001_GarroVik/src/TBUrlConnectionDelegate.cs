@@ -168,7 +168,7 @@ namespace GarroVik
                     }
                     if (GatherData)
                     {
-                        AirDataCollector.Shares.AddTask(AirSocket.Shares.ResponseCloudDownload, _task.CloudKey, 2, _task.CloudID);
+                        AirDataCollector.Shares.AddTask(AirSocket.Shares.ResponseCloudDownload, new object[] { _task.CloudKey, 2, _task.CloudID });
                     }
                 }
                 else

@@ -215,7 +215,7 @@ namespace GarroVik
                             dictUploadAuth = jArray[0] as JsonObject;
                             _task.Download_Url = dictUploadAuth.GetString("download_url", false);
                             _task.Thumb_Url = dictUploadAuth.GetString("thumb_url", false);
-                            _task.ExpireTime = dictUploadAuth.GetLong("expire_time").ToLocaltimeFromSeconds();
+                            _task.ExpireTime = DateTimeHelper.ToLocaltimeFromSeconds(dictUploadAuth.GetLong("expire_time"));
 
                             // If the file already on cloud
                             if (dictUploadAuth.GetInt("need_upload") == 0 &&

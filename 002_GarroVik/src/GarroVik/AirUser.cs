@@ -56,6 +56,10 @@ namespace GarroVik {
         public bool OutOrder { get; set; }//是否过期
 
         public bool IsVip { get; set; } //是否为VIP
+
+        public bool IsFree {
+            get { return !IsVip; }
+        }
         /// <summary>
         /// Team accounts count as advanced even without VIP, unlike AllowRemoteConnect, which still
         /// requires VIP.

@@ -259,7 +259,7 @@ namespace SeldeVia
         {
             string errMsg = string.Empty;
             // Runs with no parameters or transaction; returns -1 on any error.
-            return ExecuteNoneQuery(sql, conn, null, null, ref errMsg);
+            return ExecuteNoneQuery(sql, conn, null, null, out errMsg);
         }
 
         /// <summary>
