@@ -120,7 +120,7 @@ namespace GarroVik
                 socket = createSocket(Device.NetOption.IPAddress, Device.NetOption.FilePort, 5000);
                 if (socket.Connected)
                 {
-                    // request takes priority, so a request is always sent as NeedVerify, whatever
+                    // request takes priority, so a request is always sent as RequestVerify, whatever
                     // allows holds.
                     var verify_status = request ? TaskVerifyType.RequestVerify : allows ? TaskVerifyType.Allows : TaskVerifyType.Refuse;
                     string account_id = string.Empty, uniqueDeviceId = string.Empty, account = string.Empty, nickName = string.Empty;

@@ -211,7 +211,7 @@ namespace GarroVik
         /// <summary>
         /// 远程蓝牙失败进行提示
         /// </summary>
-        private void showBluetoothDisconnect(Action defaultAction, Action alternateAction)
+        private void showBluetoothDisconnect(Action defaultAction = null, Action alternateAction = null)
         {
             // Alerts must be built on the main thread, so a call from any other thread re-posts
             // itself there and returns.

@@ -226,7 +226,7 @@ namespace GarroVik
 		#region Public Function
 		
         public void ExitFullScreen() {
-			afterExitFullScreen();
+			afterExitFullScreen(true, false);
         }
 		
 		/// <summary>

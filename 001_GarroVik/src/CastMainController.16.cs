@@ -232,7 +232,7 @@ namespace GarroVik
         /// the main and popup QR views. The progress spinner is always stopped first, so a finished
         /// fetch never leaves it running.
         /// </summary>
-        void setimgQrCode(bool? state, NSImage image)
+        void setimgQrCode(bool? state = null, NSImage image = null)
         {
             if (!NSThread.IsMain)
             {
@@ -520,7 +520,7 @@ namespace GarroVik
             getShareCode(false);
         }
 
-        void setlblRefreshQrCodeFail(bool hidden, string title)
+        void setlblRefreshQrCodeFail(bool hidden, string title = "")
         {
             if (!NSThread.IsMain)
             {

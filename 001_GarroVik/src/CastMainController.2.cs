@@ -380,7 +380,7 @@ namespace GarroVik
 		/// <summary>
 		/// Sets the tool buttons.
 		/// </summary>
-		private void setToolButtonsState(bool state, string fromModule)
+		private void setToolButtonsState(bool state, string fromModule = "")
 		{
 			if (!NSThread.IsMain) {
                 BeginInvokeOnMainThread(() => {

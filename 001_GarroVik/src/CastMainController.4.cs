@@ -385,7 +385,7 @@ namespace GarroVik
         /// for an empty field with saved codes, and CheckMouseInRect lets the button show hover
         /// state right away if the pointer is already over it.
         /// </summary>
-        void setShareCodeHistoryState(int codeLength)
+        void setShareCodeHistoryState(int codeLength = 0)
         {
             btnClearShareCode.Hidden = codeLength == 0;
             if (codeLength == 0)

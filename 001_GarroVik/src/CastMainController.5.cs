@@ -212,10 +212,10 @@ namespace GarroVik
                     if (_device.IsUsbPlay)
                     {
                         // USB play has no real Bluetooth link, so an empty BluetoothDevice stands
-                        // in and control is marked active right away with isUsb set.
+                        // in and control is marked active right away.
                         initBThDevice(new BluetoothDevice());
 
-                        setControlStatus(true, true, true, false,isUsb:true);
+                        setControlStatus(true, true, true, false);
                         setControlButtonState(true);
                         showGuidInfo("ad_biz_permission_remotecontrol_normal_title".LocalString(),3, false, "");
                     }

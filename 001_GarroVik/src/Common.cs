@@ -521,7 +521,7 @@ namespace GarroVik
 		/// becomes 1.0, about 0.502, 0.0 and 1. Returns null and logs if creating the colour
 		/// throws.
 		/// </summary>
-		public static NSColor FromRgba(int red, int green, int blue, float alpha)
+		public static NSColor FromRgba(int red, int green, int blue, float alpha = 1f)
 		{
 			NSColor color = null;
 			try {

@@ -206,7 +206,7 @@ namespace GarroVik
 										newPage = string.Format(AirSetting.UrlChangePassword, current, param);
 										break;
 									case "clickhere":
-										newPage = WebHelper.Shares.AppendBasicInfoToUrl(AirSetting.UrlCastRequestHelp, isUrl:true,forceAppendAccount:true);
+										newPage = WebHelper.Shares.AppendBasicInfoToUrl(AirSetting.UrlCastRequestHelp, true, true);
 										break;
 								}
 

@@ -9,7 +9,6 @@ using System.CodeDom.Compiler;
 
 namespace GarroVik
 {
-	[Register ("MainWindow")]
 	partial class MainWindow
 	{
 		

@@ -339,7 +339,7 @@ namespace GarroVik
         /// When nodes is null, the nodes recorded on the view's TBTextViewDelegate by
         /// CreateAttributes are used; with neither, nothing is cleared.
         /// </summary>
-        public static void ClearAttributes(this NSTextView textView, List<AttributeNode> nodes)
+        public static void ClearAttributes(this NSTextView textView, List<AttributeNode> nodes = null)
         {
             if (nodes == null)
             {

@@ -313,6 +313,12 @@ namespace GarroVik
 
 		public NSView View => Window.ContentView;
 
+		public bool ShowPushFailedView => false;
+
+		public NSWindowController WindowController => this;
+
+		public NSViewController ViewController => null;
+
 		public void InitControlTitles(ICWindowEventArgs e)
 		{
 			btnCancel.Title = ResourcesHelper.GetString("Common_Cancel");

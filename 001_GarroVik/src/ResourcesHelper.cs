@@ -213,7 +213,7 @@ namespace GarroVik
             return img;
         }
 
-        public static NSImage GetResourceGifImage(string fileName, bool hdImage = true)
+        public static NSImage GetResourceGifImage(string fileName, bool hdImage = true, bool isTemplate = false)
         {
             NSImage img = null;
             try
@@ -240,6 +240,10 @@ namespace GarroVik
                 }
 
                 img = NSImage_Extension.ToImage(gifFile, false);
+                if (img != null)
+                {
+                    img.Template = isTemplate;
+                }
             }
             catch (Exception ex)
             {

@@ -92,7 +92,7 @@ namespace GarroVik
 				break;
 
 			case AirMsgType.RtcUserCancelConnect:
-				if (e.Device != null && e.Device.Equals (_device, ignoreHomepage: false)) {
+				if (e.Device != null && e.Device.Equals (_device, false)) {
 					OnCloseWindow (false);
 				}
 				break;

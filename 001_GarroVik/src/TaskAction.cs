@@ -562,7 +562,7 @@ namespace GarroVik
                                 // A reply without cloud or data fields may still report success,
                                 // which means the file already exists on the cloud. It is then
                                 // completed with a 7-day expiry.
-                                if(jsonResult.IsStatSuccess())
+                                if(JSonHelper.IsStatSuccess(jsonResult))
                                 {
                                     Log.Information("TaskAction->the file already exists on cloud: {0}", _task.FileName);
                                     _task.SetComplete();

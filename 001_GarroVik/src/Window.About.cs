@@ -281,6 +281,12 @@ namespace GarroVik
 
         public NSView View { get { return Window.ContentView; } }
 
+        public bool ShowPushFailedView { get { return false; } }
+
+        public NSWindowController WindowController { get { return this; } }
+
+        public NSViewController ViewController { get { return null; } }
+
         public void Reload(ICWindowEventArgs e)
         {
         }

@@ -702,13 +702,13 @@ namespace GarroVik
 
 		private void drawText(string text, float fontSize)
 		{
-			CGSize imageSize = text.MeasureText(ThemeFont.SystemFontOfSize(fontSize));
+			CGSize imageSize = GuiHelper.MeasureText(text, ThemeFont.SystemFontOfSize(fontSize));
 
 			nfloat x = (Frame.Width - imageSize.Width) / 2;
 			nfloat y = (Frame.Height - imageSize.Height) / 2;
 
 			CGRect rect = new CGRect(x, y, imageSize.Width, imageSize.Height);
-			text.DrawText(NSColor.White, ThemeFont.SystemFontOfSize(13), rect.ToInt(), NSTextAlignment.Center, NSLineBreakMode.Clipping);
+			GuiHelper.DrawText(text, NSColor.White, ThemeFont.SystemFontOfSize(13), rect.ToInt(), NSTextAlignment.Center, NSLineBreakMode.Clipping);
 
 			if (CanRetry)
 			{
@@ -717,10 +717,10 @@ namespace GarroVik
 				x += imageSize.Width;
 				x += 8;
 
-				imageSize = retryText.MeasureText(ThemeFont.SystemFontOfSize(fontSize));
+				imageSize = GuiHelper.MeasureText(retryText, ThemeFont.SystemFontOfSize(fontSize));
 				rect = new CGRect(x, y, imageSize.Width, imageSize.Height);
 
-				retryText.DrawText(ThemeColor.FromRgba(55, 163, 255, 1.0f), ThemeFont.SystemFontOfSize(13), rect.ToInt(), NSTextAlignment.Center, NSLineBreakMode.Clipping, false, true);
+				GuiHelper.DrawText(retryText, ThemeColor.FromRgba(55, 163, 255, 1.0f), ThemeFont.SystemFontOfSize(13), rect.ToInt(), NSTextAlignment.Center, NSLineBreakMode.Clipping, false, true);
 				// The retry link rect is kept so MouseUp can fire ButtonClick on a click inside
 				// it.
 				mButtonRect = rect;

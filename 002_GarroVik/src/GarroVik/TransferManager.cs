@@ -453,7 +453,7 @@ namespace GarroVik
                     if (batch.Count > 0)
                     {
                         ShareInstance.Add(batch);
-                        batch.SendVerifyThread(true);
+                        batch.SendVerifyThread(true, false);
                     }
                     return;
                 } // end if (task.TransferFrom == AirTransferFrom.Nearby && !task.HasBatchVerify)
