@@ -218,9 +218,9 @@ namespace GarroVik
         /// </summary>
         static void InitLog()
         {
-            var singleLog = Serilog.LoggerConfigurationFullNetFxExtensions.File(
-                Serilog.LoggerConfigurationFullNetFxExtensions.ColoredConsole(
-                     Serilog.LoggerConfigurationFullNetFxExtensions.WithThreadId(
+            var singleLog = Serilog.FileLoggerConfigurationExtensions.File(
+                Serilog.ConsoleLoggerConfigurationExtensions.Console(
+                     Serilog.ThreadLoggerConfigurationExtensions.WithThreadId(
                         new Serilog.LoggerConfiguration().MinimumLevel.Verbose().Enrich
                      ).WriteTo
                     , Serilog.Events.LogEventLevel.Verbose

@@ -42,9 +42,7 @@ namespace GarroVik
             var encode = value;
             try
             {
-                // The encoder is reset before every call so that HttpUtility works outside
-                // ASP.NET. On failure the input comes back unchanged.
-                System.Web.Util.HttpEncoder.Current = System.Web.Util.HttpEncoder.Default;
+                // On failure the input comes back unchanged.
                 encode = System.Web.HttpUtility.UrlEncode(value);
             }
             catch (Exception ex)
@@ -59,7 +57,6 @@ namespace GarroVik
             var decode = value;
             try
             {
-                System.Web.Util.HttpEncoder.Current = System.Web.Util.HttpEncoder.Default;
                 decode = System.Web.HttpUtility.UrlDecode(value);
             }
             catch (Exception ex)
@@ -74,7 +71,6 @@ namespace GarroVik
             var decode = value;
             try
             {
-                System.Web.Util.HttpEncoder.Current = System.Web.Util.HttpEncoder.Default;
                 decode = System.Web.HttpUtility.HtmlDecode(value);
             }
             catch (Exception ex)
