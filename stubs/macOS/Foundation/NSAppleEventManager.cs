@@ -1,0 +1,30 @@
+// Stand-in for the macOS Foundation framework: NSAppleEventManager (the handlers registered for Apple events; no Apple events reach this host), holding only the members this program calls.
+using System.Collections.Generic;
+using ObjCRuntime;
+
+namespace Foundation
+{
+	public enum AEEventClass : uint
+	{
+		Internet = 0x4755524c,
+	}
+
+	public enum AEEventID : uint
+	{
+		GetUrl = 0x4755524c,
+	}
+
+	public class NSAppleEventManager : NSObject
+	{
+		static readonly NSAppleEventManager shared = new NSAppleEventManager ();
+		readonly Dictionary<(AEEventClass, AEEventID), (NSObject, Selector)> handlers = new Dictionary<(AEEventClass, AEEventID), (NSObject, Selector)> ();
+
+		public static NSAppleEventManager SharedAppleEventManager => shared;
+
+		public void SetEventHandler (NSObject handler, Selector handleEventSelector, AEEventClass eventClass, AEEventID eventID)
+		{
+			lock (handlers)
+				handlers [(eventClass, eventID)] = (handler, handleEventSelector);
+		}
+	}
+}

@@ -1,0 +1,82 @@
+// Stand-in for the macOS Foundation framework: NSTask, NSPipe and NSFileHandle (a child process through System.Diagnostics.Process), holding only the members this program calls.
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+
+namespace Foundation
+{
+	public class NSTask : NSObject
+	{
+		Process process;
+
+		public string LaunchPath { get; set; }
+		public string [] Arguments { get; set; }
+		public string CurrentDirectoryPath { get; set; }
+		public NSObject StandardOutput { get; set; }
+
+		// Like macOS, a launch path that is not an executable file fails the launch with an exception.
+		public void Launch ()
+		{
+			if (process != null)
+				throw new InvalidOperationException ("task already launched");
+			if (string.IsNullOrEmpty (LaunchPath) || !File.Exists (LaunchPath))
+				throw new InvalidOperationException ("launch path not accessible: " + LaunchPath);
+			var info = new ProcessStartInfo (LaunchPath) { UseShellExecute = false };
+			foreach (var a in Arguments ?? Array.Empty<string> ())
+				info.ArgumentList.Add (a);
+			if (!string.IsNullOrEmpty (CurrentDirectoryPath))
+				info.WorkingDirectory = CurrentDirectoryPath;
+			var pipe = StandardOutput as NSPipe;
+			info.RedirectStandardOutput = pipe != null;
+			try {
+				process = Process.Start (info);
+			} catch (Win32Exception ex) {
+				throw new InvalidOperationException ("launch path not accessible: " + LaunchPath, ex);
+			}
+			if (pipe != null)
+				pipe.Attach (process.StandardOutput.BaseStream);
+		}
+
+		public void WaitUntilExit () => process?.WaitForExit ();
+	}
+
+	public class NSPipe : NSObject
+	{
+		public NSPipe ()
+		{
+			ReadHandle = new NSFileHandle ();
+		}
+
+		public NSFileHandle ReadHandle { get; }
+
+		internal void Attach (Stream stream) => ReadHandle.Attach (stream);
+	}
+
+	public class NSFileHandle : NSObject
+	{
+		readonly ManualResetEventSlim attached = new ManualResetEventSlim (false);
+		Stream stream;
+
+		internal NSFileHandle () { }
+
+		internal void Attach (Stream s)
+		{
+			stream = s;
+			attached.Set ();
+		}
+
+		// Blocks until the writing end closes (the task exits), as on macOS.
+		public NSData ReadDataToEndOfFile ()
+		{
+			attached.Wait ();
+			return NSData.FromStream (stream);
+		}
+
+		public void CloseFile ()
+		{
+			stream?.Dispose ();
+		}
+	}
+}
