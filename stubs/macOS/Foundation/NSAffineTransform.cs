@@ -1,5 +1,6 @@
 // Stand-in for the macOS Foundation framework: NSAffineTransform (a 2-D transform matrix; applying it to the drawing context draws nothing here), holding only the members this program calls.
 using System;
+using CoreGraphics;
 
 namespace Foundation
 {
@@ -26,6 +27,11 @@ namespace Foundation
 			m12 = c * b + s * d;
 			m21 = -s * a + c * cc;
 			m22 = -s * b + c * d;
+		}
+
+		public CGPoint TransformPoint (CGPoint aPoint)
+		{
+			return new CGPoint (m11 * aPoint.X + m21 * aPoint.Y + tX, m12 * aPoint.X + m22 * aPoint.Y + tY);
 		}
 
 		// Multiplies the current graphics context's transform; drawing is not rebuilt here.

@@ -25,6 +25,8 @@ namespace Foundation
 
 		public nuint Count => (nuint) items.Count;
 
+		public IntPtr ValueAt (nuint idx) => items [(int) idx]?.Handle ?? IntPtr.Zero;
+
 		public T GetItem<T> (nuint index) where T : NSObject => items [(int) index] as T;
 
 		public IEnumerator<NSObject> GetEnumerator () => items.GetEnumerator ();

@@ -91,6 +91,15 @@ namespace Foundation
 		public NSMutableAttributedString (string str) : base (str) { }
 		public NSMutableAttributedString (string str, NSDictionary attributes) : base (str, attributes) { }
 
+		public NSMutableAttributedString (NSAttributedString other)
+		{
+			Append (other);
+		}
+
+		// Groups changes (macOS then fixes attributes once); here every change is already complete.
+		public void BeginEditing () { }
+		public void EndEditing () { }
+
 		void Check (NSRange range)
 		{
 			if (range.Location < 0 || range.Length < 0 || range.Location + range.Length > text.Length)

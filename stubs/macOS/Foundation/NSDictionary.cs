@@ -27,6 +27,13 @@ namespace Foundation
 
 		public static NSDictionary FromFile (string path) => PropertyList.ReadFile (path, false) as NSDictionary;
 
+		public static NSDictionary FromObjectAndKey (NSObject obj, NSObject key)
+		{
+			var d = new NSDictionary ();
+			d.Set (key, obj);
+			return d;
+		}
+
 		public static NSDictionary FromObjectsAndKeys (NSObject [] objects, NSObject [] keys)
 		{
 			if (objects == null || keys == null || objects.Length != keys.Length)

@@ -24,6 +24,15 @@ namespace Foundation
 
 		public static NSIndexSet FromIndex (nint idx) => new NSIndexSet (idx);
 
+		public static NSIndexSet FromArray (int [] items)
+		{
+			var s = new NSIndexSet ();
+			foreach (var i in items ?? Array.Empty<int> ())
+				if (i >= 0)
+					s.set.Add ((nuint) i);
+			return s;
+		}
+
 		public nuint Count => (nuint) set.Count;
 
 		public nuint FirstIndex => set.Count == 0 ? (nuint) nint.MaxValue : set.Min;

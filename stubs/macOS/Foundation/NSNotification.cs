@@ -15,6 +15,8 @@ namespace Foundation
 			UserInfo = userInfo;
 		}
 
+		public static NSNotification FromName (string name, NSObject obj = null, NSDictionary userInfo = null) => new NSNotification (name, obj, userInfo);
+
 		public string Name { get; }
 		public NSObject Object { get; }
 		public NSDictionary UserInfo { get; }

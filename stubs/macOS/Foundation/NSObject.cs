@@ -21,6 +21,7 @@ namespace Foundation
 		public NSObject () { Handle = NewHandle (); }
 		public NSObject (IntPtr handle) { Handle = handle; }
 		protected NSObject (NSObjectFlag x) { Handle = NewHandle (); }
+		public NSObject (NSCoder coder) { Handle = NewHandle (); }
 
 		internal static IntPtr NewHandle () => new IntPtr (Interlocked.Increment (ref lastHandle));
 
@@ -29,8 +30,6 @@ namespace Foundation
 		public virtual Class Class => new Class (GetType ());
 
 		public virtual string Description => GetType ().Name;
-
-		public virtual void AwakeFromNib () { }
 
 		public void BeginInvokeOnMainThread (Action action) => MainLoop.Post (action);
 

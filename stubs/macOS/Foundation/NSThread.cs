@@ -44,5 +44,8 @@ namespace Foundation
 			thread.IsBackground = true;
 			thread.Start ();
 		}
+
+		// On macOS this only sets a mark for the thread's own code to read; nothing here reads it.
+		public void Cancel () { }
 	}
 }

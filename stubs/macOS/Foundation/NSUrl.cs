@@ -55,6 +55,7 @@ namespace Foundation
 		}
 
 		public string AbsoluteString => text;
+		public NSUrl AbsoluteUrl => this;
 		public string Scheme => uri?.Scheme;
 		public string Host => uri?.Host;
 		public NSNumber Port => uri == null || uri.IsDefaultPort ? null : new NSNumber (uri.Port);
