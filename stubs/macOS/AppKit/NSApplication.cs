@@ -1,0 +1,267 @@
+// Stand-in for the macOS AppKit framework: NSApplication, the host the program starts through, holding only the members this program calls.
+// Main loads the main nib, runs the delegate's launch calls, then the main loop of Foundation until Terminate.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Foundation;
+using ObjCRuntime;
+
+namespace AppKit
+{
+	[Register ("NSApplication", true)]
+	public partial class NSApplication : NSResponder
+	{
+		public static readonly NSString DidFinishLaunchingNotification = new NSString ("NSApplicationDidFinishLaunchingNotification");
+		public static readonly NSString DidBecomeActiveNotification = new NSString ("NSApplicationDidBecomeActiveNotification");
+		public static readonly NSString DidResignActiveNotification = new NSString ("NSApplicationDidResignActiveNotification");
+		public static readonly NSString WillTerminateNotification = new NSString ("NSApplicationWillTerminateNotification");
+
+		static readonly object gate = new object ();
+		static NSApplication shared;
+
+		readonly List<NSWindow> windows = new List<NSWindow> ();
+		readonly List<NSEvent> postedEvents = new List<NSEvent> ();
+		readonly Dictionary<NSWindow, Action> sheets = new Dictionary<NSWindow, Action> ();
+		bool terminated;
+		bool terminateLater;
+		int modalDepth;
+		bool stopModal;
+		nint modalCode;
+
+		NSApplication () { }
+
+		public static NSApplication SharedApplication {
+			get {
+				lock (gate)
+					return shared ??= new NSApplication ();
+			}
+		}
+
+		public static void Init () => MainLoop.MarkMainThread ();
+
+		public static void Main (string [] args)
+		{
+			MainLoop.MarkMainThread ();
+			var app = SharedApplication;
+			NibLoader.Load ("MainMenu", app);
+			app.FinishLaunching ();
+			if (!app.terminated)
+				MainLoop.Run (() => app.terminated);
+		}
+
+		void FinishLaunching ()
+		{
+			var d = Delegate as NSApplicationDelegate;
+			d?.WillFinishLaunching (NSNotification.FromName (DidFinishLaunchingNotification, this));
+			if (terminated)
+				return;
+			d?.DidFinishLaunching (NSNotification.FromName (DidFinishLaunchingNotification, this));
+			NSNotificationCenter.DefaultCenter.PostNotificationName (DidFinishLaunchingNotification, this);
+			ActivateIgnoringOtherApps (true);
+		}
+
+		public virtual INSApplicationDelegate Delegate { get; set; }
+		public virtual NSMenu MainMenu { get; set; }
+		public virtual NSWindow KeyWindow { get; internal set; }
+		public virtual NSWindow MainWindow => KeyWindow;
+		public virtual NSWindow ModalWindow { get; private set; }
+		public virtual NSEvent CurrentEvent { get; internal set; }
+		public virtual bool Active { get; private set; }
+		public virtual bool IsRunning => MainLoop.IsMainThread && !terminated;
+		public virtual NSApplicationActivationPolicy ActivationPolicy { get; set; }
+
+		public virtual NSWindow [] Windows {
+			get {
+				lock (windows)
+					return windows.ToArray ();
+			}
+		}
+
+		internal void AddWindow (NSWindow w)
+		{
+			lock (windows)
+				if (!windows.Contains (w))
+					windows.Add (w);
+		}
+
+		internal void RemoveWindow (NSWindow w)
+		{
+			lock (windows)
+				windows.Remove (w);
+			if (KeyWindow == w)
+				KeyWindow = null;
+		}
+
+		internal void BringToFront (NSWindow w)
+		{
+			lock (windows)
+				if (windows.Remove (w))
+					windows.Insert (0, w);
+		}
+
+		public virtual void ActivateIgnoringOtherApps (bool flag)
+		{
+			if (Active)
+				return;
+			Active = true;
+			(Delegate as NSApplicationDelegate)?.DidBecomeActive (NSNotification.FromName (DidBecomeActiveNotification, this));
+			NSNotificationCenter.DefaultCenter.PostNotificationName (DidBecomeActiveNotification, this);
+		}
+
+		[Export ("hide:")]
+		public virtual void Hide (NSObject sender)
+		{
+			foreach (var w in Windows)
+				w.OrderOut (sender);
+			(Delegate as NSApplicationDelegate)?.DidHide (NSNotification.FromName ("NSApplicationDidHideNotification", this));
+			Active = false;
+			(Delegate as NSApplicationDelegate)?.DidResignActive (NSNotification.FromName (DidResignActiveNotification, this));
+			NSNotificationCenter.DefaultCenter.PostNotificationName (DidResignActiveNotification, this);
+		}
+
+		[Export ("unhideAllApplications:")]
+		public virtual void UnhideAllApplications (NSObject sender)
+		{
+			(Delegate as NSApplicationDelegate)?.DidUnhide (NSNotification.FromName ("NSApplicationDidUnhideNotification", this));
+			ActivateIgnoringOtherApps (true);
+		}
+
+		// Other applications are not this program's to hide.
+		[Export ("hideOtherApplications:")]
+		public virtual void HideOtherApplications (NSObject sender) { }
+
+		[Export ("terminate:")]
+		public virtual void Terminate (NSObject sender)
+		{
+			if (terminated)
+				return;
+			var reply = (Delegate as NSApplicationDelegate)?.ApplicationShouldTerminate (this) ?? NSApplicationTerminateReply.Now;
+			if (reply == NSApplicationTerminateReply.Now)
+				FinishTerminate ();
+			else if (reply == NSApplicationTerminateReply.Later)
+				terminateLater = true;
+		}
+
+		public virtual void ReplyToApplicationShouldTerminate (bool shouldTerminate)
+		{
+			if (!terminateLater)
+				return;
+			terminateLater = false;
+			if (shouldTerminate)
+				FinishTerminate ();
+		}
+
+		void FinishTerminate ()
+		{
+			(Delegate as NSApplicationDelegate)?.WillTerminate (NSNotification.FromName (WillTerminateNotification, this));
+			NSNotificationCenter.DefaultCenter.PostNotificationName (WillTerminateNotification, this);
+			terminated = true;
+			MainLoop.Wake ();
+		}
+
+		// The modal loop is the main loop run again on this thread until StopModal.
+		public virtual nint RunModalForWindow (NSWindow theWindow)
+		{
+			var outer = ModalWindow;
+			bool outerStop = stopModal;
+			ModalWindow = theWindow;
+			stopModal = false;
+			modalCode = -1000;
+			modalDepth++;
+			theWindow.MakeKeyAndOrderFront (this);
+			try {
+				MainLoop.Run (() => stopModal || terminated);
+			} finally {
+				modalDepth--;
+				ModalWindow = outer;
+				stopModal = outerStop;
+			}
+			return modalCode;
+		}
+
+		public virtual void StopModal () => StopModalWithCode (-1000);
+
+		public virtual void StopModalWithCode (nint returnCode)
+		{
+			if (modalDepth == 0)
+				return;
+			modalCode = returnCode;
+			stopModal = true;
+			MainLoop.Wake ();
+		}
+
+		public virtual IntPtr BeginModalSession (NSWindow theWindow)
+		{
+			theWindow.MakeKeyAndOrderFront (this);
+			return new IntPtr (theWindow.WindowNumber);
+		}
+
+		public void BeginSheet (NSWindow sheet, NSWindow docWindow, Action onEnded)
+		{
+			sheets [sheet] = onEnded;
+			docWindow?.AddChildWindow (sheet, NSWindowOrderingMode.Above);
+			sheet.MakeKeyAndOrderFront (this);
+		}
+
+		public virtual void EndSheet (NSWindow sheet)
+		{
+			if (sheet == null || !sheets.TryGetValue (sheet, out var onEnded))
+				return;
+			sheets.Remove (sheet);
+			sheet.ParentWindow?.RemoveChildWindow (sheet);
+			onEnded?.Invoke ();
+		}
+
+		// The Window menu is not shown here.
+		public virtual void ChangeWindowsItem (NSWindow win, string title, bool isFilename) { }
+
+		public virtual void PostEvent (NSEvent theEvent, bool atStart)
+		{
+			lock (postedEvents) {
+				if (atStart)
+					postedEvents.Insert (0, theEvent);
+				else
+					postedEvents.Add (theEvent);
+			}
+		}
+
+		internal NSEvent TakeEvent (NSEventMask mask)
+		{
+			lock (postedEvents) {
+				var e = postedEvents.FirstOrDefault (x => ((ulong) mask & (1UL << (int) x.Type)) != 0);
+				if (e != null)
+					postedEvents.Remove (e);
+				return e;
+			}
+		}
+
+		// An action goes to its target, or with no target along the responder chain: the key window's first responder
+		// and its next responders, the window, its controller, the application and its delegate.
+		public virtual bool SendAction (Selector theAction, NSObject theTarget, NSObject sender)
+		{
+			if (theAction == null)
+				return false;
+			if (theTarget != null)
+				return ActionInvoker.TryInvoke (theTarget, theAction.Name, sender);
+			foreach (var r in ResponderChain ())
+				if (ActionInvoker.TryInvoke (r, theAction.Name, sender))
+					return true;
+			return false;
+		}
+
+		IEnumerable<NSObject> ResponderChain ()
+		{
+			var w = KeyWindow;
+			if (w != null) {
+				for (NSResponder r = w.FirstResponder; r != null && r != w; r = r.NextResponder)
+					yield return r;
+				yield return w;
+				if (w.WindowController != null)
+					yield return w.WindowController;
+			}
+			yield return this;
+			if (Delegate is NSObject d)
+				yield return d;
+		}
+	}
+}

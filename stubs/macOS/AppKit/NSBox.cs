@@ -1,0 +1,33 @@
+// Stand-in for the macOS AppKit framework: NSBox, holding only the members this program calls.
+using System;
+using CoreGraphics;
+using Foundation;
+
+namespace AppKit
+{
+	[Register ("NSBox", true)]
+	public class NSBox : NSView
+	{
+		NSView content;
+
+		public NSBox () { }
+		public NSBox (IntPtr handle) : base (handle) { }
+		[Export ("initWithCoder:")]
+		public NSBox (NSCoder coder) : base (coder) { }
+		public NSBox (CGRect frameRect) : base (frameRect) { }
+
+		public virtual string Title { get; set; } = "";
+		public virtual NSColor FillColor { get; set; }
+		public virtual NSColor BorderColor { get; set; }
+
+		public virtual NSView ContentView {
+			get => content;
+			set {
+				content?.RemoveFromSuperview ();
+				content = value;
+				if (value != null)
+					AddSubview (value);
+			}
+		}
+	}
+}

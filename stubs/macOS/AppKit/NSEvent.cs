@@ -1,0 +1,82 @@
+// Stand-in for the macOS AppKit framework: NSEvent and NSTouch, holding only the members this program calls.
+// An event is a state object: type, location, keys, modifier flags; no input device feeds events on this host.
+using System;
+using System.Collections.Generic;
+using CoreGraphics;
+using Foundation;
+
+namespace AppKit
+{
+	[Register ("NSEvent", true)]
+	public class NSEvent : NSObject
+	{
+		static readonly List<(NSEventMask mask, Func<NSEvent, NSEvent> handler, NSObject token)> monitors = new List<(NSEventMask, Func<NSEvent, NSEvent>, NSObject)> ();
+
+		NSEvent () { }
+
+		public virtual NSEventType Type { get; private set; }
+		public virtual CGPoint LocationInWindow { get; private set; }
+		public virtual NSEventModifierMask ModifierFlags { get; private set; }
+		public virtual double Timestamp { get; private set; }
+		public virtual nint WindowNumber { get; private set; }
+		public virtual NSWindow Window { get; private set; }
+		public virtual nint ClickCount { get; private set; }
+		public virtual ushort KeyCode { get; private set; }
+		public virtual string Characters { get; private set; } = "";
+		public virtual string CharactersIgnoringModifiers { get; private set; } = "";
+		public virtual short Subtype { get; private set; }
+		public virtual nint Data1 { get; private set; }
+		public virtual nint Data2 { get; private set; }
+		public virtual nfloat DeltaX { get; private set; }
+		public virtual nfloat DeltaY { get; private set; }
+		public virtual nfloat ScrollingDeltaX => DeltaX;
+		public virtual nfloat ScrollingDeltaY => DeltaY;
+		public virtual NSEventPhase Phase { get; private set; }
+		public virtual NSEventPhase MomentumPhase { get; private set; }
+
+		// The pointer rests where it was last put; with no mouse here that is the screen's origin.
+		public static CGPoint CurrentMouseLocation { get; internal set; }
+		public static NSEventModifierMask CurrentModifierFlags { get; internal set; }
+
+		public static NSEvent OtherEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, short subtype, nint data1, nint data2)
+			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wNum, Window = Find (wNum), Subtype = subtype, Data1 = data1, Data2 = data2 };
+
+		public static NSEvent MouseEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, nint eNum, nint cCount, float pressure)
+			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wNum, Window = Find (wNum), ClickCount = cCount };
+
+		public static NSEvent KeyEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, string keys, string ukeys, bool isARepeat, ushort code)
+			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wNum, Window = Find (wNum), Characters = keys ?? "", CharactersIgnoringModifiers = ukeys ?? "", KeyCode = code };
+
+		static NSWindow Find (nint number)
+		{
+			foreach (var w in NSApplication.SharedApplication.Windows)
+				if (w.WindowNumber == number)
+					return w;
+			return null;
+		}
+
+		// No touch device: an event carries no touches.
+		public virtual NSSet TouchesMatchingPhase (NSTouchPhase phase, NSView view) => new NSSet ();
+
+		public static NSObject AddLocalMonitorForEventsMatchingMask (NSEventMask mask, Func<NSEvent, NSEvent> handler)
+		{
+			var token = new NSObject ();
+			lock (monitors)
+				monitors.Add ((mask, handler, token));
+			return token;
+		}
+
+		public static void RemoveMonitor (NSObject eventMonitor)
+		{
+			lock (monitors)
+				monitors.RemoveAll (m => m.token == eventMonitor);
+		}
+	}
+
+	[Register ("NSTouch", true)]
+	public class NSTouch : NSObject
+	{
+		public virtual CGPoint NormalizedPosition { get; }
+		public virtual CGSize DeviceSize { get; }
+	}
+}
