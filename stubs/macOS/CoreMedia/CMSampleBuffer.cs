@@ -1,0 +1,35 @@
+// Stand-in for the macOS CoreMedia framework: CMSampleBuffer, CMAudioFormatDescription, holding only the members this program calls.
+// No capture device delivers buffers here; a buffer only wraps a handle it was given.
+using System;
+using AudioToolbox;
+
+namespace CoreMedia
+{
+	public class CMAudioFormatDescription
+	{
+		internal CMAudioFormatDescription (AudioStreamBasicDescription? description)
+		{
+			AudioStreamBasicDescription = description;
+		}
+
+		public AudioStreamBasicDescription? AudioStreamBasicDescription { get; }
+	}
+
+	public class CMSampleBuffer : IDisposable
+	{
+		public CMSampleBuffer (IntPtr handle)
+		{
+			Handle = handle;
+		}
+
+		public IntPtr Handle { get; private set; }
+
+		// A buffer that was not made from audio has no audio format.
+		public CMAudioFormatDescription GetAudioFormatDescription () => null;
+
+		public void Dispose ()
+		{
+			Handle = IntPtr.Zero;
+		}
+	}
+}
