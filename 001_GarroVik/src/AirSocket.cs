@@ -3157,8 +3157,8 @@ namespace GarroVik
 				json.Add("account_id", mUser?.AccountId ?? "");
 				json.Add("device_id", DeviceID);
 				json.Add("logic_key", key.ToMD5());
-				var encStr = SeldeVia.AirHelper.GetEncryptString(json.ToString(Formatting.None), AirCommon.Get_New_Key);
-				JsonObject result = JsonParser.ParseString(SeldeVia.AirHelper.GetDecryptString(WebHelper.Shares.GetString(string.Format(url, encStr), mSessionToken).ToString(), AirCommon.Get_New_Key));
+				var encStr = AirHelper.GetEncryptString(json.ToString(Formatting.None), AirCommon.Get_New_Key);
+				JsonObject result = JsonParser.ParseString(AirHelper.GetDecryptString(WebHelper.Shares.GetString(string.Format(url, encStr), mSessionToken).ToString(), AirCommon.Get_New_Key));
 				if (result != null)
 				{
 					if (result.ContainsKey("code") && result["code"].ToString() == "1" && result.ContainsKey("data"))

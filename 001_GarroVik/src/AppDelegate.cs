@@ -294,18 +294,18 @@ namespace GarroVik
                     items[_mnuVerboseLog/*6*/].Title = ResourcesHelper.GetString("MainMenu_OpenLogFolder");
                     items[_mnuSwitchMode/*7*/].Title = Common.IsDebug ? "Switch to ReleaseUrl" : "Switch to DebugUrl";
                     items[_mnuUploadLog /*9*/].Title = "Upload Log";
-                    items[_mnuSwitchAccount /*11*/].Title = SeldeVia.ResourcesHelper.GetString("Login.Button.logout");
-                    items[_mnuHideGarroVik /*13*/].Title = SeldeVia.ResourcesHelper.GetString("Cast_MainMenu_Hide");
-                    items[_mnuHideOther /*14*/].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_HideOther");
-                    items[_mnuShowAll /*15*/].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_ShowAll");
-                    items[_mnuExitApp /*17*/].Title = SeldeVia.ResourcesHelper.GetString("Cast_MainMenu_Exit");
+                    items[_mnuSwitchAccount /*11*/].Title = ResourcesHelper.GetString("Login.Button.logout");
+                    items[_mnuHideGarroVik /*13*/].Title = ResourcesHelper.GetString("Cast_MainMenu_Hide");
+                    items[_mnuHideOther /*14*/].Title = ResourcesHelper.GetString("MainMenu_HideOther");
+                    items[_mnuShowAll /*15*/].Title = ResourcesHelper.GetString("MainMenu_ShowAll");
+                    items[_mnuExitApp /*17*/].Title = ResourcesHelper.GetString("Cast_MainMenu_Exit");
 
                     var editMenus = mainMenu.ItemAt(1).Submenu.ItemArray();
-                    editMenus[_mnuCut /*3*/].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Cut");
-                    editMenus[_mnuCopy /*4*/].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Copy");
-                    editMenus[_mnuPaste /*5*/].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Paste");
-                    editMenus[_mnuDelete /*7*/].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Delete");
-                    editMenus[_mnuSelectAll /*8*/].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_SelectAll");
+                    editMenus[_mnuCut /*3*/].Title = ResourcesHelper.GetString("MainMenu_Cut");
+                    editMenus[_mnuCopy /*4*/].Title = ResourcesHelper.GetString("MainMenu_Copy");
+                    editMenus[_mnuPaste /*5*/].Title = ResourcesHelper.GetString("MainMenu_Paste");
+                    editMenus[_mnuDelete /*7*/].Title = ResourcesHelper.GetString("MainMenu_Delete");
+                    editMenus[_mnuSelectAll /*8*/].Title = ResourcesHelper.GetString("MainMenu_SelectAll");
 
                     var windows = mainMenu.ItemAt(2).Submenu.ItemArray();
                     windows[0 /*Min*/].Title = "Desktop.MenuItem_Min".LocalString();

@@ -320,7 +320,7 @@ namespace GarroVik
             setReceviceState(true, true);
 
             int ret = 0;
-            SeldeVia.ThreadManager.Shares.Start("startRecevice",
+            ThreadManager.Shares.Start("startRecevice",
                 () =>
                 {
                     ret = AirSocket.Shares.GetApplyTrial();

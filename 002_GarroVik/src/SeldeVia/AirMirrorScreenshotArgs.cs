@@ -5,6 +5,7 @@ using System.Text;
 using AppKit;
 using CoreGraphics;
 using Foundation;
+using GarroVik;
 
 namespace SeldeVia
 {

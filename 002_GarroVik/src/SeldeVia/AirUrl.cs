@@ -1,6 +1,3 @@
-using SeldeVia.I18n;
-using SeldeVia.Models;
-using SeldeVia.Utils;
 using System;
 
 namespace SeldeVia

@@ -325,7 +325,7 @@ namespace SeldeVia
                     // the new handle and keeps its place in the list, so no duplicate is added.
                     if (device.ConnectError == kAMDError.kAMDSuccess)
                     {
-                        iPhoneDevice eaf = ConnectedDevices.FindLast(aa => (aa != null) && LocalizationExtensions.Compare(aa.Identifier, device.Identifier));
+                        iPhoneDevice eaf = ConnectedDevices.FindLast(aa => (aa != null) && GarroVik.LocalizationExtensions.Compare(aa.Identifier, device.Identifier));
 
                         if (eaf != null )
                         {
@@ -450,7 +450,7 @@ namespace SeldeVia
         {
             try
             {
-                var finddev = ConnectedDevices.Find(aa => (aa != null) && LocalizationExtensions.Compare(aa.DeviceID, deviceId));
+                var finddev = ConnectedDevices.Find(aa => (aa != null) && GarroVik.LocalizationExtensions.Compare(aa.DeviceID, deviceId));
 
                 if (finddev != null )
                 {

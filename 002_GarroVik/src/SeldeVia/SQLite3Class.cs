@@ -1,11 +1,14 @@
 using System;
 using System.Data;
-using System.Data.SQLite3;
+using SQLiteCommand = Mono.Data.Sqlite.SqliteCommand;
+using SQLiteConnection = Mono.Data.Sqlite.SqliteConnection;
+using SQLiteDataReader = Mono.Data.Sqlite.SqliteDataReader;
+using SQLiteParameter = Mono.Data.Sqlite.SqliteParameter;
 
 namespace SeldeVia
 {
     /// <summary>
-    /// Same helpers as SqlClass, built on the System.Data.SQLite3 types.
+    /// Same helpers as SqlClass, under the names of the System.Data.SQLite types.
     /// </summary>
     public sealed class SQLite3Class
     {

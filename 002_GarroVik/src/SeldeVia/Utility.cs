@@ -1,3 +1,4 @@
+using Microsoft.VisualBasic;
 using quameVik.CoreFoundation;
 using System;
 using System.IO;

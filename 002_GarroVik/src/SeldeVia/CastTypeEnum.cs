@@ -1,0 +1,30 @@
+namespace SeldeVia
+{
+    /// <summary>
+    /// How a device reached this Mac. The number is sent as connect_type in the statistics.
+    /// </summary>
+    public enum CastTypeEnum
+    {
+        Unknown,
+        CastPlay,
+        AirPlay,
+        UsbPlay,
+        ShareCast,
+        LiveCast,
+        CAST_TYPE_NORMAL_LAN,
+        ws,
+        Air,
+        AirPlayStreaming,
+        Usb,
+        UsbCast,
+        iOSUsb,
+        Live,
+        Living,
+        Screen,
+        ShareDesktop,
+        Sharing,
+        ClassroomSharing,
+        EquipmentMonitoring,
+        MobileDevicesCast
+    }
+}
