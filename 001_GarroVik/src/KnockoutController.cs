@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using GarroVik.GDDataSdk;
 
 namespace GarroVik
 {
@@ -207,7 +206,7 @@ namespace GarroVik
 										newPage = string.Format(AirSetting.UrlChangePassword, current, param);
 										break;
 									case "clickhere":
-										newPage = WebHelper.Shares.AppendBasicInfoToUrl(AirSetting.UrlCastRequestHelp, isUrl:true,forceAppendAccount:true);
+										newPage = WebHelper.Shares.AppendBasicInfoToUrl(AirSetting.UrlCastRequestHelp, true, true);
 										break;
 								}
 
