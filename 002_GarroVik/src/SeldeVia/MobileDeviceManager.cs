@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Text;
 using System.Threading;
+using GarroVik;
 
 
 namespace SeldeVia
@@ -309,7 +310,7 @@ namespace SeldeVia
                 {
                     if (device != null )
                     {
-                        device.Reconnect(a.Device, b);
+                        device.SetDevice(a.Device, b);
                     }
                     else
                     {

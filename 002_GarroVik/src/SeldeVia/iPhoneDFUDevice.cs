@@ -1,4 +1,5 @@
 using System;
+using DeviceType = SeldeVia.AirDeviceType;
 
 namespace SeldeVia
 {
