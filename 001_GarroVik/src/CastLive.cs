@@ -179,7 +179,7 @@ namespace GarroVik
 			var pboard = NSPasteboard.GeneralPasteboard;
 			// DeclareTypes clears the pasteboard and takes ownership before the text is written.
 			pboard.DeclareTypes(new string[] { NSPasteboard.NSStringType.ToString() }, this);
-			pboard.SetDataForType(result, NSPasteboard.NSStringType.ToString());
+			pboard.SetStringForType(result, NSPasteboard.NSStringType.ToString());
 			GuidTipController.Shares.ShowTip("btnCopy_Activated", viewMain, LocalizationExtensions.LocalString("Cast_PClive_CopySuccessful"));
 		}
 

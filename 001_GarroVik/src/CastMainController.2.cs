@@ -24,7 +24,7 @@ namespace GarroVik
 			
 			try {
 				currentRotation = e.Rotation;
-                if (IsPC (_device))
+                if (_device.IsPC ())
 				{
 					// For PCs only the aspect ratio matters, so the window is reframed only when
 					// it changes. For example, 1920x1080 gives 1.7778, and a same-ratio resolution
@@ -41,7 +41,7 @@ namespace GarroVik
 					
 					// An iOS cast session uses the rotation chosen by the user, not the reported
 					// one.
-					ScreenRotationEnum rotation = IsiOSCastPlay (_device) ? manualRotation : RealRotation;
+					ScreenRotationEnum rotation = _device.IsiOSCastPlay () ? manualRotation : RealRotation;
 					if (rotation == ScreenRotationEnum.Left || rotation == ScreenRotationEnum.Right) {
 						// Sideways rotations swap the sides. For example, 1080x2340 becomes
 						// 2340x1080, so the window frame matches what is drawn.
@@ -83,7 +83,7 @@ namespace GarroVik
 						removeviewAuth ();
 						setDisplayCanvas (e);
 					}
-					if (isFirst && _device != null && IsPC(_device)) {
+					if (isFirst && _device != null && _device.IsPC()) {
                         this.ToCenter();
                         toggleFullScreen();
                     }
@@ -704,10 +704,10 @@ namespace GarroVik
 			if (replaceText.IsNotEmpty ()) {
                 lblLink.SetAttribute(text, ThemeColor.SmokeBlackColor, ThemeFont.SystemFontOfSize(_cntPageTitleFontSize),
                     replaceText, ThemeColor.BlackTextColor, ThemeFont.SystemFontOfSize(_cntPageTitleFontSize),
-                    lineBreakMode: NSLineBreakMode.ByWordWrapping, imageLeadingMargin: 4, textAlignment: NSTextAlignment.Center);
+                    lineBreakMode: NSLineBreakMode.ByWordWrapping, textAlignment: NSTextAlignment.Center);
 			} else {
                 lblLink.SetAttribute(text, ThemeColor.BlackTextColor, ThemeFont.SystemFontOfSize(_cntPageTitleFontSize),
-                    lineBreakMode: NSLineBreakMode.ByWordWrapping, imageLeadingMargin: 4, textAlignment: NSTextAlignment.Center);
+                    lineBreakMode: NSLineBreakMode.ByWordWrapping, textAlignment: NSTextAlignment.Center);
 			}
 			lblLink.SizeToFit ();
 

@@ -322,7 +322,7 @@ namespace GarroVik
 
                 _device?.MirrorObject?.SendControlLog(reason);
 
-                Log.Information("scan->Device:{0},Msg:{1}",_device?.ToLogJson(),msg);
+                Log.Information("scan->Device:{0},Msg:{1}",_device?.Name,msg);
                 
 
                 

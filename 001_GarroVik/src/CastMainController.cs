@@ -444,7 +444,7 @@ namespace GarroVik
                 });
                 return;
             }
-            guidOptimize.ShowTip("", this.viewScreenshot, "Cast_Optimizingscreen_Text".LocalString(), tipMinWidth:30);
+            guidOptimize.ShowTip("", this.viewScreenshot, "Cast_Optimizingscreen_Text".LocalString());
         }
 
         /// <summary>

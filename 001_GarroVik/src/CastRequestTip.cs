@@ -302,9 +302,9 @@ namespace GarroVik {
 			var suvFrame = lblPromptWhy.Superview.Frame;//整个父窗口
 			if (replaceText.IsNotEmpty ())
 				lblPromptWhy.SetAttribute (title, ThemeColor.BlackTextColor, ThemeFont.SystemFontRegular, replaceText, ThemeColor.BlackColor,
-					ThemeFont.BoldSystemFontOfSize (13), NSLineBreakMode.ByWordWrapping, 4.0F, NSTextAlignment.Left, titleHeight: -1);
+					ThemeFont.BoldSystemFontOfSize (13), NSLineBreakMode.ByWordWrapping, 4.0F, NSTextAlignment.Left);
 			else
-				lblPromptWhy.SetAttribute (title, ThemeColor.BlackTextColor, ThemeFont.SystemFontRegular, NSLineBreakMode.ByWordWrapping, 4.0F, NSTextAlignment.Left,  titleHeight: -1);
+				lblPromptWhy.SetAttribute (title, ThemeColor.BlackTextColor, ThemeFont.SystemFontRegular, NSLineBreakMode.ByWordWrapping, 4.0F, NSTextAlignment.Left);
 			float fMargin = 50;
 			var orgFrame = lblPromptWhy.Frame;
 			var txtFrameRealSize = lblPromptWhy.TextBounds (orgFrame.Width, 500);
@@ -320,7 +320,7 @@ namespace GarroVik {
 
 		void setlblPrompt (string title, string deviceName) {
 			lblPrompt.SetAttribute (title, ThemeColor.BlackTextColor, ThemeFont.SystemFontRegular, deviceName, ThemeColor.BlackColor,
-					ThemeFont.BoldSystemFontOfSize (13), NSLineBreakMode.ByWordWrapping, 2.0F, NSTextAlignment.Left, titleHeight: -1F);
+					ThemeFont.BoldSystemFontOfSize (13), NSLineBreakMode.ByWordWrapping, 2.0F, NSTextAlignment.Left);
 			var orgFrame = lblPrompt.Frame;
 			var suvFrame = lblPrompt.Superview.Frame;//整个父窗口
 			nfloat fHeightDef = 0;

@@ -640,4 +640,19 @@ namespace GarroVik
             }
         }
     }
+
+    /// <summary>
+    /// Lets NSImage.LocalImage(key) be called on the type, as the windows do; it gives the same
+    /// image as key.LocalImage().
+    /// </summary>
+    public static class NSImage_LocalImage
+    {
+        extension(NSImage)
+        {
+            public static NSImage LocalImage(string key)
+            {
+                return key.LocalImage();
+            }
+        }
+    }
 }

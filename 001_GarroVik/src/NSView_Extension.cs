@@ -546,8 +546,8 @@ namespace GarroVik
             button.ActionCode = actionCode;
         }
         public static void ToGreenStyle(this tbButton button, string title,
-            float height,
-            int actionCode, float maxButtonWidth = 76, float minButtonWidth = 0)
+            float height = 0,
+            int actionCode = 0, float maxButtonWidth = 76, float minButtonWidth = 0)
         {
             nfloat MAX_BUTTON_WIDTH = maxButtonWidth;
 

@@ -337,15 +337,15 @@ namespace GarroVik
         }
         private void initControls()
         {
-            btnGotoValid.ToObject<tbButton>().SetStyle(true, "4,4,4,4", foreColor: ThemeColor.WhiteColor, frameColor: ThemeColor.LightGray, isBold: true,
-                    backImg: NSImage_Extension.LocalImage("Button_Normal_Green.png"),
-                    backImgPress: NSImage_Extension.LocalImage("Button_Normal_Gray.png"),
-                    backImgHover: NSImage_Extension.LocalImage("Button_Normal_Green.png"));
+            btnGotoValid.ToObject<tbButton>().SetStyle(true, "4,4,4,4", textColor: ThemeColor.WhiteColor, disableTextColor: ThemeColor.LightGray, isSpecialbutton: false,
+                    enableBgImage: NSImage_Extension.LocalImage("Button_Normal_Green.png"),
+                    enableAlternateBgImage: NSImage_Extension.LocalImage("Button_Normal_Gray.png"),
+                    disableBgImage: NSImage_Extension.LocalImage("Button_Normal_Green.png"));
 
-            btnHadValid.ToObject<tbButton>().SetStyle(true, "4,4,4,4", foreColor: ThemeColor.BlackTextColor, frameColor: ThemeColor.LightGray, isBold: true,
-                    backImg: NSImage_Extension.LocalImage("Button_Normal_White.png"),
-                    backImgPress: NSImage_Extension.LocalImage("Button_Normal_Gray.png"),
-                    backImgHover: NSImage_Extension.LocalImage("Button_Normal_White.png"));
+            btnHadValid.ToObject<tbButton>().SetStyle(true, "4,4,4,4", textColor: ThemeColor.BlackTextColor, disableTextColor: ThemeColor.LightGray, isSpecialbutton: false,
+                    enableBgImage: NSImage_Extension.LocalImage("Button_Normal_White.png"),
+                    enableAlternateBgImage: NSImage_Extension.LocalImage("Button_Normal_Gray.png"),
+                    disableBgImage: NSImage_Extension.LocalImage("Button_Normal_White.png"));
                     
             lblTitle.TextColor = ThemeColor.BlackTextColor;            
         }

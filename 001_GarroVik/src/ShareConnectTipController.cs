@@ -503,7 +503,7 @@ namespace GarroVik
 		{
 			CGRect frame = Window.Frame;
 			var window = this.Window;
-			float titleHeight = window.TitleHeight();
+			float titleHeight = (float)window.TitleHeight();
 			window.AcceptsMouseMovedEvents = true;
 			window.HasShadow = true;
 			window.IsOpaque = false;

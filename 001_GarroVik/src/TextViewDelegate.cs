@@ -34,7 +34,7 @@ namespace GarroVik
 
         public List<AttributeNode> AttributeNodes { get; set; }
 
-        public TBTextViewDelegate(NSTextView textView, bool allowsChangeSelection)
+        public TBTextViewDelegate(NSTextView textView, bool allowsChangeSelection = true)
         {
             // The constructor sets itself as the view's delegate, replacing any earlier one.
             textView.Delegate = this;

@@ -170,7 +170,7 @@ namespace GarroVik
 			text.AddAttribute(NSStringAttributeKey.ParagraphStyle, paragraphStyle, range);
 			if (centerVertically && lineHeight > fontSize)
 			{
-				text.AddAttribute(NSStringAttributeKey.BaselineOffset, NSNumber.FromNFloat((lineHeight - fontSize) / 2f), range);
+				text.AddAttribute(NSStringAttributeKey.BaselineOffset, NSNumber.FromDouble((lineHeight - fontSize) / 2.0), range);
 			}
 			text.EndEditing();
 			return text;
