@@ -7,6 +7,7 @@ using Foundation;
 using Serilog;
 using Serilog.Events;
 using WebSocket4Net;
+using System.Windows.Forms;
 
 namespace GarroVik
 {

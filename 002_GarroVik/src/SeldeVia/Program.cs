@@ -1,30 +1,8 @@
 using System;
+using System.Windows.Forms;
 using AppKit;
-using SameNetworkTestApp;
-using Utility.BluetoothLibrary;
-using Utility.BluetoothLibrary.Adapter;
-using Utility.BluetoothLibrary.GATT;
-using Utility.BluetoothLibrary.GATT.CharacteristicValues;
-using Utility.BluetoothLibrary.GATT.ServiceDatas;
-using Utility.BluetoothLibrary.GATT.ServiceDatas.CharacteristicDatas;
-using Utility.BluetoothLibrary.GATT.ServiceDatas.DescriptorDatas;
-using Utility.CrystalQuartz.Core;
-using Utility.CrystalQuartz.Core.Domain;
-using Utility.CrystalQuartz.Core.SchedulerProviders;
-using Utility.Quartz;
-using Utility.Quartz.Impl;
-using Utility.Quartz.Impl.Matchers;
-using Utility.Quartz.Simpl;
-using Utility.WritePCKeyToAndroid;
-using Utility.WritePCKeyboardEventToAndroid;
-using UtilityLibrary.BluetoothLibrary.GATT.ServiceDatas;
-using UtilityLibrary.Security.Cryptography;
 using Serilog.Core;
-using static Utility.BluetoothLibrary.GATT.CharacteristicValues.HumanInterfaceDeviceInformationCharacteristic;
 using System.Net.Sockets;
-using TestBluetooth.Helper;
-using static TestBluetooth.Helper.CrossPlatformConverter;
-using UtilityLibrary.Text;
 
 namespace SeldeVia
 {

@@ -265,6 +265,8 @@ namespace SeldeVia
         /// </summary>
         KeyUp = 0,
         KeyDown = 1 << 0,
+        Key = 1 << 1,
+        Down = 1 << 2,
     }
     public enum EventTouch : uint
     {
@@ -277,6 +279,8 @@ namespace SeldeVia
         /// </summary>
         TouchUp = 0x0,
         Wheel = 1 << 2,
+        TouchPress = 1 << 3,
+        TouchRoll = 1 << 4,
     }
     public enum EventControl : ushort
     {
