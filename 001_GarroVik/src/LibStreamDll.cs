@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography;
 
-using System.Web.Services;
 using Foundation;
 using WebSocket4Net;
 using SuperSocket.ClientEngine;

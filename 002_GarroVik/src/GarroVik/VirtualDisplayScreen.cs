@@ -42,7 +42,8 @@ namespace GarroVik
                 try
                 {
                     // Width and height are truncated to int, so 1920.7 becomes 1920.
-                    vd_object = createVirtualDisplay(new NSString(name).Handle, (int)size.Width, (int)size.Height, hiDPI, ppi);
+                    var sName = new NSString(name);
+                    vd_object = createVirtualDisplay(sName.Handle, (int)size.Width, (int)size.Height, hiDPI, ppi);
                     if (vd_object != IntPtr.Zero)
                     {
                         Log.Information("VirtualDisplay Start");
