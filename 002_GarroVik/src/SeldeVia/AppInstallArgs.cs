@@ -30,7 +30,7 @@ public AppInstallArgs()
     source = -2;
     // Stamped in local time when the object is built, not when it is sent.
     time = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
-    ip = quameVik.CoreFoundation.Common.GetIPAddress();
+    ip = Common.GetIPAddress();
 }
 
 }

@@ -257,6 +257,8 @@ namespace SeldeVia
         Left = 1 << 0,
         Right = 1 << 1,
         Middle = 1 << 2,
+        Touch = 1 << 3,
+        Cursor = 1 << 4,
     }
     public enum EventKeyboard : uint
     {

@@ -10,7 +10,7 @@ namespace quameVik.CoreModule
 			get
 			{
 				// Above 10.8 the system colour is used; 10.8 itself and older fall back to white.
-				if (CoreFoundation.Utility.OSVersion.CompareTo(new Version(10, 8)) > 0)
+				if (SeldeVia.Common.OSVersion.CompareTo(new Version(10, 8)) > 0)
 				{
 					return NSColor.UnderPageBackgroundColor;
 				}

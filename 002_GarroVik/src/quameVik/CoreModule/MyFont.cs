@@ -174,7 +174,7 @@ namespace quameVik.CoreModule
                 {
                     font = NSFont.SystemFontOfSize(fontSize);
                 }
-                CoreFoundation.Common.LogException(ex.ToString(), "CreateFont");
+                SeldeVia.Common.LogException(ex.ToString(), "CreateFont");
             }
             finally
             {
