@@ -1,5 +1,4 @@
 using System;
-using GarroVik.Controllers;
 using SeldeVia;
 using AppKit;
 using CoreGraphics;
@@ -382,7 +381,7 @@ namespace GarroVik
 		/// <summary>
 		/// Sets the tool buttons.
 		/// </summary>
-		private void setToolButtonsState(bool state, string fromModule)
+		private void setToolButtonsState(bool state, string fromModule = "")
 		{
 			if (!NSThread.IsMain) {
                 BeginInvokeOnMainThread(() => {

@@ -3,7 +3,6 @@ using Foundation;
 using AppKit;
 using SeldeVia;
 using CoreGraphics;
-using GarroVik.Mac;
 using Serilog;
 
 namespace GarroVik
@@ -93,7 +92,7 @@ namespace GarroVik
 				break;
 
 			case AirMsgType.RtcUserCancelConnect:
-				if (e.Device != null && e.Device.Equals (_device, ignoreHomepage: false)) {
+				if (e.Device != null && e.Device.Equals (_device, false)) {
 					OnCloseWindow (false);
 				}
 				break;
@@ -509,7 +508,7 @@ namespace GarroVik
 			window.HasShadow = true;
 			window.IsOpaque = false;
 			window.MovableByWindowBackground = false;
-			window.Delegate = new TBWindowDelegate(borderWidth: 0);
+			window.Delegate = new TBWindowDelegate(0);
 			window.Title = "";
 			Window.Identifier = "shareDesktop";
 			window.ReleasedWhenClosed = true;

@@ -1,5 +1,6 @@
 using System;
 using Foundation;
+using GarroVik;
 
 using Serilog;
 
@@ -286,6 +287,15 @@ namespace SeldeVia
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Without replace, the same match as Equals(dev); with replace, the device ids alone are
+        /// compared with colons stripped, as Equals(string, true) does.
+        /// </summary>
+        public bool Equals(AirDeviceBase dev, bool replace)
+        {
+            return replace ? Equals(dev?.DeviceID, true) : Equals(dev);
         }
 
         /// <summary>

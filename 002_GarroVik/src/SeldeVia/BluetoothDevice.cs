@@ -408,8 +408,8 @@ namespace SeldeVia
 
         /// <summary>
         /// A key or text. On Android, Down presses and releases the key (Shift held when set) or
-        /// types the text. On iOS, the key of the event goes down with its modifiers for Key or
-        /// KeyDown and comes up with them for KeyUp.
+        /// types the text; KeyUp sends nothing more. On iOS, the key of the event goes down with
+        /// its modifiers for Key (KeyDown) and comes up with them for KeyUp.
         /// </summary>
         public void SendKeyboard(EventKeyboard action, BluetoothKeyboardEventArgs e)
         {
@@ -417,6 +417,10 @@ namespace SeldeVia
             {
                 if (IsAndroid)
                 {
+                    if (action == EventKeyboard.KeyUp)
+                    {
+                        return;
+                    }
                     if (!string.IsNullOrEmpty(e.TextInput))
                     {
                         AndroidUsbDll.text_input_string(e.TextInput);
@@ -426,7 +430,7 @@ namespace SeldeVia
                         AndroidKeyCode? keyCode = toAndroidKeyCode(e.KeyCode);
                         if (keyCode.HasValue)
                         {
-                            pressAndroidKey(keyCode.Value, e.Shift, action);
+                            pressAndroidKey(keyCode.Value, e.Shift);
                         }
                     }
                     return;
@@ -528,7 +532,7 @@ namespace SeldeVia
         {
             if (IsAndroid)
             {
-                pressAndroidKey(AndroidKeyCode.AKEYCODE_HOME, false, EventKeyboard.Down);
+                pressAndroidKey(AndroidKeyCode.AKEYCODE_HOME, false);
                 return;
             }
             sendControl(EventControl.Home);
@@ -541,7 +545,7 @@ namespace SeldeVia
         {
             if (IsAndroid)
             {
-                pressAndroidKey(AndroidKeyCode.AKEYCODE_APP_SWITCH, false, EventKeyboard.Down);
+                pressAndroidKey(AndroidKeyCode.AKEYCODE_APP_SWITCH, false);
                 return;
             }
             sendControl(EventControl.Home);
@@ -556,7 +560,7 @@ namespace SeldeVia
         {
             if (IsAndroid)
             {
-                pressAndroidKey(AndroidKeyCode.AKEYCODE_BACK, false, EventKeyboard.Down);
+                pressAndroidKey(AndroidKeyCode.AKEYCODE_BACK, false);
                 return;
             }
             swipe(new CGPoint(1, screenSize.Height / 2), new CGPoint(screenSize.Width * 0.6, screenSize.Height / 2), screenSize, false);
@@ -741,8 +745,7 @@ namespace SeldeVia
             {
                 return;
             }
-            EventTouch nativeTouch = touch == EventTouch.TouchPress ? EventTouch.TouchMove : touch;
-            DllHelper.DIH_SendTouchEvent(ClientId, (uint)nativeTouch, (float)(location.X / screenSize.Width), (float)(location.Y / screenSize.Height));
+            DllHelper.DIH_SendTouchEvent(ClientId, (uint)touch, (float)(location.X / screenSize.Width), (float)(location.Y / screenSize.Height));
         }
 
         private void sendControl(EventControl control)
@@ -758,29 +761,23 @@ namespace SeldeVia
         }
 
         /// <summary>
-        /// KeyDown only presses, KeyUp only releases, anything else presses and releases.
+        /// Presses and releases the key, inside Shift when shift is set.
         /// </summary>
-        private void pressAndroidKey(AndroidKeyCode keyCode, bool shift, EventKeyboard action)
+        private void pressAndroidKey(AndroidKeyCode keyCode, bool shift)
         {
             const int down = 0;
             const int up = 1;
             try
             {
-                if (action != EventKeyboard.KeyUp)
+                if (shift)
                 {
-                    if (shift)
-                    {
-                        AndroidUsbDll.keycode_action_string(AndroidKeyCode.AKEYCODE_SHIFT_LEFT, down, "shift");
-                    }
-                    AndroidUsbDll.keycode_action_string(keyCode, down, keyCode.ToString());
+                    AndroidUsbDll.keycode_action_string(AndroidKeyCode.AKEYCODE_SHIFT_LEFT, down, "shift");
                 }
-                if (action != EventKeyboard.KeyDown)
+                AndroidUsbDll.keycode_action_string(keyCode, down, keyCode.ToString());
+                AndroidUsbDll.keycode_action_string(keyCode, up, keyCode.ToString());
+                if (shift)
                 {
-                    AndroidUsbDll.keycode_action_string(keyCode, up, keyCode.ToString());
-                    if (shift)
-                    {
-                        AndroidUsbDll.keycode_action_string(AndroidKeyCode.AKEYCODE_SHIFT_LEFT, up, "shift");
-                    }
+                    AndroidUsbDll.keycode_action_string(AndroidKeyCode.AKEYCODE_SHIFT_LEFT, up, "shift");
                 }
             }
             catch (Exception ex)

@@ -37,13 +37,6 @@ namespace SeldeVia
         ScanFail_NotFound
     }
 
-    public class BluetoothConnectEventArgs : EventArgs
-    {
-        public bool Connected { get; set; }
-
-        public string EventSource { get; set; }
-    }
-
     /// <summary>
     /// The Mac as a Bluetooth keyboard and mouse for the phones that pair with it, over
     /// libDIHConfig: publishes the input service, keeps the list of phones and reports their
