@@ -378,6 +378,29 @@ namespace SeldeVia
         }
 
         /// <summary>
+        /// Parses property-list data (XML or binary) into managed values; null when it does not
+        /// parse.
+        /// </summary>
+        public static object ManagedPropertyListFromXMLData(byte[] data)
+        {
+            nint cfData = CFTypeFromManagedType(data);
+            if (cfData == IntPtr.Zero)
+            {
+                return null;
+            }
+            nint error = IntPtr.Zero;
+            nint plist = CFPropertyListCreateFromXMLData(kCFAllocatorDefault, cfData, CFPropertyListMutabilityOptions.kCFPropertyListImmutable, ref error);
+            CFRelease(cfData);
+            if (plist == IntPtr.Zero)
+            {
+                return null;
+            }
+            object result = ManagedTypeFromCFType(plist);
+            CFRelease(plist);
+            return result;
+        }
+
+        /// <summary>
         /// The value as XML property-list text, for the log.
         /// </summary>
         public static string CreatePlistString(object value)

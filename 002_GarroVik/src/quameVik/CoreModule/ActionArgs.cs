@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using CoreGraphics;
+using SeldeVia;
 
 namespace quameVik.CoreModule
 {

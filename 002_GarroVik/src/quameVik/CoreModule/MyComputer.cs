@@ -108,7 +108,7 @@ namespace quameVik.CoreModule
 
                     // A pasteboard that lists the type but returns null for it makes GetBytes
                     // throw here.
-                    object objValue = quameVik.Device.CoreFoundation.ManagedPropertyListFromXMLData(System.Text.Encoding.UTF8.GetBytes(strValue));
+                    object objValue = SeldeVia.CoreFoundation.ManagedPropertyListFromXMLData(System.Text.Encoding.UTF8.GetBytes(strValue));
 
 
                     if (objValue == null || objValue is IList == false)

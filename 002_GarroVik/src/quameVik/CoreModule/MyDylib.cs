@@ -1,3 +1,4 @@
+using AppKit;
 using Foundation;
 using ObjCRuntime;
 using System;
