@@ -1,10 +1,15 @@
 namespace SeldeVia
 {
+    /// <summary>
+    /// Add and Removed are the names the app reads for a connect and a disconnect.
+    /// </summary>
     public enum DeviceAction
     {
         kConnected,
         kDisConnected,
-        kConnectFailed
+        kConnectFailed,
+        Add = kConnected,
+        Removed = kDisConnected
     }
 
     /// <summary>
