@@ -538,8 +538,8 @@ namespace SeldeVia
             isListening = true;
             System.Threading.Thread a = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(ListenThread));
             a.IsBackground = true;
-            // STA must be set before Start; setting it afterwards throws.
-            a.SetApartmentState(System.Threading.ApartmentState.STA);
+            // STA must be asked for before Start; a runtime without apartments refuses it.
+            a.TrySetApartmentState(System.Threading.ApartmentState.STA);
             a.Start();
         }
 
