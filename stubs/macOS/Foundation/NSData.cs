@@ -2,14 +2,13 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Text;
 
 namespace Foundation
 {
 	public class NSData : NSObject
 	{
-		private protected byte [] bytes;
-		private protected int length;
+		internal byte [] bytes;
+		internal int length;
 		GCHandle pin;
 
 		public NSData () { bytes = Array.Empty<byte> (); }
@@ -120,14 +119,8 @@ namespace Foundation
 				fs.Write (bytes, 0, length);
 		}
 
-		public string ToString (NSStringEncoding encoding)
-		{
-			try {
-				return NSString.GetEncoding (encoding).GetString (bytes, 0, length);
-			} catch (DecoderFallbackException) {
-				return null;
-			}
-		}
+		// null when the bytes are not text in that encoding.
+		public NSString ToString (NSStringEncoding encoding) => NSString.FromData (this, encoding);
 
 		public override string ToString () => ToString (NSStringEncoding.UTF8);
 

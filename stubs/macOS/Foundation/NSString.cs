@@ -34,7 +34,7 @@ namespace Foundation
 			if (data == null)
 				return null;
 			try {
-				return new NSString (GetEncoding (encoding).GetString (data.ToArray ()));
+				return new NSString (GetEncoding (encoding).GetString (data.bytes, 0, data.length));
 			} catch (DecoderFallbackException) {
 				return null;
 			}
