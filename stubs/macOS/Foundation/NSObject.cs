@@ -27,6 +27,13 @@ namespace Foundation
 
 		public IntPtr Handle { get; protected set; }
 
+		// True for the framework's own classes, false for the program's subclasses of them.
+		protected internal bool IsDirectBinding {
+			get => directBinding ?? GetType ().Assembly == typeof (NSObject).Assembly;
+			set => directBinding = value;
+		}
+		bool? directBinding;
+
 		public virtual Class Class => new Class (GetType ());
 
 		public virtual string Description => GetType ().Name;
