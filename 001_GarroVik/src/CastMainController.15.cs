@@ -5,7 +5,6 @@ using Serilog;
 using System.Collections.Generic;
 using SeldeVia;
 using static SeldeVia.Common;
-using ThirdPartyTools;
 using CoreGraphics;
 using static SeldeVia.MyBluetooth;
 using System.Collections.Concurrent;
@@ -227,7 +226,7 @@ namespace GarroVik
 		#region Public Function
 		
         public void ExitFullScreen() {
-			afterExitFullScreen();
+			afterExitFullScreen(true, false);
         }
 		
 		/// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using GarroVik.Resources;
 using SeldeVia;
 using AppKit;
 using CoreGraphics;
@@ -213,10 +212,10 @@ namespace GarroVik
                     if (_device.IsUsbPlay)
                     {
                         // USB play has no real Bluetooth link, so an empty BluetoothDevice stands
-                        // in and control is marked active right away with isUsb set.
+                        // in and control is marked active right away.
                         initBThDevice(new BluetoothDevice());
 
-                        setControlStatus(true, true, true, false,isUsb:true);
+                        setControlStatus(true, true, true, false);
                         setControlButtonState(true);
                         showGuidInfo("ad_biz_permission_remotecontrol_normal_title".LocalString(),3, false, "");
                     }
@@ -279,7 +278,7 @@ namespace GarroVik
                 {
                     // Paired results split by phone app version: one branch asks the user to pair,
                     // the other says the device is already paired and shown.
-                    if (_device.AppVersion.IsIgnoreVersion(AirHelper.IgnorePairedIosVersion))
+                    if (_device.AppVersion.Compare(_ignoreAppVersion))
                     {
                         guidMsg = "ad_Zorro_pairedPrompt_title".LocalString();
                         msg = "ad_Zorro_pairedPrompt_detail".LocalString();
@@ -737,7 +736,7 @@ namespace GarroVik
                 IsWarn = true, Action = (code, showAgain) =>
                 {
                     // Only the second button logs the user out. Cancel does nothing.
-                    if (code == (int) AirAlertResponseCodeEnum.SecondBtn)
+                    if (code == (int) AirAlertButtonEnum.Alternate)
                     {
                         airSocket.OnCallBack(AirMsgType.Logout);
                     }

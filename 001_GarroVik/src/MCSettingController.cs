@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
-using GarroVikLanguageTranslator.Mapping;
 using AppKit;
 using CoreGraphics;
 using Foundation;
 using ObjCRuntime;
 using SeldeVia;
-using PublicComponentDLL;
 using Serilog;
-using DataAccessLayer;
-using NativeUtility;
-using MonoUtility;
-using LocationHelper;
-using PublicEnumConstants;
 
 namespace GarroVik
 {
@@ -387,7 +380,7 @@ namespace GarroVik
                 case "Language":
                     AirConfig.Shares.SaveSetting(false);
                     AirAlert restartAlert = new AirAlert(SeldeVia.Common.GetApplicationName(), "Common_gotit_tip".LocalString(), ResourcesHelper.GetString("Cast_Setting_DoNotDisturb_Restart"));
-                    restartAlert.Alert.RunSheetModal(Window);
+                    restartAlert.Alert.BeginSheetForResponse(Window, null);
                     break;
                 case "Back":
                 case "Home":

@@ -375,7 +375,7 @@ namespace GarroVik
 				// Failure replies only reach loginFail while the socket reports NotConnect. If the
 				// socket is in any other state, the reply is logged and the window is left
 				// unchanged.
-				if (airSocket.SocketState == AirSocketEnum.NotConnect) {
+				if (airSocket.SocketState == GarroVikStateEnum.None) {
 					loginFail (e);
 				}
 				break;
@@ -673,7 +673,7 @@ namespace GarroVik
 			btnShowPwd.Hidden = isEmptyPwd;
 			setbtnLoginImage (isEmptyPwd);
 			switch (e.EventType) {
-			case EventTypeEnum.DidEndEditing:
+			case EventTypeEnum.EndEditing:
 			case EventTypeEnum.KeyUp:
 				var enent = Window.CurrentEvent ();
 				if (enent != null) {
@@ -894,7 +894,7 @@ namespace GarroVik
 				// Maintenance failures show a modal sheet with the message text instead of a
 				// popover tip, so showView is turned off.
 				AirAlert alert = new AirAlert (string.Empty, ResourcesHelper.GetString ("Common_OK"), e.Msg.ToString ());
-				alert.Alert.RunSheetModal (Window);
+				alert.Alert.BeginSheetForResponse (Window, null);
 				break;
 			case AirMsgType.UserLoginFailedCountNimiety:
 				msg = ResourcesHelper.GetString ("Main_Signin_Fail_Later");

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SeldeVia;
-using RbuCache;
 
 namespace GarroVik
 {
@@ -70,7 +69,7 @@ namespace GarroVik
 			// total.
 			if (TotalCount == 0)
 				HasFailure = false;
-			if (task.Status == TaskStatusEnum.Waiting)
+			if (task.Status == TaskStatusEnum.Wait)
 			{
 				TotalCount++;
 			}

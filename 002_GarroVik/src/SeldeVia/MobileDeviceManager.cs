@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Text;
 using System.Threading;
+using GarroVik;
 
 
 namespace SeldeVia
@@ -309,7 +310,7 @@ namespace SeldeVia
                 {
                     if (device != null )
                     {
-                        device.Reconnect(a.Device, b);
+                        device.SetDevice(a.Device, b);
                     }
                     else
                     {
@@ -325,7 +326,7 @@ namespace SeldeVia
                     // the new handle and keeps its place in the list, so no duplicate is added.
                     if (device.ConnectError == kAMDError.kAMDSuccess)
                     {
-                        iPhoneDevice eaf = ConnectedDevices.FindLast(aa => (aa != null) && LocalizationExtensions.Compare(aa.Identifier, device.Identifier));
+                        iPhoneDevice eaf = ConnectedDevices.FindLast(aa => (aa != null) && GarroVik.LocalizationExtensions.Compare(aa.Identifier, device.Identifier));
 
                         if (eaf != null )
                         {
@@ -450,7 +451,7 @@ namespace SeldeVia
         {
             try
             {
-                var finddev = ConnectedDevices.Find(aa => (aa != null) && LocalizationExtensions.Compare(aa.DeviceID, deviceId));
+                var finddev = ConnectedDevices.Find(aa => (aa != null) && GarroVik.LocalizationExtensions.Compare(aa.DeviceID, deviceId));
 
                 if (finddev != null )
                 {
