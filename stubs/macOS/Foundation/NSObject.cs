@@ -42,10 +42,6 @@ namespace Foundation
 
 		public void InvokeOnMainThread (Action action) => MainLoop.Invoke (action);
 
-		public void BeginInvokeOnMainThread (Selector sel, NSObject obj) => MainLoop.Post (() => sel.Send (this, obj));
-
-		public void InvokeOnMainThread (Selector sel, NSObject obj) => MainLoop.Invoke (() => sel.Send (this, obj));
-
 		public virtual void PerformSelector (Selector aSelector, NSObject anArgument, double delay)
 		{
 			MainLoop.Post (() => aSelector.Send (this, anArgument), TimeSpan.FromSeconds (delay));
@@ -53,7 +49,14 @@ namespace Foundation
 
 		public virtual bool IsEqual (NSObject anObject) => Equals (anObject);
 
-		public virtual NSObject Copy () => (NSObject) MemberwiseClone ();
+		public virtual NSObject Copy ()
+		{
+			var copy = (NSObject) MemberwiseClone ();
+			copy.Handle = NewHandle ();
+			if (values != null)
+				copy.values = new Dictionary<string, NSObject> (values);
+			return copy;
+		}
 
 		public virtual NSObject MutableCopy () => Copy ();
 
