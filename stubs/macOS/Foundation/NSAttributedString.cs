@@ -5,7 +5,7 @@ using System.Text;
 
 namespace Foundation
 {
-	public class NSAttributedString : NSObject
+	public partial class NSAttributedString : NSObject
 	{
 		public static readonly NSString FontAttributeName = new NSString ("NSFont");
 		public static readonly NSString ForegroundColorAttributeName = new NSString ("NSColor");
@@ -43,6 +43,11 @@ namespace Foundation
 		public string Value => text.ToString ();
 
 		public nint Length => text.Length;
+
+		public NSObject GetAttribute (string attribute, nint location, out NSRange effectiveRange)
+		{
+			return GetAttributes (location, out effectiveRange).ObjectForKey (new NSString (attribute));
+		}
 
 		public NSDictionary GetAttributes (nint location, out NSRange effectiveRange)
 		{
@@ -94,6 +99,15 @@ namespace Foundation
 		public NSMutableAttributedString (NSAttributedString other)
 		{
 			Append (other);
+		}
+
+		public void SetString (string str)
+		{
+			var a = attrs.Count > 0 ? attrs [0] : new NSDictionary ();
+			text.Clear ().Append (str ?? throw new ArgumentNullException (nameof (str)));
+			attrs.Clear ();
+			for (int i = 0; i < str.Length; i++)
+				attrs.Add (a);
 		}
 
 		// Groups changes (macOS then fixes attributes once); here every change is already complete.
