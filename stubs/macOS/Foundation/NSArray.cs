@@ -10,15 +10,11 @@ namespace Foundation
 	{
 		readonly List<NSObject> items;
 
-		public NSArray () { items = new List<NSObject> (); }
-
 		internal NSArray (IEnumerable<NSObject> items) { this.items = items.ToList (); }
 
 		internal IReadOnlyList<NSObject> Items => items;
 
 		public static NSArray FromStrings (params string [] items) => new NSArray (items.Select (s => (NSObject) new NSString (s)));
-
-		public static NSArray FromNSObjects (params NSObject [] items) => new NSArray (items);
 
 		// A native CFArray/NSArray pointer; none comes from the host here.
 		public static T [] ArrayFromHandle<T> (IntPtr handle) where T : NSObject => null;
@@ -26,8 +22,6 @@ namespace Foundation
 		public nuint Count => (nuint) items.Count;
 
 		public IntPtr ValueAt (nuint idx) => items [(int) idx]?.Handle ?? IntPtr.Zero;
-
-		public T GetItem<T> (nuint index) where T : NSObject => items [(int) index] as T;
 
 		public IEnumerator<NSObject> GetEnumerator () => items.GetEnumerator ();
 		IEnumerator IEnumerable.GetEnumerator () => GetEnumerator ();

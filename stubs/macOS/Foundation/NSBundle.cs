@@ -65,7 +65,7 @@ namespace Foundation
 					var file = Path.Combine (ResourcePath, "Info.plist");
 					if (!File.Exists (file))
 						file = Path.Combine (BundlePath, "Contents", "Info.plist");
-					info = NSDictionary.FromFile (file) ?? new NSDictionary ();
+					info = PropertyList.ReadFile (file, false) as NSDictionary ?? new NSDictionary ();
 				}
 				return info;
 			}

@@ -1,7 +1,6 @@
 // Stand-in for the macOS Foundation framework: NSData and NSMutableData (bytes held in managed memory; files and streams through System.IO), holding only the members this program calls.
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 
 namespace Foundation
 {
@@ -9,7 +8,6 @@ namespace Foundation
 	{
 		internal byte [] bytes;
 		internal int length;
-		GCHandle pin;
 
 		public NSData () { bytes = Array.Empty<byte> (); }
 
@@ -28,6 +26,8 @@ namespace Foundation
 
 		public static NSData FromString (string s) => FromString (s, NSStringEncoding.UTF8);
 
+		public static implicit operator NSData (string s) => FromString (s);
+
 		public static NSData FromString (string s, NSStringEncoding encoding)
 		{
 			var b = NSString.GetEncoding (encoding).GetBytes (s ?? throw new ArgumentNullException (nameof (s)));
@@ -45,7 +45,7 @@ namespace Foundation
 			}
 		}
 
-		public static NSData FromFile (string path)
+		internal static NSData FromFile (string path)
 		{
 			try {
 				var b = File.ReadAllBytes (path);
@@ -68,29 +68,12 @@ namespace Foundation
 
 		public nuint Length => (nuint) length;
 
-		public IntPtr Bytes {
-			get {
-				lock (this) {
-					if (!pin.IsAllocated || pin.Target != (object) bytes) {
-						if (pin.IsAllocated)
-							pin.Free ();
-						pin = GCHandle.Alloc (bytes, GCHandleType.Pinned);
-					}
-					return pin.AddrOfPinnedObject ();
-				}
-			}
-		}
-
-		public byte this [nint idx] => idx >= 0 && idx < length ? bytes [idx] : throw new ArgumentOutOfRangeException (nameof (idx));
-
 		public byte [] ToArray ()
 		{
 			var r = new byte [length];
 			Buffer.BlockCopy (bytes, 0, r, 0, length);
 			return r;
 		}
-
-		public Stream AsStream () => new MemoryStream (bytes, 0, length, false);
 
 		public bool Save (string file, bool auxiliaryFile, out NSError error)
 		{
@@ -113,6 +96,8 @@ namespace Foundation
 
 		public bool Save (string file, bool auxiliaryFile) => Save (file, auxiliaryFile, out _);
 
+		public bool Save (NSUrl url, bool atomically) => url != null && url.IsFileUrl && Save (url.Path, atomically, out _);
+
 		void WriteTo (string file)
 		{
 			using (var fs = new FileStream (file, FileMode.Create, FileAccess.Write))
@@ -126,44 +111,11 @@ namespace Foundation
 
 		public override bool Equals (object obj) => obj is NSData d && d.length == length && d.bytes.AsSpan (0, d.length).SequenceEqual (bytes.AsSpan (0, length));
 		public override int GetHashCode () => length;
-		public override NSObject Copy () => new NSData (ToArray (), length);
-		public override NSObject MutableCopy () { var m = new NSMutableData (); m.AppendBytes (ToArray ()); return m; }
-
-		protected override void Dispose (bool disposing)
-		{
-			lock (this) {
-				if (pin.IsAllocated)
-					pin.Free ();
-			}
-			base.Dispose (disposing);
-		}
-
-		~NSData ()
-		{
-			if (pin.IsAllocated)
-				pin.Free ();
-		}
 	}
 
 	public class NSMutableData : NSData
 	{
 		public NSMutableData () { }
-
-		public NSMutableData (nuint capacity)
-		{
-			bytes = new byte [(int) capacity];
-		}
-
-		public new nuint Length {
-			get => (nuint) length;
-			set {
-				var n = (int) value;
-				Ensure (n);
-				if (n > length)
-					Array.Clear (bytes, length, n - length);
-				length = n;
-			}
-		}
 
 		void Ensure (int size)
 		{
@@ -192,6 +144,5 @@ namespace Foundation
 			length += data.Length;
 		}
 
-		public override NSObject Copy () => new NSData (ToArray (), length);
 	}
 }

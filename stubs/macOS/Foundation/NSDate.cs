@@ -9,9 +9,7 @@ namespace Foundation
 
 		NSDate (double seconds) { SecondsSinceReferenceDate = seconds; }
 
-		public double SecondsSinceReferenceDate { get; }
-
-		public static NSDate Now => new NSDate ((DateTime.UtcNow - reference).TotalSeconds);
+		internal double SecondsSinceReferenceDate { get; }
 
 		public static explicit operator DateTime (NSDate d) => reference.AddSeconds (d.SecondsSinceReferenceDate);
 

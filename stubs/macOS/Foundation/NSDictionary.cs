@@ -25,8 +25,6 @@ namespace Foundation
 
 		internal bool Unset (NSObject key) => key != null && map.Remove (key);
 
-		public static NSDictionary FromFile (string path) => PropertyList.ReadFile (path, false) as NSDictionary;
-
 		public static NSDictionary FromObjectAndKey (NSObject obj, NSObject key)
 		{
 			var d = new NSDictionary ();
@@ -77,14 +75,6 @@ namespace Foundation
 		public IEnumerator<KeyValuePair<NSObject, NSObject>> GetEnumerator () => map.ToList ().GetEnumerator ();
 		IEnumerator IEnumerable.GetEnumerator () => GetEnumerator ();
 
-		public override NSObject Copy ()
-		{
-			var d = new NSDictionary ();
-			foreach (var p in map)
-				d.map [p.Key] = p.Value;
-			return d;
-		}
-
 		public override NSObject MutableCopy ()
 		{
 			var d = new NSMutableDictionary ();
@@ -100,34 +90,18 @@ namespace Foundation
 	{
 		public NSMutableDictionary () { }
 
-		public static new NSMutableDictionary FromFile (string path) => PropertyList.ReadFile (path, true) as NSMutableDictionary;
+		public static NSMutableDictionary FromFile (string path) => PropertyList.ReadFile (path, true) as NSMutableDictionary;
 
 		public void Add (NSObject key, NSObject value) => Set (key, value);
 
 		public bool Remove (NSObject key) => Unset (key);
 
-		public void Clear () => map.Clear ();
-
-		public void RemoveAllObjects () => map.Clear ();
-
-		public void SetValueForKey (NSObject value, NSObject key)
+		public override void SetValueForKey (NSObject value, NSString key)
 		{
 			if (value == null)
 				Remove (key);
 			else
 				Set (key, value);
-		}
-
-		public override void SetValueForKey (NSObject value, NSString key) => SetValueForKey (value, (NSObject) key);
-
-		public new NSObject this [NSObject key] {
-			get => ObjectForKey (key);
-			set => SetValueForKey (value, key);
-		}
-
-		public new NSObject this [string key] {
-			get => ObjectForKey (new NSString (key));
-			set => SetValueForKey (value, new NSString (key));
 		}
 	}
 }

@@ -6,8 +6,8 @@ namespace Foundation
 {
 	public class NSError : NSObject
 	{
-		public const string NSUrlErrorDomain = "NSURLErrorDomain";
-		public const string CocoaErrorDomain = "NSCocoaErrorDomain";
+		internal const string NSUrlErrorDomain = "NSURLErrorDomain";
+		internal const string CocoaErrorDomain = "NSCocoaErrorDomain";
 
 		public NSError () : this (new NSString (string.Empty), 0) { }
 

@@ -31,7 +31,6 @@ namespace Foundation
 			internal string Name;
 			internal NSObject Sender;
 			internal Action<NSNotification> Handler;
-			internal NSObject Owner;
 		}
 
 		readonly List<Observer> observers = new List<Observer> ();
@@ -51,15 +50,9 @@ namespace Foundation
 
 		public void AddObserver (NSObject observer, Selector aSelector, NSString aName, NSObject anObject)
 		{
-			var o = new Observer { Name = aName?.ToString (), Sender = anObject, Handler = n => aSelector.Send (observer, n), Owner = observer };
+			var o = new Observer { Name = aName?.ToString (), Sender = anObject, Handler = n => aSelector.Send (observer, n) };
 			lock (observers)
 				observers.Add (o);
-		}
-
-		public void RemoveObserver (NSObject observer)
-		{
-			lock (observers)
-				observers.RemoveAll (o => o == observer || (o.Owner != null && o.Owner == observer));
 		}
 
 		public void PostNotificationName (string aName, NSObject anObject, NSDictionary aUserInfo = null)
@@ -67,7 +60,7 @@ namespace Foundation
 			PostNotification (new NSNotification (aName, anObject, aUserInfo));
 		}
 
-		public void PostNotification (NSNotification notification)
+		void PostNotification (NSNotification notification)
 		{
 			Observer [] targets;
 			lock (observers)

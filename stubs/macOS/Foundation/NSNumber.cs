@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace Foundation
 {
-	public class NSNumber : NSObject, IComparable<NSNumber>
+	public class NSNumber : NSObject
 	{
 		readonly long l;
 		readonly double d;
@@ -19,23 +19,16 @@ namespace Foundation
 		internal bool IsBoolean { get; }
 
 		public static NSNumber FromInt32 (int value) => new NSNumber (value);
-		public static NSNumber FromBoolean (bool value) => new NSNumber (value);
-		public static NSNumber FromDouble (double value) => new NSNumber (value);
+		public static NSNumber FromNFloat (nfloat value) => new NSNumber ((double) value);
 
-		public int Int32Value => (int) l;
-		public long Int64Value => l;
 		public nint NIntValue => (nint) l;
-		public double DoubleValue => d;
-		public float FloatValue => (float) d;
-		public bool BoolValue => IsInteger ? l != 0 : d != 0;
-		public string StringValue => IsInteger ? l.ToString (CultureInfo.InvariantCulture) : d.ToString (CultureInfo.InvariantCulture);
 
-		public int CompareTo (NSNumber other) => other == null ? 1 : (IsInteger && other.IsInteger ? l.CompareTo (other.l) : d.CompareTo (other.d));
+		internal long Int64Value => l;
+		internal double DoubleValue => d;
+		internal bool BoolValue => IsInteger ? l != 0 : d != 0;
 
-		public override bool Equals (object obj) => obj is NSNumber n && CompareTo (n) == 0;
+		public override bool Equals (object obj) => obj is NSNumber n && (IsInteger && n.IsInteger ? l == n.l : d == n.d);
 		public override int GetHashCode () => d.GetHashCode ();
-		public override bool IsEqual (NSObject anObject) => Equals (anObject);
-		public override string Description => StringValue;
-		public override NSObject Copy () => this;
+		public override string Description => IsInteger ? l.ToString (CultureInfo.InvariantCulture) : d.ToString (CultureInfo.InvariantCulture);
 	}
 }

@@ -6,9 +6,6 @@ namespace Foundation
 {
 	public enum NSRunLoopMode
 	{
-		Default,
-		Common,
-		ConnectionReply,
 		ModalPanel,
 		EventTracking,
 	}

@@ -11,14 +11,9 @@ namespace Foundation
 
 	public class NSString : NSObject
 	{
-		public static readonly NSString Empty = new NSString (string.Empty);
-
 		readonly string value;
 
-		public NSString () : this (string.Empty) { }
 		public NSString (string str) { value = str ?? throw new ArgumentNullException (nameof (str)); }
-
-		public nint Length => value.Length;
 
 		public static explicit operator NSString (string str) => str == null ? null : new NSString (str);
 		public static implicit operator string (NSString str) => str?.value;
@@ -45,12 +40,9 @@ namespace Foundation
 			return new UTF8Encoding (false, true);
 		}
 
-		public override bool IsEqual (NSObject anObject) => anObject is NSString s && s.value == value;
 		public override bool Equals (object obj) => obj is NSString s && s.value == value;
 		public override int GetHashCode () => value.GetHashCode ();
 		public override string Description => value;
 		public override string ToString () => value;
-		public override NSObject Copy () => this;
-		public override NSObject MutableCopy () => new NSString (value);
 	}
 }

@@ -7,14 +7,10 @@ namespace Foundation
 {
 	public class NSThread : NSObject
 	{
-		static readonly ThreadLocal<NSThread> current = new ThreadLocal<NSThread> (() => new NSThread (Thread.CurrentThread));
-
 		readonly NSObject target;
 		readonly Selector selector;
 		readonly NSObject argument;
 		Thread thread;
-
-		NSThread (Thread thread) { this.thread = thread; }
 
 		public NSThread (NSObject target, Selector selector, NSObject argument)
 		{
@@ -24,8 +20,6 @@ namespace Foundation
 		}
 
 		public static bool IsMain => MainLoop.IsMainThread;
-
-		public static NSThread Current => current.Value;
 
 		public static void SleepFor (double timeInterval)
 		{
@@ -37,10 +31,7 @@ namespace Foundation
 		{
 			if (thread != null)
 				return;
-			thread = new Thread (() => {
-				current.Value = this;
-				selector?.Send (target, argument);
-			});
+			thread = new Thread (() => selector?.Send (target, argument));
 			thread.IsBackground = true;
 			thread.Start ();
 		}

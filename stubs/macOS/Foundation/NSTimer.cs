@@ -11,10 +11,13 @@ namespace Foundation
 		MainLoop.Entry entry;
 		bool valid = true;
 
+		readonly double interval;
+		readonly bool repeats;
+
 		NSTimer (double seconds, bool repeats, Action<NSTimer> fire)
 		{
-			TimeInterval = seconds < 0.0001 ? 0.0001 : seconds;
-			Repeats = repeats;
+			interval = seconds < 0.0001 ? 0.0001 : seconds;
+			this.repeats = repeats;
 			this.fire = fire;
 		}
 
@@ -30,25 +33,14 @@ namespace Foundation
 
 		public static NSTimer CreateScheduledTimer (double seconds, NSObject target, Selector selector, NSObject userInfo, bool repeats)
 		{
-			var timer = new NSTimer (seconds, repeats, t => selector.Send (target, t));
-			timer.UserInfo = userInfo;
-			return timer.Schedule ();
-		}
-
-		public double TimeInterval { get; }
-		public bool Repeats { get; }
-		public NSObject UserInfo { get; private set; }
-		public bool IsValid => valid;
-
-		internal bool Scheduled {
-			get { lock (sync) return entry != null; }
+			return new NSTimer (seconds, repeats, t => selector.Send (target, t)).Schedule ();
 		}
 
 		internal NSTimer Schedule ()
 		{
 			lock (sync) {
 				if (valid && entry == null)
-					entry = MainLoop.Schedule (DateTime.UtcNow + TimeSpan.FromSeconds (TimeInterval), Tick);
+					entry = MainLoop.Schedule (DateTime.UtcNow + TimeSpan.FromSeconds (interval), Tick);
 			}
 			return this;
 		}
@@ -58,22 +50,13 @@ namespace Foundation
 			lock (sync) {
 				if (!valid)
 					return;
-				if (Repeats)
-					entry = MainLoop.Schedule (DateTime.UtcNow + TimeSpan.FromSeconds (TimeInterval), Tick);
+				if (repeats)
+					entry = MainLoop.Schedule (DateTime.UtcNow + TimeSpan.FromSeconds (interval), Tick);
 				else {
 					entry = null;
 					valid = false;
 				}
 			}
-			fire?.Invoke (this);
-		}
-
-		public void Fire ()
-		{
-			if (!valid)
-				return;
-			if (!Repeats)
-				Invalidate ();
 			fire?.Invoke (this);
 		}
 
@@ -86,11 +69,6 @@ namespace Foundation
 				entry = null;
 			}
 			MainLoop.Cancel (e);
-		}
-
-		protected override void Dispose (bool disposing)
-		{
-			base.Dispose (disposing);
 		}
 	}
 }

@@ -56,9 +56,6 @@ namespace Foundation
 
 		public string AbsoluteString => text;
 		public NSUrl AbsoluteUrl => this;
-		public string Scheme => uri?.Scheme;
-		public string Host => uri?.Host;
-		public NSNumber Port => uri == null || uri.IsDefaultPort ? null : new NSNumber (uri.Port);
 		public string Path {
 			get {
 				if (uri == null)
@@ -67,7 +64,6 @@ namespace Foundation
 				return p.Length > 1 ? p.TrimEnd ('/') : p;
 			}
 		}
-		public string Query => uri == null || uri.Query.Length == 0 ? null : uri.Query.Substring (1);
 		public bool IsFileUrl => uri != null && uri.IsFile;
 
 		internal Uri Uri => uri;

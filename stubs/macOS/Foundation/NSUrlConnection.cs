@@ -26,7 +26,7 @@ namespace Foundation
 		bool onMainLoop;
 		int started;
 
-		public NSUrlConnection (NSUrlRequest request, NSUrlConnectionDelegate connectionDelegate, bool startImmediately)
+		NSUrlConnection (NSUrlRequest request, NSUrlConnectionDelegate connectionDelegate, bool startImmediately)
 		{
 			this.request = request;
 			del = connectionDelegate;

@@ -1,12 +1,14 @@
 // Stand-in for the macOS Foundation framework: NSUrlAuthenticationChallenge, NSUrlProtectionSpace and NSUrlCredential, holding only the members this program calls.
+using Security;
+
 namespace Foundation
 {
 	public class NSUrlProtectionSpace : NSObject
 	{
 		public static readonly NSString AuthenticationMethodServerTrust = new NSString ("NSURLAuthenticationMethodServerTrust");
 
-		public string Host { get; internal set; }
 		public string AuthenticationMethod { get; internal set; }
+		public SecTrust ServerSecTrust { get; internal set; }
 	}
 
 	public class NSUrlAuthenticationChallenge : NSObject
@@ -16,5 +18,10 @@ namespace Foundation
 
 	public class NSUrlCredential : NSObject
 	{
+		NSUrlCredential (SecTrust trust) { Trust = trust; }
+
+		public static NSUrlCredential FromTrust (SecTrust trust) => new NSUrlCredential (trust);
+
+		internal SecTrust Trust { get; }
 	}
 }

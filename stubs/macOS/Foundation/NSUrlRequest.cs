@@ -9,7 +9,6 @@ namespace Foundation
 	{
 		UseProtocolCachePolicy = 0,
 		ReloadIgnoringLocalCacheData = 1,
-		ReloadIgnoringCacheData = ReloadIgnoringLocalCacheData,
 	}
 
 	public class NSUrlRequest : NSObject
@@ -35,21 +34,6 @@ namespace Foundation
 		public virtual NSUrlRequestCachePolicy CachePolicy { get; set; }
 
 		internal IReadOnlyList<KeyValuePair<string, string>> HeaderList => headers;
-
-		public virtual NSDictionary Headers {
-			get {
-				var d = new NSMutableDictionary ();
-				foreach (var h in headers)
-					d.Add (new NSString (h.Key), new NSString (h.Value));
-				return d;
-			}
-			set {
-				headers.Clear ();
-				if (value != null)
-					foreach (var p in value)
-						headers.Add (new KeyValuePair<string, string> (p.Key.ToString (), p.Value?.ToString () ?? ""));
-			}
-		}
 
 		// Header names are case-insensitive.
 		public string this [string key] {

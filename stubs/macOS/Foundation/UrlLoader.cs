@@ -46,7 +46,7 @@ namespace Foundation
 					using (var message = Build (request, receiver, idle, timeout))
 					using (var reply = await client.SendAsync (message, HttpCompletionOption.ResponseHeadersRead, idle.Token).ConfigureAwait (false)) {
 						idle.CancelAfter (timeout);
-						if (!receiver.Response (MakeResponse (url, reply)))
+						if (!receiver.Response (MakeResponse (reply)))
 							return;
 						using (var body = await reply.Content.ReadAsStreamAsync (idle.Token).ConfigureAwait (false)) {
 							var buffer = new byte [65536];
@@ -148,15 +148,12 @@ namespace Foundation
 			}
 		}
 
-		static NSHttpUrlResponse MakeResponse (NSUrl url, HttpResponseMessage reply)
+		static NSHttpUrlResponse MakeResponse (HttpResponseMessage reply)
 		{
 			var headers = new NSMutableDictionary ();
 			foreach (var h in reply.Headers.Concat (reply.Content.Headers))
 				headers.Add (new NSString (h.Key), new NSString (string.Join (", ", h.Value)));
-			var final = reply.RequestMessage?.RequestUri;
-			var replyUrl = final != null && final.AbsoluteUri != url.Uri.AbsoluteUri ? NSUrl.FromString (final.AbsoluteUri) ?? url : url;
-			var type = reply.Content.Headers.ContentType;
-			return new NSHttpUrlResponse (replyUrl, (nint) (int) reply.StatusCode, headers, type?.MediaType, reply.Content.Headers.ContentLength ?? -1, type?.CharSet);
+			return new NSHttpUrlResponse ((nint) (int) reply.StatusCode, headers);
 		}
 
 		static NSError ToError (Exception ex, NSUrl url)

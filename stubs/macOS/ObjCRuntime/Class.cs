@@ -14,17 +14,9 @@ namespace ObjCRuntime
 		{
 			var reg = type.GetCustomAttribute<RegisterAttribute> (false);
 			Name = !string.IsNullOrEmpty (reg?.Name) ? reg.Name : type.Name;
-			Handle = GetHandle (Name);
-		}
-
-		public Class (string name)
-		{
-			Name = name;
-			Handle = GetHandle (name);
 		}
 
 		public string Name { get; }
-		public IntPtr Handle { get; }
 
 		public static IntPtr GetHandle (string name) => handles.GetOrAdd (name, n => NSObject.NewHandle ());
 

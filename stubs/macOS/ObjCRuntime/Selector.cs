@@ -15,11 +15,9 @@ namespace ObjCRuntime
 		public Selector (string name)
 		{
 			Name = name ?? throw new ArgumentNullException (nameof (name));
-			Handle = GetHandle (name);
 		}
 
 		public string Name { get; }
-		public IntPtr Handle { get; }
 
 		public static IntPtr GetHandle (string name) => handles.GetOrAdd (name, n => NSObject.NewHandle ());
 
