@@ -19,7 +19,7 @@ namespace Foundation
 		internal bool IsBoolean { get; }
 
 		public static NSNumber FromInt32 (int value) => new NSNumber (value);
-		public static NSNumber FromNFloat (nfloat value) => new NSNumber ((double) value);
+		public static NSNumber FromDouble (double value) => new NSNumber (value);
 
 		public nint NIntValue => (nint) l;
 
