@@ -65,11 +65,13 @@ namespace Foundation
 					var file = Path.Combine (ResourcePath, "Info.plist");
 					if (!File.Exists (file))
 						file = Path.Combine (BundlePath, "Contents", "Info.plist");
-					info = NSDictionary.FromFile (file) ?? new NSDictionary ();
+					info = PropertyList.ReadFile (file, false) as NSDictionary ?? new NSDictionary ();
 				}
 				return info;
 			}
 		}
+
+		public string BundleIdentifier => InfoDictionary ["CFBundleIdentifier"]?.ToString ();
 
 		// The folders searched for a resource: the resource folder, then the user's language's .lproj, English, Base.
 		IEnumerable<string> SearchFolders ()

@@ -27,6 +27,13 @@ namespace Foundation
 
 		public IntPtr Handle { get; protected set; }
 
+		// True for the framework's own classes, false for the program's subclasses of them.
+		protected internal bool IsDirectBinding {
+			get => directBinding ?? GetType ().Assembly == typeof (NSObject).Assembly;
+			set => directBinding = value;
+		}
+		bool? directBinding;
+
 		public virtual Class Class => new Class (GetType ());
 
 		public virtual string Description => GetType ().Name;
@@ -35,10 +42,6 @@ namespace Foundation
 
 		public void InvokeOnMainThread (Action action) => MainLoop.Invoke (action);
 
-		public void BeginInvokeOnMainThread (Selector sel, NSObject obj) => MainLoop.Post (() => sel.Send (this, obj));
-
-		public void InvokeOnMainThread (Selector sel, NSObject obj) => MainLoop.Invoke (() => sel.Send (this, obj));
-
 		public virtual void PerformSelector (Selector aSelector, NSObject anArgument, double delay)
 		{
 			MainLoop.Post (() => aSelector.Send (this, anArgument), TimeSpan.FromSeconds (delay));
@@ -46,7 +49,14 @@ namespace Foundation
 
 		public virtual bool IsEqual (NSObject anObject) => Equals (anObject);
 
-		public virtual NSObject Copy () => (NSObject) MemberwiseClone ();
+		public virtual NSObject Copy ()
+		{
+			var copy = (NSObject) MemberwiseClone ();
+			copy.Handle = NewHandle ();
+			if (values != null)
+				copy.values = new Dictionary<string, NSObject> (values);
+			return copy;
+		}
 
 		public virtual NSObject MutableCopy () => Copy ();
 
