@@ -165,4 +165,14 @@ namespace AppKit
 	{
 		public const string RefreshTemplate = "NSRefreshTemplate";
 	}
+
+	public struct NSEdgeInsets
+	{
+		public nfloat Top, Left, Bottom, Right;
+
+		public NSEdgeInsets (nfloat top, nfloat left, nfloat bottom, nfloat right)
+		{
+			Top = top; Left = left; Bottom = bottom; Right = right;
+		}
+	}
 }

@@ -52,10 +52,10 @@ namespace AppKit
 		void FinishLaunching ()
 		{
 			var d = Delegate as NSApplicationDelegate;
-			d?.WillFinishLaunching (NSNotification.FromName (DidFinishLaunchingNotification, this));
+			d?.WillFinishLaunching (new NSNotification (DidFinishLaunchingNotification, this, null));
 			if (terminated)
 				return;
-			d?.DidFinishLaunching (NSNotification.FromName (DidFinishLaunchingNotification, this));
+			d?.DidFinishLaunching (new NSNotification (DidFinishLaunchingNotification, this, null));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidFinishLaunchingNotification, this);
 			ActivateIgnoringOtherApps (true);
 		}
@@ -104,7 +104,7 @@ namespace AppKit
 			if (Active)
 				return;
 			Active = true;
-			(Delegate as NSApplicationDelegate)?.DidBecomeActive (NSNotification.FromName (DidBecomeActiveNotification, this));
+			(Delegate as NSApplicationDelegate)?.DidBecomeActive (new NSNotification (DidBecomeActiveNotification, this, null));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidBecomeActiveNotification, this);
 		}
 
@@ -113,16 +113,16 @@ namespace AppKit
 		{
 			foreach (var w in Windows)
 				w.OrderOut (sender);
-			(Delegate as NSApplicationDelegate)?.DidHide (NSNotification.FromName ("NSApplicationDidHideNotification", this));
+			(Delegate as NSApplicationDelegate)?.DidHide (new NSNotification ("NSApplicationDidHideNotification", this, null));
 			Active = false;
-			(Delegate as NSApplicationDelegate)?.DidResignActive (NSNotification.FromName (DidResignActiveNotification, this));
+			(Delegate as NSApplicationDelegate)?.DidResignActive (new NSNotification (DidResignActiveNotification, this, null));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidResignActiveNotification, this);
 		}
 
 		[Export ("unhideAllApplications:")]
 		public virtual void UnhideAllApplications (NSObject sender)
 		{
-			(Delegate as NSApplicationDelegate)?.DidUnhide (NSNotification.FromName ("NSApplicationDidUnhideNotification", this));
+			(Delegate as NSApplicationDelegate)?.DidUnhide (new NSNotification ("NSApplicationDidUnhideNotification", this, null));
 			ActivateIgnoringOtherApps (true);
 		}
 
@@ -153,7 +153,7 @@ namespace AppKit
 
 		void FinishTerminate ()
 		{
-			(Delegate as NSApplicationDelegate)?.WillTerminate (NSNotification.FromName (WillTerminateNotification, this));
+			(Delegate as NSApplicationDelegate)?.WillTerminate (new NSNotification (WillTerminateNotification, this, null));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (WillTerminateNotification, this);
 			terminated = true;
 			MainLoop.Wake ();

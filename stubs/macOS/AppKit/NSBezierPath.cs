@@ -109,11 +109,7 @@ namespace AppKit
 
 		public virtual void Append (NSBezierPath path) => points.AddRange (path.points);
 
-		public virtual void TransformUsingAffineTransform (NSAffineTransform transform)
-		{
-			for (int i = 0; i < points.Count; i++)
-				points [i] = transform.TransformPoint (points [i]);
-		}
+		public virtual void TransformUsingAffineTransform (NSAffineTransform transform) { }
 
 		public virtual void Fill () { }
 		public virtual void Stroke () { }

@@ -55,9 +55,6 @@ namespace AppKit
 			return null;
 		}
 
-		// No touch device: an event carries no touches.
-		public virtual NSSet TouchesMatchingPhase (NSTouchPhase phase, NSView view) => new NSSet ();
-
 		public static NSObject AddLocalMonitorForEventsMatchingMask (NSEventMask mask, Func<NSEvent, NSEvent> handler)
 		{
 			var token = new NSObject ();

@@ -67,7 +67,7 @@ namespace AppKit
 		public virtual NSImageRep [] Representations ()
 			=> representations ??= new NSImageRep [] { new NSBitmapImageRep (this) };
 
-		public virtual CGImage CGImage => CGImage.Blank ((int) PixelSize.Width, (int) PixelSize.Height);
+		public virtual CGImage CGImage => new CGImage ((nint) PixelSize.Width, (nint) PixelSize.Height, 8, 32, (nint) PixelSize.Width * 4, CGColorSpace.CreateDeviceRGB ());
 
 		// A TIFF of the image's size; the pixels are blank.
 		public virtual NSData AsTiff () => NSData.FromArray (ImageFile.BlankTiff ((int) PixelSize.Width, (int) PixelSize.Height));

@@ -21,6 +21,6 @@ namespace AppKit
 		public virtual CGRect VisibleFrame => new CGRect (0, 0, 1920, 1080 - 25);
 		public virtual nfloat BackingScaleFactor => 1;
 
-		public virtual NSDictionary DeviceDescription => NSDictionary.FromObjectAndKey (new NSNumber (MainDisplayID), new NSString ("NSScreenNumber"));
+		public virtual NSDictionary DeviceDescription => NSDictionary.FromObjectsAndKeys (new NSObject [] { new NSNumber (MainDisplayID) }, new NSObject [] { new NSString ("NSScreenNumber") });
 	}
 }

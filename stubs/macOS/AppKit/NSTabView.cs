@@ -39,7 +39,17 @@ namespace AppKit
 				tabViewItem.View.Frame = Bounds;
 				AddSubview (tabViewItem.View);
 			}
+			DidSelect?.Invoke (this, new NSTabViewItemEventArgs (tabViewItem));
 		}
+
+		public event EventHandler<NSTabViewItemEventArgs> DidSelect;
+	}
+
+	public class NSTabViewItemEventArgs : EventArgs
+	{
+		public NSTabViewItemEventArgs (NSTabViewItem item) { Item = item; }
+
+		public NSTabViewItem Item { get; }
 	}
 
 	[Register ("NSTabViewItem", true)]

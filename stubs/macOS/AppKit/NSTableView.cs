@@ -37,7 +37,6 @@ namespace AppKit
 
 		public virtual nint RowCount => rows.Count;
 		public virtual nint SelectedRow => selected.Count == 0 ? -1 : selected.Min;
-		public virtual NSIndexSet SelectedRows => NSIndexSet.FromArray (selected.Select (i => (int) i).ToArray ());
 
 		public virtual NSTableColumn [] TableColumns () => columns.ToArray ();
 
@@ -170,7 +169,7 @@ namespace AppKit
 				rows [i].Selected = selected.Contains (i);
 			if (before.SequenceEqual (selected))
 				return;
-			(Delegate as NSTableViewDelegate)?.SelectionDidChange (NSNotification.FromName (SelectionDidChangeNotification, this));
+			(Delegate as NSTableViewDelegate)?.SelectionDidChange (new NSNotification (SelectionDidChangeNotification, this, null));
 		}
 
 		public virtual void ScrollRowToVisible (nint row) { }

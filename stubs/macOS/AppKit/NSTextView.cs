@@ -84,7 +84,7 @@ namespace AppKit
 
 		public virtual void DidChangeText ()
 		{
-			(Delegate as NSTextViewDelegate)?.TextDidChange (NSNotification.FromName ("NSTextDidChangeNotification", this));
+			(Delegate as NSTextViewDelegate)?.TextDidChange (new NSNotification ("NSTextDidChangeNotification", this, null));
 		}
 	}
 
@@ -94,6 +94,17 @@ namespace AppKit
 		readonly List<NSLayoutManager> managers = new List<NSLayoutManager> ();
 
 		public NSTextStorage (string str) : base (str) { }
+
+		// The whole text replaced; it takes the attributes of the text's start.
+		internal void SetString (string str)
+		{
+			var first = attrs.Count > 0 ? attrs [0] : new NSDictionary ();
+			text.Clear ();
+			text.Append (str);
+			attrs.Clear ();
+			for (int i = 0; i < str.Length; i++)
+				attrs.Add (first);
+		}
 
 		public virtual NSLayoutManager [] LayoutManagers => managers.ToArray ();
 
@@ -135,7 +146,7 @@ namespace AppKit
 		{
 			if (s == null || s.Length == 0)
 				return null;
-			return s.GetAttribute (NSStringAttributeKey.Font, 0, out _) as NSFont;
+			return s.GetAttributes (0, out _)?.ObjectForKey (NSStringAttributeKey.Font) as NSFont;
 		}
 	}
 

@@ -305,7 +305,7 @@ namespace AppKit
 		void Notify (string name)
 		{
 			if (Delegate is NSWindowDelegate d)
-				d.Deliver (name, NSNotification.FromName (name, this));
+				d.Deliver (name, new NSNotification (name, this, null));
 		}
 	}
 }

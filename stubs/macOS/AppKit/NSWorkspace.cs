@@ -43,7 +43,7 @@ namespace AppKit
 
 		// This process is the one application known here: it answers to the main bundle's identifier.
 		public static NSRunningApplication [] GetRunningApplications (string bundleIdentifier)
-			=> bundleIdentifier != null && bundleIdentifier == NSBundle.MainBundle.BundleIdentifier
+			=> bundleIdentifier != null && bundleIdentifier == NSBundle.MainBundle.InfoDictionary?.ObjectForKey (new NSString ("CFBundleIdentifier"))?.ToString ()
 				? new [] { new NSRunningApplication (bundleIdentifier) }
 				: new NSRunningApplication [0];
 	}
