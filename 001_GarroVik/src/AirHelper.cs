@@ -460,7 +460,7 @@ namespace GarroVik
             json.Add("uuid", uuid);
             json.Add("package_id", GarroVikSku);
             json.Add("expire", Expire.ToString());
-            json.Add("mode_type", (int)AirDeviceModeType.AirMirror);
+            json.Add("mode_type", (int)AirFeatureTypeEnum.AirMirror);
             json.Add("os_version", Common.GetMacOSVersion());
             json.Add("old_unique_id", Common.GetMacAddress());
             strData = json.ToString(Newtonsoft.Json.Formatting.None);
@@ -492,7 +492,7 @@ namespace GarroVik
             json.Add("uuid", Common.GetMacAddress());
             json.Add("package_id", GarroVikSku);
             json.Add("account_id", AirConfig.Shares.AccountID);
-            json.Add("mode_type", (int)AirDeviceModeType.AirMirror);
+            json.Add("mode_type", (int)AirFeatureTypeEnum.AirMirror);
             json.Add("old_unique_id", Common.GetMacAddress());
             string strData = "";
             strData = json.ToString(Newtonsoft.Json.Formatting.None);
@@ -816,7 +816,7 @@ namespace GarroVik
             }
         }
 
-        public static void CheckSoftUpdate(bool showPrompt, string upgradeUrl, bool isForceCheck, bool allowsForceUpdate, Action action = null, string fromModule = "")
+        public static void CheckSoftUpdate(bool showPrompt, string upgradeUrl, bool isForceCheck, bool allowsForceUpdate = false, Action action = null, string fromModule = "")
         {
             Log.Information("CheckSoftUpdate->{0}", fromModule);
 
@@ -917,7 +917,7 @@ namespace GarroVik
                                         strCurrVer = strCurrVer.Replace("GarroVik", Common.App_Name);
                                     }
                                     AirAlert alert = new AirAlert(Common.App_Name, ResourcesHelper.GetString("Common_OK"), strCurrVer);
-                                    alert.Alert.RunModal();
+                                    alert.Alert.ShowWindow(null);
                                 }
                                 FileHelper.DeleteUpdateCacheFolder();//删除缓存更新目录
                             }
