@@ -161,9 +161,9 @@ namespace AppKit
 		public static readonly nfloat Bold = (nfloat) 0.4;
 	}
 
-	public static class NSImageName
+	public enum NSImageName
 	{
-		public const string RefreshTemplate = "NSRefreshTemplate";
+		RefreshTemplate,
 	}
 
 	public struct NSEdgeInsets

@@ -200,6 +200,8 @@ namespace AppKit
 		{
 			sheets [sheet] = onEnded;
 			docWindow?.AddChildWindow (sheet, NSWindowOrderingMode.Above);
+			if (docWindow != null)
+				docWindow.AttachedSheet = sheet;
 			sheet.MakeKeyAndOrderFront (this);
 		}
 
@@ -208,6 +210,8 @@ namespace AppKit
 			if (sheet == null || !sheets.TryGetValue (sheet, out var onEnded))
 				return;
 			sheets.Remove (sheet);
+			if (sheet.ParentWindow?.AttachedSheet == sheet)
+				sheet.ParentWindow.AttachedSheet = null;
 			sheet.ParentWindow?.RemoveChildWindow (sheet);
 			onEnded?.Invoke ();
 		}

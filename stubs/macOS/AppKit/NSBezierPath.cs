@@ -109,6 +109,12 @@ namespace AppKit
 
 		public virtual void Append (NSBezierPath path) => points.AddRange (path.points);
 
+		public virtual void Append (CGPoint [] points)
+		{
+			foreach (var p in points)
+				Add (p);
+		}
+
 		public virtual void TransformUsingAffineTransform (NSAffineTransform transform) { }
 
 		public virtual void Fill () { }

@@ -19,6 +19,8 @@ namespace AppKit
 		public NSCell (NSCoder coder) { }
 		public NSCell (string aString) { stringValue = aString ?? ""; }
 
+		public virtual void AwakeFromNib () { }
+
 		public virtual string StringValue {
 			get => stringValue;
 			set { stringValue = value ?? ""; attributedStringValue = null; }

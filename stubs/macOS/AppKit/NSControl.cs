@@ -76,6 +76,9 @@ namespace AppKit
 				SendAction (Action, Target);
 		}
 
+		// The field editor while the control's text is being edited; nobody types here, so there is none.
+		public virtual NSText CurrentEditor => null;
+
 		// Text editing notifications; nobody types here, so they come only when sent.
 		public virtual void DidChange (NSNotification notification) { }
 		public virtual void DidEndEditing (NSNotification notification) { }

@@ -47,6 +47,9 @@ namespace AppKit
 		public static NSEvent KeyEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, string keys, string ukeys, bool isARepeat, ushort code)
 			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wNum, Window = Find (wNum), Characters = keys ?? "", CharactersIgnoringModifiers = ukeys ?? "", KeyCode = code };
 
+		// No touch device: an event carries no touches.
+		public virtual NSSet TouchesMatchingPhase (NSTouchPhase phase, NSView view) => new NSSet ();
+
 		static NSWindow Find (nint number)
 		{
 			foreach (var w in NSApplication.SharedApplication.Windows)
@@ -73,6 +76,7 @@ namespace AppKit
 	[Register ("NSTouch", true)]
 	public class NSTouch : NSObject
 	{
+		public virtual NSObject Identity { get; }
 		public virtual CGPoint NormalizedPosition { get; }
 		public virtual CGSize DeviceSize { get; }
 	}

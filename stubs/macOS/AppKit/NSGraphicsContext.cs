@@ -1,11 +1,28 @@
-// Stand-in for the macOS AppKit framework: NSGraphicsContext, holding only the members this program calls.
+// Stand-in for the macOS AppKit framework: NSGraphicsContext, NSGraphics and NSShadow, holding only the members this program calls.
 // A context exists while something has the focus (an image's LockFocus); its settings are kept, nothing is drawn.
 using System;
 using System.Collections.Generic;
+using CoreGraphics;
 using Foundation;
 
 namespace AppKit
 {
+	// The C drawing functions of AppKit; they draw nothing here.
+	public static class NSGraphics
+	{
+		public static void RectFill (CGRect aRect) { }
+	}
+
+	[Register ("NSShadow", true)]
+	public class NSShadow : NSObject
+	{
+		public NSShadow () { }
+
+		public virtual NSColor ShadowColor { get; set; }
+		public virtual CGSize ShadowOffset { get; set; }
+		public virtual nfloat ShadowBlurRadius { get; set; }
+	}
+
 	[Register ("NSGraphicsContext", true)]
 	public class NSGraphicsContext : NSObject
 	{

@@ -39,6 +39,7 @@ namespace AppKit
 
 		public virtual CGSize Size { get; set; }
 		public virtual bool Template { get; set; }
+		public virtual bool IsValid => Size.Width > 0 && Size.Height > 0;
 		public virtual string Name { get; private set; }
 
 		internal CGSize PixelSize => pixels.IsEmpty ? Size : pixels;
@@ -59,10 +60,11 @@ namespace AppKit
 					}
 				}
 			}
-			if (name == NSImageName.RefreshTemplate)
-				return new NSImage (new CGSize (10, 12)) { Name = name, Template = true };
 			return null;
 		}
+
+		// The system's own template images, drawn by AppKit itself.
+		public static NSImage ImageNamed (NSImageName name) => new NSImage (new CGSize (10, 12)) { Name = "NS" + name, Template = true };
 
 		public virtual NSImageRep [] Representations ()
 			=> representations ??= new NSImageRep [] { new NSBitmapImageRep (this) };
@@ -78,5 +80,6 @@ namespace AppKit
 		public virtual void Draw (CGRect dstSpacePortionRect, CGRect srcSpacePortionRect, NSCompositingOperation op, nfloat requestedAlpha) { }
 		public virtual void Draw (CGPoint point, CGRect fromRect, NSCompositingOperation op, nfloat delta) { }
 		public virtual void DrawInRect (CGRect dstSpacePortionRect, CGRect srcSpacePortionRect, NSCompositingOperation op, nfloat requestedAlpha) { }
+		public virtual void Draw (CGRect dstSpacePortionRect, CGRect srcSpacePortionRect, NSCompositingOperation op, nfloat requestedAlpha, bool respectContextIsFlipped, NSDictionary hints) { }
 	}
 }

@@ -20,6 +20,5 @@ namespace AppKit
 		public virtual NSImageAlignment ImageAlignment { get; set; }
 		public virtual bool Animates { get; set; } = true;
 		public virtual bool Editable { get; set; }
-		public virtual bool MouseDownCanMoveWindow => true;
 	}
 }

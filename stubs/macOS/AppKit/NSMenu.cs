@@ -28,6 +28,21 @@ namespace AppKit
 		public virtual NSMenu Supermenu { get; internal set; }
 		public virtual bool AutoEnablesItems { get; set; } = true;
 
+		// Items are a standard menu row high (separators 12) and as wide as the widest title.
+		public virtual CoreGraphics.CGSize Size {
+			get {
+				var font = NSFont.SystemFontOfSize (14);
+				double w = 0, h = 8;
+				foreach (var i in items) {
+					if (i.Hidden)
+						continue;
+					h += i.IsSeparatorItem ? 12 : i.View?.Frame.Height ?? 22;
+					w = Math.Max (w, i.View?.Frame.Width ?? TextMeasure.Size (i.Title, font, double.MaxValue).Width + 40);
+				}
+				return new CoreGraphics.CGSize (w, h);
+			}
+		}
+
 		public virtual NSMenuItem [] Items => items.ToArray ();
 		public virtual nint Count => items.Count;
 		public virtual NSMenuItem [] ItemArray () => items.ToArray ();

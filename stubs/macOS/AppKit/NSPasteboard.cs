@@ -1,4 +1,4 @@
-// Stand-in for the macOS AppKit framework: NSPasteboard, holding only the members this program calls.
+// Stand-in for the macOS AppKit framework: NSPasteboard and NSPasteboardItem, holding only the members this program calls.
 // The general pasteboard lives in memory for the life of the program.
 using System;
 using System.Collections.Generic;
@@ -42,6 +42,14 @@ namespace AppKit
 			}
 		}
 
+		// The pasteboard holds one item: what was last declared and set on it.
+		public virtual NSPasteboardItem [] PasteboardItems {
+			get {
+				lock (data)
+					return types.Count == 0 ? new NSPasteboardItem [0] : new [] { new NSPasteboardItem (this) };
+			}
+		}
+
 		public virtual nint ClearContents () => DeclareTypes (null, null);
 
 		public virtual bool SetDataForType (NSData data, string dataType)
@@ -67,5 +75,16 @@ namespace AppKit
 			lock (data)
 				return data.TryGetValue (dataType, out var b) ? Encoding.UTF8.GetString (b) : null;
 		}
+	}
+
+	[Register ("NSPasteboardItem", true)]
+	public class NSPasteboardItem : NSObject
+	{
+		readonly NSPasteboard board;
+
+		internal NSPasteboardItem (NSPasteboard board) { this.board = board; }
+
+		public virtual string [] Types => board.Types;
+		public virtual string GetStringForType (string type) => board.GetStringForType (type);
 	}
 }

@@ -15,6 +15,8 @@ namespace AppKit
 		public virtual NSResponder NextResponder { get; set; }
 		public virtual NSMenu Menu { get; set; }
 
+		public virtual void AwakeFromNib () { }
+
 		public virtual bool AcceptsFirstResponder () => false;
 		public virtual bool BecomeFirstResponder () => true;
 		public virtual bool ResignFirstResponder () => true;

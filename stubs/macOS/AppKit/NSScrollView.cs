@@ -32,9 +32,9 @@ namespace AppKit
 
 		public virtual NSClipView ContentView => clip;
 
-		public virtual NSView DocumentView {
+		public virtual NSObject DocumentView {
 			get => clip.DocumentView;
-			set => clip.DocumentView = value;
+			set => clip.DocumentView = value as NSView;
 		}
 
 		public virtual CGRect DocumentVisibleRect => clip.DocumentVisibleRect;

@@ -48,6 +48,8 @@ namespace AppKit
 		public virtual NSStatusBarButton Button { get; }
 		public virtual NSView View { get; set; }
 		public virtual NSMenu Menu { get; set; }
+
+		public virtual void DrawStatusBarBackground (CGRect rect, bool highlight) { }
 	}
 
 	[Register ("NSStatusBarButton", true)]

@@ -17,6 +17,7 @@ namespace AppKit
 		public static readonly NSString StrokeWidth = new NSString ("NSStrokeWidth");
 		public static readonly NSString Cursor = new NSString ("NSCursor");
 		public static readonly NSString Attachment = new NSString ("NSAttachment");
+		public static readonly NSString BaselineOffset = new NSString ("NSBaselineOffset");
 	}
 
 	[Register ("NSParagraphStyle", true)]
@@ -31,6 +32,8 @@ namespace AppKit
 		public virtual nfloat LineSpacing { get; set; }
 		public virtual nfloat ParagraphSpacing { get; set; }
 		public virtual nfloat HeadIndent { get; set; }
+		public virtual nfloat MinimumLineHeight { get; set; }
+		public virtual nfloat MaximumLineHeight { get; set; }
 	}
 
 	[Register ("NSMutableParagraphStyle", true)]
@@ -63,6 +66,44 @@ namespace AppKit
 
 	public static class NSStringDrawing_NSAttributedString
 	{
+		extension (NSAttributedString This)
+		{
+			public CGSize Size => Measure (This, double.MaxValue);
+		}
+
+		public static CGRect BoundingRectWithSize (this NSAttributedString This, CGSize size, NSStringDrawingOptions options)
+		{
+			var s = Measure (This, (options & NSStringDrawingOptions.UsesLineFragmentOrigin) != 0 ? size.Width : double.MaxValue);
+			return new CGRect (0, 0, s.Width, s.Height);
+		}
+
 		public static void DrawAtPoint (this NSAttributedString This, CGPoint point) { }
+		public static void DrawInRect (this NSAttributedString This, CGRect rect) { }
+
+		// Each run is measured in its own font; a line is as high as its tallest run.
+		static CGSize Measure (NSAttributedString s, double maxWidth)
+		{
+			double width = 0, height = 0, lineWidth = 0, lineHeight = 0;
+			for (nint i = 0; i < s.Length;) {
+				var attributes = s.GetAttributes (i, out var range);
+				var font = NSStringDrawing_NSString.FontIn (attributes);
+				var text = s.Value.Substring ((int) range.Location, (int) range.Length);
+				var parts = text.Split ('\n');
+				for (int k = 0; k < parts.Length; k++) {
+					if (k > 0) {
+						width = Math.Max (width, lineWidth);
+						height += lineHeight;
+						lineWidth = lineHeight = 0;
+					}
+					var m = TextMeasure.Size (parts [k], font, Math.Max (1, maxWidth - lineWidth));
+					lineWidth += m.Width;
+					lineHeight = Math.Max (lineHeight, m.Height);
+				}
+				i = range.Location + range.Length;
+			}
+			width = Math.Max (width, lineWidth);
+			height += lineHeight;
+			return new CGSize (Math.Ceiling (width), Math.Ceiling (height));
+		}
 	}
 }

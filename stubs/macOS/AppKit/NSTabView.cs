@@ -29,6 +29,12 @@ namespace AppKit
 				Select (tabViewItem);
 		}
 
+		public virtual void SelectAt (nint index)
+		{
+			if (index >= 0 && index < items.Count)
+				Select (items [(int) index]);
+		}
+
 		public virtual void Select (NSTabViewItem tabViewItem)
 		{
 			if (Selected == tabViewItem)

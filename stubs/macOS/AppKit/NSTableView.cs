@@ -37,6 +37,7 @@ namespace AppKit
 
 		public virtual nint RowCount => rows.Count;
 		public virtual nint SelectedRow => selected.Count == 0 ? -1 : selected.Min;
+		public virtual NSIndexSet SelectedRows => NSIndexSet.FromArray (selected.Select (i => (int) i).ToArray ());
 
 		public virtual NSTableColumn [] TableColumns () => columns.ToArray ();
 
@@ -80,6 +81,53 @@ namespace AppKit
 			SetFrameSize (new CGSize (width, Math.Max (y, Superview?.Bounds.Height ?? 0)));
 		}
 
+		// The given rows are asked of the delegate again; their cell views are made anew.
+		public virtual void ReloadData (NSIndexSet rowIndexes, NSIndexSet columnIndexes)
+		{
+			var d = Delegate as NSTableViewDelegate;
+			foreach (var i in rowIndexes) {
+				var rowView = GetRowView ((nint) i, false);
+				if (rowView == null)
+					continue;
+				foreach (var c in columnIndexes) {
+					if ((int) c >= columns.Count)
+						continue;
+					var old = GetView ((nint) c, (nint) i, false);
+					if (old != null) {
+						old.RemoveFromSuperview ();
+						Recycle (old);
+					}
+					var cell = d?.GetViewForItem (this, columns [(int) c], (nint) i);
+					if (cell != null) {
+						cell.Frame = new CGRect (ColumnX ((int) c), 0, columns [(int) c].Width, rowView.Frame.Height);
+						rowView.AddSubview (cell);
+					}
+				}
+			}
+		}
+
+		double ColumnX (int column) => columns.Take (column).Sum (c => (double) c.Width);
+
+		// The row and column under a point of this view's coordinates, or -1.
+		public virtual nint GetRow (CGPoint point)
+		{
+			for (int i = 0; i < rows.Count; i++)
+				if (point.Y >= rows [i].Frame.Y && point.Y < rows [i].Frame.Bottom)
+					return i;
+			return -1;
+		}
+
+		public virtual nint GetColumn (CGPoint point)
+		{
+			double x = 0;
+			for (int i = 0; i < columns.Count; i++) {
+				if (point.X >= x && point.X < x + columns [i].Width)
+					return i;
+				x += columns [i].Width;
+			}
+			return -1;
+		}
+
 		void Recycle (NSView v)
 		{
 			if (string.IsNullOrEmpty (v.Identifier))
@@ -112,7 +160,7 @@ namespace AppKit
 		public virtual NSView GetView (nint column, nint row, bool makeIfNecessary)
 		{
 			var r = GetRowView (row, makeIfNecessary);
-			var x = column >= 0 && column < columns.Count ? columns.Take ((int) column).Sum (c => (double) c.Width) : -1;
+			var x = column >= 0 && column < columns.Count ? ColumnX ((int) column) : -1;
 			return r?.Subviews.FirstOrDefault (v => v.Frame.X == x);
 		}
 
@@ -182,9 +230,25 @@ namespace AppKit
 		public NSTableColumn (string identifier) { Identifier = identifier; }
 
 		public virtual string Identifier { get; set; } = "";
-		public virtual string Title { get; set; } = "";
+		public virtual NSTableHeaderCell HeaderCell { get; set; } = new NSTableHeaderCell ();
+		public virtual string Title { get => HeaderCell.Title; set => HeaderCell.Title = value; }
 		public virtual nfloat Width { get; set; } = 100;
 		public virtual NSTableView TableView { get; internal set; }
+	}
+
+	[Register ("NSTableHeaderCell", true)]
+	public class NSTableHeaderCell : NSTextFieldCell
+	{
+		public NSTableHeaderCell () { }
+	}
+
+	[Register ("NSOutlineView", true)]
+	public class NSOutlineView : NSTableView
+	{
+		public NSOutlineView () { }
+		public NSOutlineView (IntPtr handle) : base (handle) { }
+		[Export ("initWithCoder:")]
+		public NSOutlineView (NSCoder coder) : base (coder) { }
 	}
 
 	[Register ("NSTableRowView", true)]

@@ -5,6 +5,8 @@ using Foundation;
 
 namespace AppKit
 {
+	public delegate bool NSControlCommand (NSControl control, NSTextView textView, ObjCRuntime.Selector commandSelector);
+
 	[Register ("NSTextField", true)]
 	public class NSTextField : NSControl
 	{
@@ -29,8 +31,7 @@ namespace AppKit
 		public virtual string PlaceholderString { get => Cell.PlaceholderString; set => Cell.PlaceholderString = value; }
 		public virtual NSAttributedString PlaceholderAttributedString { get => Cell.PlaceholderAttributedString; set => Cell.PlaceholderAttributedString = value; }
 
-		// The field editor while the field is being edited; nobody types here, so there is none.
-		public virtual NSText CurrentEditor => null;
+		public virtual NSControlCommand DoCommandBySelector { get; set; }
 
 		public override bool AcceptsFirstResponder () => Editable || Selectable;
 	}

@@ -79,14 +79,21 @@ namespace AppKit
 		public virtual NSColor InsertionPointColor { get; set; }
 		public virtual NSParagraphStyle DefaultParagraphStyle { get; set; }
 		public virtual bool ShouldDrawInsertionPoint => true;
+		public virtual bool AutomaticDataDetectionEnabled { get; set; }
+		public virtual NSTextViewSelectorCommand DoCommandBySelector { get; set; }
+
+		public event EventHandler TextDidChange;
 
 		public virtual NSRange SelectionRange (NSRange proposedCharRange, NSSelectionGranularity granularity) => proposedCharRange;
 
 		public virtual void DidChangeText ()
 		{
 			(Delegate as NSTextViewDelegate)?.TextDidChange (new NSNotification ("NSTextDidChangeNotification", this, null));
+			TextDidChange?.Invoke (this, EventArgs.Empty);
 		}
 	}
+
+	public delegate bool NSTextViewSelectorCommand (NSTextView textView, Selector commandSelector);
 
 	[Register ("NSTextStorage", true)]
 	public class NSTextStorage : NSMutableAttributedString

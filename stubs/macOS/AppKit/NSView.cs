@@ -43,7 +43,15 @@ namespace AppKit
 		public virtual void SetFrameSize (CGSize newSize) => Frame = new CGRect (frame.Location, newSize);
 
 		public virtual NSView Superview => superview;
-		public virtual NSView [] Subviews => subviews.ToArray ();
+		public virtual NSView [] Subviews {
+			get => subviews.ToArray ();
+			set {
+				foreach (var v in subviews.ToArray ())
+					v.RemoveFromSuperview ();
+				foreach (var v in value ?? new NSView [0])
+					AddSubview (v);
+			}
+		}
 		public virtual NSWindow Window => window ?? superview?.Window;
 		public override NSResponder NextResponder { get => base.NextResponder ?? (NSResponder) superview ?? window; set => base.NextResponder = value; }
 
@@ -62,6 +70,9 @@ namespace AppKit
 		public virtual NSFocusRingType FocusRingType { get; set; }
 		public virtual NSAppearance Appearance { get; set; }
 		public virtual NSView Animator => this;
+		public virtual NSView NextKeyView { get; set; }
+		public virtual NSShadow Shadow { get; set; }
+		public virtual bool MouseDownCanMoveWindow => !IsOpaque;
 
 		public virtual bool WantsLayer {
 			get => layer != null;
@@ -285,6 +296,11 @@ namespace AppKit
 		public virtual void WillOpenMenu (NSMenu menu, NSEvent theEvent) { }
 		public virtual void DidCloseMenu (NSMenu menu, NSEvent theEvent) { }
 		public virtual void ScrollPoint (CGPoint aPoint) { }
+		public virtual CGRect AdjustScroll (CGRect newVisible) => newVisible;
+
+		// Whether a point of this view's coordinates lies in a rectangle of them (the bottom edge inside when flipped).
+		public virtual bool IsMouseInRect (CGPoint aPoint, CGRect aRect)
+			=> aPoint.X >= aRect.X && aPoint.X < aRect.Right && (IsFlipped ? aPoint.Y > aRect.Y && aPoint.Y <= aRect.Bottom : aPoint.Y >= aRect.Y && aPoint.Y < aRect.Bottom);
 		public virtual void RemoveAllToolTips () => ToolTip = null;
 		public virtual void RegisterForDraggedTypes (string [] newTypes) { }
 	}

@@ -63,12 +63,25 @@ namespace AppKit
 		public virtual string Title { get; set; } = "";
 		public virtual string Identifier { get; set; }
 		public virtual NSWindowLevel Level { get; set; } = NSWindowLevel.Normal;
-		public virtual bool IsVisible { get; private set; }
+		public virtual bool IsVisible {
+			get => visible;
+			set {
+				if (value)
+					OrderFront (this);
+				else
+					OrderOut (this);
+			}
+		}
+		bool visible;
+		public virtual bool HidesOnDeactivate { get; set; }
+		public virtual NSWindow AttachedSheet { get; internal set; }
 		public virtual bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
 		public virtual bool IsMiniaturized { get; private set; }
 		public virtual bool IsZoomed { get; private set; }
 		public virtual NSColor BackgroundColor { get; set; }
 		public virtual bool IsOpaque { get; set; } = true;
+		public virtual nfloat AlphaValue { get; set; } = 1;
+		public virtual bool IgnoresMouseEvents { get; set; }
 		public virtual bool HasShadow { get; set; } = true;
 		public virtual bool MovableByWindowBackground { get; set; }
 		public virtual bool AcceptsMouseMovedEvents { get; set; }
@@ -86,7 +99,7 @@ namespace AppKit
 		public virtual NSWindow Animator => this;
 		public virtual NSScreen Screen => NSScreen.MainScreen;
 		public virtual NSGraphicsContext GraphicsContext => NSGraphicsContext.ForWindow (this);
-		public virtual NSEvent CurrentEvent => NSApplication.SharedApplication.CurrentEvent;
+		public virtual NSEvent CurrentEvent () => NSApplication.SharedApplication.CurrentEvent;
 		public virtual NSWindow ParentWindow { get; set; }
 		public virtual NSWindow [] ChildWindows => childWindows.ToArray ();
 
@@ -212,14 +225,14 @@ namespace AppKit
 
 		public virtual void OrderFront (NSObject sender)
 		{
-			IsVisible = true;
+			visible = true;
 			NSApplication.SharedApplication.AddWindow (this);
 			NSApplication.SharedApplication.BringToFront (this);
 		}
 
 		public virtual void OrderOut (NSObject sender)
 		{
-			IsVisible = false;
+			visible = false;
 			if (IsKeyWindow)
 				ResignKeyWindow ();
 		}
@@ -258,6 +271,8 @@ namespace AppKit
 		}
 		bool closed;
 
+		public virtual void PerformZoom (NSObject sender) => Zoom (sender);
+
 		public virtual void Miniaturize (NSObject sender)
 		{
 			IsMiniaturized = true;
@@ -295,7 +310,7 @@ namespace AppKit
 			NSEventType type = (mask & NSEventMask.LeftMouseUp) != 0 ? NSEventType.LeftMouseUp
 				: (mask & NSEventMask.RightMouseUp) != 0 ? NSEventType.RightMouseUp
 				: (mask & NSEventMask.KeyUp) != 0 ? NSEventType.KeyUp : NSEventType.LeftMouseUp;
-			var last = CurrentEvent;
+			var last = CurrentEvent ();
 			return NSEvent.MouseEvent (type, last?.LocationInWindow ?? CGPoint.Empty, 0, 0, WindowNumber, null, 0, 1, 0);
 		}
 
