@@ -63,7 +63,7 @@ namespace AppKit
 					Create (e);
 				foreach (var (source, c) in connections)
 					Connect (source, c);
-				foreach (var o in created.Prepend (owner))
+				foreach (var o in created.Append (owner))
 					Awake (o);
 				foreach (var w in visibleAtLaunch)
 					w.MakeKeyAndOrderFront (null);
@@ -324,6 +324,8 @@ namespace AppKit
 			{
 				if (e.Attribute ("title") != null)
 					m.Title = (string) e.Attribute ("title");
+				if ((string) e.Attribute ("systemMenu") == "main")
+					NSApplication.SharedApplication.MainMenu = m;
 				var items = e.Element ("items");
 				if (items != null)
 					foreach (var i in items.Elements ())
