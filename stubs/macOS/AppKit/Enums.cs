@@ -152,12 +152,10 @@ namespace AppKit
 
 	public static class NSFontWeight
 	{
-		public static readonly nfloat UltraLight = (nfloat) (-0.8);
 		public static readonly nfloat Thin = (nfloat) (-0.6);
 		public static readonly nfloat Light = (nfloat) (-0.4);
 		public static readonly nfloat Regular = 0;
 		public static readonly nfloat Medium = (nfloat) 0.23;
-		public static readonly nfloat Semibold = (nfloat) 0.3;
 		public static readonly nfloat Bold = (nfloat) 0.4;
 	}
 

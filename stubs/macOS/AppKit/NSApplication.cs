@@ -20,7 +20,6 @@ namespace AppKit
 		static NSApplication shared;
 
 		readonly List<NSWindow> windows = new List<NSWindow> ();
-		readonly List<NSEvent> postedEvents = new List<NSEvent> ();
 		readonly Dictionary<NSWindow, Action> sheets = new Dictionary<NSWindow, Action> ();
 		bool terminated;
 		bool terminateLater;
@@ -218,26 +217,6 @@ namespace AppKit
 
 		// The Window menu is not shown here.
 		public virtual void ChangeWindowsItem (NSWindow win, string title, bool isFilename) { }
-
-		public virtual void PostEvent (NSEvent theEvent, bool atStart)
-		{
-			lock (postedEvents) {
-				if (atStart)
-					postedEvents.Insert (0, theEvent);
-				else
-					postedEvents.Add (theEvent);
-			}
-		}
-
-		internal NSEvent TakeEvent (NSEventMask mask)
-		{
-			lock (postedEvents) {
-				var e = postedEvents.FirstOrDefault (x => ((ulong) mask & (1UL << (int) x.Type)) != 0);
-				if (e != null)
-					postedEvents.Remove (e);
-				return e;
-			}
-		}
 
 		// An action goes to its target, or with no target along the responder chain: the key window's first responder
 		// and its next responders, the window, its controller, the application and its delegate.

@@ -17,7 +17,6 @@ namespace AppKit
 		public NSBox (CGRect frameRect) : base (frameRect) { }
 
 		public virtual string Title { get; set; } = "";
-		public virtual NSColor FillColor { get; set; }
 		public virtual NSColor BorderColor { get; set; }
 
 		public virtual NSView ContentView {

@@ -41,7 +41,6 @@ namespace AppKit
 		public virtual bool Highlighted { get; set; }
 		public virtual bool Editable { get; set; }
 		public virtual bool Selectable { get; set; }
-		public virtual bool Scrollable { get; set; }
 		public virtual bool Wraps { get; set; }
 		public virtual bool Bordered { get; set; }
 		public virtual bool Bezeled { get; set; }
@@ -68,7 +67,6 @@ namespace AppKit
 
 		public virtual CGRect TitleRectForBounds (CGRect theRect) => theRect;
 		public virtual CGRect ImageRectForBounds (CGRect theRect) => theRect;
-		public virtual CGRect DrawingRectForBounds (CGRect theRect) => theRect;
 
 		public virtual void DrawWithFrame (CGRect cellFrame, NSView inView) => DrawInteriorWithFrame (cellFrame, inView);
 		public virtual void DrawInteriorWithFrame (CGRect cellFrame, NSView inView) { }

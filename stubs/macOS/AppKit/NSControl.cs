@@ -40,7 +40,6 @@ namespace AppKit
 		public virtual NSAttributedString AttributedStringValue { get => Cell.AttributedStringValue; set { Cell.AttributedStringValue = value; NeedsDisplay = true; } }
 		public virtual NSObject ObjectValue { get => Cell.ObjectValue; set => Cell.ObjectValue = value; }
 		public virtual int IntValue { get => int.TryParse (StringValue, out var v) ? v : (int) DoubleValue; set => StringValue = value.ToString (); }
-		public virtual nint IntegerValue { get => IntValue; set => StringValue = value.ToString (); }
 		public virtual float FloatValue { get => (float) DoubleValue; set => StringValue = value.ToString (System.Globalization.CultureInfo.InvariantCulture); }
 		public virtual double DoubleValue {
 			get => double.TryParse (StringValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;

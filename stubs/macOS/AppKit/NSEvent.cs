@@ -44,9 +44,6 @@ namespace AppKit
 		public static NSEvent MouseEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, nint eNum, nint cCount, float pressure)
 			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wNum, Window = Find (wNum), ClickCount = cCount };
 
-		public static NSEvent KeyEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, string keys, string ukeys, bool isARepeat, ushort code)
-			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wNum, Window = Find (wNum), Characters = keys ?? "", CharactersIgnoringModifiers = ukeys ?? "", KeyCode = code };
-
 		// No touch device: an event carries no touches.
 		public virtual NSSet TouchesMatchingPhase (NSTouchPhase phase, NSView view) => new NSSet ();
 

@@ -17,7 +17,6 @@ namespace AppKit
 
 		public virtual NSImage Image { get => Cell.Image; set { Cell.Image = value; NeedsDisplay = true; } }
 		public virtual NSImageScale ImageScaling { get; set; }
-		public virtual NSImageAlignment ImageAlignment { get; set; }
 		public virtual bool Animates { get; set; } = true;
 		public virtual bool Editable { get; set; }
 	}

@@ -26,8 +26,6 @@ namespace AppKit
 		public virtual string Title { get; set; } = "";
 		public virtual INSMenuDelegate Delegate { get; set; }
 		public virtual NSMenu Supermenu { get; internal set; }
-		public virtual bool AutoEnablesItems { get; set; } = true;
-
 		// Items are a standard menu row high (separators 12) and as wide as the widest title.
 		public virtual CoreGraphics.CGSize Size {
 			get {
@@ -47,8 +45,6 @@ namespace AppKit
 		public virtual nint Count => items.Count;
 		public virtual NSMenuItem [] ItemArray () => items.ToArray ();
 		public virtual NSMenuItem ItemAt (nint index) => index >= 0 && index < items.Count ? items [(int) index] : null;
-		public virtual NSMenuItem ItemWithTag (nint tag) => items.FirstOrDefault (i => i.Tag == tag);
-		public virtual NSMenuItem ItemWithTitle (string title) => items.FirstOrDefault (i => i.Title == title);
 		public virtual nint IndexOf (NSMenuItem item) => items.IndexOf (item);
 
 		public virtual void AddItem (NSMenuItem newItem) => InsertItem (newItem, items.Count);
@@ -67,8 +63,6 @@ namespace AppKit
 				item.Menu = null;
 		}
 
-		public virtual void RemoveItemAt (nint index) => RemoveItem (ItemAt (index));
-
 		public virtual void RemoveAllItems ()
 		{
 			foreach (var i in items)
@@ -77,12 +71,6 @@ namespace AppKit
 		}
 
 		public virtual void CancelTracking () { }
-
-		public virtual bool PerformActionForItem (nint index)
-		{
-			var item = ItemAt (index);
-			return item != null && item.Perform ();
-		}
 
 		// The menu opens and, with no one to choose an item, closes again.
 		public static void PopUpContextMenu (NSMenu menu, NSEvent theEvent, NSView view)
@@ -122,7 +110,6 @@ namespace AppKit
 		public virtual bool Enabled { get; set; } = true;
 		public virtual bool Hidden { get; set; }
 		public virtual string KeyEquivalent { get; set; } = "";
-		public virtual NSEventModifierMask KeyEquivalentModifierMask { get; set; } = NSEventModifierMask.CommandKeyMask;
 		public virtual NSImage Image { get; set; }
 		public virtual NSObject RepresentedObject { get; set; }
 		public virtual NSView View { get; set; }

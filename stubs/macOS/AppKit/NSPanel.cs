@@ -15,7 +15,6 @@ namespace AppKit
 		public NSPanel (NSCoder coder) : base (coder) { }
 		public NSPanel (CGRect contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation) : base (contentRect, aStyle, bufferingType, deferCreation) { }
 
-		public virtual bool FloatingPanel { get; set; }
 		public virtual bool BecomesKeyOnlyIfNeeded { get; set; }
 	}
 

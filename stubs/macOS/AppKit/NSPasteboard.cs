@@ -50,8 +50,6 @@ namespace AppKit
 			}
 		}
 
-		public virtual nint ClearContents () => DeclareTypes (null, null);
-
 		public virtual bool SetDataForType (NSData data, string dataType)
 		{
 			lock (this.data) {

@@ -22,10 +22,8 @@ namespace AppKit
 		public override NSMenu Menu { get => menu; set { menu = value ?? new NSMenu (); selected = menu.Count > 0 ? 0 : -1; } }
 
 		public virtual NSMenuItem [] Items () => menu.Items;
-		public virtual nint ItemCount => menu.Count;
 		public virtual nint IndexOfSelectedItem => selected;
 		public virtual NSMenuItem SelectedItem => menu.ItemAt (selected);
-		public virtual string TitleOfSelectedItem => SelectedItem?.Title;
 
 		public virtual void AddItem (string title)
 		{

@@ -17,9 +17,7 @@ namespace AppKit
 		public virtual double DoubleValue { get; set; }
 		public virtual double MinValue { get; set; }
 		public virtual double MaxValue { get; set; } = 100;
-		public virtual bool Indeterminate { get; set; } = true;
 		public virtual NSProgressIndicatorStyle Style { get; set; }
-		public virtual bool IsDisplayedWhenStopped { get; set; } = true;
 		public virtual bool IsDrawingFindIndicator => false;
 		internal bool Animating { get; private set; }
 

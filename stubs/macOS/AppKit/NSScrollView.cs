@@ -40,7 +40,6 @@ namespace AppKit
 		public virtual CGRect DocumentVisibleRect => clip.DocumentVisibleRect;
 		public virtual bool DrawsBackground { get; set; } = true;
 		public virtual NSColor BackgroundColor { get; set; }
-		public virtual bool AutohidesScrollers { get; set; }
 
 		public virtual bool HasVerticalScroller {
 			get => hasVertical;
@@ -105,7 +104,6 @@ namespace AppKit
 		public virtual CGRect DocumentRect => document?.Frame ?? CGRect.Empty;
 		public virtual CGRect DocumentVisibleRect => document == null ? CGRect.Empty : ConvertRectToView (Bounds, document);
 
-		public virtual void ScrollToPoint (CGPoint newOrigin) => Bounds = new CGRect (newOrigin, Bounds.Size);
 	}
 
 	[Register ("NSScroller", true)]

@@ -204,13 +204,6 @@ namespace AppKit
 			SelectionChanged (before);
 		}
 
-		public virtual void DeselectRow (nint row)
-		{
-			var before = selected.ToArray ();
-			selected.Remove (row);
-			SelectionChanged (before);
-		}
-
 		void SelectionChanged (nint [] before)
 		{
 			for (int i = 0; i < rows.Count; i++)
@@ -261,7 +254,6 @@ namespace AppKit
 		public NSTableRowView (CGRect frameRect) : base (frameRect) { }
 
 		public virtual bool Selected { get; set; }
-		public virtual bool GroupRowStyle { get; set; }
 		public virtual NSColor BackgroundColor { get; set; }
 
 		public virtual void DrawBackground (CGRect dirtyRect) { }
@@ -277,8 +269,6 @@ namespace AppKit
 		public NSTableCellView (NSCoder coder) : base (coder) { }
 		public NSTableCellView (CGRect frameRect) : base (frameRect) { }
 
-		public virtual NSTextField TextField { get; set; }
-		public virtual NSImageView ImageView { get; set; }
 		public virtual NSObject ObjectValue { get; set; }
 	}
 

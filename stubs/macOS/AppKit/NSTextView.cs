@@ -26,10 +26,8 @@ namespace AppKit
 		public virtual NSTextAlignment Alignment { get; set; }
 		public virtual bool Editable { get; set; } = true;
 		public virtual bool Selectable { get; set; } = true;
-		public virtual bool RichText { get; set; } = true;
 		public virtual NSRange SelectedRange { get; set; }
 
-		public virtual void SelectAll (NSObject sender) => SelectedRange = new NSRange (0, Value?.Length ?? 0);
 		public virtual void ScrollRangeToVisible (NSRange range) { }
 		public override bool AcceptsFirstResponder () => Editable || Selectable;
 	}
@@ -113,8 +111,6 @@ namespace AppKit
 				attrs.Add (first);
 		}
 
-		public virtual NSLayoutManager [] LayoutManagers => managers.ToArray ();
-
 		public virtual void AddLayoutManager (NSLayoutManager obj)
 		{
 			managers.Add (obj);
@@ -128,7 +124,6 @@ namespace AppKit
 		readonly List<NSTextContainer> containers = new List<NSTextContainer> ();
 
 		public virtual NSTextStorage TextStorage { get; internal set; }
-		public virtual NSTextContainer [] TextContainers => containers.ToArray ();
 
 		public virtual void AddTextContainer (NSTextContainer container)
 		{

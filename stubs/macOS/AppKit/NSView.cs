@@ -66,7 +66,6 @@ namespace AppKit
 		public virtual bool IsOpaque => false;
 		public virtual bool AutoresizesSubviews { get; set; } = true;
 		public virtual NSViewResizingMask AutoresizingMask { get; set; }
-		public virtual bool TranslatesAutoresizingMaskIntoConstraints { get; set; } = true;
 		public virtual NSFocusRingType FocusRingType { get; set; }
 		public virtual NSAppearance Appearance { get; set; }
 		public virtual NSView Animator => this;
@@ -146,14 +145,6 @@ namespace AppKit
 		public virtual void ViewDidMoveToSuperview () { }
 		public virtual void ViewDidMoveToWindow () { }
 		public virtual void ViewDidHide () { }
-
-		public virtual bool IsDescendantOf (NSView aView)
-		{
-			for (var v = this; v != null; v = v.superview)
-				if (v == aView)
-					return true;
-			return false;
-		}
 
 		public virtual NSView HitTest (CGPoint aPoint)
 		{
@@ -267,7 +258,6 @@ namespace AppKit
 			return new CGRect (Math.Min (a.X, b.X), Math.Min (a.Y, b.Y), Math.Abs (b.X - a.X), Math.Abs (b.Y - a.Y));
 		}
 
-		public virtual NSTrackingArea [] TrackingAreas () => trackingAreas.ToArray ();
 		public virtual void AddTrackingArea (NSTrackingArea trackingArea) => trackingAreas.Add (trackingArea);
 		public virtual void RemoveTrackingArea (NSTrackingArea trackingArea) => trackingAreas.Remove (trackingArea);
 		public virtual void UpdateTrackingAreas () { }
@@ -275,7 +265,6 @@ namespace AppKit
 		public virtual void ResetCursorRects () { }
 		public virtual void AddCursorRect (CGRect aRect, NSCursor cursor) { }
 		public virtual void RemoveCursorRect (CGRect aRect, NSCursor cursor) { }
-		public virtual void DiscardCursorRects () { }
 
 		public virtual void DrawRect (CGRect dirtyRect) { }
 		public virtual void SetNeedsDisplayInRect (CGRect invalidRect) => NeedsDisplay = true;

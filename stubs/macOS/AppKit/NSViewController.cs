@@ -25,7 +25,6 @@ namespace AppKit
 		public virtual string NibName { get; }
 		public virtual NSBundle NibBundle { get; }
 		public virtual string Title { get; set; }
-		public virtual bool IsViewLoaded => view != null;
 
 		public virtual NSView View {
 			get {

@@ -58,7 +58,6 @@ namespace AppKit
 		CGRect ContentRectFor (CGRect f) => new CGRect (0, 0, f.Width, Math.Max (0, f.Height - TitleHeightFor));
 
 		public virtual CGRect Frame => frame;
-		public virtual NSWindowStyle StyleMask { get => styleMask; set { styleMask = value; LayoutFrameView (); } }
 		public virtual nint WindowNumber { get; private set; }
 		public virtual string Title { get; set; } = "";
 		public virtual string Identifier { get; set; }
@@ -101,7 +100,6 @@ namespace AppKit
 		public virtual NSGraphicsContext GraphicsContext => NSGraphicsContext.ForWindow (this);
 		public virtual NSEvent CurrentEvent () => NSApplication.SharedApplication.CurrentEvent;
 		public virtual NSWindow ParentWindow { get; set; }
-		public virtual NSWindow [] ChildWindows => childWindows.ToArray ();
 
 		public virtual INSWindowDelegate Delegate { get; set; }
 
@@ -161,7 +159,6 @@ namespace AppKit
 
 		public virtual void SetFrame (CGRect frameRect, bool display, bool animate) => SetFrame (frameRect, display);
 		public virtual void SetFrameOrigin (CGPoint aPoint) => SetFrame (new CGRect (aPoint, frame.Size), true);
-		public virtual void SetFrameTopLeftPoint (CGPoint aPoint) => SetFrameOrigin (new CGPoint (aPoint.X, aPoint.Y - frame.Height));
 		public virtual void SetContentSize (CGSize aSize) => SetFrame (FrameRectFor (new CGRect (frame.Location, aSize)), true);
 
 		public virtual void Center ()
@@ -173,7 +170,6 @@ namespace AppKit
 		public virtual CGRect ContentRectFor (NSWindowStyle style) => ContentRectFor (frame);
 
 		public virtual CGRect ConvertRectToScreen (CGRect aRect) => new CGRect (aRect.X + frame.X, aRect.Y + frame.Y, aRect.Width, aRect.Height);
-		public virtual CGRect ConvertRectFromScreen (CGRect aRect) => new CGRect (aRect.X - frame.X, aRect.Y - frame.Y, aRect.Width, aRect.Height);
 		public virtual CGPoint ConvertPointToScreen (CGPoint aPoint) => new CGPoint (aPoint.X + frame.X, aPoint.Y + frame.Y);
 		public virtual CGPoint ConvertPointFromScreen (CGPoint aPoint) => new CGPoint (aPoint.X - frame.X, aPoint.Y - frame.Y);
 		public virtual CGPoint ConvertBaseToScreen (CGPoint aPoint) => ConvertPointToScreen (aPoint);
@@ -301,12 +297,9 @@ namespace AppKit
 		}
 		CGRect savedFrame;
 
-		// No input device here: a mouse-tracking loop gets the button's release at once (or an event posted for it).
+		// No input device here: a mouse-tracking loop gets the button's release at once.
 		public virtual NSEvent NextEventMatchingMask (NSEventMask mask)
 		{
-			var posted = NSApplication.SharedApplication.TakeEvent (mask);
-			if (posted != null)
-				return posted;
 			NSEventType type = (mask & NSEventMask.LeftMouseUp) != 0 ? NSEventType.LeftMouseUp
 				: (mask & NSEventMask.RightMouseUp) != 0 ? NSEventType.RightMouseUp
 				: (mask & NSEventMask.KeyUp) != 0 ? NSEventType.KeyUp : NSEventType.LeftMouseUp;
