@@ -30,6 +30,7 @@ namespace AppKit
 
 		public virtual void ScrollRangeToVisible (NSRange range) { }
 		public override bool AcceptsFirstResponder () => Editable || Selectable;
+		public override bool IsFlipped => true;
 	}
 
 	[Register ("NSTextView", true)]
@@ -78,11 +79,38 @@ namespace AppKit
 		public virtual NSParagraphStyle DefaultParagraphStyle { get; set; }
 		public virtual bool ShouldDrawInsertionPoint => true;
 		public virtual bool AutomaticDataDetectionEnabled { get; set; }
+		public virtual bool ContinuousSpellCheckingEnabled { get; set; }
 		public virtual NSTextViewSelectorCommand DoCommandBySelector { get; set; }
 
 		public event EventHandler TextDidChange;
 
 		public virtual NSRange SelectionRange (NSRange proposedCharRange, NSSelectionGranularity granularity) => proposedCharRange;
+
+		// The character under a point of this view: lines are laid out as the layout manager measures them, from the top.
+		public virtual nuint CharacterIndex (CGPoint point)
+		{
+			var text = Value ?? "";
+			var font = Font ?? NSFont.SystemFontOfSize (NSFont.SystemFontSize);
+			double lineHeight = TextMeasure.LineHeight (font), width = TextContainer.Size.Width - TextContainer.LineFragmentPadding * 2;
+			double y = IsFlipped ? point.Y : Bounds.Height - point.Y;
+			double x = point.X - TextContainer.LineFragmentPadding, lineX = 0;
+			int line = 0;
+			for (int i = 0; i < text.Length; i++) {
+				double a = TextMeasure.Advance (text [i], font.PointSize);
+				if (text [i] == '\n' || (lineX + a > width && lineX > 0)) {
+					if (line == (int) (y / lineHeight))
+						return (nuint) i;
+					line++;
+					lineX = 0;
+					if (text [i] == '\n')
+						continue;
+				}
+				if (line == (int) (y / lineHeight) && x < lineX + a)
+					return (nuint) i;
+				lineX += a;
+			}
+			return (nuint) text.Length;
+		}
 
 		public virtual void DidChangeText ()
 		{

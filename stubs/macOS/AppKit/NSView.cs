@@ -292,5 +292,6 @@ namespace AppKit
 			=> aPoint.X >= aRect.X && aPoint.X < aRect.Right && (IsFlipped ? aPoint.Y > aRect.Y && aPoint.Y <= aRect.Bottom : aPoint.Y >= aRect.Y && aPoint.Y < aRect.Bottom);
 		public virtual void RemoveAllToolTips () => ToolTip = null;
 		public virtual void RegisterForDraggedTypes (string [] newTypes) { }
+		public virtual void UnregisterDraggedTypes () { }
 	}
 }

@@ -73,6 +73,8 @@ namespace AppKit
 		}
 		bool visible;
 		public virtual bool HidesOnDeactivate { get; set; }
+		// The host has one space, the one every window is on.
+		public virtual bool IsOnActiveSpace => true;
 		public virtual NSWindow AttachedSheet { get; internal set; }
 		public virtual bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
 		public virtual bool IsMiniaturized { get; private set; }
