@@ -122,7 +122,15 @@ namespace AppKit
 		{
 			superview = parent;
 			ViewDidMoveToSuperview ();
+			MovedToWindow ();
+		}
+
+		// The view and everything inside it learn of their new window.
+		void MovedToWindow ()
+		{
 			ViewDidMoveToWindow ();
+			foreach (var v in subviews.ToArray ())
+				v.MovedToWindow ();
 		}
 
 		public virtual void RemoveFromSuperview ()
@@ -132,13 +140,13 @@ namespace AppKit
 			superview.subviews.Remove (this);
 			superview = null;
 			ViewDidMoveToSuperview ();
-			ViewDidMoveToWindow ();
+			MovedToWindow ();
 		}
 
 		internal void SetWindow (NSWindow w)
 		{
 			window = w;
-			ViewDidMoveToWindow ();
+			MovedToWindow ();
 		}
 
 		public virtual void DidAddSubview (NSView subview) { }
