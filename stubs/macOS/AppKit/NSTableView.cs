@@ -85,11 +85,11 @@ namespace AppKit
 		public virtual void ReloadData (NSIndexSet rowIndexes, NSIndexSet columnIndexes)
 		{
 			var d = Delegate as NSTableViewDelegate;
-			foreach (var i in rowIndexes) {
+			foreach (var i in rowIndexes.ToArray ()) {
 				var rowView = GetRowView ((nint) i, false);
 				if (rowView == null)
 					continue;
-				foreach (var c in columnIndexes) {
+				foreach (var c in columnIndexes.ToArray ()) {
 					if ((int) c >= columns.Count)
 						continue;
 					var old = GetView ((nint) c, (nint) i, false);
