@@ -1,5 +1,5 @@
-// Stand-in for the macOS AppKit framework: how an action message reaches its target (the Objective-C runtime's dispatch),
-// holding only what this program's actions need.
+// Stand-in for the macOS AppKit framework: sending an action to its target, holding only the members this program calls.
+// An action reaches the method exported under its selector, as the Objective-C runtime dispatches it.
 using System;
 using System.Reflection;
 using Foundation;

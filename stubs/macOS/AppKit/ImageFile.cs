@@ -1,5 +1,5 @@
-// Stand-in for the macOS AppKit framework: the image-file work behind NSImage and NSBitmapImageRep (reading an image's
-// size from its file header, writing blank PNG and TIFF files of a size), holding only what this program calls.
+// Stand-in for the macOS AppKit framework: image files behind NSImage and NSBitmapImageRep, holding only the members this program calls.
+// An image's size is read from its file header; PNG and TIFF files of a size are written blank.
 using System;
 using System.IO;
 using System.IO.Compression;

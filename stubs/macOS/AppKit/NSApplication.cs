@@ -2,7 +2,6 @@
 // Main loads the main nib, runs the delegate's launch calls, then the main loop of Foundation until Terminate.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Foundation;
 using ObjCRuntime;
 
@@ -22,10 +21,10 @@ namespace AppKit
 		readonly List<NSWindow> windows = new List<NSWindow> ();
 		readonly Dictionary<NSWindow, Action> sheets = new Dictionary<NSWindow, Action> ();
 		bool terminated;
+		bool active;
 		bool terminateLater;
 		int modalDepth;
 		bool stopModal;
-		nint modalCode;
 
 		NSApplication () { }
 
@@ -51,7 +50,7 @@ namespace AppKit
 		void FinishLaunching ()
 		{
 			var d = Delegate as NSApplicationDelegate;
-			d?.WillFinishLaunching (new NSNotification (DidFinishLaunchingNotification, this, null));
+			d?.WillFinishLaunching (new NSNotification ("NSApplicationWillFinishLaunchingNotification", this, null));
 			if (terminated)
 				return;
 			d?.DidFinishLaunching (new NSNotification (DidFinishLaunchingNotification, this, null));
@@ -62,11 +61,7 @@ namespace AppKit
 		public virtual INSApplicationDelegate Delegate { get; set; }
 		public virtual NSMenu MainMenu { get; set; }
 		public virtual NSWindow KeyWindow { get; internal set; }
-		public virtual NSWindow MainWindow => KeyWindow;
-		public virtual NSWindow ModalWindow { get; private set; }
 		public virtual NSEvent CurrentEvent { get; internal set; }
-		public virtual bool Active { get; private set; }
-		public virtual bool IsRunning => MainLoop.IsMainThread && !terminated;
 		public virtual NSApplicationActivationPolicy ActivationPolicy { get; set; }
 
 		public virtual NSWindow [] Windows {
@@ -100,9 +95,9 @@ namespace AppKit
 
 		public virtual void ActivateIgnoringOtherApps (bool flag)
 		{
-			if (Active)
+			if (active)
 				return;
-			Active = true;
+			active = true;
 			(Delegate as NSApplicationDelegate)?.DidBecomeActive (new NSNotification (DidBecomeActiveNotification, this, null));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidBecomeActiveNotification, this);
 		}
@@ -113,7 +108,7 @@ namespace AppKit
 			foreach (var w in Windows)
 				w.OrderOut (sender);
 			(Delegate as NSApplicationDelegate)?.DidHide (new NSNotification ("NSApplicationDidHideNotification", this, null));
-			Active = false;
+			active = false;
 			(Delegate as NSApplicationDelegate)?.DidResignActive (new NSNotification (DidResignActiveNotification, this, null));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidResignActiveNotification, this);
 		}
@@ -161,30 +156,23 @@ namespace AppKit
 		// The modal loop is the main loop run again on this thread until StopModal.
 		public virtual nint RunModalForWindow (NSWindow theWindow)
 		{
-			var outer = ModalWindow;
 			bool outerStop = stopModal;
-			ModalWindow = theWindow;
 			stopModal = false;
-			modalCode = -1000;
 			modalDepth++;
 			theWindow.MakeKeyAndOrderFront (this);
 			try {
 				MainLoop.Run (() => stopModal || terminated);
 			} finally {
 				modalDepth--;
-				ModalWindow = outer;
 				stopModal = outerStop;
 			}
-			return modalCode;
+			return -1000; // NSModalResponseStop
 		}
 
-		public virtual void StopModal () => StopModalWithCode (-1000);
-
-		public virtual void StopModalWithCode (nint returnCode)
+		public virtual void StopModal ()
 		{
 			if (modalDepth == 0)
 				return;
-			modalCode = returnCode;
 			stopModal = true;
 			MainLoop.Wake ();
 		}

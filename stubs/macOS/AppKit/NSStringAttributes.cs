@@ -1,5 +1,5 @@
-// Stand-in for the macOS AppKit framework: text attributes (NSStringAttributeKey, NSParagraphStyle) and the string
-// drawing additions to NSString and NSAttributedString, holding only the members this program calls.
+// Stand-in for the macOS AppKit framework: text attributes and string drawing, holding only the members this program calls.
+// NSStringAttributeKey, NSParagraphStyle and the drawing additions to NSString and NSAttributedString.
 // Measuring uses the font in the attributes; drawing draws nothing.
 using System;
 using CoreGraphics;

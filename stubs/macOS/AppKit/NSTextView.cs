@@ -1,5 +1,5 @@
-// Stand-in for the macOS AppKit framework: NSText, NSTextView and their text system (NSTextStorage, NSLayoutManager,
-// NSTextContainer) and the text view delegate, holding only the members this program calls.
+// Stand-in for the macOS AppKit framework: NSText, NSTextView and their text system, holding only the members this program calls.
+// NSTextStorage, NSLayoutManager, NSTextContainer and the text view delegate.
 // The text is kept in the text storage; layout measures it with the font's metrics.
 using System;
 using System.Collections.Generic;
