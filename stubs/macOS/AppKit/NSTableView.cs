@@ -35,7 +35,9 @@ namespace AppKit
 		public virtual NSColor BackgroundColor { get; set; }
 		public override bool IsFlipped => true;
 
-		public virtual nint RowCount => rows.Count;
+		// The data source's count from the last reload, known while the rows are being made.
+		public virtual nint RowCount => rowCount;
+		nint rowCount;
 		public virtual nint SelectedRow => selected.Count == 0 ? -1 : selected.Min;
 		public virtual NSIndexSet SelectedRows => NSIndexSet.FromArray (selected.Select (i => (int) i).ToArray ());
 
@@ -57,6 +59,7 @@ namespace AppKit
 			}
 			rows.Clear ();
 			var count = (DataSource as NSTableViewDataSource)?.GetRowCount (this) ?? 0;
+			rowCount = count;
 			var d = Delegate as NSTableViewDelegate;
 			double y = 0, width = Frame.Width;
 			for (nint row = 0; row < count; row++) {
