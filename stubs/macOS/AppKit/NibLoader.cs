@@ -108,11 +108,11 @@ namespace AppKit
 					throw new InvalidOperationException ($"Unknown class '{custom ?? e.Name.LocalName}' in the nib.");
 				var coder = type.GetConstructor (Members & ~BindingFlags.DeclaredOnly, null, new [] { typeof (NSCoder) }, null);
 				if (coder != null)
-					return coder.Invoke (new object [] { new NSCoder () });
+					return Unwrapped (() => coder.Invoke (new object [] { new NSCoder () }));
 				var handle = type.GetConstructor (Members & ~BindingFlags.DeclaredOnly, null, new [] { typeof (IntPtr) }, null);
 				if (handle != null)
-					return handle.Invoke (new object [] { IntPtr.Zero });
-				return Activator.CreateInstance (type, true);
+					return Unwrapped (() => handle.Invoke (new object [] { IntPtr.Zero }));
+				return Unwrapped (() => Activator.CreateInstance (type, true));
 			}
 
 			void Fill (object o, XElement e)
@@ -406,10 +406,21 @@ namespace AppKit
 				for (var t = o.GetType (); t != null; t = t.BaseType) {
 					var m = t.GetMethod ("AwakeFromNib", Members, null, Type.EmptyTypes, null);
 					if (m != null) {
-						m.Invoke (o, null);
+						Unwrapped (() => m.Invoke (o, null));
 						return;
 					}
 				}
+			}
+		}
+
+		// What a constructor or AwakeFromNib throws comes out as itself, not wrapped by reflection.
+		static object Unwrapped (Func<object> call)
+		{
+			try {
+				return call ();
+			} catch (TargetInvocationException e) when (e.InnerException != null) {
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (e.InnerException).Throw ();
+				throw;
 			}
 		}
 
