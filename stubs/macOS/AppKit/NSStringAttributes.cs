@@ -66,11 +66,6 @@ namespace AppKit
 
 	public static class NSStringDrawing_NSAttributedString
 	{
-		extension (NSAttributedString This)
-		{
-			public CGSize Size => Measure (This, double.MaxValue);
-		}
-
 		public static CGRect BoundingRectWithSize (this NSAttributedString This, CGSize size, NSStringDrawingOptions options)
 		{
 			var s = Measure (This, (options & NSStringDrawingOptions.UsesLineFragmentOrigin) != 0 ? size.Width : double.MaxValue);
@@ -78,7 +73,6 @@ namespace AppKit
 		}
 
 		public static void DrawAtPoint (this NSAttributedString This, CGPoint point) { }
-		public static void DrawInRect (this NSAttributedString This, CGRect rect) { }
 
 		// Each run is measured in its own font; a line is as high as its tallest run.
 		static CGSize Measure (NSAttributedString s, double maxWidth)
