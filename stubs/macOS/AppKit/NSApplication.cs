@@ -20,11 +20,11 @@ namespace AppKit
 
 		readonly List<NSWindow> windows = new List<NSWindow> ();
 		readonly Dictionary<NSWindow, Action> sheets = new Dictionary<NSWindow, Action> ();
-		bool terminated;
+		volatile bool terminated;
 		bool active;
 		bool terminateLater;
 		int modalDepth;
-		bool stopModal;
+		volatile bool stopModal;
 
 		NSApplication () { }
 
