@@ -90,7 +90,7 @@ namespace AppKit
 			Put32 (ihdr, 4, height);
 			ihdr [8] = 8; ihdr [9] = 6;
 			Chunk (ms, "IHDR", ihdr);
-			Chunk (ms, "IDAT", Deflate (height, 1 + width * 4, zlib: true));
+			Chunk (ms, "IDAT", Deflate (height, 1 + width * 4));
 			Chunk (ms, "IEND", Array.Empty<byte> ());
 			return ms.ToArray ();
 		}
@@ -100,7 +100,7 @@ namespace AppKit
 		{
 			width = Math.Max (1, width);
 			height = Math.Max (1, height);
-			var strip = Deflate (height, width * 4, zlib: true);
+			var strip = Deflate (height, width * 4);
 			var entries = new (int tag, int type, int count, int value) [] {
 				(256, 4, 1, width), (257, 4, 1, height), (258, 3, 4, 0), (259, 3, 1, 8), (262, 3, 1, 2),
 				(273, 4, 1, 0), (277, 3, 1, 4), (278, 4, 1, height), (279, 4, 1, strip.Length), (338, 3, 1, 2)
@@ -131,10 +131,11 @@ namespace AppKit
 			return b;
 		}
 
-		static byte [] Deflate (int rows, int rowBytes, bool zlib)
+		// Rows of zero bytes in a zlib stream.
+		static byte [] Deflate (int rows, int rowBytes)
 		{
 			var ms = new MemoryStream ();
-			using (Stream z = zlib ? new ZLibStream (ms, CompressionLevel.Optimal, true) : new DeflateStream (ms, CompressionLevel.Optimal, true)) {
+			using (var z = new ZLibStream (ms, CompressionLevel.Optimal, true)) {
 				var row = new byte [rowBytes];
 				for (int y = 0; y < rows; y++)
 					z.Write (row);

@@ -31,8 +31,12 @@ namespace AppKit
 
 		public virtual NSData RepresentationUsingTypeProperties (NSBitmapImageFileType storageType, NSDictionary properties)
 		{
-			var bytes = storageType == NSBitmapImageFileType.Tiff ? ImageFile.BlankTiff ((int) PixelsWide, (int) PixelsHigh) : ImageFile.BlankPng ((int) PixelsWide, (int) PixelsHigh);
-			return NSData.FromArray (bytes);
+			// PNG and TIFF are written here; other kinds give no data.
+			switch (storageType) {
+			case NSBitmapImageFileType.Png: return NSData.FromArray (ImageFile.BlankPng ((int) PixelsWide, (int) PixelsHigh));
+			case NSBitmapImageFileType.Tiff: return NSData.FromArray (ImageFile.BlankTiff ((int) PixelsWide, (int) PixelsHigh));
+			default: return null;
+			}
 		}
 	}
 }
