@@ -152,17 +152,25 @@ namespace AppKit
 
 	public static class NSFontWeight
 	{
-		public static readonly nfloat UltraLight = (nfloat) (-0.8);
 		public static readonly nfloat Thin = (nfloat) (-0.6);
 		public static readonly nfloat Light = (nfloat) (-0.4);
 		public static readonly nfloat Regular = 0;
 		public static readonly nfloat Medium = (nfloat) 0.23;
-		public static readonly nfloat Semibold = (nfloat) 0.3;
 		public static readonly nfloat Bold = (nfloat) 0.4;
 	}
 
-	public static class NSImageName
+	public enum NSImageName
 	{
-		public const string RefreshTemplate = "NSRefreshTemplate";
+		RefreshTemplate,
+	}
+
+	public struct NSEdgeInsets
+	{
+		public nfloat Top, Left, Bottom, Right;
+
+		public NSEdgeInsets (nfloat top, nfloat left, nfloat bottom, nfloat right)
+		{
+			Top = top; Left = left; Bottom = bottom; Right = right;
+		}
 	}
 }

@@ -2,7 +2,6 @@
 // Main loads the main nib, runs the delegate's launch calls, then the main loop of Foundation until Terminate.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Foundation;
 using ObjCRuntime;
 
@@ -20,13 +19,12 @@ namespace AppKit
 		static NSApplication shared;
 
 		readonly List<NSWindow> windows = new List<NSWindow> ();
-		readonly List<NSEvent> postedEvents = new List<NSEvent> ();
 		readonly Dictionary<NSWindow, Action> sheets = new Dictionary<NSWindow, Action> ();
-		bool terminated;
+		volatile bool terminated;
+		bool active;
 		bool terminateLater;
 		int modalDepth;
-		bool stopModal;
-		nint modalCode;
+		volatile bool stopModal;
 
 		NSApplication () { }
 
@@ -52,10 +50,10 @@ namespace AppKit
 		void FinishLaunching ()
 		{
 			var d = Delegate as NSApplicationDelegate;
-			d?.WillFinishLaunching (NSNotification.FromName (DidFinishLaunchingNotification, this));
+			d?.WillFinishLaunching (new NSNotification ("NSApplicationWillFinishLaunchingNotification", this, null));
 			if (terminated)
 				return;
-			d?.DidFinishLaunching (NSNotification.FromName (DidFinishLaunchingNotification, this));
+			d?.DidFinishLaunching (new NSNotification (DidFinishLaunchingNotification, this, null));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidFinishLaunchingNotification, this);
 			ActivateIgnoringOtherApps (true);
 		}
@@ -63,11 +61,7 @@ namespace AppKit
 		public virtual INSApplicationDelegate Delegate { get; set; }
 		public virtual NSMenu MainMenu { get; set; }
 		public virtual NSWindow KeyWindow { get; internal set; }
-		public virtual NSWindow MainWindow => KeyWindow;
-		public virtual NSWindow ModalWindow { get; private set; }
 		public virtual NSEvent CurrentEvent { get; internal set; }
-		public virtual bool Active { get; private set; }
-		public virtual bool IsRunning => MainLoop.IsMainThread && !terminated;
 		public virtual NSApplicationActivationPolicy ActivationPolicy { get; set; }
 
 		public virtual NSWindow [] Windows {
@@ -101,10 +95,10 @@ namespace AppKit
 
 		public virtual void ActivateIgnoringOtherApps (bool flag)
 		{
-			if (Active)
+			if (active)
 				return;
-			Active = true;
-			(Delegate as NSApplicationDelegate)?.DidBecomeActive (NSNotification.FromName (DidBecomeActiveNotification, this));
+			active = true;
+			(Delegate as NSApplicationDelegate)?.DidBecomeActive (new NSNotification (DidBecomeActiveNotification, this, null));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidBecomeActiveNotification, this);
 		}
 
@@ -113,16 +107,16 @@ namespace AppKit
 		{
 			foreach (var w in Windows)
 				w.OrderOut (sender);
-			(Delegate as NSApplicationDelegate)?.DidHide (NSNotification.FromName ("NSApplicationDidHideNotification", this));
-			Active = false;
-			(Delegate as NSApplicationDelegate)?.DidResignActive (NSNotification.FromName (DidResignActiveNotification, this));
+			(Delegate as NSApplicationDelegate)?.DidHide (new NSNotification ("NSApplicationDidHideNotification", this, null));
+			active = false;
+			(Delegate as NSApplicationDelegate)?.DidResignActive (new NSNotification (DidResignActiveNotification, this, null));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidResignActiveNotification, this);
 		}
 
 		[Export ("unhideAllApplications:")]
 		public virtual void UnhideAllApplications (NSObject sender)
 		{
-			(Delegate as NSApplicationDelegate)?.DidUnhide (NSNotification.FromName ("NSApplicationDidUnhideNotification", this));
+			(Delegate as NSApplicationDelegate)?.DidUnhide (new NSNotification ("NSApplicationDidUnhideNotification", this, null));
 			ActivateIgnoringOtherApps (true);
 		}
 
@@ -153,7 +147,7 @@ namespace AppKit
 
 		void FinishTerminate ()
 		{
-			(Delegate as NSApplicationDelegate)?.WillTerminate (NSNotification.FromName (WillTerminateNotification, this));
+			(Delegate as NSApplicationDelegate)?.WillTerminate (new NSNotification (WillTerminateNotification, this, null));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (WillTerminateNotification, this);
 			terminated = true;
 			MainLoop.Wake ();
@@ -162,30 +156,23 @@ namespace AppKit
 		// The modal loop is the main loop run again on this thread until StopModal.
 		public virtual nint RunModalForWindow (NSWindow theWindow)
 		{
-			var outer = ModalWindow;
 			bool outerStop = stopModal;
-			ModalWindow = theWindow;
 			stopModal = false;
-			modalCode = -1000;
 			modalDepth++;
 			theWindow.MakeKeyAndOrderFront (this);
 			try {
 				MainLoop.Run (() => stopModal || terminated);
 			} finally {
 				modalDepth--;
-				ModalWindow = outer;
 				stopModal = outerStop;
 			}
-			return modalCode;
+			return -1000; // NSModalResponseStop
 		}
 
-		public virtual void StopModal () => StopModalWithCode (-1000);
-
-		public virtual void StopModalWithCode (nint returnCode)
+		public virtual void StopModal ()
 		{
 			if (modalDepth == 0)
 				return;
-			modalCode = returnCode;
 			stopModal = true;
 			MainLoop.Wake ();
 		}
@@ -200,6 +187,8 @@ namespace AppKit
 		{
 			sheets [sheet] = onEnded;
 			docWindow?.AddChildWindow (sheet, NSWindowOrderingMode.Above);
+			if (docWindow != null)
+				docWindow.AttachedSheet = sheet;
 			sheet.MakeKeyAndOrderFront (this);
 		}
 
@@ -208,32 +197,14 @@ namespace AppKit
 			if (sheet == null || !sheets.TryGetValue (sheet, out var onEnded))
 				return;
 			sheets.Remove (sheet);
+			if (sheet.ParentWindow?.AttachedSheet == sheet)
+				sheet.ParentWindow.AttachedSheet = null;
 			sheet.ParentWindow?.RemoveChildWindow (sheet);
 			onEnded?.Invoke ();
 		}
 
 		// The Window menu is not shown here.
 		public virtual void ChangeWindowsItem (NSWindow win, string title, bool isFilename) { }
-
-		public virtual void PostEvent (NSEvent theEvent, bool atStart)
-		{
-			lock (postedEvents) {
-				if (atStart)
-					postedEvents.Insert (0, theEvent);
-				else
-					postedEvents.Add (theEvent);
-			}
-		}
-
-		internal NSEvent TakeEvent (NSEventMask mask)
-		{
-			lock (postedEvents) {
-				var e = postedEvents.FirstOrDefault (x => ((ulong) mask & (1UL << (int) x.Type)) != 0);
-				if (e != null)
-					postedEvents.Remove (e);
-				return e;
-			}
-		}
 
 		// An action goes to its target, or with no target along the responder chain: the key window's first responder
 		// and its next responders, the window, its controller, the application and its delegate.

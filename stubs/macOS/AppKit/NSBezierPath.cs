@@ -109,11 +109,13 @@ namespace AppKit
 
 		public virtual void Append (NSBezierPath path) => points.AddRange (path.points);
 
-		public virtual void TransformUsingAffineTransform (NSAffineTransform transform)
+		public virtual void Append (CGPoint [] points)
 		{
-			for (int i = 0; i < points.Count; i++)
-				points [i] = transform.TransformPoint (points [i]);
+			foreach (var p in points)
+				Add (p);
 		}
+
+		public virtual void TransformUsingAffineTransform (NSAffineTransform transform) { }
 
 		public virtual void Fill () { }
 		public virtual void Stroke () { }

@@ -44,8 +44,8 @@ namespace AppKit
 		public static NSEvent MouseEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, nint eNum, nint cCount, float pressure)
 			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wNum, Window = Find (wNum), ClickCount = cCount };
 
-		public static NSEvent KeyEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, string keys, string ukeys, bool isARepeat, ushort code)
-			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wNum, Window = Find (wNum), Characters = keys ?? "", CharactersIgnoringModifiers = ukeys ?? "", KeyCode = code };
+		// No touch device: an event carries no touches.
+		public virtual NSSet TouchesMatchingPhase (NSTouchPhase phase, NSView view) => new NSSet ();
 
 		static NSWindow Find (nint number)
 		{
@@ -54,9 +54,6 @@ namespace AppKit
 					return w;
 			return null;
 		}
-
-		// No touch device: an event carries no touches.
-		public virtual NSSet TouchesMatchingPhase (NSTouchPhase phase, NSView view) => new NSSet ();
 
 		public static NSObject AddLocalMonitorForEventsMatchingMask (NSEventMask mask, Func<NSEvent, NSEvent> handler)
 		{
@@ -76,6 +73,7 @@ namespace AppKit
 	[Register ("NSTouch", true)]
 	public class NSTouch : NSObject
 	{
+		public virtual NSObject Identity { get; }
 		public virtual CGPoint NormalizedPosition { get; }
 		public virtual CGSize DeviceSize { get; }
 	}

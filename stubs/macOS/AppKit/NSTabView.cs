@@ -29,6 +29,12 @@ namespace AppKit
 				Select (tabViewItem);
 		}
 
+		public virtual void SelectAt (nint index)
+		{
+			if (index >= 0 && index < items.Count)
+				Select (items [(int) index]);
+		}
+
 		public virtual void Select (NSTabViewItem tabViewItem)
 		{
 			if (Selected == tabViewItem)
@@ -39,7 +45,17 @@ namespace AppKit
 				tabViewItem.View.Frame = Bounds;
 				AddSubview (tabViewItem.View);
 			}
+			DidSelect?.Invoke (this, new NSTabViewItemEventArgs (tabViewItem));
 		}
+
+		public event EventHandler<NSTabViewItemEventArgs> DidSelect;
+	}
+
+	public class NSTabViewItemEventArgs : EventArgs
+	{
+		public NSTabViewItemEventArgs (NSTabViewItem item) { Item = item; }
+
+		public NSTabViewItem Item { get; }
 	}
 
 	[Register ("NSTabViewItem", true)]

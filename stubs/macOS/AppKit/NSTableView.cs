@@ -35,7 +35,9 @@ namespace AppKit
 		public virtual NSColor BackgroundColor { get; set; }
 		public override bool IsFlipped => true;
 
-		public virtual nint RowCount => rows.Count;
+		// The data source's count from the last reload, known while the rows are being made.
+		public virtual nint RowCount => rowCount;
+		nint rowCount;
 		public virtual nint SelectedRow => selected.Count == 0 ? -1 : selected.Min;
 		public virtual NSIndexSet SelectedRows => NSIndexSet.FromArray (selected.Select (i => (int) i).ToArray ());
 
@@ -57,6 +59,7 @@ namespace AppKit
 			}
 			rows.Clear ();
 			var count = (DataSource as NSTableViewDataSource)?.GetRowCount (this) ?? 0;
+			rowCount = count;
 			var d = Delegate as NSTableViewDelegate;
 			double y = 0, width = Frame.Width;
 			for (nint row = 0; row < count; row++) {
@@ -79,6 +82,53 @@ namespace AppKit
 			}
 			selected.RemoveWhere (i => i >= count);
 			SetFrameSize (new CGSize (width, Math.Max (y, Superview?.Bounds.Height ?? 0)));
+		}
+
+		// The given rows are asked of the delegate again; their cell views are made anew.
+		public virtual void ReloadData (NSIndexSet rowIndexes, NSIndexSet columnIndexes)
+		{
+			var d = Delegate as NSTableViewDelegate;
+			foreach (var i in rowIndexes.ToArray ()) {
+				var rowView = GetRowView ((nint) i, false);
+				if (rowView == null)
+					continue;
+				foreach (var c in columnIndexes.ToArray ()) {
+					if ((int) c >= columns.Count)
+						continue;
+					var old = GetView ((nint) c, (nint) i, false);
+					if (old != null) {
+						old.RemoveFromSuperview ();
+						Recycle (old);
+					}
+					var cell = d?.GetViewForItem (this, columns [(int) c], (nint) i);
+					if (cell != null) {
+						cell.Frame = new CGRect (ColumnX ((int) c), 0, columns [(int) c].Width, rowView.Frame.Height);
+						rowView.AddSubview (cell);
+					}
+				}
+			}
+		}
+
+		double ColumnX (int column) => columns.Take (column).Sum (c => (double) c.Width);
+
+		// The row and column under a point of this view's coordinates, or -1.
+		public virtual nint GetRow (CGPoint point)
+		{
+			for (int i = 0; i < rows.Count; i++)
+				if (point.Y >= rows [i].Frame.Y && point.Y < rows [i].Frame.Bottom)
+					return i;
+			return -1;
+		}
+
+		public virtual nint GetColumn (CGPoint point)
+		{
+			double x = 0;
+			for (int i = 0; i < columns.Count; i++) {
+				if (point.X >= x && point.X < x + columns [i].Width)
+					return i;
+				x += columns [i].Width;
+			}
+			return -1;
 		}
 
 		void Recycle (NSView v)
@@ -113,7 +163,7 @@ namespace AppKit
 		public virtual NSView GetView (nint column, nint row, bool makeIfNecessary)
 		{
 			var r = GetRowView (row, makeIfNecessary);
-			var x = column >= 0 && column < columns.Count ? columns.Take ((int) column).Sum (c => (double) c.Width) : -1;
+			var x = column >= 0 && column < columns.Count ? ColumnX ((int) column) : -1;
 			return r?.Subviews.FirstOrDefault (v => v.Frame.X == x);
 		}
 
@@ -157,20 +207,13 @@ namespace AppKit
 			SelectionChanged (before);
 		}
 
-		public virtual void DeselectRow (nint row)
-		{
-			var before = selected.ToArray ();
-			selected.Remove (row);
-			SelectionChanged (before);
-		}
-
 		void SelectionChanged (nint [] before)
 		{
 			for (int i = 0; i < rows.Count; i++)
 				rows [i].Selected = selected.Contains (i);
 			if (before.SequenceEqual (selected))
 				return;
-			(Delegate as NSTableViewDelegate)?.SelectionDidChange (NSNotification.FromName (SelectionDidChangeNotification, this));
+			(Delegate as NSTableViewDelegate)?.SelectionDidChange (new NSNotification (SelectionDidChangeNotification, this, null));
 		}
 
 		public virtual void ScrollRowToVisible (nint row) { }
@@ -183,9 +226,25 @@ namespace AppKit
 		public NSTableColumn (string identifier) { Identifier = identifier; }
 
 		public virtual string Identifier { get; set; } = "";
-		public virtual string Title { get; set; } = "";
+		public virtual NSTableHeaderCell HeaderCell { get; set; } = new NSTableHeaderCell ();
+		public virtual string Title { get => HeaderCell.Title; set => HeaderCell.Title = value; }
 		public virtual nfloat Width { get; set; } = 100;
 		public virtual NSTableView TableView { get; internal set; }
+	}
+
+	[Register ("NSTableHeaderCell", true)]
+	public class NSTableHeaderCell : NSTextFieldCell
+	{
+		public NSTableHeaderCell () { }
+	}
+
+	[Register ("NSOutlineView", true)]
+	public class NSOutlineView : NSTableView
+	{
+		public NSOutlineView () { }
+		public NSOutlineView (IntPtr handle) : base (handle) { }
+		[Export ("initWithCoder:")]
+		public NSOutlineView (NSCoder coder) : base (coder) { }
 	}
 
 	[Register ("NSTableRowView", true)]
@@ -198,7 +257,6 @@ namespace AppKit
 		public NSTableRowView (CGRect frameRect) : base (frameRect) { }
 
 		public virtual bool Selected { get; set; }
-		public virtual bool GroupRowStyle { get; set; }
 		public virtual NSColor BackgroundColor { get; set; }
 
 		public virtual void DrawBackground (CGRect dirtyRect) { }
@@ -214,8 +272,6 @@ namespace AppKit
 		public NSTableCellView (NSCoder coder) : base (coder) { }
 		public NSTableCellView (CGRect frameRect) : base (frameRect) { }
 
-		public virtual NSTextField TextField { get; set; }
-		public virtual NSImageView ImageView { get; set; }
 		public virtual NSObject ObjectValue { get; set; }
 	}
 

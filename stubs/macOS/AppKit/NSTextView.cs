@@ -1,5 +1,5 @@
-// Stand-in for the macOS AppKit framework: NSText, NSTextView and their text system (NSTextStorage, NSLayoutManager,
-// NSTextContainer) and the text view delegate, holding only the members this program calls.
+// Stand-in for the macOS AppKit framework: NSText, NSTextView and their text system, holding only the members this program calls.
+// NSTextStorage, NSLayoutManager, NSTextContainer and the text view delegate.
 // The text is kept in the text storage; layout measures it with the font's metrics.
 using System;
 using System.Collections.Generic;
@@ -26,12 +26,11 @@ namespace AppKit
 		public virtual NSTextAlignment Alignment { get; set; }
 		public virtual bool Editable { get; set; } = true;
 		public virtual bool Selectable { get; set; } = true;
-		public virtual bool RichText { get; set; } = true;
 		public virtual NSRange SelectedRange { get; set; }
 
-		public virtual void SelectAll (NSObject sender) => SelectedRange = new NSRange (0, Value?.Length ?? 0);
 		public virtual void ScrollRangeToVisible (NSRange range) { }
 		public override bool AcceptsFirstResponder () => Editable || Selectable;
+		public override bool IsFlipped => true;
 	}
 
 	[Register ("NSTextView", true)]
@@ -79,14 +78,48 @@ namespace AppKit
 		public virtual NSColor InsertionPointColor { get; set; }
 		public virtual NSParagraphStyle DefaultParagraphStyle { get; set; }
 		public virtual bool ShouldDrawInsertionPoint => true;
+		public virtual bool AutomaticDataDetectionEnabled { get; set; }
+		public virtual bool ContinuousSpellCheckingEnabled { get; set; }
+		public virtual NSTextViewSelectorCommand DoCommandBySelector { get; set; }
+
+		public event EventHandler TextDidChange;
 
 		public virtual NSRange SelectionRange (NSRange proposedCharRange, NSSelectionGranularity granularity) => proposedCharRange;
 
+		// The character under a point of this view: lines are laid out as the layout manager measures them, from the top.
+		public virtual nuint CharacterIndex (CGPoint point)
+		{
+			var text = Value ?? "";
+			var font = Font ?? NSFont.SystemFontOfSize (NSFont.SystemFontSize);
+			double lineHeight = TextMeasure.LineHeight (font), width = TextContainer.Size.Width - TextContainer.LineFragmentPadding * 2;
+			double y = IsFlipped ? point.Y : Bounds.Height - point.Y;
+			double x = point.X - TextContainer.LineFragmentPadding, lineX = 0;
+			int line = 0;
+			for (int i = 0; i < text.Length; i++) {
+				double a = TextMeasure.Advance (text [i], font.PointSize);
+				if (text [i] == '\n' || (lineX + a > width && lineX > 0)) {
+					if (line == (int) (y / lineHeight))
+						return (nuint) i;
+					line++;
+					lineX = 0;
+					if (text [i] == '\n')
+						continue;
+				}
+				if (line == (int) (y / lineHeight) && x < lineX + a)
+					return (nuint) i;
+				lineX += a;
+			}
+			return (nuint) text.Length;
+		}
+
 		public virtual void DidChangeText ()
 		{
-			(Delegate as NSTextViewDelegate)?.TextDidChange (NSNotification.FromName ("NSTextDidChangeNotification", this));
+			(Delegate as NSTextViewDelegate)?.TextDidChange (new NSNotification ("NSTextDidChangeNotification", this, null));
+			TextDidChange?.Invoke (this, EventArgs.Empty);
 		}
 	}
+
+	public delegate bool NSTextViewSelectorCommand (NSTextView textView, Selector commandSelector);
 
 	[Register ("NSTextStorage", true)]
 	public class NSTextStorage : NSMutableAttributedString
@@ -95,7 +128,16 @@ namespace AppKit
 
 		public NSTextStorage (string str) : base (str) { }
 
-		public virtual NSLayoutManager [] LayoutManagers => managers.ToArray ();
+		// The whole text replaced; it takes the attributes of the text's start.
+		internal void SetString (string str)
+		{
+			var first = attrs.Count > 0 ? attrs [0] : new NSDictionary ();
+			text.Clear ();
+			text.Append (str);
+			attrs.Clear ();
+			for (int i = 0; i < str.Length; i++)
+				attrs.Add (first);
+		}
 
 		public virtual void AddLayoutManager (NSLayoutManager obj)
 		{
@@ -110,7 +152,6 @@ namespace AppKit
 		readonly List<NSTextContainer> containers = new List<NSTextContainer> ();
 
 		public virtual NSTextStorage TextStorage { get; internal set; }
-		public virtual NSTextContainer [] TextContainers => containers.ToArray ();
 
 		public virtual void AddTextContainer (NSTextContainer container)
 		{
@@ -135,7 +176,7 @@ namespace AppKit
 		{
 			if (s == null || s.Length == 0)
 				return null;
-			return s.GetAttribute (NSStringAttributeKey.Font, 0, out _) as NSFont;
+			return s.GetAttributes (0, out _)?.ObjectForKey (NSStringAttributeKey.Font) as NSFont;
 		}
 	}
 

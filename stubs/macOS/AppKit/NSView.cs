@@ -43,7 +43,15 @@ namespace AppKit
 		public virtual void SetFrameSize (CGSize newSize) => Frame = new CGRect (frame.Location, newSize);
 
 		public virtual NSView Superview => superview;
-		public virtual NSView [] Subviews => subviews.ToArray ();
+		public virtual NSView [] Subviews {
+			get => subviews.ToArray ();
+			set {
+				foreach (var v in subviews.ToArray ())
+					v.RemoveFromSuperview ();
+				foreach (var v in value ?? new NSView [0])
+					AddSubview (v);
+			}
+		}
 		public virtual NSWindow Window => window ?? superview?.Window;
 		public override NSResponder NextResponder { get => base.NextResponder ?? (NSResponder) superview ?? window; set => base.NextResponder = value; }
 
@@ -58,10 +66,12 @@ namespace AppKit
 		public virtual bool IsOpaque => false;
 		public virtual bool AutoresizesSubviews { get; set; } = true;
 		public virtual NSViewResizingMask AutoresizingMask { get; set; }
-		public virtual bool TranslatesAutoresizingMaskIntoConstraints { get; set; } = true;
 		public virtual NSFocusRingType FocusRingType { get; set; }
 		public virtual NSAppearance Appearance { get; set; }
 		public virtual NSView Animator => this;
+		public virtual NSView NextKeyView { get; set; }
+		public virtual NSShadow Shadow { get; set; }
+		public virtual bool MouseDownCanMoveWindow => !IsOpaque;
 
 		public virtual bool WantsLayer {
 			get => layer != null;
@@ -112,7 +122,15 @@ namespace AppKit
 		{
 			superview = parent;
 			ViewDidMoveToSuperview ();
+			MovedToWindow ();
+		}
+
+		// The view and everything inside it learn of their new window.
+		void MovedToWindow ()
+		{
 			ViewDidMoveToWindow ();
+			foreach (var v in subviews.ToArray ())
+				v.MovedToWindow ();
 		}
 
 		public virtual void RemoveFromSuperview ()
@@ -122,27 +140,19 @@ namespace AppKit
 			superview.subviews.Remove (this);
 			superview = null;
 			ViewDidMoveToSuperview ();
-			ViewDidMoveToWindow ();
+			MovedToWindow ();
 		}
 
 		internal void SetWindow (NSWindow w)
 		{
 			window = w;
-			ViewDidMoveToWindow ();
+			MovedToWindow ();
 		}
 
 		public virtual void DidAddSubview (NSView subview) { }
 		public virtual void ViewDidMoveToSuperview () { }
 		public virtual void ViewDidMoveToWindow () { }
 		public virtual void ViewDidHide () { }
-
-		public virtual bool IsDescendantOf (NSView aView)
-		{
-			for (var v = this; v != null; v = v.superview)
-				if (v == aView)
-					return true;
-			return false;
-		}
 
 		public virtual NSView HitTest (CGPoint aPoint)
 		{
@@ -256,7 +266,6 @@ namespace AppKit
 			return new CGRect (Math.Min (a.X, b.X), Math.Min (a.Y, b.Y), Math.Abs (b.X - a.X), Math.Abs (b.Y - a.Y));
 		}
 
-		public virtual NSTrackingArea [] TrackingAreas () => trackingAreas.ToArray ();
 		public virtual void AddTrackingArea (NSTrackingArea trackingArea) => trackingAreas.Add (trackingArea);
 		public virtual void RemoveTrackingArea (NSTrackingArea trackingArea) => trackingAreas.Remove (trackingArea);
 		public virtual void UpdateTrackingAreas () { }
@@ -264,7 +273,6 @@ namespace AppKit
 		public virtual void ResetCursorRects () { }
 		public virtual void AddCursorRect (CGRect aRect, NSCursor cursor) { }
 		public virtual void RemoveCursorRect (CGRect aRect, NSCursor cursor) { }
-		public virtual void DiscardCursorRects () { }
 
 		public virtual void DrawRect (CGRect dirtyRect) { }
 		public virtual void SetNeedsDisplayInRect (CGRect invalidRect) => NeedsDisplay = true;
@@ -285,7 +293,13 @@ namespace AppKit
 		public virtual void WillOpenMenu (NSMenu menu, NSEvent theEvent) { }
 		public virtual void DidCloseMenu (NSMenu menu, NSEvent theEvent) { }
 		public virtual void ScrollPoint (CGPoint aPoint) { }
+		public virtual CGRect AdjustScroll (CGRect newVisible) => newVisible;
+
+		// Whether a point of this view's coordinates lies in a rectangle of them (the bottom edge inside when flipped).
+		public virtual bool IsMouseInRect (CGPoint aPoint, CGRect aRect)
+			=> aPoint.X >= aRect.X && aPoint.X < aRect.Right && (IsFlipped ? aPoint.Y > aRect.Y && aPoint.Y <= aRect.Bottom : aPoint.Y >= aRect.Y && aPoint.Y < aRect.Bottom);
 		public virtual void RemoveAllToolTips () => ToolTip = null;
 		public virtual void RegisterForDraggedTypes (string [] newTypes) { }
+		public virtual void UnregisterDraggedTypes () { }
 	}
 }

@@ -58,17 +58,31 @@ namespace AppKit
 		CGRect ContentRectFor (CGRect f) => new CGRect (0, 0, f.Width, Math.Max (0, f.Height - TitleHeightFor));
 
 		public virtual CGRect Frame => frame;
-		public virtual NSWindowStyle StyleMask { get => styleMask; set { styleMask = value; LayoutFrameView (); } }
 		public virtual nint WindowNumber { get; private set; }
 		public virtual string Title { get; set; } = "";
 		public virtual string Identifier { get; set; }
 		public virtual NSWindowLevel Level { get; set; } = NSWindowLevel.Normal;
-		public virtual bool IsVisible { get; private set; }
+		public virtual bool IsVisible {
+			get => visible;
+			set {
+				if (value)
+					OrderFront (this);
+				else
+					OrderOut (this);
+			}
+		}
+		bool visible;
+		public virtual bool HidesOnDeactivate { get; set; }
+		// The host has one space, the one every window is on.
+		public virtual bool IsOnActiveSpace => true;
+		public virtual NSWindow AttachedSheet { get; internal set; }
 		public virtual bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
 		public virtual bool IsMiniaturized { get; private set; }
 		public virtual bool IsZoomed { get; private set; }
 		public virtual NSColor BackgroundColor { get; set; }
 		public virtual bool IsOpaque { get; set; } = true;
+		public virtual nfloat AlphaValue { get; set; } = 1;
+		public virtual bool IgnoresMouseEvents { get; set; }
 		public virtual bool HasShadow { get; set; } = true;
 		public virtual bool MovableByWindowBackground { get; set; }
 		public virtual bool AcceptsMouseMovedEvents { get; set; }
@@ -86,9 +100,8 @@ namespace AppKit
 		public virtual NSWindow Animator => this;
 		public virtual NSScreen Screen => NSScreen.MainScreen;
 		public virtual NSGraphicsContext GraphicsContext => NSGraphicsContext.ForWindow (this);
-		public virtual NSEvent CurrentEvent => NSApplication.SharedApplication.CurrentEvent;
+		public virtual NSEvent CurrentEvent () => NSApplication.SharedApplication.CurrentEvent;
 		public virtual NSWindow ParentWindow { get; set; }
-		public virtual NSWindow [] ChildWindows => childWindows.ToArray ();
 
 		public virtual INSWindowDelegate Delegate { get; set; }
 
@@ -148,7 +161,6 @@ namespace AppKit
 
 		public virtual void SetFrame (CGRect frameRect, bool display, bool animate) => SetFrame (frameRect, display);
 		public virtual void SetFrameOrigin (CGPoint aPoint) => SetFrame (new CGRect (aPoint, frame.Size), true);
-		public virtual void SetFrameTopLeftPoint (CGPoint aPoint) => SetFrameOrigin (new CGPoint (aPoint.X, aPoint.Y - frame.Height));
 		public virtual void SetContentSize (CGSize aSize) => SetFrame (FrameRectFor (new CGRect (frame.Location, aSize)), true);
 
 		public virtual void Center ()
@@ -160,7 +172,6 @@ namespace AppKit
 		public virtual CGRect ContentRectFor (NSWindowStyle style) => ContentRectFor (frame);
 
 		public virtual CGRect ConvertRectToScreen (CGRect aRect) => new CGRect (aRect.X + frame.X, aRect.Y + frame.Y, aRect.Width, aRect.Height);
-		public virtual CGRect ConvertRectFromScreen (CGRect aRect) => new CGRect (aRect.X - frame.X, aRect.Y - frame.Y, aRect.Width, aRect.Height);
 		public virtual CGPoint ConvertPointToScreen (CGPoint aPoint) => new CGPoint (aPoint.X + frame.X, aPoint.Y + frame.Y);
 		public virtual CGPoint ConvertPointFromScreen (CGPoint aPoint) => new CGPoint (aPoint.X - frame.X, aPoint.Y - frame.Y);
 		public virtual CGPoint ConvertBaseToScreen (CGPoint aPoint) => ConvertPointToScreen (aPoint);
@@ -212,14 +223,14 @@ namespace AppKit
 
 		public virtual void OrderFront (NSObject sender)
 		{
-			IsVisible = true;
+			visible = true;
 			NSApplication.SharedApplication.AddWindow (this);
 			NSApplication.SharedApplication.BringToFront (this);
 		}
 
 		public virtual void OrderOut (NSObject sender)
 		{
-			IsVisible = false;
+			visible = false;
 			if (IsKeyWindow)
 				ResignKeyWindow ();
 		}
@@ -258,6 +269,8 @@ namespace AppKit
 		}
 		bool closed;
 
+		public virtual void PerformZoom (NSObject sender) => Zoom (sender);
+
 		public virtual void Miniaturize (NSObject sender)
 		{
 			IsMiniaturized = true;
@@ -286,16 +299,13 @@ namespace AppKit
 		}
 		CGRect savedFrame;
 
-		// No input device here: a mouse-tracking loop gets the button's release at once (or an event posted for it).
+		// No input device here: a mouse-tracking loop gets the button's release at once.
 		public virtual NSEvent NextEventMatchingMask (NSEventMask mask)
 		{
-			var posted = NSApplication.SharedApplication.TakeEvent (mask);
-			if (posted != null)
-				return posted;
 			NSEventType type = (mask & NSEventMask.LeftMouseUp) != 0 ? NSEventType.LeftMouseUp
 				: (mask & NSEventMask.RightMouseUp) != 0 ? NSEventType.RightMouseUp
 				: (mask & NSEventMask.KeyUp) != 0 ? NSEventType.KeyUp : NSEventType.LeftMouseUp;
-			var last = CurrentEvent;
+			var last = CurrentEvent ();
 			return NSEvent.MouseEvent (type, last?.LocationInWindow ?? CGPoint.Empty, 0, 0, WindowNumber, null, 0, 1, 0);
 		}
 
@@ -305,7 +315,7 @@ namespace AppKit
 		void Notify (string name)
 		{
 			if (Delegate is NSWindowDelegate d)
-				d.Deliver (name, NSNotification.FromName (name, this));
+				d.Deliver (name, new NSNotification (name, this, null));
 		}
 	}
 }
