@@ -37,6 +37,9 @@ namespace CoreGraphics
 			ColorSpace = colorSpace;
 		}
 
+		// A 32-bit RGB image of this size, for images whose pixels are not kept (NSImage.CGImage).
+		internal static CGImage Blank (nint width, nint height) => new CGImage (width, height, 8, 32, width * 4, CGColorSpace.CreateDeviceRGB ());
+
 		public IntPtr Handle { get; private set; }
 		public nint Width { get; }
 		public nint Height { get; }

@@ -1,5 +1,5 @@
 // Stand-in for the macOS ImageIO framework: CGImageSource, CGImageOptions, holding only the members this program calls.
-// The file is read for real to learn its frame count and pixel size (GIF, PNG, JPEG, BMP); frames carry no pixels.
+// The file is read for real to learn its pixel size and, for a GIF, its frame count; frames carry no pixels.
 using System;
 using System.IO;
 using CoreGraphics;
@@ -36,9 +36,9 @@ namespace ImageIO
 			} catch (UnauthorizedAccessException) {
 				return null;
 			}
-			if (ReadGif (b, out int w, out int h, out int n) || ReadPng (b, out w, out h) || ReadJpeg (b, out w, out h) || ReadBmp (b, out w, out h))
-				return new CGImageSource (w, h, n == 0 ? 1 : n);
-			return null;
+			if (!AppKit.ImageFile.TryGetSize (b, out int w, out int h))
+				return null;
+			return new CGImageSource (w, h, CountGifFrames (b) ?? 1);
 		}
 
 		public nint ImageCount { get; }
@@ -47,24 +47,17 @@ namespace ImageIO
 		{
 			if (index < 0 || index >= ImageCount)
 				return null;
-			return new CGImage (width, height, 8, 32, width * 4, CGColorSpace.CreateDeviceRGB ());
+			return CGImage.Blank (width, height);
 		}
 
 		public void Dispose () { }
 
-		static int U16LE (byte [] b, int i) => b [i] | (b [i + 1] << 8);
-		static int U16BE (byte [] b, int i) => (b [i] << 8) | b [i + 1];
-		static int S32BE (byte [] b, int i) => (b [i] << 24) | (b [i + 1] << 16) | (b [i + 2] << 8) | b [i + 3];
-
-		// Walks the GIF blocks, counting image descriptors (frames).
-		static bool ReadGif (byte [] b, out int w, out int h, out int frames)
+		// Walks the GIF blocks, counting image descriptors (frames); null for another kind of file.
+		static int? CountGifFrames (byte [] b)
 		{
-			w = h = frames = 0;
 			if (b.Length < 13 || b [0] != 'G' || b [1] != 'I' || b [2] != 'F')
-				return false;
-			w = U16LE (b, 6);
-			h = U16LE (b, 8);
-			int i = 13;
+				return null;
+			int frames = 0, i = 13;
 			if ((b [10] & 0x80) != 0)
 				i += 3 << ((b [10] & 7) + 1);
 			while (i < b.Length) {
@@ -89,54 +82,7 @@ namespace ImageIO
 					i += b [i] + 1;
 				i++;
 			}
-			return frames > 0;
-		}
-
-		static bool ReadPng (byte [] b, out int w, out int h)
-		{
-			w = h = 0;
-			if (b.Length < 24 || b [0] != 0x89 || b [1] != 'P' || b [2] != 'N' || b [3] != 'G')
-				return false;
-			w = S32BE (b, 16);
-			h = S32BE (b, 20);
-			return w > 0 && h > 0;
-		}
-
-		// Reads the size from the first start-of-frame marker.
-		static bool ReadJpeg (byte [] b, out int w, out int h)
-		{
-			w = h = 0;
-			if (b.Length < 4 || b [0] != 0xFF || b [1] != 0xD8)
-				return false;
-			int i = 2;
-			while (i + 9 < b.Length) {
-				if (b [i] != 0xFF) {
-					i++;
-					continue;
-				}
-				byte m = b [i + 1];
-				if (m >= 0xC0 && m <= 0xCF && m != 0xC4 && m != 0xC8 && m != 0xCC) {
-					h = U16BE (b, i + 5);
-					w = U16BE (b, i + 7);
-					return w > 0 && h > 0;
-				}
-				if (m == 0xD8 || m == 0x01 || (m >= 0xD0 && m <= 0xD7) || m == 0xFF) {
-					i += m == 0xFF ? 1 : 2;
-					continue;
-				}
-				i += 2 + U16BE (b, i + 2);
-			}
-			return false;
-		}
-
-		static bool ReadBmp (byte [] b, out int w, out int h)
-		{
-			w = h = 0;
-			if (b.Length < 26 || b [0] != 'B' || b [1] != 'M')
-				return false;
-			w = BitConverter.ToInt32 (b, 18);
-			h = Math.Abs (BitConverter.ToInt32 (b, 22));
-			return w > 0 && h > 0;
+			return frames;
 		}
 	}
 }
