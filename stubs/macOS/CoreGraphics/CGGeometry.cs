@@ -36,6 +36,9 @@ namespace CoreGraphics
 
 		public bool IsEmpty => Width == 0 && Height == 0;
 
+		// Whole numbers, cut toward zero.
+		public CGSize ToSize () => new CGSize ((int) Width, (int) Height);
+
 		public static bool operator == (CGSize a, CGSize b) => a.Width == b.Width && a.Height == b.Height;
 		public static bool operator != (CGSize a, CGSize b) => !(a == b);
 		public bool Equals (CGSize other) => this == other;
