@@ -67,7 +67,7 @@ namespace GarroVik
                     jsonObj = JsonParser.ParseString(strJson);
                     if ((jsonObj != null) && jsonObj.ContainsKey("err"))
                     {
-                        if (jsonObj["err"].JsonTypeCode == JsonTypeCode.STRING)
+                        if (jsonObj["err"].JsonTypeCode == JsonTypeCode.String)
                         {
                             errMsg = jsonObj.GetString("err");
                             // The error text is Base64 of a URL-encoded UTF-8 string, so it is
@@ -108,7 +108,7 @@ namespace GarroVik
                         if(jsonObj.ContainsKey("etype")){
                             etype = (AirEncryptType)jsonObj.GetInt("etype");
                         }
-                        if (jsonValue.JsonTypeCode == JsonTypeCode.STRING)
+                        if (jsonValue.JsonTypeCode == JsonTypeCode.String)
                         {
                             strResult = jsonObj.GetString("content");
                             // Without a device key the content is only Base64 plus URL encoding,

@@ -8,6 +8,7 @@ using AppKit;
 using WebKit;
 using Newtonsoft.Json.Linq;
 using CoreGraphics;
+using SeldeVia;
 
 namespace GarroVik
 {

@@ -1,6 +1,7 @@
 using System;
 using Foundation;
 using System.IO;
+using SeldeVia;
 
 namespace GarroVik
 {

@@ -30,6 +30,24 @@ namespace SeldeVia
 
         public JsonTypeCode JsonTypeCode => JsonTypeCode.Number;
 
+        public static explicit operator JsonNumber(double value)
+        {
+            return new JsonNumber(value);
+        }
+
+        /// <summary>
+        /// Numbers compare by value; a null equals only null.
+        /// </summary>
+        public static bool operator ==(JsonNumber left, JsonNumber right)
+        {
+            return ReferenceEquals(left, right) || (left is not null && left.Equals(right));
+        }
+
+        public static bool operator !=(JsonNumber left, JsonNumber right)
+        {
+            return !(left == right);
+        }
+
         public void Write(IJsonWriter writer)
         {
             // JSON has no NaN or infinity.

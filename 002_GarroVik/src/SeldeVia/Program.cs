@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Forms;
 using AppKit;
 using Serilog.Core;
 using System.Net.Sockets;

@@ -234,7 +234,7 @@ namespace SeldeVia
                 }
                 if (transaction != null)
                 {
-                    comm.Transaction = transaction;
+                    ((IDbCommand)comm).Transaction = transaction;
                 }
 
                 // Returns the rows changed, or -1 on error; no rollback is done even when a

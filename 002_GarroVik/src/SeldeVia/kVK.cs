@@ -1,8 +1,8 @@
 namespace SeldeVia
 {
     /// <summary>
-    /// macOS virtual key codes (the kVK_ constants of the Carbon HIToolbox), as keyDown/keyUp
-    /// events report them in NSEvent.KeyCode. They name a key position, not a character.
+    /// macOS virtual key codes (the kVK_* constants of Carbon's Events.h), as NSEvent.KeyCode
+    /// reports them. Space and Control are short names for kVK_Space and kVK_Control.
     /// </summary>
     public enum kVK : ushort
     {
@@ -118,7 +118,6 @@ namespace SeldeVia
         kVK_DownArrow = 0x7D,
         kVK_UpArrow = 0x7E,
 
-        // Short names for the keys that the cast window sends on its own.
         Space = kVK_Space,
         Control = kVK_Control
     }
