@@ -514,7 +514,7 @@ namespace GarroVik
                 IsWarn = true,
                 Action = new Action<nint, nint>((code, showAgain) =>
                 {
-                    if (code == (int)AlertModal.Second)
+                    if (code == (int)AirAlertButtonEnum.Alternate)
                     {
                         AirSocket.OnCallbackForSwitchAccount();
                     }
@@ -869,7 +869,7 @@ namespace GarroVik
                 {
                     Action = new Action<nint, nint>((code, showAgain) =>
                     {
-                        if (code == (int)AlertModal.Second)
+                        if (code == (int)AirAlertButtonEnum.Alternate)
                         {
                             _ShouldTerminate = true;
                             NSApplication.SharedApplication.Terminate(this);
@@ -1085,7 +1085,7 @@ namespace GarroVik
                 case AirMsgType.UnsupportTwoStepAuth:
                 case AirMsgType.UserLoginNetworkInvalid:
                     doGetTrialTask();
-                    if (airSocket.SocketState == GarroVikStateEnum.Normal)
+                    if (airSocket.SocketState == GarroVikStateEnum.None)
                     {
                         AirConfig.Shares.MainToken.Clear();
                         AirConfig.Shares.SaveSetting();
@@ -1189,11 +1189,11 @@ namespace GarroVik
                 if (!AirConfig.Shares.Exists("HotKeys"))
                 {
                     AirConfig.Shares.SetHotKeys("UnlockMouse", "2^" + 53);
-                    AirConfig.Shares.SetHotKeys("Home", ((int)KeyboardCode.F1).ToString());
-                    AirConfig.Shares.SetHotKeys("Recent", ((int)KeyboardCode.F2).ToString());
-                    AirConfig.Shares.SetHotKeys("Back", ((int)KeyboardCode.F3).ToString());
-                    AirConfig.Shares.SetHotKeys("ControlCenter", ((int)KeyboardCode.F4).ToString());
-                    AirConfig.Shares.SetHotKeys("Notice", ((int)KeyboardCode.F5).ToString());
+                    AirConfig.Shares.SetHotKeys("Home", ((int)KeyCodeString.F1).ToString());
+                    AirConfig.Shares.SetHotKeys("Recent", ((int)KeyCodeString.F2).ToString());
+                    AirConfig.Shares.SetHotKeys("Back", ((int)KeyCodeString.F3).ToString());
+                    AirConfig.Shares.SetHotKeys("ControlCenter", ((int)KeyCodeString.F4).ToString());
+                    AirConfig.Shares.SetHotKeys("Notice", ((int)KeyCodeString.F5).ToString());
                     AirConfig.Shares.SetHotKeys("ScrollUp", "1^" + 126);
                     AirConfig.Shares.SetHotKeys("ScrollDown", "1^" + 125);
                 }
@@ -1485,7 +1485,7 @@ namespace GarroVik
             long td = AirConfig.Shares.TerminateTime;
             if (ln != 0 && td != 0)
             {
-                AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendPCStartUpStat, ln, td - ln, "1");
+                AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendPCStartUpStat, new object[] { ln, td - ln, "1" });
             }
             AirConfig.Shares.LaunchTime = DateTimeHelper.CurrentUnixMilliseconds;
         }
@@ -1594,7 +1594,7 @@ namespace GarroVik
                     {
                         string account = AirConfig.Shares.UserAccount;
                         string token = AirConfig.Shares.MainToken.Token;
-                        airSocket.Login(account, token);
+                        airSocket.Login(account, token, true);
                         break;
                     }
                     cAtempt++;
@@ -2518,7 +2518,7 @@ namespace GarroVik
                 _knockoutController = new KnockoutController(knockoutType);
                 _knockoutController.Window.WillClose += delegate (object sender, EventArgs e)
                 {
-                    switch (_knockoutController.CloseWindowMode)
+                    switch ((KnockoutResponse)_knockoutController.CloseWindowMode)
                     {
                         case KnockoutResponse.Login:
                             ShowMainWindow(true);
@@ -2669,18 +2669,18 @@ namespace GarroVik
                 long OtherDayTime = AirConfig.Shares.OtherDayTime;
                 if (OtherDayTime.Equals(0))
                 {
-                    AirConfig.Shares.OtherDayTime = otherDay.ToUnixMilliseconds();
+                    AirConfig.Shares.OtherDayTime = DateTimeHelper.ToUnixMilliseconds(otherDay);
                 }
                 else
                 {
-                    otherDay = OtherDayTime.ToLocaltimeFromMilliseconds();
+                    otherDay = DateTimeHelper.ToLocaltimeFromMilliseconds(OtherDayTime);
                 }
 
                 if (DateTime.Now.Day != otherDay.Day)
                 {
                     AirConfig.Shares.OtherDayTime = DateTimeHelper.CurrentUnixMilliseconds;
 
-                    AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendPCStartUpStat, LaunchTime, TerminateTime - LaunchTime, "3");
+                    AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendPCStartUpStat, new object[] { LaunchTime, TerminateTime - LaunchTime, "3" });
                 }
             }
             catch (Exception ex)

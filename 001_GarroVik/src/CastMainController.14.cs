@@ -307,7 +307,7 @@ namespace GarroVik
 			}
 		}
 
-		void sendAddOnrequest(bool state, Action action)
+		void sendAddOnrequest(bool state, Action action = null)
 		{
             string rs_key = _device.RS_Key;
             ThreadManager.Shares.Start("checkAddonStatus", ()=>
@@ -350,7 +350,7 @@ namespace GarroVik
 						buttonLabel2 = "Common_Retry".LocalString();
 						action = (nint retCode) =>
 						{
-							if (retCode == (nint)(int)ButtonOption.Confirm)
+							if (retCode == (nint)(int)AirAlertButtonEnum.Alternate)
 							{
 								string targetCode = txtInputShareCode.StringValue.Replace(" ", "").Replace("-", "");
 								startShareDesktop(targetCode);

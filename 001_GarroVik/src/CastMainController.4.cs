@@ -1,13 +1,8 @@
 using System;
 using AppKit;
 using CoreGraphics;
-using GarroVik.Controls.MainList;
-using GarroVikCommon;
-using GarroVikCore.Core;
-using GarroVikCore.Custom_Controls;
 using SeldeVia;
 using Foundation;
-using NumberPicker;
 using Serilog;
 using System.Drawing;
 using System.IO;
@@ -334,7 +329,7 @@ namespace GarroVik
             if (LocalizationExtensions.Compare(shareCode, airSocket.CastClient?.TargetID))
             {
                 AirAlert alert = new AirAlert(SeldeVia.Common.App_Name, LocalizationExtensions.LocalString("Common_OK"), LocalizationExtensions.LocalString("Cast_PCcast_WrongCode"));
-                alert.Alert.BeginSheet(Window);
+                alert.Alert.BeginSheetForResponse(Window, null);
                 return;
             }
             _runTimestamp = DateTimeHelper.CurrentUnixMilliseconds;
@@ -390,7 +385,7 @@ namespace GarroVik
         /// for an empty field with saved codes, and CheckMouseInRect lets the button show hover
         /// state right away if the pointer is already over it.
         /// </summary>
-        void setShareCodeHistoryState(int codeLength)
+        void setShareCodeHistoryState(int codeLength = 0)
         {
             btnClearShareCode.Hidden = codeLength == 0;
             if (codeLength == 0)
@@ -703,7 +698,7 @@ namespace GarroVik
                 // it is added and connected only if CheckConnectCount allows it.
                 AppDelegate.Shares.RemoveHistoryWindow(device);
                 device.MirrorObject = null;
-                if (AppDelegate.Shares.CheckConnectCount(device))
+                if (AppDelegate.Shares.CheckConnectCount(device, null))
                 {
                     airSocket.AddCastDevice(device);
                     RemoteSupportConnect(device);
