@@ -1,4 +1,3 @@
-using Microsoft.VisualBasic;
 using quameVik.CoreFoundation;
 using System;
 using System.IO;
@@ -179,12 +178,12 @@ namespace SeldeVia
         {
             try
             {
-                double startClock = DateAndTime.Timer;
+                double startClock = Environment.TickCount64 / 1000.0;
 
                 do
                 {
                     SpinWait.SpinUntil(() => false, 50);
-                } while (!(DateAndTime.Timer - startClock > timer));
+                } while (!((Environment.TickCount64 / 1000.0) - startClock > timer));
             }
             catch (ThreadAbortException)
             {
