@@ -2076,6 +2076,11 @@ namespace GarroVik
 			}
 		}
 
+		public void SendControlLog(DisconnectReason reason)
+		{
+			SendControlLog(ControlStatusEnum.Fail, (int)reason);
+		}
+
 		public void SendControlLog(ControlStatusEnum status, int errorCode, string errorText = "")
 		{
 			ControlWatch.Finish();

@@ -686,7 +686,7 @@ namespace GarroVik
 
 						airAlert.Alert.BeginSheetForResponse(Window, code =>
 						{
-							NSInteger flag = 0;
+							nint flag = 0;
 							if (airAlert.Alert.ShowsSuppressionButton)
 							{
 								flag = airAlert.Alert.SuppressionButton.State == NSCellStateValue.On ? 1 : 0;

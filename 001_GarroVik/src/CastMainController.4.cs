@@ -254,7 +254,7 @@ namespace GarroVik
         /// </summary>
         private void txtInputShareCode_Activated(object sender, tbNSEventArgs e)
         {
-            if (e.EventType == NSApplicationActivationEventType.Deactivated)
+            if (e.EventType == EventTypeEnum.Deactivated)
             {
                 var textField = sender.ToObject<NSTextField>();
                 var code = textField.StringValue.Replace(" ", "").Replace("-", "");

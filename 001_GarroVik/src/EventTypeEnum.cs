@@ -11,6 +11,7 @@ namespace GarroVik
         None,
         EndEditing,
         KeyUp,
-        Enter
+        Enter,
+        Deactivated
     }
 }
