@@ -128,17 +128,6 @@ namespace AppKit
 
 		public NSTextStorage (string str) : base (str) { }
 
-		// The whole text replaced; it takes the attributes of the text's start.
-		internal void SetString (string str)
-		{
-			var first = attrs.Count > 0 ? attrs [0] : new NSDictionary ();
-			text.Clear ();
-			text.Append (str);
-			attrs.Clear ();
-			for (int i = 0; i < str.Length; i++)
-				attrs.Add (first);
-		}
-
 		public virtual void AddLayoutManager (NSLayoutManager obj)
 		{
 			managers.Add (obj);
