@@ -115,7 +115,12 @@ namespace AppKit
 				Add (p);
 		}
 
-		public virtual void TransformUsingAffineTransform (NSAffineTransform transform) { }
+		public virtual void TransformUsingAffineTransform (NSAffineTransform transform)
+		{
+			for (int i = 0; i < points.Count; i++)
+				points [i] = transform.TransformPoint (points [i]);
+			current = transform.TransformPoint (current);
+		}
 
 		public virtual void Fill () { }
 		public virtual void Stroke () { }
