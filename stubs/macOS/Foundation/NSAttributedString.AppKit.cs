@@ -1,4 +1,4 @@
-// Stand-in for the macOS Foundation framework: AppKit's additions to NSAttributedString (the initializer taking text attributes, size, drawing), holding only the members this program calls.
+// Stand-in for the macOS Foundation framework: AppKit's additions to NSAttributedString (the initializer taking text attributes, size and bounds, drawing), holding only the members this program calls.
 // Size measures each character with its run's font as AppKit's text measuring does; drawing draws nothing.
 using System;
 using AppKit;
@@ -89,27 +89,44 @@ namespace Foundation
 		}
 
 		// The width of the longest line and the height of the lines; a run without a font is in Helvetica 12, as on macOS.
-		public CGSize Size {
-			get {
-				double width = 0, line = 0, height = 0, lineHeight = 0;
-				NSFont fallback = null;
-				for (int i = 0; i < text.Length; i++) {
-					var font = attrs [i].ObjectForKey (FontAttributeName) as NSFont ?? (fallback ??= NSFont.FromFontName ("Helvetica", 12) ?? NSFont.SystemFontOfSize (12));
-					var kern = (attrs [i].ObjectForKey (new NSString ("NSKern")) as NSNumber)?.DoubleValue ?? 0;
-					lineHeight = Math.Max (lineHeight, TextMeasure.LineHeight (font));
-					if (text [i] == '\n') {
-						width = Math.Max (width, line);
-						height += lineHeight;
-						line = lineHeight = 0;
-						continue;
-					}
-					line += TextMeasure.Advance (text [i], font.PointSize) + kern;
-				}
-				if (text.Length > 0 && text [text.Length - 1] != '\n')
+		public CGSize Size => Measure (double.MaxValue);
+
+		// With UsesLineFragmentOrigin the text wraps at the width, as in a text box; otherwise it is one line per line break.
+		public CGRect BoundingRectWithSize (CGSize size, NSStringDrawingOptions options)
+		{
+			var s = Measure ((options & NSStringDrawingOptions.UsesLineFragmentOrigin) != 0 ? size.Width : double.MaxValue);
+			return new CGRect (0, 0, s.Width, s.Height);
+		}
+
+		// Lines break at new lines and wrap at maxWidth, at the last space where there is one.
+		CGSize Measure (double maxWidth)
+		{
+			double width = 0, line = 0, sinceSpace = 0, height = 0, lineHeight = 0;
+			NSFont fallback = null;
+			for (int i = 0; i < text.Length; i++) {
+				var font = attrs [i].ObjectForKey (FontAttributeName) as NSFont ?? (fallback ??= NSFont.FromFontName ("Helvetica", 12) ?? NSFont.SystemFontOfSize (12));
+				var kern = (attrs [i].ObjectForKey (new NSString ("NSKern")) as NSNumber)?.DoubleValue ?? 0;
+				lineHeight = Math.Max (lineHeight, TextMeasure.LineHeight (font));
+				char c = text [i];
+				if (c == '\n') {
+					width = Math.Max (width, line);
 					height += lineHeight;
-				width = Math.Max (width, line);
-				return new CGSize (Math.Ceiling (width), Math.Ceiling (height));
+					line = sinceSpace = lineHeight = 0;
+					continue;
+				}
+				var a = TextMeasure.Advance (c, font.PointSize) + kern;
+				if (line + a > maxWidth && line > 0) {
+					width = Math.Max (width, line - sinceSpace);
+					height += lineHeight;
+					line = c == ' ' ? 0 : sinceSpace;
+				}
+				line += a;
+				sinceSpace = c == ' ' ? 0 : sinceSpace + a;
 			}
+			if (text.Length > 0 && text [text.Length - 1] != '\n')
+				height += lineHeight;
+			width = Math.Max (width, line);
+			return new CGSize (Math.Ceiling (width), Math.Ceiling (height));
 		}
 
 		public void DrawInRect (CGRect rect) { }

@@ -137,11 +137,19 @@ namespace Foundation
 
 		public void AppendBytes (byte [] data)
 		{
+			if (data != null)
+				AppendBytes (data, 0, data.Length);
+		}
+
+		public void AppendBytes (byte [] data, nint start, nint len)
+		{
 			if (data == null)
-				return;
-			Ensure (length + data.Length);
-			Buffer.BlockCopy (data, 0, bytes, length, data.Length);
-			length += data.Length;
+				throw new ArgumentNullException (nameof (data));
+			if (start < 0 || len < 0 || start + len > data.Length)
+				throw new ArgumentOutOfRangeException (nameof (len));
+			Ensure (length + (int) len);
+			Buffer.BlockCopy (data, (int) start, bytes, length, (int) len);
+			length += (int) len;
 		}
 
 	}

@@ -36,6 +36,12 @@ namespace Foundation
 
 		public bool FileExists (string path) => !string.IsNullOrEmpty (path) && (File.Exists (path) || Directory.Exists (path));
 
+		public bool FileExists (string path, ref bool isDirectory)
+		{
+			isDirectory = !string.IsNullOrEmpty (path) && Directory.Exists (path);
+			return isDirectory || FileExists (path);
+		}
+
 		// The names (not paths) of the entries in the folder.
 		public string [] GetDirectoryContent (string path, out NSError error)
 		{

@@ -42,9 +42,37 @@ namespace Foundation
 
 		public void InvokeOnMainThread (Action action) => MainLoop.Invoke (action);
 
+		sealed class Perform
+		{
+			internal NSObject Target, Argument;
+			internal string Selector;
+			internal MainLoop.Entry Entry;
+		}
+
+		static readonly List<Perform> performs = new List<Perform> ();
+
+		// Sent on the main loop after the delay, unless CancelPreviousPerformRequest takes it back first.
 		public virtual void PerformSelector (Selector aSelector, NSObject anArgument, double delay)
 		{
-			MainLoop.Post (() => aSelector.Send (this, anArgument), TimeSpan.FromSeconds (delay));
+			var p = new Perform { Target = this, Argument = anArgument, Selector = aSelector.Name };
+			lock (performs) {
+				p.Entry = MainLoop.Schedule (DateTime.UtcNow + TimeSpan.FromSeconds (Math.Max (0, delay)), () => {
+					lock (performs)
+						performs.Remove (p);
+					aSelector.Send (this, anArgument);
+				});
+				performs.Add (p);
+			}
+		}
+
+		public static void CancelPreviousPerformRequest (NSObject aTarget, Selector selector, NSObject argument)
+		{
+			lock (performs) {
+				foreach (var p in performs.FindAll (p => p.Target == aTarget && p.Selector == selector?.Name && Equals (p.Argument, argument))) {
+					MainLoop.Cancel (p.Entry);
+					performs.Remove (p);
+				}
+			}
 		}
 
 		public virtual bool IsEqual (NSObject anObject) => Equals (anObject);
