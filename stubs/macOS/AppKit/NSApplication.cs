@@ -54,6 +54,7 @@ namespace AppKit
 			if (terminated)
 				return;
 			d?.DidFinishLaunching (new NSNotification (DidFinishLaunchingNotification, this, null));
+			Console.Error.WriteLine ("NSApplication: DidFinishLaunching done");
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidFinishLaunchingNotification, this);
 			ActivateIgnoringOtherApps (true);
 		}

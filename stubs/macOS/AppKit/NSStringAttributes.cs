@@ -34,6 +34,11 @@ namespace AppKit
 		public virtual nfloat HeadIndent { get; set; }
 		public virtual nfloat MinimumLineHeight { get; set; }
 		public virtual nfloat MaximumLineHeight { get; set; }
+
+		public override NSObject MutableCopy () => new NSMutableParagraphStyle {
+			Alignment = Alignment, LineBreakMode = LineBreakMode, LineSpacing = LineSpacing, ParagraphSpacing = ParagraphSpacing,
+			HeadIndent = HeadIndent, MinimumLineHeight = MinimumLineHeight, MaximumLineHeight = MaximumLineHeight
+		};
 	}
 
 	[Register ("NSMutableParagraphStyle", true)]

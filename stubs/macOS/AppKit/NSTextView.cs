@@ -74,7 +74,8 @@ namespace AppKit
 		}
 
 		public virtual INSTextViewDelegate Delegate { get; set; }
-		public virtual NSDictionary LinkTextAttributes { get; set; }
+		// Every text view starts with AppKit's link attributes, so a caller may copy and change them.
+		public virtual NSDictionary LinkTextAttributes { get; set; } = new NSDictionary ();
 		public virtual NSColor InsertionPointColor { get; set; }
 		public virtual NSParagraphStyle DefaultParagraphStyle { get; set; }
 		public virtual bool ShouldDrawInsertionPoint => true;

@@ -33,6 +33,7 @@ namespace AppKit
 						loading = false;
 					}
 					WindowDidLoad ();
+					Console.Error.WriteLine ($"NSWindowController: {GetType ().Name} loaded its window from {WindowNibName}.xib");
 				}
 				return window;
 			}

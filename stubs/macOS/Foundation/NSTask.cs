@@ -17,13 +17,15 @@ namespace Foundation
 		public NSObject StandardOutput { get; set; }
 
 		// Like macOS, a launch path that is not an executable file fails the launch with an exception.
+		// A macOS system tool (/usr/sbin/lsof) is found under its own name on this host's PATH.
 		public void Launch ()
 		{
 			if (process != null)
 				throw new InvalidOperationException ("task already launched");
-			if (string.IsNullOrEmpty (LaunchPath) || !File.Exists (LaunchPath))
+			var path = HostPath (LaunchPath);
+			if (path == null)
 				throw new InvalidOperationException ("launch path not accessible: " + LaunchPath);
-			var info = new ProcessStartInfo (LaunchPath) { UseShellExecute = false };
+			var info = new ProcessStartInfo (path) { UseShellExecute = false };
 			foreach (var a in Arguments ?? Array.Empty<string> ())
 				info.ArgumentList.Add (a);
 			if (!string.IsNullOrEmpty (CurrentDirectoryPath))
@@ -37,6 +39,17 @@ namespace Foundation
 			}
 			if (pipe != null)
 				pipe.Attach (process.StandardOutput.BaseStream);
+		}
+
+		static string HostPath (string launchPath)
+		{
+			if (string.IsNullOrEmpty (launchPath) || File.Exists (launchPath))
+				return string.IsNullOrEmpty (launchPath) ? null : launchPath;
+			var name = Path.GetFileName (launchPath);
+			foreach (var dir in (Environment.GetEnvironmentVariable ("PATH") ?? "").Split (Path.PathSeparator))
+				if (dir.Length > 0 && File.Exists (Path.Combine (dir, name)))
+					return Path.Combine (dir, name);
+			return null;
 		}
 
 		public void WaitUntilExit () => process?.WaitForExit ();
