@@ -9,8 +9,6 @@ namespace Foundation
 		internal const string NSUrlErrorDomain = "NSURLErrorDomain";
 		internal const string CocoaErrorDomain = "NSCocoaErrorDomain";
 
-		public NSError () : this (new NSString (string.Empty), 0) { }
-
 		public NSError (NSString domain, nint code) : this (domain, code, null) { }
 
 		public NSError (NSString domain, nint code, NSDictionary userInfo)

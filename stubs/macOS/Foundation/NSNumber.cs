@@ -12,7 +12,6 @@ namespace Foundation
 		public NSNumber (int value) : this ((long) value) { }
 		public NSNumber (long value) { l = value; d = value; IsInteger = true; }
 		public NSNumber (double value) { d = value; l = (long) value; }
-		public NSNumber (float value) : this ((double) value) { }
 		public NSNumber (bool value) { l = value ? 1 : 0; d = l; IsInteger = true; IsBoolean = true; }
 
 		internal bool IsInteger { get; }

@@ -1,24 +1,14 @@
-// Stand-in for the macOS Foundation framework: NSSet (an unordered set of NSObjects), holding only the members this program calls.
-using System.Collections.Generic;
-using System.Linq;
+// Stand-in for the macOS Foundation framework: NSSet (the touches of an event; this host has no touch surface, so the sets are empty), holding only the members this program calls.
+using System;
 
 namespace Foundation
 {
 	public class NSSet : NSObject
 	{
-		readonly HashSet<NSObject> items = new HashSet<NSObject> ();
-
 		public NSSet () { }
 
-		public NSSet (params NSObject [] objs)
-		{
-			foreach (var o in objs)
-				if (o != null)
-					items.Add (o);
-		}
+		public nuint Count => 0;
 
-		public nuint Count => (nuint) items.Count;
-
-		public T [] ToArray<T> () where T : NSObject => items.OfType<T> ().ToArray ();
+		public T [] ToArray<T> () where T : NSObject => Array.Empty<T> ();
 	}
 }

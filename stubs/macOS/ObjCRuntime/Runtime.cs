@@ -7,8 +7,6 @@ namespace ObjCRuntime
 {
 	public static class Runtime
 	{
-		public static NSObject GetNSObject (IntPtr ptr) => null;
-
 		public static T GetNSObject<T> (IntPtr ptr) where T : NSObject => null;
 
 		public static NSObject TryGetNSObject (IntPtr ptr) => null;
