@@ -70,12 +70,8 @@ namespace CoreGraphics
 		public nfloat Bottom => Y + Height;
 		public bool IsEmpty => Width <= 0 || Height <= 0;
 
-		public nfloat GetMinX () => X;
 		public nfloat GetMidX () => X + Width / 2;
-		public nfloat GetMaxX () => X + Width;
-		public nfloat GetMinY () => Y;
 		public nfloat GetMidY () => Y + Height / 2;
-		public nfloat GetMaxY () => Y + Height;
 
 		public bool Contains (CGPoint p) => p.X >= X && p.X < Right && p.Y >= Y && p.Y < Bottom;
 		public bool Contains (CGRect r) => r.X >= X && r.Right <= Right && r.Y >= Y && r.Bottom <= Bottom;

@@ -9,11 +9,6 @@ namespace System
 
 		public nfloat (double value) { v = value; }
 
-		public static readonly nfloat MaxValue = new nfloat (double.MaxValue);
-		public static readonly nfloat MinValue = new nfloat (double.MinValue);
-		public static readonly nfloat Epsilon = new nfloat (double.Epsilon);
-		public static readonly nfloat NaN = new nfloat (double.NaN);
-
 		public static implicit operator nfloat (float value) => new nfloat (value);
 		public static implicit operator nfloat (int value) => new nfloat (value);
 		public static implicit operator nfloat (long value) => new nfloat (value);
@@ -45,9 +40,6 @@ namespace System
 		public static bool operator > (nfloat a, nfloat b) => a.v > b.v;
 		public static bool operator <= (nfloat a, nfloat b) => a.v <= b.v;
 		public static bool operator >= (nfloat a, nfloat b) => a.v >= b.v;
-
-		public static bool IsNaN (nfloat f) => double.IsNaN (f.v);
-		public static bool IsInfinity (nfloat f) => double.IsInfinity (f.v);
 
 		public int CompareTo (object obj) => obj is nfloat f ? v.CompareTo (f.v) : 1;
 		public int CompareTo (nfloat other) => v.CompareTo (other.v);
