@@ -74,7 +74,8 @@ namespace AppKit
 		}
 
 		public virtual INSTextViewDelegate Delegate { get; set; }
-		public virtual NSDictionary LinkTextAttributes { get; set; }
+		// Every text view starts with AppKit's link attributes, so a caller may copy and change them.
+		public virtual NSDictionary LinkTextAttributes { get; set; } = new NSDictionary ();
 		public virtual NSColor InsertionPointColor { get; set; }
 		public virtual NSParagraphStyle DefaultParagraphStyle { get; set; }
 		public virtual bool ShouldDrawInsertionPoint => true;
@@ -127,17 +128,6 @@ namespace AppKit
 		readonly List<NSLayoutManager> managers = new List<NSLayoutManager> ();
 
 		public NSTextStorage (string str) : base (str) { }
-
-		// The whole text replaced; it takes the attributes of the text's start.
-		internal void SetString (string str)
-		{
-			var first = attrs.Count > 0 ? attrs [0] : new NSDictionary ();
-			text.Clear ();
-			text.Append (str);
-			attrs.Clear ();
-			for (int i = 0; i < str.Length; i++)
-				attrs.Add (first);
-		}
 
 		public virtual void AddLayoutManager (NSLayoutManager obj)
 		{
