@@ -25,7 +25,7 @@ namespace Security
 		static readonly object gate = new object ();
 		static List<Item> items;
 
-		static string FilePath => Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.UserProfile), "Library", "Keychains", "keychain-items.json");
+		static string FilePath => Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "Library", "Keychains", "keychain-items.json");
 
 		public static SecStatusCode Add (SecRecord record)
 		{
