@@ -61,7 +61,7 @@ namespace GarroVik
                             var fileNameArr = Path.GetFileNameWithoutExtension(file).Split('.');
                             if (fileNameArr.Length > 2)
                             {
-                                if (fileNameArr[2].Length > 8)
+                                if (fileNameArr[2].Length >= 8)
                                 {
                                     if (fileNameArr[2].ToInt32() < faDate)
                                     {
@@ -134,12 +134,10 @@ namespace GarroVik
                     {
                         foreach (var file in castingLogFiles)
                         {
-                            // The full path is split rather than the file name, so the date stays
-                            // at index 2 only while the folder path has no underscores.
-                            var fileNameArr = file.Split('_');
+                            var fileNameArr = Path.GetFileName(file).Split('_');
                             if (fileNameArr.Length > 2 &&
-                                fileNameArr[2].Length >= 8 &&
-                                fileNameArr[2].Substring(0, 8).ToInt32() < faDate)
+                                fileNameArr[1].Length >= 8 &&
+                                fileNameArr[1].Substring(0, 8).ToInt32() < faDate)
                             {
                                 file.DeleteFile();
                             }
