@@ -1,0 +1,146 @@
+using System;
+using System.IO;
+using System.Linq;
+using SeldeVia;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+    /// <summary>
+    /// The program's local stores: phone notifications (AirNotifyDB), server messages (AirMsgDB) and
+    /// file-transfer records (AirFileTransferDB) in SQLite under the DB folder, and the analytics queue
+    /// (AirActionCollectDB) in the cache folder. Each test uses device and account ids of its own.
+    /// </summary>
+    public class DatabaseTests
+    {
+        static string NewId(string prefix) => prefix + "'" + Guid.NewGuid().ToString("N");
+
+        [Fact]
+        public void APhoneNotificationIsStoredAndReadBackForItsDevice()
+        {
+            var deviceId = NewId("phone");
+            AirNotify push(string title, long time, string from)
+            {
+                // As AirSocket stores a "notification" push: converted, given the sending device, then inserted.
+                var json = "{\"apkid\":\"com.example.chat\",\"id\":\"msg'" + time + "\",\"title\":\"" + title + "\",\"content\":\"It's 5 o'clock\","
+                    + "\"appinfo\":\"{\\\"name\\\":\\\"Chat\\\"}\",\"time\":" + time + "}";
+                var notify = AirNotify.Convert(AirSocket.Shares, JsonParser.ParseString(json), "");
+                notify.Device = new AirDevice { DeviceID = from };
+                notify.PType = "notification";
+                Assert.True(AirNotifyDB.Instance.InsertNotify(notify));
+                return notify;
+            }
+            var older = push("Mum's message", 1700000000000, deviceId);
+            var newer = push("Dad's message", 1700000600000, deviceId);
+            push("Someone else's", 1700000300000, NewId("phone"));
+
+            Assert.True(File.Exists(Path.Combine(Folder.DBFolder, "AirNotify.db")));
+            var stored = AirNotifyDB.Instance.GetNotify(deviceId);
+            Assert.Equal(new[] { "Dad's message", "Mum's message" }, stored.Select(n => n.Title));
+            Assert.Equal(newer.PID, stored[0].PID);
+            Assert.Equal("It's 5 o'clock", stored[1].Content);
+            Assert.Equal("com.example.chat", stored[1].ApkID);
+            Assert.Equal("msg'1700000000000", stored[1].MsgID);
+            Assert.Equal("Chat", stored[1].AppName);
+            Assert.Equal(older.Date.ToString("s"), stored[1].Date.ToString("s"));
+            Assert.Equal(deviceId, stored[1].Device.DeviceID);
+
+            Assert.True(AirNotifyDB.Instance.DeleteNotify(older.PID));
+            Assert.Single(AirNotifyDB.Instance.GetNotify(deviceId));
+            Assert.True(AirNotifyDB.Instance.RemoveAll(deviceId));
+            Assert.Empty(AirNotifyDB.Instance.GetNotify(deviceId));
+        }
+
+        [Fact]
+        public void AServerMessageIsStoredAndReadBackForItsAccountOldestFirst()
+        {
+            var accountId = NewId("account");
+            AirMsgBase message(string content, DateTime date)
+            {
+                var msg = new AirMsgBase(null) { From = "server", PType = "ann", AccountID = accountId, Content = content };
+                msg.Date = date;
+                Assert.True(AirMsgDB.Instance.InsertMsg(msg));
+                return msg;
+            }
+            message("{\"title\":\"Today's news\"}", new DateTime(2024, 5, 2, 10, 0, 0));
+            message("{\"title\":\"Yesterday's news\"}", new DateTime(2024, 5, 1, 10, 0, 0));
+
+            Assert.True(File.Exists(Path.Combine(Folder.DBFolder, "AirMsg.db")));
+            var stored = AirMsgDB.Instance.GetAllMsg(accountId);
+            Assert.Equal(new[] { "{\"title\":\"Yesterday's news\"}", "{\"title\":\"Today's news\"}" }, stored.Select(m => m.Content));
+            Assert.Equal(new DateTime(2024, 5, 1, 10, 0, 0), stored[0].Date);
+            Assert.Equal("server", stored[0].From);
+            Assert.Equal("ann", stored[0].PType);
+
+            Assert.True(AirMsgDB.Instance.DeleteMsg(stored[0].PID.ToString()));
+            Assert.Single(AirMsgDB.Instance.GetAllMsg(accountId));
+            Assert.True(AirMsgDB.Instance.RemoveAll(accountId));
+            Assert.Empty(AirMsgDB.Instance.GetAllMsg(accountId));
+        }
+
+        [Fact]
+        public void AReceivedFileIsRecordedUpdatedCommittedAndDeleted()
+        {
+            var db = AirFileTransferDB.ShareInstance;
+            var device = new AirDevice { DeviceID = NewId("phone") };
+            // As TaskSocket records a file it starts to receive.
+            var task = new TaskInfo
+            {
+                Identify = Guid.NewGuid().ToString("N"),
+                IsDownload = true,
+                Device = device,
+                TransferFrom = AirTransferFrom.Nearby,
+                FileName = "O'Brien's photo.jpg",
+                FilePath = "/home/user/Downloads/O'Brien's photo.jpg",
+                FileSize = 2048,
+                Status = TaskStatusEnum.Start,
+            };
+            Assert.True(db.InsertFileTransfer(task, true));
+            Assert.True(File.Exists(Path.Combine(Folder.DBFolder, "AirFileTransfer.db")));
+            Assert.False(db.InsertFileTransfer(task)); // the same transfer is not recorded twice
+            Assert.True(db.InsertFileTransfer(task, true)); // a retry replaces its record
+            Assert.Equal(1, db.GetFileTransferCount(device.DeviceID));
+
+            // As TransferManager saves the end of the transfer, and TaskCommit its report.
+            task.Status = TaskStatusEnum.Completed;
+            task.ProgressSize = 2048;
+            Assert.True(db.UpdateFileTransfer(task));
+            Assert.Contains(db.GetFileTransfersNotCommit(), t => t.Identify == task.Identify);
+            Assert.True(db.UpdateFileTransferCommit(task.Identify));
+            Assert.DoesNotContain(db.GetFileTransfersNotCommit(), t => t.Identify == task.Identify);
+
+            var stored = Assert.Single(db.GetFileTransfers(device.DeviceID));
+            Assert.Equal(task.Identify, stored.Identify);
+            Assert.Equal(TaskStatusEnum.Completed, stored.Status);
+            Assert.Equal("O'Brien's photo.jpg", stored.FileName);
+            Assert.Equal(task.FilePath, stored.FilePath);
+            Assert.Equal(2048, stored.FileSize);
+            Assert.Equal(2048, stored.ProgressSize);
+            Assert.Equal(AirTransferFrom.Nearby, stored.TransferFrom);
+            Assert.True(stored.IsDownload);
+
+            Assert.True(db.DeleteFileTransfer(task.Identify));
+            Assert.Empty(db.GetFileTransfers(device.DeviceID));
+        }
+
+        [Fact]
+        public void AnalyticsRowsOutliveARestartAndOnlyTheUploadedBatchIsDropped()
+        {
+            var queue = AirActionCollectDB.ShareInstance;
+            queue.DeleteRow(queue.GetAllRow());
+            queue.AddRow("{\"event\":\"a\"}");
+            queue.AddRow("{\"event\":\"b'c\"}");
+            queue.SaveDataTable();
+            Assert.True(File.Exists(Path.Combine(Folder.CacheFolder, "AirAct.log.dll")));
+
+            // The next launch loads the saved queue, records one more action, then uploads a batch.
+            var next = (AirActionCollectDB)Activator.CreateInstance(typeof(AirActionCollectDB), true);
+            var batch = next.GetRows(20);
+            Assert.Equal(new[] { "{\"event\":\"a\"}", "{\"event\":\"b'c\"}" }, batch.Select(r => r["Json"].ToString()));
+            next.AddRow("{\"event\":\"d\"}");
+            next.DeleteRow(batch);
+
+            Assert.Equal(new[] { "{\"event\":\"d\"}" }, next.GetAllRow().Select(r => r["Json"].ToString()));
+        }
+    }
+}
