@@ -1,4 +1,4 @@
-// Stand-in for the macOS Foundation framework: the binding attributes (Register, Export, Outlet, Action, Preserve), holding only the members this program calls.
+// Stand-in for the macOS Foundation framework: the binding attributes (Register, Export, Outlet), holding only the members this program calls.
 using System;
 
 namespace Foundation
@@ -28,21 +28,5 @@ namespace Foundation
 	{
 		public OutletAttribute () { }
 		public OutletAttribute (string name) : base (name) { }
-	}
-
-	[AttributeUsage (AttributeTargets.Method)]
-	public sealed class ActionAttribute : ExportAttribute
-	{
-		public ActionAttribute () { }
-		public ActionAttribute (string selector) : base (selector) { }
-	}
-
-	[AttributeUsage (AttributeTargets.All)]
-	public sealed class PreserveAttribute : Attribute
-	{
-		public PreserveAttribute () { }
-
-		public bool AllMembers;
-		public bool Conditional;
 	}
 }
