@@ -1,8 +1,7 @@
 // Stand-in for the macOS AVFoundation framework: AVAssetWriter, its input and pixel-buffer adaptor, AVFileType, holding only the members this program calls.
-// Video encoding is not rebuilt: a writer keeps its file, type and inputs, but cannot start writing
-// (StartWriting returns false and the status is Failed), so its inputs never ask for media data and no file is written.
+// Video encoding is not rebuilt: a writer cannot start writing (StartWriting returns false),
+// so its inputs never ask for media data and no file is written.
 using System;
-using System.Collections.Generic;
 using CoreMedia;
 using CoreVideo;
 using Foundation;
@@ -14,47 +13,25 @@ namespace AVFoundation
 		public static readonly NSString Mpeg4 = new NSString ("public.mpeg-4");
 	}
 
-	enum AVAssetWriterStatus : long
-	{
-		Unknown = 0,
-		Failed = 3,
-	}
-
 	public class AVAssetWriter : NSObject
 	{
-		readonly List<AVAssetWriterInput> inputs = new List<AVAssetWriterInput> ();
-
-		AVAssetWriter (NSUrl outputUrl, string outputFileType)
-		{
-			OutputUrl = outputUrl;
-			OutputFileType = outputFileType;
-		}
-
-		internal NSUrl OutputUrl { get; }
-		internal string OutputFileType { get; }
-
-		internal AVAssetWriterStatus Status { get; private set; }
+		AVAssetWriter () { }
 
 		public static AVAssetWriter FromUrl (NSUrl outputUrl, string outputFileType, out NSError error)
 		{
 			if (outputUrl == null)
 				throw new ArgumentNullException (nameof (outputUrl));
 			error = null;
-			return new AVAssetWriter (outputUrl, outputFileType);
+			return new AVAssetWriter ();
 		}
 
 		public void AddInput (AVAssetWriterInput input)
 		{
 			if (input == null)
 				throw new ArgumentNullException (nameof (input));
-			inputs.Add (input);
 		}
 
-		public bool StartWriting ()
-		{
-			Status = AVAssetWriterStatus.Failed;
-			return false;
-		}
+		public bool StartWriting () => false;
 
 		public void StartSessionAtSourceTime (CMTime startTime) { }
 
@@ -63,14 +40,7 @@ namespace AVFoundation
 
 	public class AVAssetWriterInput : NSObject
 	{
-		public AVAssetWriterInput (string mediaType, AudioSettings outputSettings)
-		{
-			MediaType = mediaType;
-			OutputSettings = outputSettings;
-		}
-
-		internal string MediaType { get; }
-		internal AudioSettings OutputSettings { get; }
+		public AVAssetWriterInput (string mediaType, AudioSettings outputSettings) { }
 
 		public bool ExpectsMediaDataInRealTime { get; set; }
 		public bool ReadyForMoreMediaData => false;

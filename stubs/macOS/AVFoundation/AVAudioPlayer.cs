@@ -9,22 +9,11 @@ namespace AVFoundation
 {
 	public class AVStatusEventArgs : EventArgs
 	{
-		public AVStatusEventArgs (bool status)
-		{
-			Status = status;
-		}
-
-		public bool Status { get; set; }
 	}
 
 	public class AVAudioPlayer : NSObject
 	{
-		AVAudioPlayer (NSUrl url)
-		{
-			Url = url;
-		}
-
-		internal NSUrl Url { get; }
+		AVAudioPlayer () { }
 
 		public float Volume { get; set; } = 1.0f;
 
@@ -38,7 +27,7 @@ namespace AVFoundation
 			var path = url?.Path;
 			if (string.IsNullOrEmpty (path) || !File.Exists (path))
 				return null;
-			return new AVAudioPlayer (url);
+			return new AVAudioPlayer ();
 		}
 
 		public bool Play () => false;

@@ -8,21 +8,14 @@ namespace AVFoundation
 {
 	public class AVAudioRecorder : NSObject
 	{
-		AVAudioRecorder (NSUrl url, AudioSettings settings)
-		{
-			Url = url;
-			Settings = settings;
-		}
-
-		internal NSUrl Url { get; }
-		internal AudioSettings Settings { get; }
+		AVAudioRecorder () { }
 
 		public static AVAudioRecorder Create (NSUrl url, AudioSettings settings, out NSError error)
 		{
 			if (url == null)
 				throw new ArgumentNullException (nameof (url));
 			error = null;
-			return new AVAudioRecorder (url, settings);
+			return new AVAudioRecorder ();
 		}
 
 		public bool PrepareToRecord () => false;

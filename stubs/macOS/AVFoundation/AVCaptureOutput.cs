@@ -1,5 +1,5 @@
 // Stand-in for the macOS AVFoundation framework: the capture outputs, their sample-buffer delegates and AVCaptureConnection, holding only the members this program calls.
-// An output keeps its settings and delegate; with no device, no buffer is ever delivered.
+// An output keeps its settings; with no device, no buffer is ever delivered.
 using System;
 using CoreFoundation;
 using CoreMedia;
@@ -19,27 +19,15 @@ namespace AVFoundation
 	{
 		public bool AlwaysDiscardsLateVideoFrames { get; set; } = true;
 		public NSDictionary WeakVideoSettings { get; set; }
-		internal AVCaptureVideoDataOutputSampleBufferDelegate SampleBufferDelegate { get; private set; }
-		internal DispatchQueue SampleBufferCallbackQueue { get; private set; }
 
-		public void SetSampleBufferDelegateQueue (AVCaptureVideoDataOutputSampleBufferDelegate sampleBufferDelegate, DispatchQueue sampleBufferCallbackQueue)
-		{
-			SampleBufferDelegate = sampleBufferDelegate;
-			SampleBufferCallbackQueue = sampleBufferCallbackQueue;
-		}
+		public void SetSampleBufferDelegateQueue (AVCaptureVideoDataOutputSampleBufferDelegate sampleBufferDelegate, DispatchQueue sampleBufferCallbackQueue) { }
 	}
 
 	public class AVCaptureAudioDataOutput : AVCaptureOutput
 	{
 		public AudioSettings AudioSettings { get; set; }
-		internal AVCaptureAudioDataOutputSampleBufferDelegate SampleBufferDelegate { get; private set; }
-		internal DispatchQueue SampleBufferCallbackQueue { get; private set; }
 
-		public void SetSampleBufferDelegateQueue (AVCaptureAudioDataOutputSampleBufferDelegate sampleBufferDelegate, DispatchQueue sampleBufferCallbackQueue)
-		{
-			SampleBufferDelegate = sampleBufferDelegate;
-			SampleBufferCallbackQueue = sampleBufferCallbackQueue;
-		}
+		public void SetSampleBufferDelegateQueue (AVCaptureAudioDataOutputSampleBufferDelegate sampleBufferDelegate, DispatchQueue sampleBufferCallbackQueue) { }
 	}
 
 	public class AVCaptureVideoDataOutputSampleBufferDelegate : NSObject

@@ -25,8 +25,6 @@ namespace AVFoundation
 			}
 		}
 
-		internal bool Running { get; private set; }
-
 		public bool CanSetSessionPreset (NSString preset) =>
 			preset != null && (preset.ToString () == PresetLow.ToString () || preset.ToString () == PresetMedium.ToString () || preset.ToString () == PresetHigh.ToString ());
 
@@ -47,7 +45,7 @@ namespace AVFoundation
 		public void BeginConfiguration () { }
 		public void CommitConfiguration () { }
 
-		public void StartRunning () { Running = true; }
-		public void StopRunning () { Running = false; }
+		public void StartRunning () { }
+		public void StopRunning () { }
 	}
 }

@@ -11,14 +11,12 @@ namespace AVFoundation
 
 	public enum AVMediaTypes
 	{
-		Video,
-		Audio,
+		Audio = 1,
 	}
 
 	public enum AVAuthorizationMediaType
 	{
 		Video,
-		Audio,
 	}
 
 	public enum AVAuthorizationStatus : long

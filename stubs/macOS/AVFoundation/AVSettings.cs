@@ -29,12 +29,7 @@ namespace AVFoundation
 	{
 		public AudioSettings () { }
 
-		public AudioSettings (NSDictionary dictionary)
-		{
-			Dictionary = dictionary;
-		}
-
-		internal NSDictionary Dictionary { get; }
+		public AudioSettings (NSDictionary dictionary) { }
 
 		public AudioFormatType? Format { get; set; }
 		public double? SampleRate { get; set; }

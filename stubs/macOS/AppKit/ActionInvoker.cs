@@ -23,8 +23,6 @@ namespace AppKit
 			return null;
 		}
 
-		internal static bool RespondsTo (object target, string selector) => target != null && selector != null && Find (target.GetType (), selector) != null;
-
 		internal static bool TryInvoke (object target, string selector, NSObject sender)
 		{
 			if (target == null || selector == null)

@@ -10,11 +10,9 @@ namespace AppKit
 	{
 		public static readonly NSString NameAqua = new NSString ("NSAppearanceNameAqua");
 
-		NSAppearance (string name) { Name = name; }
+		NSAppearance () { }
 
-		public virtual string Name { get; }
-
-		public static NSAppearance GetAppearance (NSString name) => name == null ? null : new NSAppearance (name.ToString ());
+		public static NSAppearance GetAppearance (NSString name) => name == null ? null : new NSAppearance ();
 	}
 
 	[Register ("NSAnimationContext", true)]

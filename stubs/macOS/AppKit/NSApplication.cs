@@ -22,7 +22,6 @@ namespace AppKit
 		readonly Dictionary<NSWindow, Action> sheets = new Dictionary<NSWindow, Action> ();
 		volatile bool terminated;
 		bool active;
-		bool terminateLater;
 		int modalDepth;
 		volatile bool stopModal;
 
@@ -50,10 +49,10 @@ namespace AppKit
 		void FinishLaunching ()
 		{
 			var d = Delegate as NSApplicationDelegate;
-			d?.WillFinishLaunching (new NSNotification ("NSApplicationWillFinishLaunchingNotification", this, null));
+			d?.WillFinishLaunching (new NSNotification ("NSApplicationWillFinishLaunchingNotification", this));
 			if (terminated)
 				return;
-			d?.DidFinishLaunching (new NSNotification (DidFinishLaunchingNotification, this, null));
+			d?.DidFinishLaunching (new NSNotification (DidFinishLaunchingNotification, this));
 			Console.Error.WriteLine ("NSApplication: DidFinishLaunching done");
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidFinishLaunchingNotification, this);
 			ActivateIgnoringOtherApps (true);
@@ -99,7 +98,7 @@ namespace AppKit
 			if (active)
 				return;
 			active = true;
-			(Delegate as NSApplicationDelegate)?.DidBecomeActive (new NSNotification (DidBecomeActiveNotification, this, null));
+			(Delegate as NSApplicationDelegate)?.DidBecomeActive (new NSNotification (DidBecomeActiveNotification, this));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidBecomeActiveNotification, this);
 		}
 
@@ -108,16 +107,16 @@ namespace AppKit
 		{
 			foreach (var w in Windows)
 				w.OrderOut (sender);
-			(Delegate as NSApplicationDelegate)?.DidHide (new NSNotification ("NSApplicationDidHideNotification", this, null));
+			(Delegate as NSApplicationDelegate)?.DidHide (new NSNotification ("NSApplicationDidHideNotification", this));
 			active = false;
-			(Delegate as NSApplicationDelegate)?.DidResignActive (new NSNotification (DidResignActiveNotification, this, null));
+			(Delegate as NSApplicationDelegate)?.DidResignActive (new NSNotification (DidResignActiveNotification, this));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (DidResignActiveNotification, this);
 		}
 
 		[Export ("unhideAllApplications:")]
 		public virtual void UnhideAllApplications (NSObject sender)
 		{
-			(Delegate as NSApplicationDelegate)?.DidUnhide (new NSNotification ("NSApplicationDidUnhideNotification", this, null));
+			(Delegate as NSApplicationDelegate)?.DidUnhide (new NSNotification ("NSApplicationDidUnhideNotification", this));
 			ActivateIgnoringOtherApps (true);
 		}
 
@@ -133,22 +132,11 @@ namespace AppKit
 			var reply = (Delegate as NSApplicationDelegate)?.ApplicationShouldTerminate (this) ?? NSApplicationTerminateReply.Now;
 			if (reply == NSApplicationTerminateReply.Now)
 				FinishTerminate ();
-			else if (reply == NSApplicationTerminateReply.Later)
-				terminateLater = true;
-		}
-
-		public virtual void ReplyToApplicationShouldTerminate (bool shouldTerminate)
-		{
-			if (!terminateLater)
-				return;
-			terminateLater = false;
-			if (shouldTerminate)
-				FinishTerminate ();
 		}
 
 		void FinishTerminate ()
 		{
-			(Delegate as NSApplicationDelegate)?.WillTerminate (new NSNotification (WillTerminateNotification, this, null));
+			(Delegate as NSApplicationDelegate)?.WillTerminate (new NSNotification (WillTerminateNotification, this));
 			NSNotificationCenter.DefaultCenter.PostNotificationName (WillTerminateNotification, this);
 			terminated = true;
 			MainLoop.Wake ();

@@ -1,5 +1,4 @@
 // Stand-in for the macOS AppKit framework: NSApplicationDelegate, holding only the members this program calls.
-using System;
 using Foundation;
 
 namespace AppKit
@@ -12,8 +11,6 @@ namespace AppKit
 	public class NSApplicationDelegate : NSObject, INSApplicationDelegate
 	{
 		public NSApplicationDelegate () { }
-		public NSApplicationDelegate (IntPtr handle) : base (handle) { }
-		protected NSApplicationDelegate (NSObjectFlag t) : base (t) { }
 
 		public virtual void WillFinishLaunching (NSNotification notification) { }
 		public virtual void DidFinishLaunching (NSNotification notification) { }

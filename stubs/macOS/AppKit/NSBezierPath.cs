@@ -21,8 +21,6 @@ namespace AppKit
 		public virtual NSLineCapStyle LineCapStyle { get; set; }
 		public virtual NSLineJoinStyle LineJoinStyle { get; set; }
 
-		public virtual bool IsEmpty => points.Count == 0;
-
 		public virtual CGRect Bounds {
 			get {
 				if (points.Count == 0)
@@ -106,8 +104,6 @@ namespace AppKit
 		}
 
 		public virtual void AppendPathWithArc (CGPoint center, nfloat radius, nfloat startAngle, nfloat endAngle) => AppendPathWithArc (center, radius, startAngle, endAngle, false);
-
-		public virtual void Append (NSBezierPath path) => points.AddRange (path.points);
 
 		public virtual void Append (CGPoint [] points)
 		{

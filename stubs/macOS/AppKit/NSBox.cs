@@ -1,6 +1,5 @@
 // Stand-in for the macOS AppKit framework: NSBox, holding only the members this program calls.
 using System;
-using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -14,10 +13,8 @@ namespace AppKit
 		public NSBox (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSBox (NSCoder coder) : base (coder) { }
-		public NSBox (CGRect frameRect) : base (frameRect) { }
 
 		public virtual string Title { get; set; } = "";
-		public virtual NSColor BorderColor { get; set; }
 
 		public virtual NSView ContentView {
 			get => content;

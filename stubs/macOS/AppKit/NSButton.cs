@@ -12,7 +12,6 @@ namespace AppKit
 		public NSButton (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSButton (NSCoder coder) : base (coder) { }
-		protected NSButton (NSObjectFlag t) : base (t) { }
 		public NSButton (CGRect frameRect) : base (frameRect) { }
 
 		protected override NSCell CreateCell () => new NSButtonCell ();
@@ -21,17 +20,13 @@ namespace AppKit
 
 		public virtual string Title { get => Cell.Title; set { Cell.Title = value; NeedsDisplay = true; } }
 		public virtual NSAttributedString AttributedTitle { get => Cell.AttributedTitle; set { Cell.AttributedTitle = value; NeedsDisplay = true; } }
-		public virtual string AlternateTitle { get => Cell.AlternateTitle; set => Cell.AlternateTitle = value; }
 		public virtual NSImage Image { get => Cell.Image; set { Cell.Image = value; NeedsDisplay = true; } }
 		public virtual NSImage AlternateImage { get => Cell.AlternateImage; set => Cell.AlternateImage = value; }
 		public virtual NSCellImagePosition ImagePosition { get => Cell.ImagePosition; set => Cell.ImagePosition = value; }
-		public virtual NSImageScale ImageScaling { get => Cell.ImageScaling; set => Cell.ImageScaling = value; }
 		public virtual NSCellStateValue State { get => Cell.State; set { Cell.State = value; NeedsDisplay = true; } }
 		public virtual bool Bordered { get => Cell.Bordered; set => Cell.Bordered = value; }
 		public virtual NSBezelStyle BezelStyle { get => Cell.BezelStyle; set => Cell.BezelStyle = value; }
 		public virtual string KeyEquivalent { get => Cell.KeyEquivalent; set => Cell.KeyEquivalent = value; }
-		public virtual bool ShowsBorderOnlyWhileMouseInside { get => Cell.ShowsBorderOnlyWhileMouseInside; set => Cell.ShowsBorderOnlyWhileMouseInside = value; }
-		public virtual bool Transparent { get => Cell.Transparent; set => Cell.Transparent = value; }
 
 		public virtual void SetButtonType (NSButtonType aType) => Cell.ButtonType = aType;
 

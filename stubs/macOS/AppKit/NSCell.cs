@@ -3,7 +3,6 @@
 using System;
 using CoreGraphics;
 using Foundation;
-using ObjCRuntime;
 
 namespace AppKit
 {
@@ -17,7 +16,6 @@ namespace AppKit
 		public NSCell (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSCell (NSCoder coder) { }
-		public NSCell (string aString) { stringValue = aString ?? ""; }
 
 		public virtual void AwakeFromNib () { }
 
@@ -31,24 +29,19 @@ namespace AppKit
 			set { attributedStringValue = value; stringValue = value?.Value ?? ""; }
 		}
 
-		public virtual NSObject ObjectValue { get => new NSString (StringValue); set => StringValue = value?.ToString (); }
 		public virtual string Title { get => StringValue; set => StringValue = value; }
 		public virtual NSImage Image { get; set; }
 		public virtual NSFont Font { get; set; }
 		public virtual NSTextAlignment Alignment { get; set; } = NSTextAlignment.Natural;
 		public virtual NSLineBreakMode LineBreakMode { get; set; }
 		public virtual bool Enabled { get; set; } = true;
-		public virtual bool Highlighted { get; set; }
 		public virtual bool Editable { get; set; }
 		public virtual bool Selectable { get; set; }
 		public virtual bool Wraps { get; set; }
 		public virtual bool Bordered { get; set; }
-		public virtual bool Bezeled { get; set; }
 		public virtual NSCellStateValue State { get; set; }
-		public virtual nint Tag { get; set; }
 		public virtual NSView ControlView { get; set; }
 		public virtual NSFormatter Formatter { get; set; }
-		public virtual NSFocusRingType FocusRingType { get; set; }
 
 		public virtual CGSize CellSize => CellSizeForBounds (new CGRect (0, 0, 10000, 10000));
 
@@ -80,16 +73,12 @@ namespace AppKit
 		public NSActionCell () { }
 		public NSActionCell (IntPtr handle) : base (handle) { }
 		public NSActionCell (NSCoder coder) : base (coder) { }
-
-		public virtual NSObject Target { get; set; }
-		public virtual Selector Action { get; set; }
 	}
 
 	[Register ("NSButtonCell", true)]
 	public class NSButtonCell : NSActionCell
 	{
 		public NSButtonCell () { Bordered = true; }
-		public NSButtonCell (IntPtr handle) : base (handle) { }
 		public NSButtonCell (NSCoder coder) : base (coder) { }
 
 		NSAttributedString attributedTitle;
@@ -100,15 +89,10 @@ namespace AppKit
 			set { base.Title = value?.Value ?? ""; attributedTitle = value; }
 		}
 		public virtual NSImage AlternateImage { get; set; }
-		public virtual string AlternateTitle { get; set; } = "";
 		public virtual NSCellImagePosition ImagePosition { get; set; }
-		public virtual NSImageScale ImageScaling { get; set; }
 		public virtual NSBezelStyle BezelStyle { get; set; } = NSBezelStyle.Rounded;
 		public virtual NSButtonType ButtonType { get; set; } = NSButtonType.MomentaryPushIn;
-		public virtual NSColor BackgroundColor { get; set; }
 		public virtual string KeyEquivalent { get; set; } = "";
-		public virtual bool ShowsBorderOnlyWhileMouseInside { get; set; }
-		public virtual bool Transparent { get; set; }
 
 		public override CGSize CellSizeForBounds (CGRect aRect)
 		{
@@ -123,7 +107,6 @@ namespace AppKit
 		public NSTextFieldCell () { }
 		public NSTextFieldCell (IntPtr handle) : base (handle) { }
 		public NSTextFieldCell (NSCoder coder) : base (coder) { }
-		public NSTextFieldCell (string aString) { StringValue = aString; }
 
 		public virtual string PlaceholderString { get; set; }
 		public virtual NSAttributedString PlaceholderAttributedString { get; set; }

@@ -18,7 +18,6 @@ namespace AppKit
 			this.gray = gray;
 		}
 
-		public static NSColor FromRgb (nfloat red, nfloat green, nfloat blue) => new NSColor (red, green, blue, 1);
 		public static NSColor FromRgb (int red, int green, int blue) => FromRgba (red, green, blue, 255);
 		public static NSColor FromRgba (nfloat red, nfloat green, nfloat blue, nfloat alpha) => new NSColor (red, green, blue, alpha);
 		public static NSColor FromRgba (int red, int green, int blue, int alpha) => new NSColor (red / 255f, green / 255f, blue / 255f, alpha / 255f);

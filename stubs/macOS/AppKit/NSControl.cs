@@ -16,7 +16,6 @@ namespace AppKit
 		public NSControl (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSControl (NSCoder coder) : base (coder) { }
-		protected NSControl (NSObjectFlag t) : base (t) { }
 		public NSControl (CGRect frameRect) : base (frameRect) { }
 
 		protected virtual NSCell CreateCell () => new NSActionCell ();
@@ -38,7 +37,6 @@ namespace AppKit
 
 		public virtual string StringValue { get => Cell.StringValue; set { Cell.StringValue = value; NeedsDisplay = true; } }
 		public virtual NSAttributedString AttributedStringValue { get => Cell.AttributedStringValue; set { Cell.AttributedStringValue = value; NeedsDisplay = true; } }
-		public virtual NSObject ObjectValue { get => Cell.ObjectValue; set => Cell.ObjectValue = value; }
 		public virtual int IntValue { get => int.TryParse (StringValue, out var v) ? v : (int) DoubleValue; set => StringValue = value.ToString (); }
 		public virtual float FloatValue { get => (float) DoubleValue; set => StringValue = value.ToString (System.Globalization.CultureInfo.InvariantCulture); }
 		public virtual double DoubleValue {
@@ -50,7 +48,6 @@ namespace AppKit
 		public virtual NSTextAlignment Alignment { get => Cell.Alignment; set => Cell.Alignment = value; }
 		public virtual NSLineBreakMode LineBreakMode { get => Cell.LineBreakMode; set => Cell.LineBreakMode = value; }
 		public virtual NSFormatter Formatter { get => Cell.Formatter; set => Cell.Formatter = value; }
-		public virtual bool Highlighted { get => Cell.Highlighted; set => Cell.Highlighted = value; }
 
 		public virtual NSObject Target { get; set; }
 		public virtual Selector Action { get; set; }

@@ -17,16 +17,9 @@ namespace AppKit
 		public virtual NSEventType Type { get; private set; }
 		public virtual CGPoint LocationInWindow { get; private set; }
 		public virtual NSEventModifierMask ModifierFlags { get; private set; }
-		public virtual double Timestamp { get; private set; }
-		public virtual nint WindowNumber { get; private set; }
-		public virtual NSWindow Window { get; private set; }
 		public virtual nint ClickCount { get; private set; }
 		public virtual ushort KeyCode { get; private set; }
-		public virtual string Characters { get; private set; } = "";
 		public virtual string CharactersIgnoringModifiers { get; private set; } = "";
-		public virtual short Subtype { get; private set; }
-		public virtual nint Data1 { get; private set; }
-		public virtual nint Data2 { get; private set; }
 		public virtual nfloat DeltaX { get; private set; }
 		public virtual nfloat DeltaY { get; private set; }
 		public virtual nfloat ScrollingDeltaX => DeltaX;
@@ -39,21 +32,13 @@ namespace AppKit
 		public static NSEventModifierMask CurrentModifierFlags { get; internal set; }
 
 		public static NSEvent OtherEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, short subtype, nint data1, nint data2)
-			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wNum, Window = Find (wNum), Subtype = subtype, Data1 = data1, Data2 = data2 };
+			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags };
 
 		public static NSEvent MouseEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, nint eNum, nint cCount, float pressure)
-			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wNum, Window = Find (wNum), ClickCount = cCount };
+			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, ClickCount = cCount };
 
 		// No touch device: an event carries no touches.
 		public virtual NSSet TouchesMatchingPhase (NSTouchPhase phase, NSView view) => new NSSet ();
-
-		static NSWindow Find (nint number)
-		{
-			foreach (var w in NSApplication.SharedApplication.Windows)
-				if (w.WindowNumber == number)
-					return w;
-			return null;
-		}
 
 		public static NSObject AddLocalMonitorForEventsMatchingMask (NSEventMask mask, Func<NSEvent, NSEvent> handler)
 		{

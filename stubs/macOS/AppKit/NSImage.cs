@@ -13,13 +13,11 @@ namespace AppKit
 		NSImageRep [] representations;
 
 		public NSImage () { }
-		public NSImage (IntPtr handle) : base (handle) { }
 		public NSImage (CGSize aSize) { Size = aSize; }
 
 		// As on macOS, a file or data that is no image fails to make one.
 		public NSImage (string fileName) : this (File.Exists (fileName) ? File.ReadAllBytes (fileName) : null, fileName) { }
 		public NSImage (NSData data) : this (data?.ToArray (), "data") { }
-		public NSImage (NSUrl url) : this (url?.Path) { }
 
 		public NSImage (CGImage cgImage, CGSize size)
 		{
@@ -40,7 +38,6 @@ namespace AppKit
 		public virtual CGSize Size { get; set; }
 		public virtual bool Template { get; set; }
 		public virtual bool IsValid => Size.Width > 0 && Size.Height > 0;
-		public virtual string Name { get; private set; }
 
 		internal CGSize PixelSize => pixels.IsEmpty ? Size : pixels;
 
@@ -54,7 +51,7 @@ namespace AppKit
 				var path = Path.Combine (dir, candidate);
 				if (File.Exists (path)) {
 					try {
-						return new NSImage (path) { Name = name };
+						return new NSImage (path);
 					} catch (Exception) {
 						return null;
 					}
@@ -64,12 +61,12 @@ namespace AppKit
 		}
 
 		// The system's own template images, drawn by AppKit itself.
-		public static NSImage ImageNamed (NSImageName name) => new NSImage (new CGSize (10, 12)) { Name = "NS" + name, Template = true };
+		public static NSImage ImageNamed (NSImageName name) => new NSImage (new CGSize (10, 12)) { Template = true };
 
 		public virtual NSImageRep [] Representations ()
 			=> representations ??= new NSImageRep [] { new NSBitmapImageRep (this) };
 
-		public virtual CGImage CGImage => new CGImage ((nint) PixelSize.Width, (nint) PixelSize.Height, 8, 32, (nint) PixelSize.Width * 4, CGColorSpace.CreateDeviceRGB ());
+		public virtual CGImage CGImage => new CGImage ((nint) PixelSize.Width, (nint) PixelSize.Height, 8, 32, CGColorSpace.CreateDeviceRGB ());
 
 		// A TIFF of the image's size; the pixels are blank.
 		public virtual NSData AsTiff () => NSData.FromArray (ImageFile.BlankTiff ((int) PixelSize.Width, (int) PixelSize.Height));

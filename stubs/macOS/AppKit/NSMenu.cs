@@ -2,7 +2,6 @@
 // A menu keeps its items; an item its title, tag, state, target and action. A popped-up menu closes at once: nobody picks here.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Foundation;
 using ObjCRuntime;
 
@@ -18,14 +17,11 @@ namespace AppKit
 		readonly List<NSMenuItem> items = new List<NSMenuItem> ();
 
 		public NSMenu () { }
-		public NSMenu (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSMenu (NSCoder coder) { }
-		public NSMenu (string title) { Title = title ?? ""; }
 
 		public virtual string Title { get; set; } = "";
 		public virtual INSMenuDelegate Delegate { get; set; }
-		public virtual NSMenu Supermenu { get; internal set; }
 		// Items are a standard menu row high (separators 12) and as wide as the widest title.
 		public virtual CoreGraphics.CGSize Size {
 			get {
@@ -45,7 +41,6 @@ namespace AppKit
 		public virtual nint Count => items.Count;
 		public virtual NSMenuItem [] ItemArray () => items.ToArray ();
 		public virtual NSMenuItem ItemAt (nint index) => index >= 0 && index < items.Count ? items [(int) index] : null;
-		public virtual nint IndexOf (NSMenuItem item) => items.IndexOf (item);
 
 		public virtual void AddItem (NSMenuItem newItem) => InsertItem (newItem, items.Count);
 
@@ -55,12 +50,6 @@ namespace AppKit
 				throw new InvalidOperationException ($"Item to be inserted into menu already is in another menu");
 			items.Insert ((int) index, newItem);
 			newItem.Menu = this;
-		}
-
-		public virtual void RemoveItem (NSMenuItem item)
-		{
-			if (items.Remove (item))
-				item.Menu = null;
 		}
 
 		public virtual void RemoveAllItems ()
@@ -90,12 +79,9 @@ namespace AppKit
 		NSMenu submenu;
 
 		public NSMenuItem () { }
-		public NSMenuItem (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSMenuItem (NSCoder coder) { }
 		public NSMenuItem (string title) { Title = title ?? ""; }
-		public NSMenuItem (string title, EventHandler handler) : this (title) { Activated += handler; }
-		public NSMenuItem (string title, Selector selectorAction, string charCode) : this (title) { Action = selectorAction; KeyEquivalent = charCode ?? ""; }
 
 		bool separator;
 		public static NSMenuItem SeparatorItem => new NSMenuItem { separator = true, Enabled = false };
@@ -103,7 +89,6 @@ namespace AppKit
 		internal void MakeSeparator () { separator = true; Enabled = false; }
 
 		public virtual string Title { get; set; } = "";
-		public virtual NSAttributedString AttributedTitle { get; set; }
 		public virtual nint Tag { get; set; }
 		public virtual string Identifier { get; set; }
 		public virtual NSCellStateValue State { get; set; }
@@ -113,39 +98,16 @@ namespace AppKit
 		public virtual NSImage Image { get; set; }
 		public virtual NSObject RepresentedObject { get; set; }
 		public virtual NSView View { get; set; }
-		public virtual string ToolTip { get; set; }
 		public virtual NSMenu Menu { get; internal set; }
 		public virtual NSObject Target { get; set; }
 		public virtual Selector Action { get; set; }
 
-		public virtual NSMenu Submenu {
-			get => submenu;
-			set {
-				if (submenu != null)
-					submenu.Supermenu = null;
-				submenu = value;
-				if (value != null)
-					value.Supermenu = Menu;
-			}
-		}
+		public virtual NSMenu Submenu { get => submenu; set => submenu = value; }
 
 		public virtual bool HasSubmenu => submenu != null;
 
+#pragma warning disable CS0067 // never raised: no menu item is chosen on this host
 		public event EventHandler Activated;
-
-		// Choosing the item: its handler runs, then its action goes to its target (or along the responder chain).
-		internal bool Perform ()
-		{
-			if (!Enabled || separator)
-				return false;
-			bool handled = false;
-			if (Activated != null) {
-				Activated (this, EventArgs.Empty);
-				handled = true;
-			}
-			if (Action != null)
-				handled |= NSApplication.SharedApplication.SendAction (Action, Target, this);
-			return handled;
-		}
+#pragma warning restore CS0067
 	}
 }

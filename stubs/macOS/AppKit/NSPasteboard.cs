@@ -2,7 +2,6 @@
 // The general pasteboard lives in memory for the life of the program.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using Foundation;
 
@@ -82,7 +81,6 @@ namespace AppKit
 
 		internal NSPasteboardItem (NSPasteboard board) { this.board = board; }
 
-		public virtual string [] Types => board.Types;
 		public virtual string GetStringForType (string type) => board.GetStringForType (type);
 	}
 }

@@ -1,8 +1,6 @@
 // Stand-in for the macOS AppKit framework: NSPopUpButton, holding only the members this program calls.
 // Its items are its menu's items; one is selected.
 using System;
-using System.Linq;
-using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -15,15 +13,10 @@ namespace AppKit
 
 		public NSPopUpButton () { }
 		public NSPopUpButton (IntPtr handle) : base (handle) { }
-		[Export ("initWithCoder:")]
-		public NSPopUpButton (NSCoder coder) : base (coder) { }
-		public NSPopUpButton (CGRect frameRect) : base (frameRect) { }
 
 		public override NSMenu Menu { get => menu; set { menu = value ?? new NSMenu (); selected = menu.Count > 0 ? 0 : -1; } }
 
-		public virtual NSMenuItem [] Items () => menu.Items;
 		public virtual nint IndexOfSelectedItem => selected;
-		public virtual NSMenuItem SelectedItem => menu.ItemAt (selected);
 
 		public virtual void AddItem (string title)
 		{
@@ -45,7 +38,5 @@ namespace AppKit
 		}
 
 		public virtual void SelectItem (nint index) => selected = index >= 0 && index < menu.Count ? index : -1;
-		public virtual void SelectItem (NSMenuItem item) => selected = item == null ? -1 : menu.IndexOf (item);
-		public virtual void SelectItem (string title) => selected = menu.IndexOf (menu.Items.FirstOrDefault (i => i.Title == title));
 	}
 }

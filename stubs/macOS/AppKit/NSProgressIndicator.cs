@@ -14,14 +14,10 @@ namespace AppKit
 		public NSProgressIndicator (NSCoder coder) : base (coder) { }
 		public NSProgressIndicator (CGRect frameRect) : base (frameRect) { }
 
-		public virtual double DoubleValue { get; set; }
-		public virtual double MinValue { get; set; }
-		public virtual double MaxValue { get; set; } = 100;
 		public virtual NSProgressIndicatorStyle Style { get; set; }
 		public virtual bool IsDrawingFindIndicator => false;
-		internal bool Animating { get; private set; }
 
-		public virtual void StartAnimation (NSObject sender) => Animating = true;
-		public virtual void StopAnimation (NSObject sender) => Animating = false;
+		public virtual void StartAnimation (NSObject sender) { }
+		public virtual void StopAnimation (NSObject sender) { }
 	}
 }

@@ -10,7 +10,6 @@ namespace AppKit
 		public NSResponder () { }
 		public NSResponder (IntPtr handle) : base (handle) { }
 		public NSResponder (NSCoder coder) { }
-		protected NSResponder (NSObjectFlag t) : base (t) { }
 
 		public virtual NSResponder NextResponder { get; set; }
 		public virtual NSMenu Menu { get; set; }

@@ -18,7 +18,6 @@ namespace AppKit
 		public NSScrollView (IntPtr handle) : base (handle) { Setup (); }
 		[Export ("initWithCoder:")]
 		public NSScrollView (NSCoder coder) : base (coder) { Setup (); }
-		public NSScrollView (CGRect frameRect) : base (frameRect) { Setup (); }
 
 		void Setup () => AddSubview (clip);
 
@@ -38,7 +37,6 @@ namespace AppKit
 		}
 
 		public virtual CGRect DocumentVisibleRect => clip.DocumentVisibleRect;
-		public virtual bool DrawsBackground { get; set; } = true;
 		public virtual NSColor BackgroundColor { get; set; }
 
 		public virtual bool HasVerticalScroller {
@@ -54,11 +52,6 @@ namespace AppKit
 		public virtual NSScroller VerticalScroller {
 			get => vertical;
 			set { vertical?.RemoveFromSuperview (); vertical = value == null ? null : Add (value); Tile (); }
-		}
-
-		public virtual NSScroller HorizontalScroller {
-			get => horizontal;
-			set { horizontal?.RemoveFromSuperview (); horizontal = value == null ? null : Add (value); Tile (); }
 		}
 
 		NSScroller Add (NSScroller s)
@@ -87,7 +80,6 @@ namespace AppKit
 		NSView document;
 
 		public NSClipView () { }
-		public NSClipView (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSClipView (NSCoder coder) : base (coder) { }
 
@@ -103,7 +95,6 @@ namespace AppKit
 
 		public virtual CGRect DocumentRect => document?.Frame ?? CGRect.Empty;
 		public virtual CGRect DocumentVisibleRect => document == null ? CGRect.Empty : ConvertRectToView (Bounds, document);
-
 	}
 
 	[Register ("NSScroller", true)]
@@ -111,9 +102,6 @@ namespace AppKit
 	{
 		public NSScroller () { }
 		public NSScroller (IntPtr handle) : base (handle) { }
-		[Export ("initWithCoder:")]
-		public NSScroller (NSCoder coder) : base (coder) { }
-		public NSScroller (CGRect frameRect) : base (frameRect) { }
 
 		public virtual nfloat KnobProportion { get; set; }
 

@@ -1,5 +1,4 @@
 // Stand-in for the macOS AppKit framework: NSSearchFieldDelegate (a text field's delegate), holding only the members this program calls.
-using System;
 using Foundation;
 using ObjCRuntime;
 
@@ -13,7 +12,6 @@ namespace AppKit
 	public class NSSearchFieldDelegate : NSObject, INSTextFieldDelegate
 	{
 		public NSSearchFieldDelegate () { }
-		public NSSearchFieldDelegate (IntPtr handle) : base (handle) { }
 
 		public virtual bool DoCommandBySelector (NSControl control, NSTextView textView, Selector commandSelector) => false;
 	}

@@ -1,6 +1,5 @@
 // Stand-in for the macOS AppKit framework: NSSplitView and its delegate, holding only the members this program calls.
 using System;
-using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -10,12 +9,8 @@ namespace AppKit
 	{
 		public NSSplitView () { }
 		public NSSplitView (IntPtr handle) : base (handle) { }
-		[Export ("initWithCoder:")]
-		public NSSplitView (NSCoder coder) : base (coder) { }
-		public NSSplitView (CGRect frameRect) : base (frameRect) { }
 
 		public virtual INSSplitViewDelegate Delegate { get; set; }
-		public virtual bool IsVertical { get; set; }
 		public virtual NSColor DividerColor => NSColor.ControlShadow;
 	}
 
@@ -27,7 +22,6 @@ namespace AppKit
 	public class NSSplitViewDelegate : NSObject, INSSplitViewDelegate
 	{
 		public NSSplitViewDelegate () { }
-		public NSSplitViewDelegate (IntPtr handle) : base (handle) { }
 
 		public virtual nfloat SetMinCoordinateOfSubview (NSSplitView splitView, nfloat proposedMinimumPosition, nint subviewDividerIndex) => proposedMinimumPosition;
 		public virtual nfloat SetMaxCoordinateOfSubview (NSSplitView splitView, nfloat proposedMaximumPosition, nint subviewDividerIndex) => proposedMaximumPosition;

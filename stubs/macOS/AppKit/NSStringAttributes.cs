@@ -71,38 +71,6 @@ namespace AppKit
 
 	public static class NSStringDrawing_NSAttributedString
 	{
-		public static CGRect BoundingRectWithSize (this NSAttributedString This, CGSize size, NSStringDrawingOptions options)
-		{
-			var s = Measure (This, (options & NSStringDrawingOptions.UsesLineFragmentOrigin) != 0 ? size.Width : double.MaxValue);
-			return new CGRect (0, 0, s.Width, s.Height);
-		}
-
 		public static void DrawAtPoint (this NSAttributedString This, CGPoint point) { }
-
-		// Each run is measured in its own font; a line is as high as its tallest run.
-		static CGSize Measure (NSAttributedString s, double maxWidth)
-		{
-			double width = 0, height = 0, lineWidth = 0, lineHeight = 0;
-			for (nint i = 0; i < s.Length;) {
-				var attributes = s.GetAttributes (i, out var range);
-				var font = NSStringDrawing_NSString.FontIn (attributes);
-				var text = s.Value.Substring ((int) range.Location, (int) range.Length);
-				var parts = text.Split ('\n');
-				for (int k = 0; k < parts.Length; k++) {
-					if (k > 0) {
-						width = Math.Max (width, lineWidth);
-						height += lineHeight;
-						lineWidth = lineHeight = 0;
-					}
-					var m = TextMeasure.Size (parts [k], font, Math.Max (1, maxWidth - lineWidth));
-					lineWidth += m.Width;
-					lineHeight = Math.Max (lineHeight, m.Height);
-				}
-				i = range.Location + range.Length;
-			}
-			width = Math.Max (width, lineWidth);
-			height += lineHeight;
-			return new CGSize (Math.Ceiling (width), Math.Ceiling (height));
-		}
 	}
 }

@@ -2,7 +2,6 @@
 // The selected item's view is the one shown in the tab view.
 using System;
 using System.Collections.Generic;
-using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -12,19 +11,11 @@ namespace AppKit
 	{
 		readonly List<NSTabViewItem> items = new List<NSTabViewItem> ();
 
-		public NSTabView () { }
-		public NSTabView (IntPtr handle) : base (handle) { }
-		[Export ("initWithCoder:")]
-		public NSTabView (NSCoder coder) : base (coder) { }
-		public NSTabView (CGRect frameRect) : base (frameRect) { }
-
-		public virtual NSTabViewItem [] Items => items.ToArray ();
 		public virtual NSTabViewItem Selected { get; private set; }
 
 		public virtual void Add (NSTabViewItem tabViewItem)
 		{
 			items.Add (tabViewItem);
-			tabViewItem.TabView = this;
 			if (Selected == null)
 				Select (tabViewItem);
 		}
@@ -61,12 +52,8 @@ namespace AppKit
 	[Register ("NSTabViewItem", true)]
 	public class NSTabViewItem : NSObject
 	{
-		public NSTabViewItem () { }
-		public NSTabViewItem (NSObject identifier) { Identifier = identifier; }
-
 		public virtual NSObject Identifier { get; set; }
 		public virtual string Label { get; set; } = "";
 		public virtual NSView View { get; set; }
-		public virtual NSTabView TabView { get; internal set; }
 	}
 }

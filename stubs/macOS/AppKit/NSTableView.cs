@@ -24,8 +24,6 @@ namespace AppKit
 		public NSTableView (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSTableView (NSCoder coder) : base (coder) { }
-		protected NSTableView (NSObjectFlag t) : base (t) { }
-		public NSTableView (CGRect frameRect) : base (frameRect) { }
 
 		public virtual INSTableViewDataSource DataSource { get; set; }
 		public virtual INSTableViewDelegate Delegate { get; set; }
@@ -43,11 +41,7 @@ namespace AppKit
 
 		public virtual NSTableColumn [] TableColumns () => columns.ToArray ();
 
-		public virtual void AddColumn (NSTableColumn tableColumn)
-		{
-			columns.Add (tableColumn);
-			tableColumn.TableView = this;
-		}
+		public virtual void AddColumn (NSTableColumn tableColumn) => columns.Add (tableColumn);
 
 		public virtual void ReloadData ()
 		{
@@ -213,7 +207,7 @@ namespace AppKit
 				rows [i].Selected = selected.Contains (i);
 			if (before.SequenceEqual (selected))
 				return;
-			(Delegate as NSTableViewDelegate)?.SelectionDidChange (new NSNotification (SelectionDidChangeNotification, this, null));
+			(Delegate as NSTableViewDelegate)?.SelectionDidChange (new NSNotification (SelectionDidChangeNotification, this));
 		}
 
 		public virtual void ScrollRowToVisible (nint row) { }
@@ -223,13 +217,11 @@ namespace AppKit
 	public class NSTableColumn : NSObject
 	{
 		public NSTableColumn () { }
-		public NSTableColumn (string identifier) { Identifier = identifier; }
 
 		public virtual string Identifier { get; set; } = "";
 		public virtual NSTableHeaderCell HeaderCell { get; set; } = new NSTableHeaderCell ();
 		public virtual string Title { get => HeaderCell.Title; set => HeaderCell.Title = value; }
 		public virtual nfloat Width { get; set; } = 100;
-		public virtual NSTableView TableView { get; internal set; }
 	}
 
 	[Register ("NSTableHeaderCell", true)]
@@ -241,23 +233,14 @@ namespace AppKit
 	[Register ("NSOutlineView", true)]
 	public class NSOutlineView : NSTableView
 	{
-		public NSOutlineView () { }
-		public NSOutlineView (IntPtr handle) : base (handle) { }
-		[Export ("initWithCoder:")]
-		public NSOutlineView (NSCoder coder) : base (coder) { }
 	}
 
 	[Register ("NSTableRowView", true)]
 	public class NSTableRowView : NSView
 	{
 		public NSTableRowView () { }
-		public NSTableRowView (IntPtr handle) : base (handle) { }
-		[Export ("initWithCoder:")]
-		public NSTableRowView (NSCoder coder) : base (coder) { }
-		public NSTableRowView (CGRect frameRect) : base (frameRect) { }
 
 		public virtual bool Selected { get; set; }
-		public virtual NSColor BackgroundColor { get; set; }
 
 		public virtual void DrawBackground (CGRect dirtyRect) { }
 		public virtual void DrawSelection (CGRect dirtyRect) { }
@@ -266,13 +249,6 @@ namespace AppKit
 	[Register ("NSTableCellView", true)]
 	public class NSTableCellView : NSView
 	{
-		public NSTableCellView () { }
-		public NSTableCellView (IntPtr handle) : base (handle) { }
-		[Export ("initWithCoder:")]
-		public NSTableCellView (NSCoder coder) : base (coder) { }
-		public NSTableCellView (CGRect frameRect) : base (frameRect) { }
-
-		public virtual NSObject ObjectValue { get; set; }
 	}
 
 	public interface INSTableViewDataSource
@@ -287,7 +263,6 @@ namespace AppKit
 	public class NSTableViewDataSource : NSObject, INSTableViewDataSource
 	{
 		public NSTableViewDataSource () { }
-		public NSTableViewDataSource (IntPtr handle) : base (handle) { }
 
 		public virtual nint GetRowCount (NSTableView tableView) => 0;
 	}
@@ -296,7 +271,6 @@ namespace AppKit
 	public class NSTableViewDelegate : NSObject, INSTableViewDelegate
 	{
 		public NSTableViewDelegate () { }
-		public NSTableViewDelegate (IntPtr handle) : base (handle) { }
 
 		public virtual NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row) => null;
 		public virtual NSTableRowView CoreGetRowView (NSTableView tableView, nint row) => null;

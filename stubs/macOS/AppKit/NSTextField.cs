@@ -1,6 +1,5 @@
 // Stand-in for the macOS AppKit framework: NSTextField and NSSecureTextField, holding only the members this program calls.
 using System;
-using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -14,8 +13,6 @@ namespace AppKit
 		public NSTextField (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSTextField (NSCoder coder) : base (coder) { }
-		protected NSTextField (NSObjectFlag t) : base (t) { }
-		public NSTextField (CGRect frameRect) : base (frameRect) { Editable = true; Selectable = true; Bezeled = true; }
 
 		protected override NSCell CreateCell () => new NSTextFieldCell ();
 
@@ -26,10 +23,8 @@ namespace AppKit
 		public virtual bool DrawsBackground { get => Cell.DrawsBackground; set => Cell.DrawsBackground = value; }
 		public virtual bool Editable { get => Cell.Editable; set => Cell.Editable = value; }
 		public virtual bool Selectable { get => Cell.Selectable; set => Cell.Selectable = value; }
-		public virtual bool Bezeled { get => Cell.Bezeled; set => Cell.Bezeled = value; }
 		public virtual bool Bordered { get => Cell.Bordered; set => Cell.Bordered = value; }
 		public virtual string PlaceholderString { get => Cell.PlaceholderString; set => Cell.PlaceholderString = value; }
-		public virtual NSAttributedString PlaceholderAttributedString { get => Cell.PlaceholderAttributedString; set => Cell.PlaceholderAttributedString = value; }
 
 		public virtual NSControlCommand DoCommandBySelector { get; set; }
 
@@ -41,8 +36,5 @@ namespace AppKit
 	{
 		public NSSecureTextField () { }
 		public NSSecureTextField (IntPtr handle) : base (handle) { }
-		[Export ("initWithCoder:")]
-		public NSSecureTextField (NSCoder coder) : base (coder) { }
-		public NSSecureTextField (CGRect frameRect) : base (frameRect) { }
 	}
 }

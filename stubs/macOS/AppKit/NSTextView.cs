@@ -2,7 +2,6 @@
 // NSTextStorage, NSLayoutManager, NSTextContainer and the text view delegate.
 // The text is kept in the text storage; layout measures it with the font's metrics.
 using System;
-using System.Collections.Generic;
 using CoreGraphics;
 using Foundation;
 using ObjCRuntime;
@@ -16,14 +15,12 @@ namespace AppKit
 		public NSText (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSText (NSCoder coder) : base (coder) { }
-		public NSText (CGRect frameRect) : base (frameRect) { }
 
 		public virtual string Value { get; set; } = "";
 		public virtual NSFont Font { get; set; }
 		public virtual NSColor TextColor { get; set; }
 		public virtual NSColor BackgroundColor { get; set; }
 		public virtual bool DrawsBackground { get; set; } = true;
-		public virtual NSTextAlignment Alignment { get; set; }
 		public virtual bool Editable { get; set; } = true;
 		public virtual bool Selectable { get; set; } = true;
 		public virtual NSRange SelectedRange { get; set; }
@@ -44,7 +41,6 @@ namespace AppKit
 		public NSTextView (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSTextView (NSCoder coder) : base (coder) { }
-		public NSTextView (CGRect frameRect) : base (frameRect) { }
 
 		public virtual NSTextStorage TextStorage => storage ??= new NSTextStorage ("");
 
@@ -115,7 +111,7 @@ namespace AppKit
 
 		public virtual void DidChangeText ()
 		{
-			(Delegate as NSTextViewDelegate)?.TextDidChange (new NSNotification ("NSTextDidChangeNotification", this, null));
+			(Delegate as NSTextViewDelegate)?.TextDidChange (new NSNotification ("NSTextDidChangeNotification", this));
 			TextDidChange?.Invoke (this, EventArgs.Empty);
 		}
 	}
@@ -125,29 +121,17 @@ namespace AppKit
 	[Register ("NSTextStorage", true)]
 	public class NSTextStorage : NSMutableAttributedString
 	{
-		readonly List<NSLayoutManager> managers = new List<NSLayoutManager> ();
-
 		public NSTextStorage (string str) : base (str) { }
 
-		public virtual void AddLayoutManager (NSLayoutManager obj)
-		{
-			managers.Add (obj);
-			obj.TextStorage = this;
-		}
+		public virtual void AddLayoutManager (NSLayoutManager obj) => obj.TextStorage = this;
 	}
 
 	[Register ("NSLayoutManager", true)]
 	public class NSLayoutManager : NSObject
 	{
-		readonly List<NSTextContainer> containers = new List<NSTextContainer> ();
-
 		public virtual NSTextStorage TextStorage { get; internal set; }
 
-		public virtual void AddTextContainer (NSTextContainer container)
-		{
-			containers.Add (container);
-			container.LayoutManager = this;
-		}
+		public virtual void AddTextContainer (NSTextContainer container) { }
 
 		public virtual void EnsureLayoutForTextContainer (NSTextContainer container) { }
 
@@ -177,7 +161,6 @@ namespace AppKit
 
 		public virtual CGSize Size { get; set; }
 		public virtual nfloat LineFragmentPadding { get; set; } = 5;
-		public virtual NSLayoutManager LayoutManager { get; internal set; }
 		public virtual NSTextView TextView { get; set; }
 	}
 
@@ -189,7 +172,6 @@ namespace AppKit
 	public class NSTextViewDelegate : NSObject, INSTextViewDelegate
 	{
 		public NSTextViewDelegate () { }
-		public NSTextViewDelegate (IntPtr handle) : base (handle) { }
 
 		public virtual bool DoCommandBySelector (NSTextView textView, Selector commandSelector) => false;
 		public virtual void DidChangeTypingAttributes (NSNotification notification) { }

@@ -12,7 +12,6 @@ namespace AppKit
 	public partial class NSView : NSResponder
 	{
 		readonly List<NSView> subviews = new List<NSView> ();
-		readonly List<NSTrackingArea> trackingAreas = new List<NSTrackingArea> ();
 		CGRect frame;
 		CGRect bounds;
 		NSView superview;
@@ -23,7 +22,6 @@ namespace AppKit
 		public NSView (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSView (NSCoder coder) : base (coder) { }
-		protected NSView (NSObjectFlag t) : base (t) { }
 		public NSView (CGRect frameRect) { frame = frameRect; bounds = new CGRect (CGPoint.Empty, frameRect.Size); }
 
 		public virtual CGRect Frame {
@@ -56,7 +54,6 @@ namespace AppKit
 		public override NSResponder NextResponder { get => base.NextResponder ?? (NSResponder) superview ?? window; set => base.NextResponder = value; }
 
 		public virtual bool Hidden { get; set; }
-		public virtual bool IsHiddenOrHasHiddenAncestor => Hidden || (superview != null && superview.IsHiddenOrHasHiddenAncestor);
 		public virtual nfloat AlphaValue { get; set; } = 1;
 		public virtual nint Tag { get; set; }
 		public virtual string Identifier { get; set; }
@@ -266,8 +263,8 @@ namespace AppKit
 			return new CGRect (Math.Min (a.X, b.X), Math.Min (a.Y, b.Y), Math.Abs (b.X - a.X), Math.Abs (b.Y - a.Y));
 		}
 
-		public virtual void AddTrackingArea (NSTrackingArea trackingArea) => trackingAreas.Add (trackingArea);
-		public virtual void RemoveTrackingArea (NSTrackingArea trackingArea) => trackingAreas.Remove (trackingArea);
+		public virtual void AddTrackingArea (NSTrackingArea trackingArea) { }
+		public virtual void RemoveTrackingArea (NSTrackingArea trackingArea) { }
 		public virtual void UpdateTrackingAreas () { }
 
 		public virtual void ResetCursorRects () { }
@@ -276,10 +273,6 @@ namespace AppKit
 
 		public virtual void DrawRect (CGRect dirtyRect) { }
 		public virtual void SetNeedsDisplayInRect (CGRect invalidRect) => NeedsDisplay = true;
-		public virtual void Display () => NeedsDisplay = false;
-		public virtual void DisplayRect (CGRect rect) { }
-		public virtual void LockFocus () { }
-		public virtual void UnlockFocus () { }
 
 		public virtual bool PerformKeyEquivalent (NSEvent theEvent)
 		{
@@ -289,7 +282,6 @@ namespace AppKit
 			return false;
 		}
 
-		public virtual NSMenu MenuForEvent (NSEvent theEvent) => Menu;
 		public virtual void WillOpenMenu (NSMenu menu, NSEvent theEvent) { }
 		public virtual void DidCloseMenu (NSMenu menu, NSEvent theEvent) { }
 		public virtual void ScrollPoint (CGPoint aPoint) { }

@@ -15,16 +15,12 @@ namespace AppKit
 		public NSViewController (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSViewController (NSCoder coder) : base (coder) { }
-		protected NSViewController (NSObjectFlag t) : base (t) { }
 		public NSViewController (string nibNameOrNull, NSBundle nibBundleOrNull)
 		{
 			NibName = nibNameOrNull;
-			NibBundle = nibBundleOrNull;
 		}
 
 		public virtual string NibName { get; }
-		public virtual NSBundle NibBundle { get; }
-		public virtual string Title { get; set; }
 
 		public virtual NSView View {
 			get {

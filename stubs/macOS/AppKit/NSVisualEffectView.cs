@@ -1,6 +1,5 @@
 // Stand-in for the macOS AppKit framework: NSVisualEffectView, holding only the members this program calls.
 using System;
-using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -8,11 +7,9 @@ namespace AppKit
 	[Register ("NSVisualEffectView", true)]
 	public class NSVisualEffectView : NSView
 	{
-		public NSVisualEffectView () { }
 		public NSVisualEffectView (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSVisualEffectView (NSCoder coder) : base (coder) { }
-		public NSVisualEffectView (CGRect frameRect) : base (frameRect) { }
 
 		public virtual NSVisualEffectMaterial Material { get; set; }
 		public virtual NSVisualEffectBlendingMode BlendingMode { get; set; }

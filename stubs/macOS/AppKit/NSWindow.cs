@@ -26,7 +26,6 @@ namespace AppKit
 		public NSWindow (IntPtr handle) : base (handle) { Setup (new CGRect (0, 0, 480, 270), NSWindowStyle.Titled); }
 		[Export ("initWithCoder:")]
 		public NSWindow (NSCoder coder) : base (coder) { Setup (new CGRect (0, 0, 480, 270), NSWindowStyle.Titled); }
-		protected NSWindow (NSObjectFlag t) : base (t) { Setup (new CGRect (0, 0, 480, 270), NSWindowStyle.Titled); }
 
 		public NSWindow (CGRect contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation)
 		{
@@ -153,10 +152,8 @@ namespace AppKit
 			LayoutFrameView ();
 			if (old.Location != frame.Location)
 				Notify (NSWindowDelegate.DidMoveNotification);
-			if (old.Size != frame.Size) {
+			if (old.Size != frame.Size)
 				Notify (NSWindowDelegate.DidResizeNotification);
-				DidResize?.Invoke (this, EventArgs.Empty);
-			}
 		}
 
 		public virtual void SetFrame (CGRect frameRect, bool display, bool animate) => SetFrame (frameRect, display);
@@ -168,8 +165,6 @@ namespace AppKit
 			var s = NSScreen.MainScreen.VisibleFrame;
 			SetFrameOrigin (new CGPoint (Math.Round (s.X + (s.Width - frame.Width) / 2), Math.Round (s.Y + (s.Height - frame.Height) * 2 / 3)));
 		}
-
-		public virtual CGRect ContentRectFor (NSWindowStyle style) => ContentRectFor (frame);
 
 		public virtual CGRect ConvertRectToScreen (CGRect aRect) => new CGRect (aRect.X + frame.X, aRect.Y + frame.Y, aRect.Width, aRect.Height);
 		public virtual CGPoint ConvertPointToScreen (CGPoint aPoint) => new CGPoint (aPoint.X + frame.X, aPoint.Y + frame.Y);
@@ -310,12 +305,11 @@ namespace AppKit
 		}
 
 		public event EventHandler WillClose;
-		public event EventHandler DidResize;
 
 		void Notify (string name)
 		{
 			if (Delegate is NSWindowDelegate d)
-				d.Deliver (name, new NSNotification (name, this, null));
+				d.Deliver (name, new NSNotification (name, this));
 		}
 	}
 }

@@ -15,9 +15,7 @@ namespace AppKit
 		public NSWindowController (IntPtr handle) : base (handle) { }
 		[Export ("initWithCoder:")]
 		public NSWindowController (NSCoder coder) : base (coder) { }
-		protected NSWindowController (NSObjectFlag t) : base (t) { }
 		public NSWindowController (string windowNibName) { WindowNibName = windowNibName; }
-		public NSWindowController (NSWindow window) { Window = window; }
 
 		public virtual string WindowNibName { get; }
 		public virtual bool ShouldCascadeWindows { get; set; } = true;

@@ -1,5 +1,4 @@
 // Stand-in for the macOS AppKit framework: NSWindowDelegate, holding only the members this program calls.
-using System;
 using CoreGraphics;
 using Foundation;
 
@@ -21,10 +20,8 @@ namespace AppKit
 		internal const string DidEnterFullScreenNotification = "NSWindowDidEnterFullScreenNotification";
 		internal const string WillExitFullScreenNotification = "NSWindowWillExitFullScreenNotification";
 		internal const string DidExitFullScreenNotification = "NSWindowDidExitFullScreenNotification";
-		internal const string DidChangeScreenNotification = "NSWindowDidChangeScreenNotification";
 
 		public NSWindowDelegate () { }
-		public NSWindowDelegate (IntPtr handle) : base (handle) { }
 
 		public virtual CGRect WillPositionSheet (NSWindow window, NSWindow sheet, CGRect usingRect) => usingRect;
 		public virtual CGSize WillResize (NSWindow sender, CGSize toFrameSize) => toFrameSize;
@@ -52,7 +49,6 @@ namespace AppKit
 			case DidEnterFullScreenNotification: DidEnterFullScreen (n); break;
 			case WillExitFullScreenNotification: WillExitFullScreen (n); break;
 			case DidExitFullScreenNotification: DidExitFullScreen (n); break;
-			case DidChangeScreenNotification: DidChangeScreen (n); break;
 			}
 		}
 	}

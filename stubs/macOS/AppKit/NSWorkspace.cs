@@ -32,19 +32,12 @@ namespace AppKit
 	[Register ("NSRunningApplication", true)]
 	public class NSRunningApplication : NSObject
 	{
-		NSRunningApplication (string bundleIdentifier)
-		{
-			BundleIdentifier = bundleIdentifier;
-			ProcessIdentifier = Environment.ProcessId;
-		}
-
-		public virtual string BundleIdentifier { get; }
-		public virtual int ProcessIdentifier { get; }
+		NSRunningApplication () { }
 
 		// This process is the one application known here: it answers to the main bundle's identifier.
 		public static NSRunningApplication [] GetRunningApplications (string bundleIdentifier)
 			=> bundleIdentifier != null && bundleIdentifier == NSBundle.MainBundle.InfoDictionary?.ObjectForKey (new NSString ("CFBundleIdentifier"))?.ToString ()
-				? new [] { new NSRunningApplication (bundleIdentifier) }
+				? new [] { new NSRunningApplication () }
 				: new NSRunningApplication [0];
 	}
 }

@@ -9,7 +9,6 @@ namespace CoreAnimation
 	public class CALayer : NSObject
 	{
 		public CALayer () { }
-		public CALayer (IntPtr handle) : base (handle) { }
 
 		public nfloat CornerRadius { get; set; }
 		public nfloat BorderWidth { get; set; }

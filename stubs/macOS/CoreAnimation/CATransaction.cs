@@ -11,18 +11,13 @@ namespace CoreAnimation
 	{
 		public static readonly NSString EaseInEaseOut = new NSString ("easeInEaseOut");
 
-		CAMediaTimingFunction (string name)
-		{
-			Name = name;
-		}
-
-		internal string Name { get; }
+		CAMediaTimingFunction () { }
 
 		public static CAMediaTimingFunction FromName (NSString name)
 		{
 			if (name == null)
 				throw new ArgumentNullException (nameof (name));
-			return new CAMediaTimingFunction (name.ToString ());
+			return new CAMediaTimingFunction ();
 		}
 	}
 

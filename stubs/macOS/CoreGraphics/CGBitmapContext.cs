@@ -21,7 +21,7 @@ namespace CoreGraphics
 
 	public class CGBitmapContext : CGContext
 	{
-		readonly nint width, height, bitsPerComponent, bytesPerRow;
+		readonly nint width, height, bitsPerComponent;
 		readonly CGColorSpace colorSpace;
 
 		public CGBitmapContext (IntPtr data, nint width, nint height, nint bitsPerComponent, nint bytesPerRow, CGColorSpace colorSpace, CGBitmapFlags bitmapInfo)
@@ -31,11 +31,10 @@ namespace CoreGraphics
 			this.width = width;
 			this.height = height;
 			this.bitsPerComponent = bitsPerComponent;
-			this.bytesPerRow = bytesPerRow;
 			this.colorSpace = colorSpace;
 		}
 
 		// Four components (color and alpha or a skipped byte) per pixel, as every caller's flags ask.
-		public CGImage ToImage () => new CGImage (width, height, bitsPerComponent, bitsPerComponent * 4, bytesPerRow, colorSpace);
+		public CGImage ToImage () => new CGImage (width, height, bitsPerComponent, bitsPerComponent * 4, colorSpace);
 	}
 }

@@ -6,7 +6,6 @@ namespace CoreGraphics
 {
 	public enum CGColorSpaceModel
 	{
-		Unknown = -1,
 		Monochrome = 0,
 		RGB = 1,
 	}

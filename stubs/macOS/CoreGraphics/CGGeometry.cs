@@ -75,26 +75,6 @@ namespace CoreGraphics
 
 		public bool Contains (CGPoint p) => p.X >= X && p.X < Right && p.Y >= Y && p.Y < Bottom;
 		public bool Contains (CGRect r) => r.X >= X && r.Right <= Right && r.Y >= Y && r.Bottom <= Bottom;
-		public bool IntersectsWith (CGRect r) => r.X < Right && X < r.Right && r.Y < Bottom && Y < r.Bottom;
-
-		public static CGRect Intersect (CGRect a, CGRect b)
-		{
-			if (!a.IntersectsWith (b))
-				return Empty;
-			nfloat x = a.X > b.X ? a.X : b.X, y = a.Y > b.Y ? a.Y : b.Y;
-			nfloat r = a.Right < b.Right ? a.Right : b.Right, t = a.Bottom < b.Bottom ? a.Bottom : b.Bottom;
-			return new CGRect (x, y, r - x, t - y);
-		}
-
-		public static CGRect Union (CGRect a, CGRect b)
-		{
-			nfloat x = a.X < b.X ? a.X : b.X, y = a.Y < b.Y ? a.Y : b.Y;
-			nfloat r = a.Right > b.Right ? a.Right : b.Right, t = a.Bottom > b.Bottom ? a.Bottom : b.Bottom;
-			return new CGRect (x, y, r - x, t - y);
-		}
-
-		public CGRect Inset (nfloat dx, nfloat dy) => new CGRect (X + dx, Y + dy, Width - 2 * dx, Height - 2 * dy);
-		public void Offset (nfloat dx, nfloat dy) { X += dx; Y += dy; }
 
 		public static bool operator == (CGRect a, CGRect b) => a.location == b.location && a.size == b.size;
 		public static bool operator != (CGRect a, CGRect b) => !(a == b);

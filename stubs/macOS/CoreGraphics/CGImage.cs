@@ -7,8 +7,6 @@ namespace CoreGraphics
 	public enum CGImageAlphaInfo : uint
 	{
 		PremultipliedLast = 1,
-		PremultipliedFirst = 2,
-		NoneSkipFirst = 6,
 	}
 
 	[Flags]
@@ -22,35 +20,26 @@ namespace CoreGraphics
 	public class CGImage : IDisposable
 	{
 		// Wraps an image reference that native code handed out; its size cannot be read here.
-		public CGImage (IntPtr handle)
-		{
-			Handle = handle;
-		}
+		public CGImage (IntPtr handle) { }
 
-		internal CGImage (nint width, nint height, nint bitsPerComponent, nint bitsPerPixel, nint bytesPerRow, CGColorSpace colorSpace)
+		internal CGImage (nint width, nint height, nint bitsPerComponent, nint bitsPerPixel, CGColorSpace colorSpace)
 		{
 			Width = width;
 			Height = height;
 			BitsPerComponent = bitsPerComponent;
 			BitsPerPixel = bitsPerPixel;
-			BytesPerRow = bytesPerRow;
 			ColorSpace = colorSpace;
 		}
 
 		// A 32-bit RGB image of this size, for images whose pixels are not kept (NSImage.CGImage).
-		internal static CGImage Blank (nint width, nint height) => new CGImage (width, height, 8, 32, width * 4, CGColorSpace.CreateDeviceRGB ());
+		internal static CGImage Blank (nint width, nint height) => new CGImage (width, height, 8, 32, CGColorSpace.CreateDeviceRGB ());
 
-		public IntPtr Handle { get; private set; }
 		public nint Width { get; }
 		public nint Height { get; }
 		public nint BitsPerComponent { get; }
 		public nint BitsPerPixel { get; }
-		public nint BytesPerRow { get; }
 		public CGColorSpace ColorSpace { get; }
 
-		public void Dispose ()
-		{
-			Handle = IntPtr.Zero;
-		}
+		public void Dispose () { }
 	}
 }

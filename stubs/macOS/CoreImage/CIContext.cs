@@ -31,7 +31,7 @@ namespace CoreImage
 			var h = (nint) Math.Round ((double) fromRect.Height);
 			if (w <= 0 || h <= 0 || double.IsInfinity (fromRect.Width) || double.IsInfinity (fromRect.Height))
 				return null;
-			return new CGImage (w, h, 8, 32, w * 4, ColorSpace);
+			return new CGImage (w, h, 8, 32, ColorSpace);
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the macOS CoreMedia framework: CMSampleBuffer, CMAudioFormatDescription, holding only the members this program calls.
-// No capture device delivers buffers here; a buffer only wraps a handle it was given.
+// No capture device delivers buffers here.
 using System;
 using AudioToolbox;
 
@@ -17,11 +17,6 @@ namespace CoreMedia
 
 	public class CMSampleBuffer : IDisposable
 	{
-		public CMSampleBuffer (IntPtr handle)
-		{
-			Handle = handle;
-		}
-
 		public IntPtr Handle { get; private set; }
 
 		// A buffer that was not made from audio has no audio format.

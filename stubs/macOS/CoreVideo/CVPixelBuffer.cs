@@ -14,7 +14,6 @@ namespace CoreVideo
 	[Flags]
 	public enum CVPixelBufferLock : ulong
 	{
-		None = 0,
 	}
 
 	public class CVPixelBufferAttributes

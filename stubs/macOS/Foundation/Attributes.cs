@@ -6,7 +6,6 @@ namespace Foundation
 	[AttributeUsage (AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Struct)]
 	public sealed class RegisterAttribute : Attribute
 	{
-		public RegisterAttribute () { }
 		public RegisterAttribute (string name) { Name = name; }
 		public RegisterAttribute (string name, bool isWrapper) { Name = name; IsWrapper = isWrapper; }
 
@@ -27,6 +26,5 @@ namespace Foundation
 	public sealed class OutletAttribute : ExportAttribute
 	{
 		public OutletAttribute () { }
-		public OutletAttribute (string name) : base (name) { }
 	}
 }

@@ -14,7 +14,6 @@ namespace Foundation
 			internal DateTime Due;
 			internal Action Action;
 			internal long Order;
-			internal bool Cancelled;
 		}
 
 		static readonly object gate = new object ();
@@ -81,14 +80,6 @@ namespace Foundation
 			}
 		}
 
-		public static void Post (Action action, TimeSpan delay)
-		{
-			if (delay <= TimeSpan.Zero)
-				Post (action);
-			else if (action != null)
-				Schedule (DateTime.UtcNow + delay, action);
-		}
-
 		internal static Entry Schedule (DateTime due, Action action)
 		{
 			var e = new Entry { Due = due, Action = action };
@@ -104,10 +95,8 @@ namespace Foundation
 		{
 			if (e == null)
 				return;
-			lock (gate) {
-				e.Cancelled = true;
+			lock (gate)
 				timed.Remove (e);
-			}
 		}
 
 		// Inline on the main thread (or when no thread is the main thread yet: no loop would ever run it);

@@ -1,5 +1,4 @@
-// Stand-in for the macOS Foundation framework: NSAppleEventManager (the handlers registered for Apple events; no Apple events reach this host), holding only the members this program calls.
-using System.Collections.Generic;
+// Stand-in for the macOS Foundation framework: NSAppleEventManager (no Apple events reach this host), holding only the members this program calls.
 using ObjCRuntime;
 
 namespace Foundation
@@ -17,14 +16,9 @@ namespace Foundation
 	public class NSAppleEventManager : NSObject
 	{
 		static readonly NSAppleEventManager shared = new NSAppleEventManager ();
-		readonly Dictionary<(AEEventClass, AEEventID), (NSObject, Selector)> handlers = new Dictionary<(AEEventClass, AEEventID), (NSObject, Selector)> ();
 
 		public static NSAppleEventManager SharedAppleEventManager => shared;
 
-		public void SetEventHandler (NSObject handler, Selector handleEventSelector, AEEventClass eventClass, AEEventID eventID)
-		{
-			lock (handlers)
-				handlers [(eventClass, eventID)] = (handler, handleEventSelector);
-		}
+		public void SetEventHandler (NSObject handler, Selector handleEventSelector, AEEventClass eventClass, AEEventID eventID) { }
 	}
 }

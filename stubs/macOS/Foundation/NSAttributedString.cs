@@ -44,11 +44,6 @@ namespace Foundation
 
 		public nint Length => text.Length;
 
-		public NSObject GetAttribute (string attribute, nint location, out NSRange effectiveRange)
-		{
-			return GetAttributes (location, out effectiveRange).ObjectForKey (new NSString (attribute));
-		}
-
 		public NSDictionary GetAttributes (nint location, out NSRange effectiveRange)
 		{
 			if (location < 0 || location >= text.Length)

@@ -71,8 +71,6 @@ namespace Foundation
 			}
 		}
 
-		public string BundleIdentifier => InfoDictionary ["CFBundleIdentifier"]?.ToString ();
-
 		// The folders searched for a resource: the resource folder, then the user's language's .lproj, English, Base.
 		IEnumerable<string> SearchFolders ()
 		{

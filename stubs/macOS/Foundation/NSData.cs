@@ -26,8 +26,6 @@ namespace Foundation
 
 		public static NSData FromString (string s) => FromString (s, NSStringEncoding.UTF8);
 
-		public static implicit operator NSData (string s) => FromString (s);
-
 		public static NSData FromString (string s, NSStringEncoding encoding)
 		{
 			var b = NSString.GetEncoding (encoding).GetBytes (s ?? throw new ArgumentNullException (nameof (s)));
@@ -151,6 +149,5 @@ namespace Foundation
 			Buffer.BlockCopy (data, (int) start, bytes, length, (int) len);
 			length += (int) len;
 		}
-
 	}
 }

@@ -25,13 +25,6 @@ namespace Foundation
 
 		internal bool Unset (NSObject key) => key != null && map.Remove (key);
 
-		public static NSDictionary FromObjectAndKey (NSObject obj, NSObject key)
-		{
-			var d = new NSDictionary ();
-			d.Set (key, obj);
-			return d;
-		}
-
 		public static NSDictionary FromObjectsAndKeys (NSObject [] objects, NSObject [] keys)
 		{
 			if (objects == null || keys == null || objects.Length != keys.Length)

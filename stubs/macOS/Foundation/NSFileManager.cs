@@ -1,33 +1,10 @@
-// Stand-in for the macOS Foundation framework: NSFileManager and NSSearchPath (file system work through System.IO), holding only the members this program calls.
+// Stand-in for the macOS Foundation framework: NSFileManager (file system work through System.IO), holding only the members this program calls.
 using System;
 using System.IO;
 using System.Linq;
 
 namespace Foundation
 {
-	public enum NSSearchPathDirectory : ulong
-	{
-		LibraryDirectory = 5,
-	}
-
-	[Flags]
-	public enum NSSearchPathDomain : ulong
-	{
-		User = 1,
-	}
-
-	public static class NSSearchPath
-	{
-		// The home folder's Library is the user's Library folder, as on a Mac.
-		public static string [] GetDirectories (NSSearchPathDirectory directory, NSSearchPathDomain domainMask, bool expandTilde = true)
-		{
-			var home = Environment.GetFolderPath (Environment.SpecialFolder.UserProfile);
-			if (directory == NSSearchPathDirectory.LibraryDirectory && (domainMask & NSSearchPathDomain.User) != 0)
-				return new [] { expandTilde ? Path.Combine (home, "Library") : "~/Library" };
-			return Array.Empty<string> ();
-		}
-	}
-
 	public class NSFileManager : NSObject
 	{
 		static readonly NSFileManager defaultManager = new NSFileManager ();

@@ -2,24 +2,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ObjCRuntime;
 
 namespace Foundation
 {
 	public class NSNotification : NSObject
 	{
-		internal NSNotification (string name, NSObject obj, NSDictionary userInfo)
+		internal NSNotification (string name, NSObject obj)
 		{
 			Name = name;
 			Object = obj;
-			UserInfo = userInfo;
 		}
-
-		public static NSNotification FromName (string name, NSObject obj = null, NSDictionary userInfo = null) => new NSNotification (name, obj, userInfo);
 
 		public string Name { get; }
 		public NSObject Object { get; }
-		public NSDictionary UserInfo { get; }
 	}
 
 	public class NSNotificationCenter : NSObject
@@ -48,16 +43,9 @@ namespace Foundation
 			return o;
 		}
 
-		public void AddObserver (NSObject observer, Selector aSelector, NSString aName, NSObject anObject)
+		public void PostNotificationName (string aName, NSObject anObject)
 		{
-			var o = new Observer { Name = aName?.ToString (), Sender = anObject, Handler = n => aSelector.Send (observer, n) };
-			lock (observers)
-				observers.Add (o);
-		}
-
-		public void PostNotificationName (string aName, NSObject anObject, NSDictionary aUserInfo = null)
-		{
-			PostNotification (new NSNotification (aName, anObject, aUserInfo));
+			PostNotification (new NSNotification (aName, anObject));
 		}
 
 		void PostNotification (NSNotification notification)

@@ -8,7 +8,6 @@ namespace Foundation
 {
 	public class NSObjectFlag
 	{
-		public static readonly NSObjectFlag Empty = null;
 	}
 
 	[Register ("NSObject", true)]
@@ -21,7 +20,6 @@ namespace Foundation
 		public NSObject () { Handle = NewHandle (); }
 		public NSObject (IntPtr handle) { Handle = handle; }
 		protected NSObject (NSObjectFlag x) { Handle = NewHandle (); }
-		public NSObject (NSCoder coder) { Handle = NewHandle (); }
 
 		internal static IntPtr NewHandle () => new IntPtr (Interlocked.Increment (ref lastHandle));
 

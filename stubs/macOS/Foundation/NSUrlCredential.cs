@@ -18,10 +18,8 @@ namespace Foundation
 
 	public class NSUrlCredential : NSObject
 	{
-		NSUrlCredential (SecTrust trust) { Trust = trust; }
+		NSUrlCredential () { }
 
-		public static NSUrlCredential FromTrust (SecTrust trust) => new NSUrlCredential (trust);
-
-		internal SecTrust Trust { get; }
+		public static NSUrlCredential FromTrust (SecTrust trust) => new NSUrlCredential ();
 	}
 }

@@ -1,6 +1,4 @@
-// Stand-in for the macOS Foundation framework: NSUserNotification and NSUserNotificationCenter (delivered notifications are kept in the center's list; no banner is shown here), holding only the members this program calls.
-using System.Collections.Generic;
-
+// Stand-in for the macOS Foundation framework: NSUserNotification and NSUserNotificationCenter (no banner is shown here), holding only the members this program calls.
 namespace Foundation
 {
 	public class NSUserNotification : NSObject
@@ -13,14 +11,9 @@ namespace Foundation
 	public class NSUserNotificationCenter : NSObject
 	{
 		static readonly NSUserNotificationCenter center = new NSUserNotificationCenter ();
-		readonly List<NSUserNotification> delivered = new List<NSUserNotification> ();
 
 		public static NSUserNotificationCenter DefaultUserNotificationCenter => center;
 
-		public void DeliverNotification (NSUserNotification notification)
-		{
-			lock (delivered)
-				delivered.Add (notification);
-		}
+		public void DeliverNotification (NSUserNotification notification) { }
 	}
 }

@@ -6,11 +6,6 @@ namespace ObjCRuntime
 	[AttributeUsage (AttributeTargets.Method)]
 	public sealed class MonoPInvokeCallbackAttribute : Attribute
 	{
-		public MonoPInvokeCallbackAttribute (Type t)
-		{
-			DelegateType = t;
-		}
-
-		public Type DelegateType { get; }
+		public MonoPInvokeCallbackAttribute (Type t) { }
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for the macOS WebKit framework: WebFrame, WebFrameView, holding only the members this program calls.
-// A frame keeps the request it was given and, on the main loop, raises the load events of its view's
-// frame-load delegate: started, then failed for a file that is not there, else window object cleared and finished.
+// Loading a request raises, on the main loop, the load events of its view's frame-load delegate:
+// started, then failed for a file that is not there, else window object cleared and finished.
 using System;
 using System.IO;
 using AppKit;
@@ -21,13 +21,10 @@ namespace WebKit
 		public WebView WebView { get; }
 		public WebFrameView FrameView { get; }
 
-		internal NSUrlRequest Request { get; private set; }
-
 		public void LoadRequest (NSUrlRequest request)
 		{
 			if (request == null)
 				throw new ArgumentNullException (nameof (request));
-			Request = request;
 			int number = ++loadNumber;
 			BeginInvokeOnMainThread (() => RaiseLoadEvents (request, number));
 		}
