@@ -16,6 +16,10 @@ namespace GarroVik.Tests
 		[Fact]
 		public void StartsWithTheCastWindowAndExitEndsMain ()
 		{
+			// Nobody signed in, as on a first start: a token left by another test would send the launch to sign in
+			// with the cloud, and the launch re-reads the saved account block (keys included) into AirConfig.Shares.
+			AirConfig.Shares.MainToken.Clear ();
+			AirConfig.Shares.SaveSetting ();
 			var app = NSApplication.SharedApplication;
 			var windowsBefore = app.Windows;
 			long startedAt = DateTimeHelper.CurrentUnixMilliseconds;
