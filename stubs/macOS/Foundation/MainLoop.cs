@@ -116,7 +116,8 @@ namespace Foundation
 		{
 			if (action == null)
 				return;
-			if (mainThread == null || IsMainThread) {
+			// Before a main thread is marked, and once it has ended, no loop is left to wait for.
+			if (mainThread == null || IsMainThread || !mainThread.IsAlive) {
 				action ();
 				return;
 			}
