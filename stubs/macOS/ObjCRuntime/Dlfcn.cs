@@ -10,7 +10,7 @@ namespace ObjCRuntime
 		{
 			if (string.IsNullOrEmpty (path))
 				return IntPtr.Zero;
-			return NativeLibrary.TryLoad (path, out var handle) ? handle : IntPtr.Zero;
+			return NativeLibrary.TryLoad (path, out var handle) ? handle : SystemFrameworks.Load (path);
 		}
 
 		public static IntPtr dlsym (IntPtr handle, string symbol)
