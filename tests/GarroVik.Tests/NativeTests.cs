@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using SeldeVia;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+	// The services the launch starts in the native libraries and the host's IOKit, through the program's own classes
+	// and the stand-ins of stubs/native built into the test output.
+	public class NativeTests
+	{
+		// B3: the AirPlay receiver as the launch and the Preferences toggle start and stop it, with the status the
+		// program reports each time.
+		[Fact]
+		public void AirPlayReceiverStartsAndStops ()
+		{
+			var reported = new List<CastPlayStateEnum> ();
+			EventHandler changed = (sender, e) => reported.Add (iOSAirPlay.Status);
+			iOSAirPlay.StatusChanged += changed;
+			try {
+				Assert.True (iOSAirPlay.StartService (Common.NewGuid ()));
+				iOSAirPlay.StopService ("NativeTests");
+			} finally {
+				iOSAirPlay.StatusChanged -= changed;
+			}
+			Assert.Equal (new [] { CastPlayStateEnum.Connected, CastPlayStateEnum.Open }, reported);
+		}
+
+		// B10: the Bluetooth service publishes and lists no phone.
+		[Fact]
+		public void BluetoothServiceStartsWithNoPhone ()
+		{
+			Assert.Equal (0, MyBluetooth.StartService ());
+			Assert.Empty (MyBluetooth.Devices);
+		}
+
+		// B13: a cast's first frame keeps the screen awake and closing it lets it sleep again, one assertion at a time.
+		[Fact]
+		public void ScreenSleepAssertionIsTakenAndReleased ()
+		{
+			Assert.True (IOKit.DisableScreenSleep ("NativeTests"));
+			Assert.True (IOKit.IsDisableScreenSleep);
+			Assert.True (IOKit.EnableScreenSleep ());
+			Assert.False (IOKit.IsDisableScreenSleep);
+			Assert.True (IOKit.DisableScreenSleep ("NativeTests"));
+			Assert.True (IOKit.EnableScreenSleep ());
+		}
+	}
+}
