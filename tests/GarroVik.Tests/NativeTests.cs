@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using SeldeVia;
 using Xunit;
 
@@ -32,6 +33,28 @@ namespace GarroVik.Tests
 		{
 			Assert.Equal (0, MyBluetooth.StartService ());
 			Assert.Empty (MyBluetooth.Devices);
+		}
+
+		// J27: sharing this Mac's screen goes on only once the session reports its screen capture started (the share-connect
+		// window waits for StartScreenCapture), on the screen the session was asked for.
+		[Fact]
+		public void DesktopShareSessionReportsItsScreenCapture ()
+		{
+			var device = new AirDevice ("NativeTests") { TargetID = "123456" };
+			var started = new ManualResetEventSlim ();
+			EventHandler<AirEventArgs> callBack = (sender, e) => {
+				if (e.Type == AirMsgType.StartScreenCapture && e.Device == device)
+					started.Set ();
+			};
+			AirSocket.Shares.CallBack += callBack;
+			try {
+				Assert.True (AirRTCDaemon.Shares.LinkWebRTC (device));
+				Assert.True (started.Wait (TimeSpan.FromSeconds (5)));
+			} finally {
+				AirSocket.Shares.CallBack -= callBack;
+				AirRTCDaemon.Shares.Stop ("");
+			}
+			Assert.Equal (AppKit.NSScreen.MainScreen.GetDisplayID (), device.MirrorObject.CurrentScreen);
 		}
 
 		// B13: a cast's first frame keeps the screen awake and closing it lets it sleep again, one assertion at a time.
