@@ -388,7 +388,7 @@ namespace GarroVik
         refusedConnect = refuse,
         concurrentConnect = maxConcurrent,
         authentication,
-        gotIt
+        gotIt = none
     }
 
 	/// <summary>
