@@ -2453,6 +2453,7 @@ namespace GarroVik
                         break;
                     case AirMsgType.Knockout:
                     case AirMsgType.KnockoutByJToken:
+                    case AirMsgType.Unbind:
                     case AirMsgType.DeleteAccount:
                     case AirMsgType.ViolationsAccount:
                     case AirMsgType.PwdChange:
@@ -2500,6 +2501,9 @@ namespace GarroVik
                     break;
                 case AirMsgType.KnockoutByJToken:
                     knockoutType = KnockoutTypeEnum.RefreshTokenFail;
+                    break;
+                case AirMsgType.Unbind:
+                    knockoutType = KnockoutTypeEnum.UnBind;
                     break;
                 case AirMsgType.DeleteAccount:
                     knockoutType = KnockoutTypeEnum.DeleteAccount;
