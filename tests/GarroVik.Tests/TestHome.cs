@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("GarroVik.Tests.StartFirst", "GarroVik.Tests")]
 
 namespace GarroVik.Tests
 {
@@ -22,6 +26,18 @@ namespace GarroVik.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Path.Combine(Path, ".local", "share"));
             Environment.SetEnvironmentVariable("XDG_CACHE_HOME", System.IO.Path.Combine(Path, ".cache"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(Path, ".config"));
+        }
+    }
+
+    /// <summary>
+    /// The program's start (StartTests, the one NSApplication.Main of the process) runs first: the window tests use the
+    /// AppDelegate it leaves.
+    /// </summary>
+    public class StartFirst : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
+        {
+            return collections.OrderBy(c => c.DisplayName.EndsWith("." + nameof(StartTests)) ? 0 : 1);
         }
     }
 }
