@@ -142,6 +142,9 @@ namespace AppKit
 			MainLoop.Wake ();
 		}
 
+		// An event from the keyboard goes first to the local monitors; this host has no other receiver of it.
+		public virtual void SendEvent (NSEvent theEvent) => NSEvent.Monitor (theEvent);
+
 		// The modal loop is the main loop run again on this thread until StopModal.
 		public virtual nint RunModalForWindow (NSWindow theWindow)
 		{
@@ -178,7 +181,12 @@ namespace AppKit
 			docWindow?.AddChildWindow (sheet, NSWindowOrderingMode.Above);
 			if (docWindow != null)
 				docWindow.AttachedSheet = sheet;
-			sheet.MakeKeyAndOrderFront (this);
+			sheet.OrderFront (this);
+			// The sheet takes the key status once the event that began it has been handled.
+			MainLoop.Post (() => {
+				if (sheets.ContainsKey (sheet))
+					sheet.MakeKeyWindow ();
+			});
 		}
 
 		public virtual void EndSheet (NSWindow sheet)
@@ -186,10 +194,14 @@ namespace AppKit
 			if (sheet == null || !sheets.TryGetValue (sheet, out var onEnded))
 				return;
 			sheets.Remove (sheet);
-			if (sheet.ParentWindow?.AttachedSheet == sheet)
-				sheet.ParentWindow.AttachedSheet = null;
-			sheet.ParentWindow?.RemoveChildWindow (sheet);
+			var parent = sheet.ParentWindow;
+			if (parent?.AttachedSheet == sheet)
+				parent.AttachedSheet = null;
+			parent?.RemoveChildWindow (sheet);
 			onEnded?.Invoke ();
+			// The window the sheet was attached to is the key window again.
+			if (parent != null && parent.IsVisible && (KeyWindow == null || KeyWindow == sheet))
+				parent.MakeKeyWindow ();
 		}
 
 		// The Window menu is not shown here.

@@ -43,6 +43,10 @@ namespace AppKit
 				break;
 			case NSButtonType.Radio:
 				State = NSCellStateValue.On;
+				// Radio buttons of one superview that send the same action are one group, as AppKit keeps them.
+				foreach (var other in Superview?.Subviews ?? new NSView [0])
+					if (other != this && other is NSButton radio && radio.Cell.ButtonType == NSButtonType.Radio && radio.Action?.Name == Action?.Name)
+						radio.State = NSCellStateValue.Off;
 				break;
 			}
 			SendAction (Action, Target);

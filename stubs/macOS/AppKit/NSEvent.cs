@@ -1,5 +1,5 @@
 // Stand-in for the macOS AppKit framework: NSEvent and NSTouch, holding only the members this program calls.
-// An event is a state object: type, location, keys, modifier flags; no input device feeds events on this host.
+// An event is a state object: type, location, keys, modifier flags; no input device feeds events on this host: a key press comes through NSApplication.SendEvent.
 using System;
 using System.Collections.Generic;
 using CoreGraphics;
@@ -36,6 +36,21 @@ namespace AppKit
 
 		public static NSEvent MouseEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, nint eNum, nint cCount, float pressure)
 			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, ClickCount = cCount };
+
+		public static NSEvent KeyEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, string characters, string unmodCharacters, bool isARepeat, ushort code)
+			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, KeyCode = code, CharactersIgnoringModifiers = unmodCharacters ?? "" };
+
+		// The local monitors of the event's kind see it in turn; one that answers null swallows it.
+		internal static NSEvent Monitor (NSEvent e)
+		{
+			(NSEventMask mask, Func<NSEvent, NSEvent> handler, NSObject token) [] all;
+			lock (monitors)
+				all = monitors.ToArray ();
+			foreach (var m in all)
+				if (e != null && ((ulong) m.mask & (1UL << (int) e.Type)) != 0)
+					e = m.handler (e);
+			return e;
+		}
 
 		// No touch device: an event carries no touches.
 		public virtual NSSet TouchesMatchingPhase (NSTouchPhase phase, NSView view) => new NSSet ();
