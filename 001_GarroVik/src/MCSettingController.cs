@@ -1341,7 +1341,7 @@ namespace GarroVik
         }
 
         [Export("sliderMouseMove_Action:")]
-        void sliderMouseMove_Action(NSButton sender)
+        void sliderMouseMove_Action(NSSlider sender)
         {
             AirConfig.Shares.MouseSensity = sliderMouseMove.IntValue;
         }
