@@ -238,6 +238,7 @@ namespace GarroVik
         void initControlImages()
         {
             imgGuid1.Image = NSImage_Extension.LocalImage("pic_guid_01.png");
+            getguid1();
             imgGuid2.Image = NSImage_Extension.LocalImage("pic_guid_02.png");
             imgGuid3.Image = NSImage_Extension.LocalImage("pic_guid_03.png");
             imgGuid4.Image = NSImage_Extension.LocalImage("pic_guid_04.png");
