@@ -44,7 +44,6 @@ namespace AppKit
 	[Flags]
 	public enum NSEventPhase : ulong { None = 0, Began = 1, Changed = 4, Ended = 8 }
 
-	// Virtual key codes of the keys this program names.
 	// The virtual key codes of the keyboard; a hot key is shown by its key's name.
 	public enum NSKey : ulong
 	{
