@@ -24,9 +24,9 @@ namespace GarroVik.Tests
 		{
 			NSApplication.Init ();
 			AirConfig.Shares.Initial (); // the settings as the launch reads them
-			var app = new AppDelegate ();
-			App.Delegate = app;
-			return app;
+			if (AppDelegate.Shares == null) // the start (StartTests) leaves the program's delegate with its menu outlets
+				App.Delegate = new AppDelegate ();
+			return AppDelegate.Shares;
 		}
 
 		static void Choose (string identifier)
