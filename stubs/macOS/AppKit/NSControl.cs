@@ -72,10 +72,10 @@ namespace AppKit
 				SendAction (Action, Target);
 		}
 
-		// The field editor while the control's text is being edited; nobody types here, so there is none.
+		// The field editor while the control's text is being edited (only a text field is, NSTextField.cs).
 		public virtual NSText CurrentEditor => null;
 
-		// Text editing notifications; nobody types here, so they come only when sent.
+		// Text editing notifications, sent by a text field's field editor.
 		public virtual void DidChange (NSNotification notification) { }
 		public virtual void DidEndEditing (NSNotification notification) { }
 

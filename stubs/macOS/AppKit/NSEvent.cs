@@ -1,5 +1,6 @@
 // Stand-in for the macOS AppKit framework: NSEvent and NSTouch, holding only the members this program calls.
-// An event is a state object: type, location, keys, modifier flags; no input device feeds events on this host.
+// An event is a state object: type, location, keys, modifier flags; no input device feeds events on this host, so whoever
+// plays the user makes key events and sends them to a window (NSWindow.SendEvent).
 using System;
 using System.Collections.Generic;
 using CoreGraphics;
@@ -19,6 +20,7 @@ namespace AppKit
 		public virtual NSEventModifierMask ModifierFlags { get; private set; }
 		public virtual nint ClickCount { get; private set; }
 		public virtual ushort KeyCode { get; private set; }
+		public virtual string Characters { get; private set; } = "";
 		public virtual string CharactersIgnoringModifiers { get; private set; } = "";
 		public virtual nfloat DeltaX { get; private set; }
 		public virtual nfloat DeltaY { get; private set; }
@@ -36,6 +38,9 @@ namespace AppKit
 
 		public static NSEvent MouseEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, nint eNum, nint cCount, float pressure)
 			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, ClickCount = cCount };
+
+		public static NSEvent KeyEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, string keys, string ukeys, bool isARepeat, ushort code)
+			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Characters = keys ?? "", CharactersIgnoringModifiers = ukeys ?? "", KeyCode = code };
 
 		// No touch device: an event carries no touches.
 		public virtual NSSet TouchesMatchingPhase (NSTouchPhase phase, NSView view) => new NSSet ();

@@ -95,7 +95,7 @@ namespace AppKit
 		public virtual NSView InitialFirstResponder { get; set; }
 		public virtual NSButtonCell DefaultButtonCell { get; set; }
 		public virtual NSWindowController WindowController { get; set; }
-		public virtual NSResponder FirstResponder { get; private set; }
+		public virtual NSResponder FirstResponder { get; internal set; }
 		public virtual NSWindow Animator => this;
 		public virtual NSScreen Screen => NSScreen.MainScreen;
 		public virtual NSGraphicsContext GraphicsContext => NSGraphicsContext.ForWindow (this);
@@ -235,6 +235,8 @@ namespace AppKit
 			childWin.ParentWindow = this;
 			if (!childWindows.Contains (childWin))
 				childWindows.Add (childWin);
+			if (IsVisible)
+				childWin.OrderFront (this);
 		}
 
 		public virtual void RemoveChildWindow (NSWindow childWin)
@@ -293,6 +295,16 @@ namespace AppKit
 			Notify (entering ? NSWindowDelegate.DidEnterFullScreenNotification : NSWindowDelegate.DidExitFullScreenNotification);
 		}
 		CGRect savedFrame;
+
+		// A key goes to the first responder (a text field's field editor while it is edited).
+		public virtual void SendEvent (NSEvent theEvent)
+		{
+			NSApplication.SharedApplication.CurrentEvent = theEvent;
+			if (theEvent.Type == NSEventType.KeyDown)
+				FirstResponder?.KeyDown (theEvent);
+			else if (theEvent.Type == NSEventType.KeyUp)
+				FirstResponder?.KeyUp (theEvent);
+		}
 
 		// No input device here: a mouse-tracking loop gets the button's release at once.
 		public virtual NSEvent NextEventMatchingMask (NSEventMask mask)
