@@ -2920,6 +2920,7 @@ namespace GarroVik
 				MqttKey = Common.NewGuid(),
 				TargetID = shareCode,
 				RS_Key = shareCode,
+				SourceID = shareCode,
 				CastType = CastTypeEnum.ShareDesktop
 			};
 			dev.MirrorObject.RunTimestamp = runTimestamp;

@@ -19,12 +19,13 @@ namespace SeldeVia
         UsbCast,
         iOSUsb,
         Live,
-        Living,
         Screen,
-        ShareDesktop,
         Sharing,
         ClassroomSharing,
         EquipmentMonitoring,
-        MobileDevicesCast
+        MobileDevicesCast,
+        // The same types under the other names the app sets them by.
+        ShareDesktop = ShareCast,
+        Living = LiveCast
     }
 }

@@ -16,7 +16,6 @@ namespace SeldeVia
         Ready,
         Abnormal,
         Authenticating,
-        Busy,
         Capturing,
         ConfirmConnection,
         Connected,
@@ -61,7 +60,9 @@ namespace SeldeVia
         connected = Connected,
         disconnected = Disconnected,
         offline = Offline,
-        fail = Fail
+        fail = Fail,
+        // A share's device is Ready once added as a cast device, as its pipe opens (AirSocket.AddCastDevice).
+        Busy = Ready
     }
     /// <summary>
     /// Backed by long, so a value must be cast to long, not int, when it is read or compared as a
