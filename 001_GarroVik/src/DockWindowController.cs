@@ -1772,7 +1772,7 @@ namespace GarroVik
             {
                 foreach (var window in AppDelegate.Shares.Windows)
                 {
-                    if (window.Identifier.Compare("shareDesktop"))
+                    if (window.Identifier.Compare("switchdesktop"))
                     {
                         AppDelegate.Shares.BrightWindowFront(window, false);
                         hasSwitchWindow = true;
