@@ -72,6 +72,7 @@ namespace GarroVik
             renderTextField.CanChangeRange = true;
             renderTextField.KeyEquivalentEvent += txtInputShareCode_KeyEquivalent;
             renderTextField.DidTextChange += txtInputShareCode_DidTextChange;
+            NSNotificationCenter.DefaultCenter.AddObserver(NSApplication.DidResignActiveNotification, notify => { if (!_isWillClose) txtInputShareCode_Activated(txtInputShareCode, new tbNSEventArgs(notify, EventTypeEnum.Deactivated)); });
             renderTextField.InsertionPointColor = ThemeColor.GrayTextColor.ToAlpha(.5f);
 
             // 3 + 1 + 3 + 1 + 3 is the length of a code with its two separators, "123-456-789".
