@@ -142,8 +142,13 @@ namespace AppKit
 			MainLoop.Wake ();
 		}
 
-		// An event from the keyboard goes first to the local monitors; this host has no other receiver of it.
-		public virtual void SendEvent (NSEvent theEvent) => NSEvent.Monitor (theEvent);
+		// An event from the keyboard goes first to the local monitors, then, unless one swallowed it, to the key window.
+		public virtual void SendEvent (NSEvent theEvent)
+		{
+			theEvent = NSEvent.Monitor (theEvent);
+			if (theEvent != null)
+				KeyWindow?.SendEvent (theEvent);
+		}
 
 		// The modal loop is the main loop run again on this thread until StopModal.
 		public virtual nint RunModalForWindow (NSWindow theWindow)
