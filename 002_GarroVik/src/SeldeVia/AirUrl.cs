@@ -101,7 +101,7 @@ namespace SeldeVia
         }
         public string UrlCanTrial
         {
-            get { return UrlUserCenterHost + "payment/apptrial/cantrial"; }
+            get { return UrlUserCenterHost + "payment/apptrial/cantrial?q={0}"; }
         }
         public string UrlCastLink
         {
@@ -115,17 +115,17 @@ namespace SeldeVia
 
         public string UrlStreamingLog
         {
-            get { return Common.IsDebug ? "http://cast.devicehub.example/stat/api/gzip/stream_logs" : "https://cast.devicehub.example/stat/api/gzip/stream_logs"; }
+            get { return Common.IsDebug ? "http://cast.devicehub.example/stat/api/gzip/stream_logs?q={0}" : "https://cast.devicehub.example/stat/api/gzip/stream_logs?q={0}"; }
         }
 
         public string UrlCtrolLog
         {
-            get { return Common.IsDebug ? "http://cast.devicehub.example/stat/api/json/control_logs" : "https://cast.devicehub.example/stat/api/json/control_logs"; }
+            get { return Common.IsDebug ? "http://cast.devicehub.example/stat/api/json/control_logs?q={0}" : "https://cast.devicehub.example/stat/api/json/control_logs?q={0}"; }
         }
 
         public string UrlTurnServer
         {
-            get { return UrlSignatureHost + "address/request"; }
+            get { return UrlSignatureHost + "address/request?q={0}"; }
         }
 
         public string UrlQueryUserInfo
@@ -238,7 +238,7 @@ namespace SeldeVia
         }
         public string UrlS3PartUpload
         {
-            get { return "http://s3.devicehub.example/"; }
+            get { return "http://s3.devicehub.example/{0}/{1}?partNumber={2}&uploadId={3}"; }
         }
         public string UrlSystemNotifyResp
         {
@@ -262,7 +262,7 @@ namespace SeldeVia
         }
         public string UrlPushCollect
         {
-            get { return Common.IsDebug ? "http://console.devicehub.example/api/json/push_logs" : "https://console.devicehub.example/api/json/push_logs"; }
+            get { return Common.IsDebug ? "http://console.devicehub.example/api/json/push_logs?q={0}" : "https://console.devicehub.example/api/json/push_logs?q={0}"; }
         }
         public string UrlFriend
         {
@@ -312,7 +312,7 @@ namespace SeldeVia
 
         public string UrlPhoneOpStat
         {
-            get { return Common.IsDebug ? "http://stat.devicehub.example/api/json/phone_op_logs" : "https://stat.devicehub.example/api/json/phone_op_logs"; }
+            get { return Common.IsDebug ? "http://stat.devicehub.example/api/json/phone_op_logs?q={0}" : "https://stat.devicehub.example/api/json/phone_op_logs?q={0}"; }
         }
 
         public string UrlAirIMEStat
@@ -451,11 +451,11 @@ namespace SeldeVia
 
         public string UrlGetToken
         {
-            get { return Common.IsDebug ? "https://passportapi.devicehub.example/v2/user/getokenlogin" : "https://passportapi.devicehub.example/v2/user/getokenlogin"; }
+            get { return Common.IsDebug ? "https://passportapi.devicehub.example/v2/user/getokenlogin?q={0}" : "https://passportapi.devicehub.example/v2/user/getokenlogin?q={0}"; }
         }
         public string UrlOfRefreshToken
         {
-            get { return UrlUserCenterHost + "thirdpartylogin/refresh"; }
+            get { return UrlUserCenterHost + "thirdpartylogin/refresh?urefresh_token={0}&device_id={1}&device_type={2}"; }
         }
         /// <summary>
         /// Fixed release address. Unlike the URLs built from UrlSouthEastLB_2, it does not switch
@@ -532,7 +532,7 @@ namespace SeldeVia
         {
             get
             {
-                return UrlSignatureHost+"device/info";
+                return UrlSignatureHost+"device/info?q={0}";
             }
         }
 
@@ -591,7 +591,7 @@ namespace SeldeVia
         {
             get
             {   
-                return Common.IsDebug ? "http://push.devicehub.example/debug.php?debug=1" : "https://push.devicehub.example/";
+                return Common.IsDebug ? "http://push.devicehub.example/debug.php?debug=1&push_id={0}&key={1}" : "https://push.devicehub.example/?push_id={0}&key={1}";
             }
         }
 
@@ -603,7 +603,7 @@ namespace SeldeVia
         {
             get
             {
-                return  Common.IsDebug ? "http://console.devicehub.example/debug.php?debug=1" : "https://console.devicehub.example/debug.php";
+                return  Common.IsDebug ? "http://console.devicehub.example/debug.php?debug=1&account_id={0}&key={1}" : "https://console.devicehub.example/debug.php?account_id={0}&key={1}";
             }
         }
 
@@ -678,12 +678,12 @@ namespace SeldeVia
 
         public string UrlCheckUpgrade
         {
-            get { return UrlSignatureHost + "zsupgrade/checkupdate/pc"; }
+            get { return UrlSignatureHost + "zsupgrade/checkupdate/pc?app_ver={0}&device_type={1}&app_channel={2}&version={3}&is_beta={4}&lang={5}"; }
         }
        
         public string UrlCastStatus
         {
-            get { return UrlSignatureHost + "garrovikcast/check"; }
+            get { return UrlSignatureHost + "garrovikcast/check?q={0}"; }
         }
         public string UrlGetCastUserInfo
         {
@@ -733,9 +733,7 @@ namespace SeldeVia
         {
             get
             {   
-                // Returns the upgrade path with no trailing "/", so callers append "/" before any
-                // further segment.
-                return UrlSignatureHost + "zsupgrade";
+                return UrlSignatureHost + "zsupgrade?version={0}&app_ver={1}&device_type={2}";
             }
         }
 
@@ -893,20 +891,20 @@ namespace SeldeVia
             get { 
                     // The feedback upload URLs all share the UrlSouthEastLB_2 base and vary only
                     // in their suffix.
-                    return UrlSouthEastLB_2 + "feedbacktoken/partauth";
+                    return UrlSouthEastLB_2 + "feedbacktoken/partauth?key={0}&sha256={1}&part_number={2}&upload_id={3}";
             }
         }
 
         public String UrlS3FeedbackComplete
         {
             get { 
-                    return UrlSouthEastLB_2 + "feedbacktoken/completepart";
+                    return UrlSouthEastLB_2 + "feedbacktoken/completepart?key={0}&upload_id={1}&account_id={2}";
             }
         }
 
         public String UrlFeedbackAuth {
             get {
-                    return UrlSouthEastLB_2 + "feedbacktoken";
+                    return UrlSouthEastLB_2 + "feedbacktoken?q={0}";
             }
         }
 
@@ -1002,7 +1000,7 @@ namespace SeldeVia
 
         public string UrlGetShareCode
         {
-            get { return UrlUserCenterHost + "referral/get_share_code"; }
+            get { return UrlUserCenterHost + "referral/get_share_code?q={0}"; }
         }
 
         public string UrlShareCodeCheck
@@ -1021,7 +1019,7 @@ namespace SeldeVia
 
         public string UrlQueryShareCode
         {
-            get { return UrlUserCenterHost + "referral/check_share_code_exsits"; }
+            get { return UrlUserCenterHost + "referral/check_share_code_exsits?q={0}"; }
         }
 
         public string UrlCastLiveApi
