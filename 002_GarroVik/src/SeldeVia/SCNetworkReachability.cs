@@ -59,11 +59,13 @@ namespace SeldeVia
             }
         }
 
+        // A network other than loopback, or a proxy on this computer that requests to the servers go through.
         private static bool check()
         {
             try
             {
-                return NetworkInterface.GetIsNetworkAvailable();
+                return NetworkInterface.GetIsNetworkAvailable()
+                    || System.Net.Http.HttpClient.DefaultProxy.GetProxy(new Uri(AirUrl.Instance.UrlCheckDomain))?.IsLoopback == true;
             }
             catch (Exception ex)
             {
