@@ -22,6 +22,7 @@ namespace GarroVik.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Path.Combine(Path, ".local", "share"));
             Environment.SetEnvironmentVariable("XDG_CACHE_HOME", System.IO.Path.Combine(Path, ".cache"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(Path, ".config"));
+            TestCloud.Start();
         }
     }
 }
