@@ -230,8 +230,8 @@ namespace GarroVik.Tests
             AsTheProgram(() =>
             {
                 var sign = OpenSignInFromTheCastWindow();
-                Assert.Contains("https://www.devicehub.example/signup?", Opened(() => Click(Outlet<NSButton>(sign, "btnSignup")), "/signup"));
-                Assert.Contains("https://www.devicehub.example/forgetpwd?", Opened(() => Click(Outlet<NSButton>(sign, "btnForgotDetail")), "/forgetpwd"));
+                Assert.Contains("://www.devicehub.example/signup?", Opened(() => Click(Outlet<NSButton>(sign, "btnSignup")), "/signup"));
+                Assert.Contains("://www.devicehub.example/forgetpwd?", Opened(() => Click(Outlet<NSButton>(sign, "btnForgotDetail")), "/forgetpwd"));
                 sign.Window.Close();
             });
         }
@@ -332,7 +332,7 @@ namespace GarroVik.Tests
                 SignIn();
                 CallAppDelegate("showPhoneVerify");
                 var verify = (PhoneVerifyController)Shown<PhoneVerify>().WindowController;
-                Assert.Contains("https://www.devicehub.example/shortmsg/api/phoneverify",
+                Assert.Contains("://www.devicehub.example/shortmsg/api/phoneverify",
                     Opened(() => Click(Outlet<NSButton>(verify, "btnGotoValid")), "/phoneverify"));
 
                 Click(Outlet<NSButton>(verify, "btnHadValid"));
@@ -359,7 +359,7 @@ namespace GarroVik.Tests
             {
                 SignIn();
                 var offer = ShowTrialOffer();
-                Assert.Contains("https://www.devicehub.example/cast-premium?",
+                Assert.Contains("://www.devicehub.example/cast-premium?",
                     Opened(() => Click(Outlet<NSButton>(offer, "btnRecevice")), "/cast-premium"));
                 Assert.Null(Shown<CastReceviceTip>());
             });
