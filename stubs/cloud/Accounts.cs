@@ -80,7 +80,7 @@ namespace Cloud
 				["vip"] = premium ? 1 : 0,
 				["isPremium"] = premium ? leftDays (account) : 0,
 				["vip_endtime"] = premium ? account.PremiumUntil : 0,
-				["is_recurring"] = 0,
+				["is_recurring"] = premium && account.Recurring ? 1 : 0,
 				["cast_feature_type"] = premium ? 63 : 1,
 				["is_had_trial"] = account.HadTrial || premium ? 1 : 0,
 				["trial_days"] = account.TrialDays,
@@ -132,7 +132,7 @@ namespace Cloud
 			return Reply (1, "", new JObject {
 				["is_vip"] = premium ? 1 : 0,
 				["left_day"] = premium ? leftDays (account) : 0,
-				["is_recurring"] = 0,
+				["is_recurring"] = premium && account.Recurring ? 1 : 0,
 				["is_had_trial"] = account.HadTrial || premium ? 1 : 0,
 				["cast_feature_type"] = premium ? 63 : 1,
 				["vip_endtime"] = premium ? account.PremiumUntil : 0,

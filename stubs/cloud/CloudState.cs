@@ -25,6 +25,7 @@ namespace Cloud
 		[JsonProperty ("phone_verified")] public bool PhoneVerified;
 		// Every account is unpaid; only a test's own call (CloudState.MakePremium) sets this, and no file holds it.
 		[JsonIgnore] public long PremiumUntil;
+		[JsonIgnore] public bool Recurring;
 
 		public bool IsPremium => PremiumUntil > CloudState.Now;
 	}
@@ -192,9 +193,10 @@ namespace Cloud
 		}
 
 		// Test-only: reachable from no call of the program.
-		public void MakePremium (string mail, int days)
+		public void MakePremium (string mail, int days, bool recurring = false)
 		{
 			FindAccount (mail).PremiumUntil = Now + days * 86400L;
+			FindAccount (mail).Recurring = recurring;
 		}
 
 		public int AddReport (JObject report)
