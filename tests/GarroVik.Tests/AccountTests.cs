@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using AppKit;
+using Cloud;
+using CoreGraphics;
 using Foundation;
 using SeldeVia;
 using Xunit;
@@ -12,18 +14,15 @@ using Xunit;
 namespace GarroVik.Tests
 {
     /// <summary>
-    /// The account jobs that need no cloud, through the program's own windows: sign-in window, sign-up and password
-    /// links, sign out, knock-out, phone check, trial offer and the cast request tips. They use the AppDelegate the
-    /// program's start leaves (StartTests runs first); each test runs on a thread that is the program's main thread
-    /// while it lasts, and turns the main loop where the program posts work to it.
+    /// The account jobs through the program's own windows, against the cloud stand-in (TestCloud): sign-in, automatic
+    /// sign-in, token refresh, sign-up and password links, sign out, knock-out, phone check, account popover, trial offer
+    /// and the cast request tips. They use the AppDelegate the program's start leaves (StartTests runs first); each test
+    /// runs on a thread that is the program's main thread while it lasts, and turns the main loop where the program posts
+    /// work to it.
     /// </summary>
     public class AccountTests
     {
         const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
-        // A sign-in reply as the cloud gives it (cloud.md §1.1).
-        const string LoginReply = "{\"code\":1,\"msg\":\"\",\"data\":{\"id\":\"1001\",\"mail\":\"user@example.com\",\"session\":\"s1\",\"device_id\":\"d1\","
-            + "\"utoken\":\"tok1\",\"utoken_expired\":3600,\"urefresh_token\":\"r1\",\"urefresh_token_expired\":86400,\"country\":{\"en_key\":\"US\"}}}";
 
         static NSApplication App => NSApplication.SharedApplication;
 
@@ -72,15 +71,48 @@ namespace GarroVik.Tests
             return reached();
         }
 
-        // Signed in as the program's sign-in leaves it: the reply parsed as AirSocket.doLogin parses it, the user and
-        // state it sets, "Switch account" enabled as on UserLoginSuccess, and the windows told to refresh.
+        // Keys typed into the window, as the keyboard sends them (Return has key code 36).
+        static void Type(NSWindow window, string keys)
+        {
+            foreach (var c in keys)
+            {
+                foreach (var type in new[] { NSEventType.KeyDown, NSEventType.KeyUp })
+                {
+                    window.SendEvent(NSEvent.KeyEvent(type, CGPoint.Empty, 0, 0, window.WindowNumber, null, c.ToString(), c.ToString(), false, (ushort)(c == '\r' ? 36 : 0)));
+                }
+            }
+        }
+
+        // The sign-in window opened from the cast window, the account and password typed, Return in the password field;
+        // back when the stand-in's answer has reached the window (its controls enabled again).
+        static MainWindowController TypeAndSignIn(string mail, string password)
+        {
+            SignOut();
+            var sign = OpenSignInFromTheCastWindow();
+            var account = Outlet<NSTextField>(sign, "txtAccount");
+            sign.Window.MakeFirstResponder(account);
+            Type(sign.Window, mail);
+            sign.Window.MakeFirstResponder(Outlet<NSSecureTextField>(sign, "txtPwd"));
+            Type(sign.Window, password + "\r");
+            var login = Outlet<NSButton>(sign, "btnLogin");
+            Assert.False(login.Enabled); // signing in
+            Assert.True(Turn(() => login.Enabled), "no answer to the sign-in");
+            return sign;
+        }
+
+        // Signed in with the stand-in's try account through the sign-in window.
         static void SignIn()
         {
-            var signIn = AirSignIn.Convert(JsonParser.ParseString(LoginReply));
-            AirSocket.Shares.User = signIn.User;
-            AirSocket.Shares.SocketState = GarroVikStateEnum.Connected;
-            AppDelegate.Shares.DisableSwitchAccount = false;
-            AirSocket.Shares.OnCallBack(AirMsgType.RefreshUserInfo, "doGetTrialTask");
+            TypeAndSignIn(TestCloud.TryMail, TestCloud.TryPassword);
+            Assert.True(AirSocket.Shares.IsValid());
+            PushAnswered();
+        }
+
+        // A sign-in opens the push channel; a sign-out while its socket still connects would dispose it under
+        // WebSocket4Net's handshake.
+        static void PushAnswered()
+        {
+            Assert.True(Turn(() => AirSocket.Shares.PushConnectState != AirPushConnectState.Connecting), "the push channel did not answer");
         }
 
         static void SignOut()
@@ -133,6 +165,18 @@ namespace GarroVik.Tests
             return string.Join("\n", text().Split('\n').Where(l => l.StartsWith("NSWorkspace: open URL ")));
         }
 
+        // The account popover as the person button opens it, once the main loop has taken what the program posted
+        // (a transient popover still shown is closed first, as a click elsewhere closes it).
+        static CastMainController OpenAccountPopover()
+        {
+            Turn(() => true);
+            AppDelegate.Shares.ShowCastMainWindow(true);
+            var cast = (CastMainController)Shown<CastMain>().WindowController;
+            ((NSPopover)typeof(CastMainController).GetField("_popoverUser", Members).GetValue(cast))?.Close();
+            Outlet<NSImageView>(cast, "imgPerson").MouseDown(null);
+            return cast;
+        }
+
         static MainWindowController OpenSignInFromTheCastWindow()
         {
             var sign = AppDelegate.Shares.MainWindow;
@@ -140,44 +184,187 @@ namespace GarroVik.Tests
             {
                 sign.Window.Close();
             }
-            AppDelegate.Shares.ShowCastMainWindow(true);
-            var cast = (CastMainController)Shown<CastMain>().WindowController;
-            Outlet<NSImageView>(cast, "imgPerson").MouseDown(null);
-            var login = Outlet<NSButton>(cast, "btnLogin");
+            var login = Outlet<NSButton>(OpenAccountPopover(), "btnLogin");
             Assert.Equal(0, ((tbHanderButton)login).ActionCode);
             Click(login);
             Assert.True(sign.Window.IsVisible);
             return sign;
         }
 
+        static NSMenuItem SwitchAccountItem => App.MainMenu.ItemAt(0).Submenu.ItemAt(11);
+
         [Fact]
-        public void LoginFromTheCastWindowStartsTheSignInCall()
+        public void SignInFromTheCastWindowWithTheStandInsAccount()
+        {
+            AsTheProgram(() =>
+            {
+                AirConfig.Shares.TrialDays = null;
+                var push = 0;
+                EventHandler<AirEventArgs> listen = (s, e) => push += e.Type == AirMsgType.WebSocketListenSuccess || e.Type == AirMsgType.WebSocketListenFail ? 1 : 0;
+                AirSocket.Shares.CallBack += listen;
+                try
+                {
+                    var sign = TypeAndSignIn(TestCloud.TryMail, TestCloud.TryPassword);
+
+                    Assert.False(sign.Window.IsVisible);
+                    Assert.Equal(AirTpType.Account, AirSocket.Shares.LoginTpType);
+                    var session = TestCloud.State.SessionByToken(AirConfig.Shares.MainToken.Token);
+                    Assert.Equal(TestCloud.State.FindAccount(TestCloud.TryMail).Id, session?.AccountId);
+                    Assert.Equal(TestCloud.TryMail, AirSocket.Shares.User.Account);
+                    Assert.True(SwitchAccountItem.Enabled);
+                    Assert.True(Turn(() => AirConfig.Shares.TrialDays == 7), "the trial was not asked again");
+                    Assert.True(Turn(() => push > 0), "the push channel was not asked for");
+                }
+                finally
+                {
+                    AirSocket.Shares.CallBack -= listen;
+                }
+            });
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefusedWithTheWindowsTip()
+        {
+            AsTheProgram(() =>
+            {
+                var sign = TypeAndSignIn(TestCloud.TryMail, "not-the-password1");
+                Assert.True(sign.Window.IsVisible);
+                Assert.Equal(ResourcesHelper.GetString("Main_Signin_AccountOrPassword_Error"), Outlet<NSTextField>(sign, "txtTip").StringValue);
+                Assert.False(AirSocket.Shares.IsValid());
+                sign.Window.Close();
+            });
+        }
+
+        // The launch's automatic sign-in (DidFinishLaunching → doLogin when AutoLogin and a saved token), as the next
+        // start runs it: nobody signed in yet, the saved token still there.
+        static void LaunchSignIn()
+        {
+            AirSocket.Shares.Logout(false, false);
+            var started = false;
+            CallAppDelegate("doLogin", (Action)(() => started = true));
+            Assert.True(Turn(() => started && !ThreadManager.Shares.IsAlive("AirSocket.Login")), "no automatic sign-in");
+            PushAnswered();
+        }
+
+        [Fact]
+        public void TheNextLaunchSignsInWithTheSavedToken()
         {
             AsTheProgram(() =>
             {
                 SignOut();
                 var sign = OpenSignInFromTheCastWindow();
-                var started = false;
-                EventHandler<AirEventArgs> start = (s, e) => started |= e.Type == AirMsgType.UserLoginStart;
-                AirSocket.Shares.CallBack += start;
+                var stay = Outlet<NSButton>(sign, "chk_AutoLogin");
+                if (stay.State != NSCellStateValue.On)
+                {
+                    Click(stay);
+                }
+                sign.Window.Close();
+                SignIn();
+                var saved = new AirConfig();
+                saved.Initial();
+                Assert.True(saved.AutoLogin && saved.MainToken.IsValid); // what DidFinishLaunching asks
+                Assert.Equal(TestCloud.TryMail, saved.UserAccount);
+
+                var first = TestCloud.State.SessionByToken(saved.MainToken.Token);
+                LaunchSignIn();
+                Assert.True(AirSocket.Shares.IsValid());
+                var session = TestCloud.State.SessionByToken(AirConfig.Shares.MainToken.Token);
+                Assert.NotEqual(first.Token, session.Token);
+                Assert.Equal(first.AccountId, session.AccountId);
+                Assert.Equal(session.Id, AirSocket.Shares.SessionToken);
+            });
+        }
+
+        [Fact]
+        public void ASavedTokenTheCloudNoLongerKnowsIsDropped()
+        {
+            AsTheProgram(() =>
+            {
+                SignIn();
+                var token = AirConfig.Shares.MainToken.Token;
+                TestCloud.State.Sessions.TryRemove(TestCloud.State.SessionByToken(token).Id, out _);
+                LaunchSignIn();
+                Assert.False(AirSocket.Shares.IsValid());
+                Assert.True(Turn(() => !AirConfig.Shares.MainToken.IsValid));
+            });
+        }
+
+        // The token as the main timer finds it 10 s before it expires (a refresh is due 20 s before).
+        static void TokenNearExpiry()
+        {
+            var token = AirConfig.Shares.MainToken;
+            token.LastTokenTime = DateTimeHelper.CurrentUnixSeconds - token.TokenExpired + 10;
+            token.LastRefreshTime = 0;
+        }
+
+        [Fact]
+        public void TheMainTimerRefreshesTheTokenNearItsExpiry()
+        {
+            AsTheProgram(() =>
+            {
+                SignIn();
+                var token = AirConfig.Shares.MainToken;
+                var old = token.Token;
+                TokenNearExpiry();
+                CallAppDelegate("tmrMain_FireMethod");
+                Assert.True(Turn(() => token.Token != old), "the token was not refreshed");
+                var session = TestCloud.State.SessionByToken(token.Token);
+                Assert.Equal(session.RefreshToken, token.RefreshToken);
+                Assert.Null(TestCloud.State.SessionByToken(old));
+                Assert.True(AirSocket.Shares.IsValid());
+                var saved = new AirConfig();
+                saved.Initial();
+                Assert.Equal(token.Token, saved.MainToken.Token);
+            });
+        }
+
+        [Fact]
+        public void ARefreshRefusedAfterTheRefreshLifetimeKnocksOut()
+        {
+            AsTheProgram(() =>
+            {
+                AppDelegate.Shares.MainWindow.Window.Close();
+                SignIn();
+                TestCloud.State.SessionByToken(AirConfig.Shares.MainToken.Token).RefreshUntil = CloudState.Now - 1;
+                TokenNearExpiry();
+                CallAppDelegate("tmrMain_FireMethod");
+                Assert.True(Turn(() => Shown<Knockout>() != null), "no knock-out");
+                Assert.False(AirSocket.Shares.IsValid());
+                Assert.False(AirConfig.Shares.MainToken.IsValid);
+                var knockout = (KnockoutController)Shown<Knockout>().WindowController;
+                Assert.Equal("Main_Signin_Expire", Outlet<NSTextView>(knockout, "txtContent").Value);
+                Click(Outlet<NSButton>(knockout, "btnCancel"));
+            });
+        }
+
+        [Theory]
+        [InlineData(0, false, "Transfer_Upgrade_Button", "/upgrade?")]
+        [InlineData(30, false, "Common_Renew", "/upgrade?")]
+        [InlineData(30, true, "Cast_Account_Manage", "/cast-free-summary?")]
+        public void TheAccountPopoverShowsTheCastStatusAndOpensItsPage(int premiumDays, bool recurring, string button, string page)
+        {
+            AsTheProgram(() =>
+            {
+                SignIn();
                 try
                 {
-                    var login = Outlet<NSButton>(sign, "btnLogin");
-                    Outlet<NSTextField>(sign, "txtAccount").StringValue = "user@example.com";
-                    var pwd = Outlet<NSSecureTextField>(sign, "txtPwd");
-                    pwd.StringValue = "secret123";
-                    pwd.DidChange(null);
-                    Click(login);
-
-                    Assert.True(started);
-                    Assert.Equal(AirTpType.Account, AirSocket.Shares.LoginTpType);
-                    Assert.False(login.Enabled); // signing in
-                    Turn(() => login.Enabled, 30); // no cloud here: the call fails and the window shows it
+                    if (premiumDays > 0)
+                    {
+                        TestCloud.State.MakePremium(TestCloud.TryMail, premiumDays, recurring);
+                    }
+                    var cast = OpenAccountPopover(); // asks the cast status
+                    var user = AirSocket.Shares.User;
+                    Assert.True(Turn(() => user.IsVip == premiumDays > 0 && user.IsRecurring == recurring), "no cast status");
+                    Assert.Equal(premiumDays, user.Left_Day);
+                    OpenAccountPopover();
+                    var login = Outlet<NSButton>(cast, "btnLogin");
+                    Assert.Equal(button.LocalString(), login.Title);
+                    Assert.Equal(premiumDays == 0 || recurring, Outlet<NSTextField>(cast, "lblUserState").Hidden);
+                    Assert.Contains("://www.devicehub.example" + page, Opened(() => Click(login), page));
                 }
                 finally
                 {
-                    AirSocket.Shares.CallBack -= start;
-                    sign.Window.Close();
+                    TestCloud.State.FindAccount(TestCloud.TryMail).PremiumUntil = 0;
                 }
             });
         }
@@ -229,6 +416,7 @@ namespace GarroVik.Tests
         {
             AsTheProgram(() =>
             {
+                SignOut();
                 var sign = OpenSignInFromTheCastWindow();
                 Assert.Contains("://www.devicehub.example/signup?", Opened(() => Click(Outlet<NSButton>(sign, "btnSignup")), "/signup"));
                 Assert.Contains("://www.devicehub.example/forgetpwd?", Opened(() => Click(Outlet<NSButton>(sign, "btnForgotDetail")), "/forgetpwd"));
@@ -242,7 +430,7 @@ namespace GarroVik.Tests
             AsTheProgram(() =>
             {
                 SignIn();
-                var item = App.MainMenu.ItemAt(0).Submenu.ItemAt(11);
+                var item = SwitchAccountItem;
                 Assert.Equal("switchaccount", item.Identifier);
                 Assert.True(item.Enabled);
 
@@ -345,23 +533,74 @@ namespace GarroVik.Tests
             });
         }
 
-        static CastReceviceTipController ShowTrialOffer()
+        // The trial query as the program asks it (AppDelegate.GetTrial: at launch, after a sign-in, from the person
+        // button), back when its answer and what it posted have been acted on.
+        static void AfterTheTrialAnswer(Action ask)
         {
-            AirConfig.Shares.HasShowTrialAlert = false;
-            CallAppDelegate("showGetTrialAlert", 7, CastReceviceTipController.OnceAgain_ShowType);
-            return (CastReceviceTipController)Shown<CastReceviceTip>().WindowController;
+            var answered = false;
+            EventHandler<AirEventArgs> done = (s, e) => answered |= e.Type == AirMsgType.RefreshUserInfo && e.Error == "doGetTrialTask";
+            AirSocket.Shares.CallBack += done;
+            try
+            {
+                ask();
+                Assert.True(Turn(() => answered), "no answer to the trial query");
+                Turn(() => true);
+            }
+            finally
+            {
+                AirSocket.Shares.CallBack -= done;
+            }
+        }
+
+        // Not the first run, the offer not turned off, not shown in this run (one still open closed), last shown that
+        // many days ago.
+        static void LastOffered(int daysAgo)
+        {
+            Shown<CastReceviceTip>()?.Close();
+            var config = AirConfig.Shares;
+            config.IsFirstRun = false;
+            config.AlwaysShowTrialAlert = true;
+            config.HasShowTrialAlert = false;
+            config.LastShowTrialAlertForLogin = config.LastShowTrialAlertForNotLogin = DateTime.Now.AddDays(-daysAgo);
         }
 
         [Fact]
-        public void TrialOfferOpensTheTrialPage()
+        public void TheTrialQueryOffersTheTrialAndGetTrialOpensItsPage()
         {
             AsTheProgram(() =>
             {
-                SignIn();
-                var offer = ShowTrialOffer();
+                AfterTheTrialAnswer(SignIn);
+                LastOffered(3);
+                AfterTheTrialAnswer(AppDelegate.Shares.GetTrial);
+                var offer = (CastReceviceTipController)Shown<CastReceviceTip>().WindowController;
+                Assert.Equal(CastReceviceTipController.OnceAgain_ShowType, offer.ShowType);
                 Assert.Contains("://www.devicehub.example/cast-premium?",
                     Opened(() => Click(Outlet<NSButton>(offer, "btnRecevice")), "/cast-premium"));
                 Assert.Null(Shown<CastReceviceTip>());
+            });
+        }
+
+        [Theory]
+        [InlineData(TestCloud.TryMail, 2, false)]
+        [InlineData(TestCloud.TryMail, 3, true)]
+        [InlineData("other@garrovik.test", 3, false)] // its trial is used, in the stand-in's record
+        [InlineData(null, 6, false)]
+        [InlineData(null, 7, true)]
+        public void TheTrialIsOfferedEveryThreeDaysSignedInAndEverySevenSignedOut(string mail, int daysAgo, bool offered)
+        {
+            AsTheProgram(() =>
+            {
+                SignOut();
+                if (mail != null)
+                {
+                    AfterTheTrialAnswer(() => TypeAndSignIn(mail, TestCloud.State.FindAccount(mail).Password));
+                    PushAnswered();
+                }
+                LastOffered(daysAgo);
+                AfterTheTrialAnswer(AppDelegate.Shares.GetTrial);
+                Assert.Equal(offered, AirConfig.Shares.HasShowTrialAlert);
+                Assert.Equal(offered && mail != null, Shown<CastReceviceTip>() != null);
+                Shown<CastReceviceTip>()?.Close();
             });
         }
 
@@ -370,15 +609,18 @@ namespace GarroVik.Tests
         {
             AsTheProgram(() =>
             {
-                SignIn();
-                AirConfig.Shares.AlwaysShowTrialAlert = true;
-                var offer = ShowTrialOffer();
-                Click(Outlet<NSButton>(offer, "btnDontShow"));
+                AfterTheTrialAnswer(SignIn);
+                LastOffered(3);
+                AfterTheTrialAnswer(AppDelegate.Shares.GetTrial);
+                Click(Outlet<NSButton>(Shown<CastReceviceTip>().WindowController, "btnDontShow"));
                 Assert.Null(Shown<CastReceviceTip>());
 
                 var next = new AirConfig();
                 next.Initial();
                 Assert.False(next.AlwaysShowTrialAlert);
+                AirConfig.Shares.HasShowTrialAlert = false;
+                AfterTheTrialAnswer(AppDelegate.Shares.GetTrial);
+                Assert.False(AirConfig.Shares.HasShowTrialAlert);
                 AirConfig.Shares.AlwaysShowTrialAlert = true;
             });
         }
