@@ -195,7 +195,6 @@ namespace SeldeVia
         DeviceNameChanged,
         DeviceOff,
         DeviceOhter,
-        DeviceOn,
         Linked,
         NoramalNAT,
         Online,
@@ -211,6 +210,7 @@ namespace SeldeVia
         WAN = Wan,
         Status_WAN = Wan,
         Remote = Wan,
+        DeviceOn = Wan,
         Offline = OffLine,
     }
 
