@@ -276,8 +276,9 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// With replace, the old thread is aborted and dropped before a new one is added. Without
-        /// replace, this behaves like the plain Add.
+        /// With replace, the old thread is marked aborted and dropped before a new one is added (.NET
+        /// cannot abort a thread: the old one ends by its own flags). Without replace, this behaves
+        /// like the plain Add.
         /// </summary>
         public ThreadItem Add(string name, bool canAbort, ThreadStart threadStart, bool replace)
         {
@@ -292,7 +293,7 @@ namespace GarroVik
                 {
                     if (thd.IsAlive)
                     {
-                        thd.Abort();
+                        thd.IsAbort = true;
                     }
                     Remove(name);
                 }
