@@ -1,6 +1,7 @@
 // Stand-in of the product's cloud service (*.devicehub.example): sign-in, automatic sign-in and token refresh, the
 // trial query, the phone check before a cast over the internet, the cast status and the user info. Every account is
-// unpaid (vip 0) unless a test made it premium; its trial is what its record in accounts.json says.
+// unpaid (vip 0) unless a test made it premium; its trial is what its record in accounts.json says. A sign-in knocks the
+// account out on its other Macs (push channel, Push.cs).
 using System;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -54,6 +55,8 @@ namespace Cloud
 					return Reply (-3, "wrong password");
 			}
 			var session = state.SignIn (account, (string) q ["unique_id"], (string) q ["mac"]);
+			// The account's other Macs are knocked out; each leaves only if the new sign-in is from a Mac other than itself.
+			Push.ToAccount (state, account.Id, session, "comm_function", s => new JObject { ["uri"] = "/cfunc/knockout/", ["key"] = session.Mac, ["type"] = 0 });
 			var data = User (account, session);
 			data ["utoken"] = session.Token;
 			data ["utoken_expired"] = CloudState.TokenLifetime;

@@ -95,6 +95,8 @@ namespace Cloud
 			Updates.Register (this);
 			Feedback.Register (this);
 			Stats.Register (this);
+			Push.Register (this);
+			Relay.Register (this);
 		}
 
 		// A handler answers with JSON (a JToken, or Sealed), text, bytes, or null for "not found"; path "*" takes every path of

@@ -1,11 +1,12 @@
 // Stand-in of the product's cloud service (*.devicehub.example): the state its answers are computed from.
 // Accounts, config sets and releases are files in its data folder; sessions, feedback reports, uploaded files and the
-// analytics log are written there too. Share codes and the casts that join them live in memory.
+// analytics log are written there too. Share codes, the casts that join them and the open WebSockets live in memory.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
@@ -86,6 +87,10 @@ namespace Cloud
 		public readonly ConcurrentDictionary<string, Session> Sessions;
 		public readonly ConcurrentDictionary<string, ShareCode> ShareCodes = new ConcurrentDictionary<string, ShareCode> ();
 		public readonly ConcurrentDictionary<string, NodeCast> NodeCasts = new ConcurrentDictionary<string, NodeCast> ();
+		// Push channels with the session each subscribed with; device pipes of the sources by code, and of the nodes.
+		public readonly ConcurrentDictionary<WebSocket, Session> Pushes = new ConcurrentDictionary<WebSocket, Session> ();
+		public readonly ConcurrentDictionary<string, WebSocket> Sources = new ConcurrentDictionary<string, WebSocket> ();
+		public readonly ConcurrentDictionary<WebSocket, NodeCast> Nodes = new ConcurrentDictionary<WebSocket, NodeCast> ();
 		public readonly List<Release> Releases;
 		public readonly JObject Configs;
 		public readonly ConcurrentDictionary<string, Upload> Uploads = new ConcurrentDictionary<string, Upload> ();
@@ -191,10 +196,21 @@ namespace Cloud
 			}
 		}
 
-		// Test-only: reachable from no call of the program.
+		// Test-only: reachable from no call of the program. The account's Macs get its new record over the push channel.
 		public void MakePremium (string mail, int days)
 		{
-			FindAccount (mail).PremiumUntil = Now + days * 86400L;
+			var account = FindAccount (mail);
+			account.PremiumUntil = Now + days * 86400L;
+			Push.ToAccount (this, account.Id, null, "user_update", s => new JObject { ["info"] = Cloud.Accounts.User (account, s) }.ToString (Formatting.None));
+		}
+
+		// Test-only, as MakePremium: the password changed elsewhere; the account's Macs are told over the push channel.
+		public void ChangePassword (string mail, string password)
+		{
+			var account = FindAccount (mail);
+			account.Password = password;
+			Write ("accounts.json", Accounts);
+			Push.ToAccount (this, account.Id, null, "comm_function", s => new JObject { ["uri"] = "/cfunc/password_change/" });
 		}
 
 		public int AddReport (JObject report)
