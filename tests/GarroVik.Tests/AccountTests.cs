@@ -29,7 +29,7 @@ namespace GarroVik.Tests
 
         // The body runs on a thread that is the program's main thread while it lasts; a run without StartTests (which
         // runs first, see TestHome.cs) starts the program here through the same start.
-        static void AsTheProgram(Action body)
+        internal static void AsTheProgram(Action body)
         {
             if (AppDelegate.Shares == null)
             {
@@ -57,7 +57,7 @@ namespace GarroVik.Tests
         }
 
         // The main loop turns, as between the user's clicks, until the state is reached or the time is up.
-        static bool Turn(Func<bool> reached, double seconds = 10)
+        internal static bool Turn(Func<bool> reached, double seconds = 10)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
             var timer = NSTimer.CreateRepeatingScheduledTimer(0.02, t =>
@@ -88,7 +88,7 @@ namespace GarroVik.Tests
             AirSocket.Shares.Logout(false);
         }
 
-        static T Outlet<T>(object owner, string name)
+        internal static T Outlet<T>(object owner, string name)
         {
             return (T)owner.GetType().GetProperty(name, Members).GetValue(owner);
         }
@@ -98,12 +98,12 @@ namespace GarroVik.Tests
             return typeof(AppDelegate).GetMethod(method, Members).Invoke(AppDelegate.Shares, args);
         }
 
-        static T Shown<T>() where T : NSWindow
+        internal static T Shown<T>() where T : NSWindow
         {
             return App.Windows.OfType<T>().FirstOrDefault(w => w.IsVisible);
         }
 
-        static void Click(NSButton button)
+        internal static void Click(NSButton button)
         {
             button.PerformClick(button);
         }
