@@ -21,11 +21,12 @@ namespace Foundation
 		static readonly List<Entry> timed = new List<Entry> ();
 		static Thread mainThread;
 		static long order;
+		[ThreadStatic] static int standingIn; // this thread runs a main-thread action inline (no loop is left)
 
 		public static bool IsMainThread {
 			get {
 				var t = mainThread;
-				return t != null && t == Thread.CurrentThread;
+				return standingIn > 0 || (t != null && t == Thread.CurrentThread);
 			}
 		}
 
@@ -105,9 +106,20 @@ namespace Foundation
 		{
 			if (action == null)
 				return;
-			// Before a main thread is marked, and once it has ended, no loop is left to wait for.
-			if (mainThread == null || IsMainThread || !mainThread.IsAlive) {
+			if (IsMainThread) {
 				action ();
+				return;
+			}
+			// Before a main thread is marked, and once it has ended, no loop is left to wait for: this thread is the
+			// main thread while the action runs, as the action expects.
+			var main = mainThread;
+			if (main == null || !main.IsAlive) {
+				standingIn++;
+				try {
+					action ();
+				} finally {
+					standingIn--;
+				}
 				return;
 			}
 			ExceptionDispatchInfo error = null;
