@@ -215,6 +215,15 @@ namespace Cloud
 			Push.ToAccount (this, account.Id, null, "comm_function", s => new JObject { ["uri"] = "/cfunc/password_change/" });
 		}
 
+		// Test-only, as MakePremium: the account's phone number verified on the web page; its Macs are told so over the push
+		// channel (user_update bind_phone).
+		public void VerifyPhone (string mail)
+		{
+			var account = FindAccount (mail);
+			account.PhoneVerified = true;
+			Push.ToAccount (this, account.Id, null, "user_update", s => new JObject { ["name"] = "bind_phone" }.ToString (Formatting.None));
+		}
+
 		public int AddReport (JObject report)
 		{
 			lock (Reports) {
