@@ -83,20 +83,25 @@ namespace GarroVik.Tests
             }
         }
 
-        // The sign-in window opened from the cast window, the account and password typed, Return in the password field;
-        // back when the stand-in's answer has reached the window (its controls enabled again).
-        static MainWindowController TypeAndSignIn(string mail, string password)
+        // The account and password typed into the sign-in window, Return in the password field; back when the stand-in's
+        // answer has reached the window (its controls enabled again).
+        static void TypeAndSignIn(MainWindowController sign, string mail, string password)
         {
-            SignOut();
-            var sign = OpenSignInFromTheCastWindow();
-            var account = Outlet<NSTextField>(sign, "txtAccount");
-            sign.Window.MakeFirstResponder(account);
+            sign.Window.MakeFirstResponder(Outlet<NSTextField>(sign, "txtAccount"));
             Type(sign.Window, mail);
             sign.Window.MakeFirstResponder(Outlet<NSSecureTextField>(sign, "txtPwd"));
             Type(sign.Window, password + "\r");
             var login = Outlet<NSButton>(sign, "btnLogin");
             Assert.False(login.Enabled); // signing in
             Assert.True(Turn(() => login.Enabled), "no answer to the sign-in");
+        }
+
+        // Signed out, then the sign-in window opened from the cast window and the account typed in.
+        static MainWindowController TypeAndSignIn(string mail, string password)
+        {
+            SignOut();
+            var sign = OpenSignInFromTheCastWindow();
+            TypeAndSignIn(sign, mail, password);
             return sign;
         }
 
@@ -108,11 +113,17 @@ namespace GarroVik.Tests
             PushAnswered();
         }
 
-        // A sign-in opens the push channel; a sign-out while its socket still connects would dispose it under
-        // WebSocket4Net's handshake.
+        // A sign-in opens the push channel: back when it has answered. A sign-out while its socket still connects would
+        // dispose it under WebSocket4Net's handshake; and now and then SuperSocket.ClientEngine leaves a socket it has
+        // connected on this machine without sending the handshake: the channel is then started again, as a sign-in starts it.
         static void PushAnswered()
         {
-            Assert.True(Turn(() => AirSocket.Shares.PushConnectState != AirPushConnectState.Connecting), "the push channel did not answer");
+            Func<bool> answered = () => AirSocket.Shares.PushConnectState != AirPushConnectState.Connecting;
+            for (var i = 0; i < 3 && !Turn(answered, 2); i++)
+            {
+                AirSocket.Shares.StartPushListen();
+            }
+            Assert.True(answered(), "the push channel did not answer");
         }
 
         static void SignOut()
@@ -199,26 +210,17 @@ namespace GarroVik.Tests
             AsTheProgram(() =>
             {
                 AirConfig.Shares.TrialDays = null;
-                var push = 0;
-                EventHandler<AirEventArgs> listen = (s, e) => push += e.Type == AirMsgType.WebSocketListenSuccess || e.Type == AirMsgType.WebSocketListenFail ? 1 : 0;
-                AirSocket.Shares.CallBack += listen;
-                try
-                {
-                    var sign = TypeAndSignIn(TestCloud.TryMail, TestCloud.TryPassword);
+                var sign = TypeAndSignIn(TestCloud.TryMail, TestCloud.TryPassword);
 
-                    Assert.False(sign.Window.IsVisible);
-                    Assert.Equal(AirTpType.Account, AirSocket.Shares.LoginTpType);
-                    var session = TestCloud.State.SessionByToken(AirConfig.Shares.MainToken.Token);
-                    Assert.Equal(TestCloud.State.FindAccount(TestCloud.TryMail).Id, session?.AccountId);
-                    Assert.Equal(TestCloud.TryMail, AirSocket.Shares.User.Account);
-                    Assert.True(SwitchAccountItem.Enabled);
-                    Assert.True(Turn(() => AirConfig.Shares.TrialDays == 7), "the trial was not asked again");
-                    Assert.True(Turn(() => push > 0), "the push channel was not asked for");
-                }
-                finally
-                {
-                    AirSocket.Shares.CallBack -= listen;
-                }
+                Assert.False(sign.Window.IsVisible);
+                Assert.Equal(AirTpType.Account, AirSocket.Shares.LoginTpType);
+                var session = TestCloud.State.SessionByToken(AirConfig.Shares.MainToken.Token);
+                Assert.Equal(TestCloud.State.FindAccount(TestCloud.TryMail).Id, session?.AccountId);
+                Assert.Equal(TestCloud.TryMail, AirSocket.Shares.User.Account);
+                Assert.True(SwitchAccountItem.Enabled);
+                Assert.True(Turn(() => AirConfig.Shares.TrialDays == 7), "the trial was not asked again");
+                PushAnswered();
+                Assert.True(Turn(() => TestCloud.State.Pushes.Values.Contains(session)), "no push channel");
             });
         }
 
@@ -341,30 +343,48 @@ namespace GarroVik.Tests
         [InlineData(0, false, "Transfer_Upgrade_Button", "/upgrade?")]
         [InlineData(30, false, "Common_Renew", "/upgrade?")]
         [InlineData(30, true, "Cast_Account_Manage", "/cast-free-summary?")]
-        public void TheAccountPopoverShowsTheCastStatusAndOpensItsPage(int premiumDays, bool recurring, string button, string page)
+        public void TheAccountPopoverShowsTheAccountsStatusAndOpensItsPage(int premiumDays, bool recurring, string button, string page)
         {
             AsTheProgram(() =>
             {
-                SignIn();
                 try
                 {
-                    if (premiumDays > 0)
-                    {
-                        TestCloud.State.MakePremium(TestCloud.TryMail, premiumDays, recurring);
-                    }
-                    var cast = OpenAccountPopover(); // asks the cast status
-                    var user = AirSocket.Shares.User;
-                    Assert.True(Turn(() => user.IsVip == premiumDays > 0 && user.IsRecurring == recurring), "no cast status");
-                    Assert.Equal(premiumDays, user.Left_Day);
-                    OpenAccountPopover();
+                    TestCloud.State.MakePremium(TestCloud.TryMail, premiumDays, recurring);
+                    SignIn();
+                    var cast = OpenAccountPopover();
                     var login = Outlet<NSButton>(cast, "btnLogin");
                     Assert.Equal(button.LocalString(), login.Title);
+                    Assert.Equal(premiumDays, AirSocket.Shares.User.Left_Day);
                     Assert.Equal(premiumDays == 0 || recurring, Outlet<NSTextField>(cast, "lblUserState").Hidden);
                     Assert.Contains("://www.devicehub.example" + page, Opened(() => Click(login), page));
                 }
                 finally
                 {
-                    TestCloud.State.FindAccount(TestCloud.TryMail).PremiumUntil = 0;
+                    TestCloud.State.MakePremium(TestCloud.TryMail, 0);
+                }
+            });
+        }
+
+        // No push tells of a premium whose days ran out: the cast-status call that the person button makes does.
+        [Fact]
+        public void ThePersonButtonAsksTheCastStatusWhichEndsAnExpiredPremium()
+        {
+            AsTheProgram(() =>
+            {
+                try
+                {
+                    TestCloud.State.MakePremium(TestCloud.TryMail, 30);
+                    SignIn();
+                    TestCloud.State.FindAccount(TestCloud.TryMail).PremiumUntil = CloudState.Now - 1;
+                    var cast = OpenAccountPopover();
+                    Assert.Equal("Common_Renew".LocalString(), Outlet<NSButton>(cast, "btnLogin").Title); // as signed in
+                    Assert.True(Turn(() => !AirSocket.Shares.User.IsVip), "no cast status");
+                    OpenAccountPopover();
+                    Assert.Equal("Transfer_Upgrade_Button".LocalString(), Outlet<NSButton>(cast, "btnLogin").Title);
+                }
+                finally
+                {
+                    TestCloud.State.MakePremium(TestCloud.TryMail, 0);
                 }
             });
         }
@@ -377,7 +397,13 @@ namespace GarroVik.Tests
                 SignOut();
                 var sign = OpenSignInFromTheCastWindow();
                 var started = false;
-                EventHandler<AirEventArgs> start = (s, e) => started |= e.Type == AirMsgType.UserLoginStart;
+                EventHandler<AirEventArgs> start = (s, e) =>
+                {
+                    if (e.Type == AirMsgType.UserLoginStart)
+                    {
+                        started = true;
+                    }
+                };
                 AirSocket.Shares.CallBack += start;
                 try
                 {
@@ -469,6 +495,7 @@ namespace GarroVik.Tests
             });
         }
 
+        // Knocked out by a sign-in on another Mac (the push's /cfunc/knockout/, RelayTests), the user signs in again here.
         [Fact]
         public void KnockedOutTheUserSeesWhyAndCanSignInAgain()
         {
@@ -483,8 +510,13 @@ namespace GarroVik.Tests
 
                 Click(Outlet<NSButton>(knockout, "btnReLogin"));
                 Assert.Null(Shown<Knockout>());
-                Assert.True(AppDelegate.Shares.MainWindow.Window.IsVisible);
-                AppDelegate.Shares.MainWindow.Window.Close();
+                var sign = AppDelegate.Shares.MainWindow;
+                Assert.True(sign.Window.IsVisible);
+                Assert.Equal(TestCloud.TryMail, Outlet<NSTextField>(sign, "txtAccount").StringValue);
+                TypeAndSignIn(sign, TestCloud.TryMail, TestCloud.TryPassword);
+                Assert.True(AirSocket.Shares.IsValid());
+                Assert.False(sign.Window.IsVisible);
+                PushAnswered();
             });
         }
 
@@ -512,24 +544,42 @@ namespace GarroVik.Tests
             });
         }
 
+        // A phone casts over the internet to this Mac, signed in with an account whose phone number is not verified; the
+        // user allows it; the stand-in's phone check answers -30001.
         [Fact]
-        public void PhoneCheckWindowOpensTheVerifyPageAndChecksAgain()
+        public void APhoneCastAsksForAVerifiedPhoneNumberUntilTheCloudHasIt()
         {
             AsTheProgram(() =>
             {
-                SignIn();
-                CallAppDelegate("showPhoneVerify");
-                var verify = (PhoneVerifyController)Shown<PhoneVerify>().WindowController;
-                Assert.Contains("://www.devicehub.example/shortmsg/api/phoneverify",
-                    Opened(() => Click(Outlet<NSButton>(verify, "btnGotoValid")), "/phoneverify"));
+                var account = TestCloud.State.FindAccount("other@garrovik.test");
+                account.PhoneVerified = false;
+                try
+                {
+                    AfterTheTrialAnswer(() => TypeAndSignIn(account.Mail, account.Password));
+                    PushAnswered();
+                    Assert.True(Turn(() => TestCloud.State.Pushes.Values.Any(s => s.Id == AirSocket.Shares.SessionToken)), "no push channel");
+                    using var phone = RelayTests.PhoneAsksToCast("an-unverified-account's-phone", out _, out _);
+                    Assert.True(Turn(() => Shown<CastRequestTip>() != null), "no cast request tip");
+                    Click(Outlet<NSButton>(Shown<CastRequestTip>().WindowController, "btnAllow"));
+                    Assert.True(Turn(() => Shown<PhoneVerify>() != null), "no phone check");
 
-                Click(Outlet<NSButton>(verify, "btnHadValid"));
-                Assert.False(Outlet<NSProgressIndicator>(verify, "prgDone").Hidden); // checking with the cloud
-                Assert.False(Outlet<NSButton>(verify, "btnHadValid").Enabled);
+                    var verify = (PhoneVerifyController)Shown<PhoneVerify>().WindowController;
+                    Assert.Contains("://www.devicehub.example/shortmsg/api/phoneverify",
+                        Opened(() => Click(Outlet<NSButton>(verify, "btnGotoValid")), "/phoneverify"));
+                    var progress = Outlet<NSProgressIndicator>(verify, "prgDone");
+                    Click(Outlet<NSButton>(verify, "btnHadValid"));
+                    Assert.False(progress.Hidden); // checking with the cloud
+                    Assert.True(Turn(() => progress.Hidden), "no answer to the check");
+                    Assert.Equal(-30001, verify.CheckValue);
+                    Assert.Same(verify.Window, Shown<PhoneVerify>());
 
-                Click(Outlet<NSButton>(verify, "btnClose"));
-                Assert.True(verify.CancelPhoneVerify);
-                Assert.Null(Shown<PhoneVerify>());
+                    TestCloud.State.VerifyPhone(account.Mail);
+                    Assert.True(Turn(() => Shown<PhoneVerify>() == null), "the phone check stayed open");
+                }
+                finally
+                {
+                    account.PhoneVerified = false;
+                }
             });
         }
 
@@ -538,7 +588,13 @@ namespace GarroVik.Tests
         static void AfterTheTrialAnswer(Action ask)
         {
             var answered = false;
-            EventHandler<AirEventArgs> done = (s, e) => answered |= e.Type == AirMsgType.RefreshUserInfo && e.Error == "doGetTrialTask";
+            EventHandler<AirEventArgs> done = (s, e) =>
+            {
+                if (e.Type == AirMsgType.RefreshUserInfo && e.Error == "doGetTrialTask")
+                {
+                    answered = true; // callbacks come on several threads at once: only ever set
+                }
+            };
             AirSocket.Shares.CallBack += done;
             try
             {

@@ -130,6 +130,36 @@ namespace GarroVik.Tests
             }
         }
 
+        // The code this Mac shows, as the cast window asks for it (its source pipe on the relay); a phone checks the code,
+        // joins the relay as a node and asks to cast: a phone of a paid account over the internet. The Mac's answers come
+        // back on the phone's socket, their bodies sealed with the key.
+        internal static ClientWebSocket PhoneAsksToCast(string uniqueId, out byte[] key, out JObject request)
+        {
+            var shown = false;
+            AirSocket.Shares.RefreshShareCode(false, (s, e) => shown = true);
+            var mac = AirSocket.Shares.CastClient;
+            Assert.True(AccountTests.Turn(() => shown && TestCloud.State.Sources.ContainsKey(mac.TargetID)), "no source pipe");
+
+            var data = Call("http://uct.devicehub.example/20_12_30/referral/check_share_code_exsits", new JObject { ["code"] = mac.TargetID, ["unique_id"] = uniqueId }, false)["data"];
+            var rsKey = (string)data["cast_key"];
+            key = BodyKey(rsKey, (string)data["unique_id"]);
+            using var des = DES.Create();
+            des.Key = key;
+            var phone = new ClientWebSocket();
+            phone.ConnectAsync(new Uri(string.Format("{0}/data?type=node&key={1}&rs_key={2}&token={3}", data["forward_url"]["wss"], mac.TargetID, rsKey, data["token"])), CancellationToken.None).Wait();
+            request = new JObject
+            {
+                ["command"] = "remote_support/connect",
+                ["pid"] = "1_" + rsKey,
+                ["device_info"] = new JObject { ["name"] = "Phone", ["unique_id"] = uniqueId, ["device_type"] = 1, ["app_version"] = "100", ["manu"] = "Maker", ["model"] = "P1", ["use_wifi"] = 0, ["os_version"] = "14" },
+                ["user_info"] = new JObject { ["account_id"] = "2002", ["isvip"] = 1 },
+            };
+            var body = Convert.ToHexString(des.EncryptCbc(Encoding.UTF8.GetBytes(request.ToString()), key, PaddingMode.PKCS7)).ToLowerInvariant();
+            var frame = new JObject { ["from"] = "android", ["ptype"] = "share_request", ["bid"] = 1, ["etype"] = 4, ["rskey"] = rsKey, ["body"] = body };
+            phone.SendAsync(Encoding.UTF8.GetBytes(frame.ToString()), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+            return phone;
+        }
+
         // The user refuses: allowing starts the cast itself (TURN settings, set_config to the phone), which is the cast
         // window's job, not the relay's.
         [Fact]
@@ -137,32 +167,12 @@ namespace GarroVik.Tests
         {
             AccountTests.AsTheProgram(() =>
             {
-                // The code this Mac shows, as the cast window asks for it; its source pipe is on the relay.
-                var shown = false;
-                AirSocket.Shares.RefreshShareCode(false, (s, e) => shown = true);
-                var mac = AirSocket.Shares.CastClient;
-                Assert.True(AccountTests.Turn(() => shown && TestCloud.State.Sources.ContainsKey(mac.TargetID)), "no source pipe");
-
-                // The phone checks the code, joins the relay as a node and asks to cast: a phone of a paid account over the
-                // internet, which the Mac does not trust yet.
-                var data = Call("http://uct.devicehub.example/20_12_30/referral/check_share_code_exsits", new JObject { ["code"] = mac.TargetID, ["unique_id"] = "a-phone" }, false)["data"];
-                var rsKey = (string)data["cast_key"];
-                var key = BodyKey(rsKey, (string)data["unique_id"]);
+                // A phone the Mac does not trust yet.
+                using var phone = PhoneAsksToCast("a-phone", out var key, out var request);
+                var rsKey = ((string)request["pid"]).Substring(2);
                 using var des = DES.Create();
                 des.Key = key;
-                using var phone = new ClientWebSocket();
-                phone.ConnectAsync(new Uri(string.Format("{0}/data?type=node&key={1}&rs_key={2}&token={3}", data["forward_url"]["wss"], mac.TargetID, rsKey, data["token"])), CancellationToken.None).Wait();
-                var request = new JObject
-                {
-                    ["command"] = "remote_support/connect",
-                    ["pid"] = "1_" + rsKey,
-                    ["device_info"] = new JObject { ["name"] = "Phone", ["unique_id"] = "a-phone", ["device_type"] = 1, ["app_version"] = "100", ["manu"] = "Maker", ["model"] = "P1", ["use_wifi"] = 0, ["os_version"] = "14" },
-                    ["user_info"] = new JObject { ["account_id"] = "2002", ["isvip"] = 1 },
-                };
-                var body = Convert.ToHexString(des.EncryptCbc(Encoding.UTF8.GetBytes(request.ToString()), key, PaddingMode.PKCS7)).ToLowerInvariant();
-                var frame = new JObject { ["from"] = "android", ["ptype"] = "share_request", ["bid"] = 1, ["etype"] = 4, ["rskey"] = rsKey, ["body"] = body };
                 var response = ShareResponse(phone);
-                phone.SendAsync(Encoding.UTF8.GetBytes(frame.ToString()), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
 
                 Assert.True(AccountTests.Turn(() => AccountTests.Shown<CastRequestTip>() != null), "no cast request tip");
                 AccountTests.Click(AccountTests.Outlet<NSButton>(AccountTests.Shown<CastRequestTip>().WindowController, "btnRefused"));
