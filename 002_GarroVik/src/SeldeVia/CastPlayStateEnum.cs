@@ -9,13 +9,15 @@ namespace SeldeVia
         Idle,
         Open,
         Connected,
-        Casting,
         Playing,
-        Mirroring,
         Stopped,
-        Disconnected,
         UserDisconnected,
         Abnormal,
-        Error
+        Error,
+        // The same states under the other names the app reads them by: a receiver or session that is up, and one that
+        // has ended.
+        Casting = Connected,
+        Mirroring = Connected,
+        Disconnected = Open
     }
 }

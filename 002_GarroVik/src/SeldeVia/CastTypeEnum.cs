@@ -12,12 +12,8 @@ namespace SeldeVia
         ShareCast,
         LiveCast,
         CAST_TYPE_NORMAL_LAN,
-        ws,
         Air,
         AirPlayStreaming,
-        Usb,
-        UsbCast,
-        iOSUsb,
         Live,
         Living,
         Screen,
@@ -25,6 +21,11 @@ namespace SeldeVia
         Sharing,
         ClassroomSharing,
         EquipmentMonitoring,
-        MobileDevicesCast
+        MobileDevicesCast,
+        // A phone over USB under the other names the app sets it by.
+        ws = UsbPlay,
+        Usb = UsbPlay,
+        UsbCast = UsbPlay,
+        iOSUsb = UsbPlay
     }
 }
