@@ -15,14 +15,14 @@ namespace SeldeVia
         Air,
         AirPlayStreaming,
         Live,
-        Living,
         Screen,
-        ShareDesktop,
         Sharing,
         ClassroomSharing,
         EquipmentMonitoring,
         MobileDevicesCast,
-        // A phone over USB under the other names the app sets it by.
+        // The same types under the other names the app sets them by.
+        ShareDesktop = ShareCast,
+        Living = LiveCast,
         ws = UsbPlay,
         Usb = UsbPlay,
         UsbCast = UsbPlay,

@@ -1,5 +1,6 @@
 // Stand-in for the macOS AppKit framework: NSEvent and NSTouch, holding only the members this program calls.
-// An event is a state object: type, location, keys, modifier flags; no input device feeds events on this host: a key press comes through NSApplication.SendEvent.
+// An event is a state object: type, location, keys, modifier flags; no input device feeds events on this host, so whoever
+// plays the user makes key events and sends them to the application (NSApplication.SendEvent) or a window (NSWindow.SendEvent).
 using System;
 using System.Collections.Generic;
 using CoreGraphics;
@@ -19,6 +20,7 @@ namespace AppKit
 		public virtual NSEventModifierMask ModifierFlags { get; private set; }
 		public virtual nint ClickCount { get; private set; }
 		public virtual ushort KeyCode { get; private set; }
+		public virtual string Characters { get; private set; } = "";
 		public virtual string CharactersIgnoringModifiers { get; private set; } = "";
 		public virtual nfloat DeltaX { get; private set; }
 		public virtual nfloat DeltaY { get; private set; }
@@ -37,8 +39,8 @@ namespace AppKit
 		public static NSEvent MouseEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, nint eNum, nint cCount, float pressure)
 			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, ClickCount = cCount };
 
-		public static NSEvent KeyEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, string characters, string unmodCharacters, bool isARepeat, ushort code)
-			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, KeyCode = code, CharactersIgnoringModifiers = unmodCharacters ?? "" };
+		public static NSEvent KeyEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, string keys, string ukeys, bool isARepeat, ushort code)
+			=> new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Characters = keys ?? "", CharactersIgnoringModifiers = ukeys ?? "", KeyCode = code };
 
 		// The local monitors of the event's kind see it in turn; one that answers null swallows it.
 		internal static NSEvent Monitor (NSEvent e)
