@@ -57,10 +57,12 @@ namespace SeldeVia
         Ok = OK,
         Unknow = Unknown,
         Contecting = Connecting,
-        connected = Connected,
         disconnected = Disconnected,
         offline = Offline,
         fail = Fail,
+        // A cast the window has just joined (onConnectDevice) waits for its stream in None: the stream's connect and its
+        // first frame go on from there.
+        connected = None,
         // A share's device is Ready once added as a cast device, as its pipe opens (AirSocket.AddCastDevice).
         Busy = Ready
     }
