@@ -17,7 +17,9 @@ namespace AppKit
 		public NSText (NSCoder coder) : base (coder) { }
 
 		public virtual string Value { get; set; } = "";
-		public virtual NSFont Font { get; set; }
+		NSFont font;
+		// With none set, the text is in the system font, as a text view from a nib has it.
+		public virtual NSFont Font { get => font ?? NSFont.SystemFontOfSize (NSFont.SystemFontSize); set => font = value; }
 		public virtual NSColor TextColor { get; set; }
 		public virtual NSColor BackgroundColor { get; set; }
 		public virtual bool DrawsBackground { get; set; } = true;
