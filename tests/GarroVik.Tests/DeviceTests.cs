@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -36,6 +38,35 @@ namespace GarroVik.Tests
 			=> typeof (iOSAirPlay).GetMethod (callback, BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, args);
 
 		// The main loop runs what the program's threads hand to it until the state is reached.
+		// A sender's frame as the receiver hands it on: a few BGRA pixels.
+		static void Frame (string handle, string deviceId)
+		{
+			var frame = Marshal.AllocHGlobal (4 * 4 * 4);
+			try {
+				Receiver ("OnRenderVideo", handle, deviceId, frame, 4, 4);
+			} finally {
+				Marshal.FreeHGlobal (frame);
+			}
+		}
+
+		const string Sender = "{\"osBuildVersion\":\"21A\",\"osName\":\"iPhone OS\",\"osVersion\":\"17.0\",\"remoteDeviceName\":\"Test iPhone\",\"remoteModel\":\"iPhone15,2\",\"remoteIP\":\"127.0.0.1\",\"remoteMacAddress\":\"AA:BB:CC:00:11:22\"}";
+
+		// Signed in with the cloud stand-in's try account; only the stand-in's own test call makes it premium.
+		static void SignIn (bool premium)
+		{
+			TestCloud.State.MakePremium (TestCloud.TryMail, premium ? 30 : 0);
+			AirSocket.Shares.Login (TestCloud.TryMail, TestCloud.TryPassword, false, false);
+			Assert.True (AirSocket.Shares.IsValid ());
+		}
+
+		static int ControlLogs () => TestCloud.State.Counts.TryGetValue ("cast.devicehub.example/stat/api/json/control_logs", out var n) ? n : 0;
+
+		static void SignOut ()
+		{
+			AirSocket.Shares.Logout (false);
+			TestCloud.State.MakePremium (TestCloud.TryMail, 0);
+		}
+
 		static void WaitFor (Func<bool> done, int seconds = 10)
 		{
 			var until = DateTime.UtcNow.AddSeconds (seconds);
@@ -90,6 +121,46 @@ namespace GarroVik.Tests
 			Detector (new USBDeviceConnectEventArgs { Connected = false, Device = phone });
 		}
 
+		// The "more devices" button of the cast window's USB tab, then the phone chosen in its menu.
+		static void ChooseMore (CastMainController cast, AirDevice phone)
+		{
+			Outlet<NSButton> (cast, "btnSelectUsbPlay").PerformClick (null);
+			Outlet<NSButton> (cast, "btnMoreUsbDevices").PerformClick (null);
+			Click (Field<NSMenu> (cast, "_popupMoreDevices").Items.Select (i => i.View).OfType<tbDeviceMenuItemView> ().Single (v => v.Device == phone));
+		}
+
+		// What the program has logged since a mark (the log's length then).
+		static long LogMark () => new FileInfo (Log.DefaultLogFile).Length;
+
+		static string LogSince (long mark)
+		{
+			using (var log = new FileStream (Log.DefaultLogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)) {
+				log.Seek (mark, SeekOrigin.Begin);
+				return new StreamReader (log).ReadToEnd ();
+			}
+		}
+
+		// The alert sheet on a window, answered with OK once its message is read.
+		static string Alerted (CastMainController cast)
+		{
+			var alert = Assert.IsType<AlertController> (cast.Window.AttachedSheet?.WindowController);
+			var message = alert.MessageText;
+			alert.PerformClick (AlertController.Code1000);
+			return message;
+		}
+
+		// A frame of the phone's screen as libscrcpy hands it to the cast: a few BGRA pixels.
+		static void PhoneFrame (CastMainController cast, AirDevice phone)
+		{
+			var play = Field<AndroidUsbPlay> (cast, "_androidUsbPlay");
+			var frame = Marshal.AllocHGlobal (4 * 4 * 4);
+			try {
+				typeof (AndroidUsbPlay).GetMethod ("onVideoCallback", BindingFlags.Instance | BindingFlags.NonPublic).Invoke (play, new object [] { IntPtr.Zero, phone.DeviceID, frame, 16, 4, 4, 0L });
+			} finally {
+				Marshal.FreeHGlobal (frame);
+			}
+		}
+
 		static void Detector (USBDeviceConnectEventArgs e)
 			=> ((Action<USBDeviceConnectEventArgs>) typeof (USBDetector).GetField ("ConnectionChanged", BindingFlags.Static | BindingFlags.NonPublic).GetValue (null)) (e);
 
@@ -114,7 +185,8 @@ namespace GarroVik.Tests
 			}
 
 			app.ShowSetting (2);
-			var airPlay = Outlet<NSButton> (Shown<MCSettingController> (), "btnAirPlayState");
+			var setting = Shown<MCSettingController> ();
+			var airPlay = Outlet<NSButton> (setting, "btnAirPlayState");
 			airPlay.PerformClick (null);
 			Assert.False (AirConfig.Shares.AirPlayServerStatus);
 			Assert.Equal (CastPlayStateEnum.Open, iOSAirPlay.Status);
@@ -122,6 +194,7 @@ namespace GarroVik.Tests
 			Assert.True (AirConfig.Shares.AirPlayServerStatus);
 			Assert.Equal (CastPlayStateEnum.Connected, iOSAirPlay.Status);
 			Assert.NotEqual (started, iOSAirPlay.CurrentHandle);
+			setting.Close ();
 		}
 
 		// B4: the first sign-in result starts the USB detection, which finds no phone on this host; a phone the detector
@@ -157,14 +230,12 @@ namespace GarroVik.Tests
 			var cast = CastWindow (app);
 			var phones = new [] { Plug ("USB0011", "33"), Plug ("USB0012", "33"), Plug ("USB0013", "33"), Plug ("USB0014", "33") };
 			try {
-				var more = Outlet<NSButton> (cast, "btnMoreUsbDevices");
-				Assert.False (more.Hidden);
-				more.PerformClick (null);
-				var choice = Assert.IsType<tbDeviceMenuItemView> (Assert.Single (Field<NSMenu> (cast, "_popupMoreDevices").Items).View);
-				Assert.Same (phones [0], choice.Device);
-				Click (choice);
-				Assert.Equal (ShowCastTipEnum.FreeCastPlay, Shown<CastRequestTipController> ().ShowTipType);
+				Assert.False (Outlet<NSButton> (cast, "btnMoreUsbDevices").Hidden);
+				ChooseMore (cast, phones [0]);
+				var tip = Shown<CastRequestTipController> ();
+				Assert.Equal (ShowCastTipEnum.FreeCastPlay, tip.ShowTipType);
 				Assert.Null (app.GetDeviceWindow (phones [0].DeviceID));
+				tip.Close ();
 			} finally {
 				foreach (var phone in phones)
 					Unplug (phone);
@@ -179,21 +250,163 @@ namespace GarroVik.Tests
 			Program ();
 			Assert.True (iOSAirPlay.StartService (Common.NewGuid ()));
 			var handle = iOSAirPlay.CurrentHandle;
-			Receiver ("OnConnected", handle, "AA:BB:CC:00:11:22", "{\"osBuildVersion\":\"21A\",\"osName\":\"iPhone OS\",\"osVersion\":\"17.0\",\"remoteDeviceName\":\"Test iPhone\",\"remoteModel\":\"iPhone15,2\",\"remoteIP\":\"127.0.0.1\",\"remoteMacAddress\":\"AA:BB:CC:00:11:22\"}");
+			Receiver ("OnConnected", handle, "AA:BB:CC:00:11:22", Sender);
 			var tip = Shown<CastRequestTipController> ();
 			Assert.NotNull (tip);
 			Assert.Equal (ShowCastTipEnum.FreeCastPlay, tip.ShowTipType);
 			var device = AirSocket.Shares.TempDevices.Single (d => d.DeviceID == "AA:BB:CC:00:11:22");
 			Assert.DoesNotContain (AirSocket.Shares.CastDevices, d => d.DeviceID == "AA:BB:CC:00:11:22");
 
-			var frame = Marshal.AllocHGlobal (4 * 4 * 4);
-			try {
-				Receiver ("OnRenderVideo", handle, device.DeviceID, frame, 4, 4);
-			} finally {
-				Marshal.FreeHGlobal (frame);
-			}
+			Frame (handle, device.DeviceID);
 			WaitFor (() => iOSAirPlay.CurrentHandle != handle && !AirSocket.Shares.TempDevices.Contains (device));
 			Assert.Equal (CastPlayStateEnum.Connected, iOSAirPlay.Status);
+			tip.Close ();
+		}
+
+		// J21 and B13: a paid user's sender is shown in the cast window; its first frame keeps the screen awake and looks
+		// for the iPhone's Bluetooth link, and closing the cast lets the screen sleep again.
+		[Fact]
+		public void AirPlayFromAPremiumUserIsShownAndKeepsTheScreenAwake ()
+		{
+			var app = Program ();
+			SignIn (true);
+			try {
+				Assert.True (iOSAirPlay.StartService (Common.NewGuid ()));
+				var handle = iOSAirPlay.CurrentHandle;
+				Receiver ("OnConnected", handle, "AA:BB:CC:00:11:33", Sender);
+				var cast = app.GetDeviceWindow ("AA:BB:CC:00:11:33");
+				Assert.True (cast?.CurrentDevice.IsAirPlay);
+				Assert.False (IOKit.IsDisableScreenSleep);
+				var controlLogs = ControlLogs ();
+				Frame (handle, "AA:BB:CC:00:11:33");
+				WaitFor (() => IOKit.IsDisableScreenSleep);
+				// J24: the Bluetooth link to the iPhone is looked for over libDIHConfig; no phone is paired on this host,
+				// which the control log tells the cloud.
+				WaitFor (() => ControlLogs () > controlLogs);
+				Frame (handle, "AA:BB:CC:00:11:33");
+				WaitFor (() => cast.IsRunning);
+
+				var buttons = typeof (tbStandWindowButtonView).GetField ("_buttons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (((tbNSWindow) cast.Window).TitleView);
+				((List<tbStandardWindowButton>) buttons).Single (b => b.ButtonStyle == StandWindowButtonEnum.Close).PerformClick (null);
+				var sure = Assert.IsType<AlertController> (cast.Window.AttachedSheet?.WindowController);
+				sure.PerformClick ((int) AirAlertButtonEnum.Default);
+				Assert.False (IOKit.IsDisableScreenSleep);
+				Assert.Null (app.GetDeviceWindow ("AA:BB:CC:00:11:33"));
+			} finally {
+				SignOut ();
+			}
+		}
+
+		// J22: for a paid user a phone chosen from the "more devices" menu is checked in turn: with no SDK level from adb
+		// the USB-debugging guide opens; from Android 5 its cast starts in libscrcpy, and the screen-off button reaches it.
+		[Fact]
+		public void AndroidOverUsbFromTheMoreDevicesMenuStartsForAPremiumUser ()
+		{
+			var app = Program ();
+			SignIn (true);
+			AirConfig.Shares.AllowUsbConnect = false;
+			var cast = CastWindow (app);
+			var phones = new [] { Plug ("USB0031", ""), Plug ("USB0032", "33"), Plug ("USB0033", "33"), Plug ("USB0034", "33") };
+			try {
+				ChooseMore (cast, phones [0]);
+				var guide = Shown<AndroidUSBGuidController> ();
+				Assert.NotNull (guide);
+				Assert.Null (cast.CurrentDevice);
+				AirHelper.KillAdb ();
+				guide.Close ();
+
+				phones [0].SDKApiLevel = "33"; // as adb reports it once USB debugging is allowed
+				ChooseMore (cast, phones [0]);
+				Assert.Same (phones [0], cast.CurrentDevice);
+				// The session has set libscrcpy's environment and handed it its callbacks before it starts.
+				var play = Field<AndroidUsbPlay> (cast, "_androidUsbPlay");
+				WaitFor (() => Field<object> (play, "_setClipboardCallback") != null);
+				Outlet<NSButton> (cast, "btnAndroidScrOff").PerformClick (null);
+
+				// Unplugged, the phone's cast ends with an alert saying so.
+				Unplug (phones [0]);
+				Alerted (cast);
+				Assert.DoesNotContain (phones [0], AirSocket.Shares.CastDevices);
+			} finally {
+				foreach (var phone in phones)
+					Unplug (phone);
+				SignOut ();
+			}
+		}
+
+		// J22 and B4: one phone over USB per platform at a time, and Android 5 or later: a phone plugged in casts by itself
+		// for a paid user only under both rules, and a phone chosen from the menu against them gets the alert saying why.
+		[Fact]
+		public void AndroidOverUsbTakesOnePhoneAtATimeFromAndroid5 ()
+		{
+			var app = Program ();
+			SignIn (true);
+			AirConfig.Shares.AllowUsbConnect = true;
+			var phones = new [] { Plug ("USB0041", "19"), Plug ("USB0042", "33") };
+			try {
+				Assert.Null (app.GetDeviceWindow ("USB0041"));
+				var first = app.GetDeviceWindow ("USB0042");
+				Assert.True (first?.CurrentDevice.IsUsbPlay);
+				var cast = CastWindow (app);
+				phones = phones.Concat (new [] { Plug ("USB0043", "33"), Plug ("USB0044", "33") }).ToArray ();
+				Assert.Null (app.GetDeviceWindow ("USB0043"));
+
+				ChooseMore (cast, phones [0]);
+				Assert.Equal (string.Format ("Cast_USBConnectLimit_Text".LocalString (), "Android"), Alerted (cast));
+				Unplug (phones [1]);
+				Alerted (first);
+				AirConfig.Shares.AllowUsbConnect = false;
+				phones = phones.Append (Plug ("USB0045", "33")).ToArray ();
+				ChooseMore (cast, phones [0]);
+				Assert.Equal ("Cast_OnlySupportAndroid5x_Prompt".LocalString (), Alerted (cast));
+				Assert.Null (cast.CurrentDevice);
+			} finally {
+				foreach (var phone in phones)
+					Unplug (phone);
+				SignOut ();
+			}
+		}
+
+		// B13 and J24: a phone's cast over USB keeps the screen awake from its first frame and has its control on; the
+		// navigation buttons, a hot key and typed text go to the phone through libscrcpy; closing the cast lets the
+		// screen sleep again.
+		[Fact]
+		public void AndroidOverUsbIsControlledAndKeepsTheScreenAwake ()
+		{
+			var app = Program ();
+			SignIn (true);
+			AirConfig.Shares.AllowUsbConnect = true;
+			var phone = Plug ("USB0051", "33");
+			try {
+				var cast = app.GetDeviceWindow (phone.DeviceID);
+				WaitFor (() => Field<AndroidUsbPlay> (cast, "_androidUsbPlay") != null);
+				Assert.False (IOKit.IsDisableScreenSleep);
+				PhoneFrame (cast, phone);
+				WaitFor (() => IOKit.IsDisableScreenSleep);
+				PhoneFrame (cast, phone);
+				WaitFor (() => cast.IsRunning);
+				Assert.True (phone.MirrorObject.IsAccessibilityOn);
+				Assert.True (phone.BluetoothDevice.IsAndroid && phone.BluetoothDevice.IsConnected);
+
+				var mark = LogMark ();
+				foreach (var button in new [] { "btnHome", "btnBack", "btnRecent", "btnNotify" })
+					Outlet<NSButton> (cast, button).PerformClick (null);
+				cast.Window.MakeKeyAndOrderFront (null);
+				App.SendEvent (NSEvent.KeyEvent (NSEventType.KeyUp, default, 0, 0, 0, null, "", "", false, 122)); // F1: Home
+				var text = Outlet<NSTextView> (cast, "txtContent");
+				text.Value = "hello";
+				text.DidChangeText ();
+				Assert.Equal ("", text.Value);
+				Assert.DoesNotContain ("EntryPointNotFoundException", LogSince (mark));
+
+				Outlet<NSButton> (cast, "btnControl").PerformClick (null);
+				Assert.False (phone.MirrorObject.IsAccessibilityOn);
+				cast.CloseWindow (false, true, false, false);
+				Assert.False (IOKit.IsDisableScreenSleep);
+			} finally {
+				Unplug (phone);
+				SignOut ();
+			}
 		}
 	}
 }
