@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Threading;
 using AppKit;
 using Foundation;
 using SeldeVia;
@@ -37,7 +36,6 @@ namespace GarroVik.Tests
 		static void Receiver (string callback, params object [] args)
 			=> typeof (iOSAirPlay).GetMethod (callback, BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, args);
 
-		// The main loop runs what the program's threads hand to it until the state is reached.
 		// A sender's frame as the receiver hands it on: a few BGRA pixels.
 		static void Frame (string handle, string deviceId)
 		{
@@ -51,15 +49,15 @@ namespace GarroVik.Tests
 
 		const string Sender = "{\"osBuildVersion\":\"21A\",\"osName\":\"iPhone OS\",\"osVersion\":\"17.0\",\"remoteDeviceName\":\"Test iPhone\",\"remoteModel\":\"iPhone15,2\",\"remoteIP\":\"127.0.0.1\",\"remoteMacAddress\":\"AA:BB:CC:00:11:22\"}";
 
-		// Signed in with the cloud stand-in's try account; only the stand-in's own test call makes it premium.
+		// Signed in with the cloud stand-in's try account, which is unpaid; only the stand-in's own test call makes it
+		// premium, until the test signs out.
 		static void SignIn (bool premium)
 		{
-			TestCloud.State.MakePremium (TestCloud.TryMail, premium ? 30 : 0);
+			if (premium)
+				TestCloud.State.MakePremium (TestCloud.TryMail, 30);
 			AirSocket.Shares.Login (TestCloud.TryMail, TestCloud.TryPassword, false, false);
 			Assert.True (AirSocket.Shares.IsValid ());
 		}
-
-		static int ControlLogs () => TestCloud.State.Counts.TryGetValue ("cast.devicehub.example/stat/api/json/control_logs", out var n) ? n : 0;
 
 		static void SignOut ()
 		{
@@ -67,6 +65,9 @@ namespace GarroVik.Tests
 			TestCloud.State.MakePremium (TestCloud.TryMail, 0);
 		}
 
+		static int ControlLogs () => TestCloud.State.Counts.TryGetValue ("cast.devicehub.example/stat/api/json/control_logs", out var n) ? n : 0;
+
+		// The main loop runs what the program's threads hand to it until the state is reached.
 		static void WaitFor (Func<bool> done, int seconds = 10)
 		{
 			var until = DateTime.UtcNow.AddSeconds (seconds);
@@ -226,7 +227,7 @@ namespace GarroVik.Tests
 		public void AndroidOverUsbFromTheMoreDevicesMenuAsksAFreeUserToUpgrade ()
 		{
 			var app = Program ();
-			AirSocket.Shares.Login ("nobody@garrovik.test", "not-a-password", false, false);
+			SignIn (false);
 			var cast = CastWindow (app);
 			var phones = new [] { Plug ("USB0011", "33"), Plug ("USB0012", "33"), Plug ("USB0013", "33"), Plug ("USB0014", "33") };
 			try {
@@ -239,6 +240,7 @@ namespace GarroVik.Tests
 			} finally {
 				foreach (var phone in phones)
 					Unplug (phone);
+				SignOut ();
 			}
 		}
 
@@ -248,19 +250,23 @@ namespace GarroVik.Tests
 		public void AirPlayFromAFreeUserIsStoppedWithTheUpgradePrompt ()
 		{
 			Program ();
-			Assert.True (iOSAirPlay.StartService (Common.NewGuid ()));
-			var handle = iOSAirPlay.CurrentHandle;
-			Receiver ("OnConnected", handle, "AA:BB:CC:00:11:22", Sender);
-			var tip = Shown<CastRequestTipController> ();
-			Assert.NotNull (tip);
-			Assert.Equal (ShowCastTipEnum.FreeCastPlay, tip.ShowTipType);
-			var device = AirSocket.Shares.TempDevices.Single (d => d.DeviceID == "AA:BB:CC:00:11:22");
-			Assert.DoesNotContain (AirSocket.Shares.CastDevices, d => d.DeviceID == "AA:BB:CC:00:11:22");
+			SignIn (false);
+			try {
+				Assert.True (iOSAirPlay.StartService (Common.NewGuid ()));
+				var handle = iOSAirPlay.CurrentHandle;
+				Receiver ("OnConnected", handle, "AA:BB:CC:00:11:22", Sender);
+				var tip = Shown<CastRequestTipController> ();
+				Assert.Equal (ShowCastTipEnum.FreeCastPlay, tip?.ShowTipType);
+				var device = AirSocket.Shares.TempDevices.Single (d => d.DeviceID == "AA:BB:CC:00:11:22");
+				Assert.DoesNotContain (AirSocket.Shares.CastDevices, d => d.DeviceID == "AA:BB:CC:00:11:22");
 
-			Frame (handle, device.DeviceID);
-			WaitFor (() => iOSAirPlay.CurrentHandle != handle && !AirSocket.Shares.TempDevices.Contains (device));
-			Assert.Equal (CastPlayStateEnum.Connected, iOSAirPlay.Status);
-			tip.Close ();
+				Frame (handle, device.DeviceID);
+				WaitFor (() => iOSAirPlay.CurrentHandle != handle && !AirSocket.Shares.TempDevices.Contains (device));
+				Assert.Equal (CastPlayStateEnum.Connected, iOSAirPlay.Status);
+				tip.Close ();
+			} finally {
+				SignOut ();
+			}
 		}
 
 		// J21 and B13: a paid user's sender is shown in the cast window; its first frame keeps the screen awake and looks
