@@ -270,7 +270,7 @@ namespace GarroVik.Tests
 		}
 
 		// J21 and B13: a paid user's sender is shown in the cast window; its first frame keeps the screen awake and looks
-		// for the iPhone's Bluetooth link, and closing the cast lets the screen sleep again.
+		// for the iPhone's Bluetooth link; the sender's stop ends the cast, and closing its window lets the screen sleep.
 		[Fact]
 		public void AirPlayFromAPremiumUserIsShownAndKeepsTheScreenAwake ()
 		{
@@ -292,10 +292,12 @@ namespace GarroVik.Tests
 				Frame (handle, "AA:BB:CC:00:11:33");
 				WaitFor (() => cast.IsRunning);
 
+				// The sender stops: the cast ends, and closing its window lets the screen sleep.
+				Receiver ("OnDisconnected", handle, "AA:BB:CC:00:11:33");
+				Assert.DoesNotContain (cast.CurrentDevice, AirSocket.Shares.CastDevices);
+				Assert.False (cast.IsRunning);
 				var buttons = typeof (tbStandWindowButtonView).GetField ("_buttons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (((tbNSWindow) cast.Window).TitleView);
 				((List<tbStandardWindowButton>) buttons).Single (b => b.ButtonStyle == StandWindowButtonEnum.Close).PerformClick (null);
-				var sure = Assert.IsType<AlertController> (cast.Window.AttachedSheet?.WindowController);
-				sure.PerformClick ((int) AirAlertButtonEnum.Default);
 				Assert.False (IOKit.IsDisableScreenSleep);
 				Assert.Null (app.GetDeviceWindow ("AA:BB:CC:00:11:33"));
 			} finally {
