@@ -31,24 +31,16 @@ namespace SeldeVia
         Play,
         Playing,
         Preparing,
-        ReadyToContinue,
         Reconnecting,
         RegisterWaiting,
-        Requesting,
         Ring,
         RingOk,
-        StartCastWating,
-        StartWebRTC,
-        Started,
         Stopped,
         SwitchDevice,
         Unknown,
-        WaitForAccepting,
         WaitForIpauth,
         WaitingPCVerifyCode,
-        WebRTCConnect,
         WebRTCConnectWaiting,
-        WebRTCConnecting,
         active,
         connectAccept,
         initial,
@@ -62,7 +54,19 @@ namespace SeldeVia
         offline = Offline,
         fail = Fail,
         // A share's device is Ready once added as a cast device, as its pipe opens (AirSocket.AddCastDevice).
-        Busy = Ready
+        Busy = Ready,
+        // A share's states under the other names its windows and pipe read them by. Its device is Ready once started
+        // (AirMirror.OnStart) or added as a cast device, in either order; it waits for the receiver's answer once asked
+        // (AirDevicePipe, on the receiver's presence), connects once the receiver has set its configuration and runs
+        // once the connection is up (DockWindowController).
+        Requesting = Ready,
+        ReadyToContinue = Ready,
+        StartCastWating = ConfirmConnection,
+        WaitForAccepting = ConfirmConnection,
+        StartWebRTC = Connecting,
+        WebRTCConnect = Connecting,
+        WebRTCConnecting = Connecting,
+        Started = Running
     }
     /// <summary>
     /// Backed by long, so a value must be cast to long, not int, when it is read or compared as a
