@@ -296,7 +296,8 @@ namespace AppKit
 		}
 		CGRect savedFrame;
 
-		// A key goes to the first responder (a text field's field editor while it is edited).
+		// A key goes to the first responder (a text field's field editor while it is edited), a press of the left
+		// button to the view under it.
 		public virtual void SendEvent (NSEvent theEvent)
 		{
 			NSApplication.SharedApplication.CurrentEvent = theEvent;
@@ -304,6 +305,8 @@ namespace AppKit
 				FirstResponder?.KeyDown (theEvent);
 			else if (theEvent.Type == NSEventType.KeyUp)
 				FirstResponder?.KeyUp (theEvent);
+			else if (theEvent.Type == NSEventType.LeftMouseDown)
+				ContentView?.HitTest (theEvent.LocationInWindow)?.MouseDown (theEvent);
 		}
 
 		// No input device here: a mouse-tracking loop gets the button's release at once.
