@@ -109,7 +109,7 @@ namespace GarroVik.Tests
         }
 
         // The pipe body key of cloud.md §3.3: characters picked from the cast key and the source's unique id, XORed.
-        static byte[] BodyKey(string rsKey, string sourceId)
+        internal static byte[] BodyKey(string rsKey, string sourceId)
         {
             Func<string, int, byte[]> pick = (s, n) => Convert.FromHexString(new string(Enumerable.Range(0, n).Select(i => s[i * (s.Length / n) + i % (s.Length / n)]).ToArray()));
             var salt = pick(sourceId, 8);
