@@ -1,6 +1,7 @@
 // Stand-in for the macOS AppKit framework: NSPanel and NSOpenPanel, holding only the members this program calls.
-// No one chooses a file here: an open panel's sheet ends as cancelled.
+// An open panel's sheet stays on its window until the user clicks Open (ok:), which takes the file named in the folder shown.
 using System;
+using System.IO;
 using CoreGraphics;
 using Foundation;
 
@@ -30,10 +31,25 @@ namespace AppKit
 		public virtual bool CanChooseFiles { get; set; } = true;
 		public virtual string [] AllowedFileTypes { get; set; }
 		public virtual NSUrl Url { get; private set; }
+		public virtual NSUrl DirectoryUrl { get; set; }
+		public virtual string NameFieldStringValue { get; set; }
+
+		Action<nint> result;
 
 		public virtual void BeginSheet (NSWindow window, Action<nint> resultHandler)
 		{
-			MainLoop.Post (() => resultHandler?.Invoke (0));
+			result = resultHandler;
+			NSApplication.SharedApplication.BeginSheet (this, window, () => OrderOut (this));
+		}
+
+		[Export ("ok:")]
+		public virtual void Ok (NSObject sender)
+		{
+			Url = NSUrl.FromFilename (Path.Combine (DirectoryUrl?.Path ?? "", NameFieldStringValue ?? ""));
+			NSApplication.SharedApplication.EndSheet (this);
+			var handler = result;
+			result = null;
+			handler?.Invoke (1);
 		}
 	}
 }
