@@ -899,7 +899,7 @@ namespace GarroVik
                                     {
                                         AirSocket.Shares.IsForceUpdate = true;
                                         AirSocket.Shares.OnCallBack(AirMsgType.ForceUpdate);
-                                        NSApplication.SharedApplication.BeginModalSession(AppDelegate.Shares.UpdateSoftController.Window);
+                                        AppDelegate.Shares.UpdateSoftController.ModalSession = NSApplication.SharedApplication.BeginModalSession(AppDelegate.Shares.UpdateSoftController.Window);
                                     }
                                     else
                                     {
