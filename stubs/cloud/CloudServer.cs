@@ -95,6 +95,7 @@ namespace Cloud
 			Updates.Register (this);
 			Feedback.Register (this);
 			Stats.Register (this);
+			IssueTracker.Register (this);
 		}
 
 		// A handler answers with JSON (a JToken, or Sealed), text, bytes, or null for "not found"; path "*" takes every path of
