@@ -44,6 +44,7 @@ namespace AppKit
 			app.FinishLaunching ();
 			if (!app.terminated)
 				MainLoop.Run (() => app.terminated);
+			MainLoop.Clear ();
 		}
 
 		void FinishLaunching ()

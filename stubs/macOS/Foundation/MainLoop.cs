@@ -126,6 +126,15 @@ namespace Foundation
 			error?.Throw ();
 		}
 
+		// The application has ended: what it left queued or scheduled ends with it, as with its process on a Mac.
+		public static void Clear ()
+		{
+			lock (gate) {
+				actions.Clear ();
+				timed.Clear ();
+			}
+		}
+
 		public static void Wake ()
 		{
 			lock (gate)
