@@ -1,13 +1,16 @@
 /* Stand-in for libstreaming.dylib, the product's WebRTC streaming engine: only the entry points the program calls.
- * No receiver or signalling server is reachable from this host, so no connection is ever made and no callback of a
- * cast is called. The desktop share (DoDaemon) reports its screen capture started, the one callback the program
- * waits for to go on: the screen it was asked for (first_screen), on this host's one display. */
+ * No receiver or signalling server is reachable from this host, so no stream is ever sent or received and no callback
+ * of a cast is called. The desktop share (DoDaemon) reports the two callbacks the program waits for to go on, in the
+ * order it needs them: its connection up (the cast window then takes the share as running: its stop button, the start
+ * broadcast once the Dock is open), then its screen capture started (which opens the Dock), on the screen it was asked
+ * for (first_screen), this host's one display. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
 #define MAIN_DISPLAY_ID 1 /* the host's one display (stubs/macOS NSScreen) */
+#define ICE_CONNECTED 2 /* IceConnectionState.kIceConnectionConnected */
 
 struct WorkStructs;
 
@@ -36,6 +39,8 @@ void DoDaemon(const char *target, const char *daemonJson, const char *mqttJson, 
 	int screen = first ? atoi(first + strlen("\"first_screen\":")) : 0;
 	char screens[32];
 	snprintf(screens, sizeof screens, "Screen%d|%d", screen, MAIN_DISPLAY_ID);
+	if (work && work->icechange)
+		work->icechange(target, ICE_CONNECTED);
 	if (work && work->capturer)
 		work->capturer(target, screen, screens, 0);
 }

@@ -27,7 +27,6 @@ namespace SeldeVia
         Initialization,
         NetWorkError,
         Nothing,
-        OK,
         Play,
         Playing,
         Preparing,
@@ -36,7 +35,6 @@ namespace SeldeVia
         Ring,
         RingOk,
         Stopped,
-        SwitchDevice,
         Unknown,
         WaitForIpauth,
         WaitingPCVerifyCode,
@@ -59,8 +57,8 @@ namespace SeldeVia
         Busy = Ready,
         // A share's states under the other names its windows and pipe read them by. Its device is Ready once started
         // (AirMirror.OnStart) or added as a cast device, in either order; it waits for the receiver's answer once asked
-        // (AirDevicePipe, on the receiver's presence), connects once the receiver has set its configuration and runs
-        // once the connection is up (DockWindowController).
+        // (AirDevicePipe, on the receiver's presence), connects once the receiver has set its configuration (the cast
+        // window takes the connection of a share still connecting as SwitchDevice) and runs once the connection is up.
         Requesting = Ready,
         ReadyToContinue = Ready,
         StartCastWating = ConfirmConnection,
@@ -68,7 +66,11 @@ namespace SeldeVia
         StartWebRTC = Connecting,
         WebRTCConnect = Connecting,
         WebRTCConnecting = Connecting,
-        Started = Running
+        SwitchDevice = Connecting,
+        Started = Running,
+        // A connected cast or share runs: the cast window sets and reads it as OK, the Dock, the quit check and the
+        // stream's stats as Running.
+        OK = Running
     }
     /// <summary>
     /// Backed by long, so a value must be cast to long, not int, when it is read or compared as a
