@@ -132,7 +132,7 @@ namespace GarroVik.Tests
 		}
 
 		[Fact]
-		public void ACodeTypedIntoTheFieldSharesTheScreenToItsReceiverAndTheDocksStopEndsIt ()
+		public void ACodeTypedIntoTheFieldSharesTheScreenToItsReceiverAndTheCastWindowsStopEndsIt ()
 		{
 			var field = Outlet<NSTextField> (cast, "txtInputShareCode");
 			var device = TypeTheCode ();
@@ -156,8 +156,18 @@ namespace GarroVik.Tests
 			Assert.True (AirRTCDaemon.Shares.IsStarted);
 			Assert.Equal (new [] { "shareStatus", "pause", "micstate", "voicestate", "stop", "shrink" }, Items (dock));
 
-			// Stop, confirmed: the receiver is told, the pipe closes and the field takes a code again.
-			Stop (dock);
+			// Connected, the share runs: the cast window shows its stop button, and the receiver is told to start showing it.
+			var stop = Outlet<NSButton> (cast, "btnStopShareDesktop");
+			Assert.False (stop.Hidden);
+			Assert.Equal (1, (int) receiver.Asked ("remote_support/broadcast") ["code"]);
+
+			// The cast window's stop, confirmed: the Dock closes, the receiver is told, the pipe closes and the field takes a
+			// code again.
+			stop.PerformClick (stop);
+			Assert.True (RunUntil (() => SheetButton (cast.Window, "Common_OK") != null), "no confirmation of the stop");
+			var ok = SheetButton (cast.Window, "Common_OK");
+			ok.PerformClick (ok);
+			Assert.True (RunUntil (() => dock.WindowIsClosed), "the Dock stayed open");
 			Assert.Equal (1, (int) receiver.Asked ("remote_support/disconnect") ["alert"]);
 			Assert.True (RunUntil (() => !TestCloud.State.Nodes.Values.Any (n => n.Code == receiver.Code)), "the pipe stayed open");
 			Assert.False (AirRTCDaemon.Shares.IsStarted);
