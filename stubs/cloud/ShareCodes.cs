@@ -37,7 +37,8 @@ namespace Cloud
 			}), Common.Get_Persion_Key);
 		}
 
-		// A typed code that no Mac shows is refused with -3 (wrong code); a known one gives the node a cast key and a token.
+		// A typed code that no Mac shows is refused with -3 (wrong code), one whose Mac has no source pipe on the relay with
+		// -1 (offline); a code online gives the node a cast key and a token.
 		static object check (Call call)
 		{
 			var q = call.Q (Common.Get_Persion_Key) as JObject;
@@ -45,6 +46,8 @@ namespace Cloud
 				return new Sealed (Accounts.Reply (-2, "parameters missing"), Common.Get_Persion_Key);
 			if (!call.State.ShareCodes.TryGetValue ((string) q ["code"], out var code))
 				return new Sealed (Accounts.Reply (-3, "no Mac shows this code"), Common.Get_Persion_Key);
+			if (!call.State.Sources.ContainsKey (code.Code))
+				return new Sealed (Accounts.Reply (-1, "the Mac that shows this code is offline"), Common.Get_Persion_Key);
 			var node = new NodeCast { RsKey = CloudState.NewId (), Token = CloudState.NewId (), Code = code.Code, UniqueId = (string) q ["unique_id"] };
 			call.State.NodeCasts [node.RsKey] = node;
 			return new Sealed (Accounts.Reply (1, "", new JObject {
