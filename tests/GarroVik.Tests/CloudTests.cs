@@ -74,7 +74,9 @@ namespace GarroVik.Tests
             Assert.Equal(record.Token, socket.CastClient.ShareToken);
             Assert.Equal(socket.CastClient.DeviceID, record.SourceUniqueId);
 
-            // Sharing this Mac's screen to that code: the check finds the Mac that shows it; a code nobody shows is refused.
+            // Sharing this Mac's screen to that code, once its source pipe is on the relay: the check finds the Mac that
+            // shows it; a code nobody shows is refused.
+            waitFor(() => TestCloud.State.Sources.ContainsKey(code), "no source pipe");
             var failed = new ConcurrentDictionary<AirDevice, int>();
             EventHandler<AirEventArgs> handler = (sender, e) =>
             {

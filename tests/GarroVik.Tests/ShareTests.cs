@@ -228,17 +228,21 @@ namespace GarroVik.Tests
 			Assert.False (AirConfig.Shares.ExistsShareCode);
 		}
 
-		// A code no Mac shows is refused by the cloud's check before any pipe opens.
-		[Fact]
-		public void AnUnknownCodeIsRefusedByTheCheck ()
+		// A code no Mac shows, or one whose Mac is offline (no source pipe on the relay), is refused by the cloud's check
+		// before any pipe opens; a wrong code may be retried.
+		[Theory]
+		[InlineData (false)]
+		[InlineData (true)]
+		public void AnUnknownOrOfflineCodeIsRefusedByTheCheck (bool offline)
 		{
-			var code = "123456789";
-			Assert.False (TestCloud.State.ShareCodes.ContainsKey (code));
+			var code = offline ? TestCloud.State.IssueShareCode ("0ff1170ff1170ff1", "", false).Code : "123456789";
+			Assert.Equal (offline, TestCloud.State.ShareCodes.ContainsKey (code));
+			Assert.False (TestCloud.State.Sources.ContainsKey (code));
 			cast.Window.MakeFirstResponder (Outlet<NSTextField> (cast, "txtInputShareCode"));
 			Type (cast.Window, code);
 			Assert.Equal (code, AirSocket.Shares.ShareClicent?.TargetID);
-			Assert.True (RunUntil (() => SheetText (cast.Window).Contains ("Cast_PCcast_Error")), "no wrong-code alert");
-			Assert.NotNull (SheetButton (cast.Window, "Common_Retry"));
+			Assert.True (RunUntil (() => SheetText (cast.Window).Contains ("Cast_PCcast_Error")), "no refusal shown");
+			Assert.Equal (!offline, SheetButton (cast.Window, "Common_Retry") != null);
 			Assert.Null (ConnectingWindow ());
 			Assert.DoesNotContain (TestCloud.State.NodeCasts.Values, n => n.Code == code);
 			Assert.True (Outlet<NSTextField> (cast, "txtInputShareCode").Enabled);
@@ -314,6 +318,7 @@ namespace GarroVik.Tests
 			var code = TestCloud.State.IssueShareCode (Id, "", false);
 			Code = code.Code;
 			pipe.ConnectAsync (new Uri ($"ws://127.0.0.1:{TestCloud.Port}/data?type=source&key={Code}&token={code.Token}&unique_id={Id}"), default).Wait ();
+			Assert.True (ShareTests.RunUntil (() => TestCloud.State.Sources.ContainsKey (Code)), "the receiver is not on the relay");
 			Task.Run (listen);
 		}
 
