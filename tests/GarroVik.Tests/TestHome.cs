@@ -21,6 +21,8 @@ namespace GarroVik.Tests
         [ModuleInitializer]
         internal static void Init()
         {
+            if (Directory.Exists(Path)) // an earlier run with the same process id: the home starts empty
+                Directory.Delete(Path, true);
             Directory.CreateDirectory(Path);
             Environment.SetEnvironmentVariable("HOME", Path);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Path.Combine(Path, ".local", "share"));
