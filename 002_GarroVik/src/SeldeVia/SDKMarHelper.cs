@@ -34,7 +34,6 @@ namespace SeldeVia
         ReadyToContinue,
         Reconnecting,
         RegisterWaiting,
-        Requesting,
         Ring,
         RingOk,
         StartCastWating,
@@ -61,6 +60,8 @@ namespace SeldeVia
         disconnected = Disconnected,
         offline = Offline,
         fail = Fail,
+        // A mirror's state from its start until its first ICE connect, which tests it as None.
+        Requesting = None,
         // A share's device is Ready once added as a cast device, as its pipe opens (AirSocket.AddCastDevice).
         Busy = Ready
     }
