@@ -578,7 +578,7 @@ namespace GarroVik
 						IsWarn = true,
 						Action = (code) =>
 						{
-							if (code == (int)AirAlertButtonEnum.Default)
+							if (code == (int)AirAlertButtonEnum.Alternate)
 							{
 								TD.Shares.Collect(_device, AirModelKey.MainWindow, AirModelKey.ClickExitChatOk);
 								AirDataCollector.Shares.SendUseLog(_device, 4, 0, 0);
