@@ -25,7 +25,7 @@ namespace GarroVik.Tests
         static readonly HttpClient Cloud = new HttpClient();
 
         // A call as the program makes it: q is the JSON, DES-encrypted and hex (cloud.md §0.4); the reply may be sealed so too.
-        static JObject Call(string url, JObject q, bool post)
+        internal static JObject Call(string url, JObject q, bool post)
         {
             var hex = AirHelper.GetEncryptString(q.ToString(), Common.Get_Persion_Key);
             var reply = post ? Cloud.PostAsync(url, new FormUrlEncodedContent(new Dictionary<string, string> { ["q"] = hex })).Result
@@ -109,7 +109,7 @@ namespace GarroVik.Tests
         }
 
         // The pipe body key of cloud.md §3.3: characters picked from the cast key and the source's unique id, XORed.
-        static byte[] BodyKey(string rsKey, string sourceId)
+        internal static byte[] BodyKey(string rsKey, string sourceId)
         {
             Func<string, int, byte[]> pick = (s, n) => Convert.FromHexString(new string(Enumerable.Range(0, n).Select(i => s[i * (s.Length / n) + i % (s.Length / n)]).ToArray()));
             var salt = pick(sourceId, 8);
