@@ -97,6 +97,7 @@ namespace Cloud
 			Stats.Register (this);
 			Push.Register (this);
 			Relay.Register (this);
+			IssueTracker.Register (this);
 		}
 
 		// A handler answers with JSON (a JToken, or Sealed), text, bytes, or null for "not found"; path "*" takes every path of

@@ -12,12 +12,8 @@ namespace SeldeVia
         ShareCast,
         LiveCast,
         CAST_TYPE_NORMAL_LAN,
-        ws,
         Air,
         AirPlayStreaming,
-        Usb,
-        UsbCast,
-        iOSUsb,
         Live,
         Screen,
         Sharing,
@@ -26,6 +22,10 @@ namespace SeldeVia
         MobileDevicesCast,
         // The same types under the other names the app sets them by.
         ShareDesktop = ShareCast,
-        Living = LiveCast
+        Living = LiveCast,
+        ws = UsbPlay,
+        Usb = UsbPlay,
+        UsbCast = UsbPlay,
+        iOSUsb = UsbPlay
     }
 }

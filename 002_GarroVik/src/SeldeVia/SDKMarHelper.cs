@@ -27,27 +27,18 @@ namespace SeldeVia
         Initialization,
         NetWorkError,
         Nothing,
-        OK,
         Play,
         Playing,
         Preparing,
-        ReadyToContinue,
         Reconnecting,
         RegisterWaiting,
         Ring,
         RingOk,
-        StartCastWating,
-        StartWebRTC,
-        Started,
         Stopped,
-        SwitchDevice,
         Unknown,
-        WaitForAccepting,
         WaitForIpauth,
         WaitingPCVerifyCode,
-        WebRTCConnect,
         WebRTCConnectWaiting,
-        WebRTCConnecting,
         active,
         connectAccept,
         initial,
@@ -56,14 +47,31 @@ namespace SeldeVia
         Ok = OK,
         Unknow = Unknown,
         Contecting = Connecting,
-        connected = Connected,
         disconnected = Disconnected,
         offline = Offline,
         fail = Fail,
-        // A mirror's state from its start until its first ICE connect, which tests it as None.
-        Requesting = None,
+        // A cast the window has just joined (onConnectDevice) waits for its stream in None: the stream's connect and its
+        // first frame go on from there.
+        connected = None,
         // A share's device is Ready once added as a cast device, as its pipe opens (AirSocket.AddCastDevice).
-        Busy = Ready
+        Busy = Ready,
+        // A mirror's state from its start (AirMirror.OnStart) until its first ICE connect, which tests it as None; a share's
+        // device started so is Ready once added as a cast device, after its code check.
+        Requesting = None,
+        // A share's states under the other names its windows and pipe read them by. It waits for the receiver's answer
+        // once asked (AirDevicePipe, on the receiver's presence), connects once the receiver has set its configuration (the
+        // cast window takes the connection of a share still connecting as SwitchDevice) and runs once the connection is up.
+        ReadyToContinue = Ready,
+        StartCastWating = ConfirmConnection,
+        WaitForAccepting = ConfirmConnection,
+        StartWebRTC = Connecting,
+        WebRTCConnect = Connecting,
+        WebRTCConnecting = Connecting,
+        SwitchDevice = Connecting,
+        Started = Running,
+        // A connected cast or share runs: the cast window sets and reads it as OK, the Dock, the quit check and the
+        // stream's stats as Running.
+        OK = Running
     }
     /// <summary>
     /// Backed by long, so a value must be cast to long, not int, when it is read or compared as a
