@@ -26,6 +26,7 @@ namespace Cloud
 		[JsonProperty ("phone_verified")] public bool PhoneVerified;
 		// Every account is unpaid; only a test's own call (CloudState.MakePremium) sets this, and no file holds it.
 		[JsonIgnore] public long PremiumUntil;
+		[JsonIgnore] public bool Recurring;
 
 		public bool IsPremium => PremiumUntil > CloudState.Now;
 	}
@@ -197,10 +198,11 @@ namespace Cloud
 		}
 
 		// Test-only: reachable from no call of the program. The account's Macs get its new record over the push channel.
-		public void MakePremium (string mail, int days)
+		public void MakePremium (string mail, int days, bool recurring = false)
 		{
 			var account = FindAccount (mail);
 			account.PremiumUntil = Now + days * 86400L;
+			account.Recurring = recurring;
 			Push.ToAccount (this, account.Id, null, "user_update", s => new JObject { ["info"] = Cloud.Accounts.User (account, s) }.ToString (Formatting.None));
 		}
 
@@ -211,6 +213,15 @@ namespace Cloud
 			account.Password = password;
 			Write ("accounts.json", Accounts);
 			Push.ToAccount (this, account.Id, null, "comm_function", s => new JObject { ["uri"] = "/cfunc/password_change/" });
+		}
+
+		// Test-only, as MakePremium: the account's phone number verified on the web page; its Macs are told so over the push
+		// channel (user_update bind_phone).
+		public void VerifyPhone (string mail)
+		{
+			var account = FindAccount (mail);
+			account.PhoneVerified = true;
+			Push.ToAccount (this, account.Id, null, "user_update", s => new JObject { ["name"] = "bind_phone" }.ToString (Formatting.None));
 		}
 
 		public int AddReport (JObject report)
