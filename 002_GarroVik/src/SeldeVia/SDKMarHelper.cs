@@ -55,9 +55,10 @@ namespace SeldeVia
         connected = None,
         // A share's device is Ready once added as a cast device, as its pipe opens (AirSocket.AddCastDevice).
         Busy = Ready,
-        // A mirror's state from its start (AirMirror.OnStart) until its first ICE connect, which tests it as None; a share's
-        // device started so is Ready once added as a cast device, after its code check.
-        Requesting = None,
+        // A mirror's state from its start (AirMirror.OnStart) until its first ICE connect: a cast still connecting, which that
+        // connect takes as SwitchDevice and the concurrency limit counts (AppDelegate.CheckConnectCount); a share's device
+        // started so is Ready once added as a cast device, after its code check, and no second share starts meanwhile.
+        Requesting = Connecting,
         // A share's states under the other names its windows and pipe read them by. It waits for the receiver's answer
         // once asked (AirDevicePipe, on the receiver's presence), connects once the receiver has set its configuration (the
         // cast window takes the connection of a share still connecting as SwitchDevice) and runs once the connection is up.
