@@ -341,6 +341,34 @@ namespace GarroVik.Tests
 			});
 		}
 
+		// J19, the concurrency limit (cloud.md §3.5): with the cloud's PC config allowing one connecting cast, a phone asking
+		// while another phone's cast still connects (accepted, its stream not yet up) is answered maxConcurrent (5) and the
+		// user is told why.
+		[Fact]
+		public void APhoneAskingWhileTheLimitOfConnectingCastsIsReachedIsTurnedAway ()
+		{
+			AsTheProgram (() => {
+				var limit = (JObject) TestCloud.State.Configs ["cast_pcconfig_default"];
+				try {
+					limit ["MaxConnectUser"] = 1;
+					Assert.True (AirSocket.Shares.GetPCConfig (null));
+					ShowingTheCode ();
+					using var first = new Phone ();
+					Accepted (first);
+					using var second = new Phone ();
+					second.AskToCast (true, true);
+					Assert.Equal ((int) ResponseCodeEnum.maxConcurrent, (int) second.Next ("share_response") ["code"]);
+					CastRequestTipController prompt = null;
+					Assert.True (Turn (() => (prompt = second.Prompt) != null), "no prompt");
+					Assert.Equal (ShowCastTipEnum.Concurrent, prompt.ShowTipType);
+					prompt.CloseWindow ();
+				} finally {
+					limit ["MaxConnectUser"] = 5;
+					AirSocket.Shares.GetPCConfig (null);
+				}
+			});
+		}
+
 		// A phone of an unpaid account casting over the internet (not on this Mac's network): a Mac signed out or signed in
 		// unpaid answers "local only" and tells the user why; a Mac whose account the cloud says is paid asks the user.
 		[Theory]
