@@ -119,6 +119,8 @@ namespace GarroVik.Tests
 			int pid;
 			// What the phone answers the Mac's requests (set_config, the audio switches): 1 takes them.
 			public int Answer = 1;
+			// Its app's version: from 1030 its add-on takes control and text input (J24).
+			public string AppVersion = "100";
 
 			public Phone ()
 			{
@@ -166,7 +168,7 @@ namespace GarroVik.Tests
 				Send ("share_request", new JObject {
 					["command"] = "remote_support/connect",
 					["pid"] = id,
-					["device_info"] = new JObject { ["name"] = "Phone " + Id, ["unique_id"] = Id, ["device_type"] = 1, ["app_version"] = "100", ["manu"] = "Maker", ["model"] = "P1",
+					["device_info"] = new JObject { ["name"] = "Phone " + Id, ["unique_id"] = Id, ["device_type"] = 1, ["app_version"] = AppVersion, ["manu"] = "Maker", ["model"] = "P1",
 						["local_ip"] = "127.0.0.1", ["local_port"] = 30001, ["use_wifi"] = lan ? 1 : 0, ["os_version"] = "14", ["microphone_available"] = 1, ["speaker_available"] = 1 },
 					["user_info"] = new JObject { ["account_id"] = "20002", ["isvip"] = vip ? 1 : 0 },
 				});
@@ -436,6 +438,44 @@ namespace GarroVik.Tests
 				Assert.False (Outlet<NSButton> (cast, "btnMicrophoneMore").Enabled);
 				phone.Send ("share_request", new JObject { ["command"] = "remote_support/voip_microphone_status_sync", ["pid"] = "m_" + phone.RsKey, ["status"] = 1 });
 				Assert.Equal ((int) ResponseCodeEnum.permissionDenied, (int) phone.Next ("share_response", "m_" + phone.RsKey) ["code"]);
+			});
+		}
+
+		// J24, an Android phone over the network: the control button asks the phone's add-on, which takes control; Home (its hot
+		// key) then goes to the add-on, and text typed once the phone's input method is selected goes to it.
+		[Fact]
+		public void AnAndroidPhonesCastIsControlledThroughItsAddOn ()
+		{
+			AsTheProgram (() => {
+				var socket = AirSocket.Shares;
+				try {
+					TestCloud.State.MakePremium (TestCloud.TryMail, 30);
+					socket.Login (TestCloud.TryMail, TestCloud.TryPassword, false, false);
+					ShowingTheCode ();
+					using var phone = new Phone { AppVersion = "1100" };
+					var cast = Casting (phone);
+					var device = cast.CurrentDevice;
+					Click (Outlet<NSButton> (cast, "btnControl"));
+					Assert.Equal (1, (int) phone.Next ("share_request", "remote_support/request_addon") ["status"]);
+					phone.Send ("share_request", new JObject { ["command"] = "remote_support/addon_status", ["pid"] = "a_" + phone.RsKey, ["code"] = (int) AddonStatusEnum.Accept, ["gesture_mode"] = 1 });
+					Assert.True (Turn (() => device.MirrorObject.UseControl), "control not taken");
+
+					cast.Window.MakeKeyAndOrderFront (null);
+					App.SendEvent (NSEvent.KeyEvent (NSEventType.KeyUp, default, 0, 0, 0, null, "", "", false, 122)); // F1, the Home button's hot key
+					Assert.Equal ((int) AddonFuncKeysEnum.Home, (int) phone.Next ("share_request", "remote_support/addon_action") ["type"]);
+					Click (Outlet<NSButton> (cast, "btnAssist"));
+					phone.Next ("share_request", "remote_support/switch_ime");
+					Assert.True (Turn (() => device.MirrorObject.ImeIsSwitch), "no input method switch");
+					phone.Send ("share_request", new JObject { ["command"] = "remote_support/ime_selected", ["pid"] = "i_" + phone.RsKey, ["status"] = 1 });
+					Assert.True (Turn (() => device.MirrorObject.ImeStatusOn), "the input method is not on");
+					var text = Outlet<NSTextView> (cast, "txtContent");
+					text.Value = "hello";
+					text.DidChangeText ();
+					Assert.Equal ("Ahello", (string) phone.Next ("share_request", "remote_support/ime_input") ["input"]);
+				} finally {
+					TestCloud.State.MakePremium (TestCloud.TryMail, 0);
+					socket.Logout (false);
+				}
 			});
 		}
 
