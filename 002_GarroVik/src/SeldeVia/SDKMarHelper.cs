@@ -18,7 +18,6 @@ namespace SeldeVia
         Authenticating,
         Capturing,
         ConfirmConnection,
-        Connected,
         Connecting,
         Disconnected,
         Error,
@@ -71,8 +70,9 @@ namespace SeldeVia
         SwitchDevice = Connecting,
         Started = Running,
         // A connected cast or share runs: the cast window sets and reads it as OK, the Dock, the quit check and the
-        // stream's stats as Running.
-        OK = Running
+        // stream's stats as Running, the audio menus' loops over all casts, the device list and a mirror's close as Connected.
+        OK = Running,
+        Connected = Running
     }
     /// <summary>
     /// Backed by long, so a value must be cast to long, not int, when it is read or compared as a
