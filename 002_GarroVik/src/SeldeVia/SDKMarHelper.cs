@@ -18,7 +18,6 @@ namespace SeldeVia
         Authenticating,
         Capturing,
         ConfirmConnection,
-        Connected,
         Connecting,
         Disconnected,
         Error,
@@ -55,9 +54,10 @@ namespace SeldeVia
         connected = None,
         // A share's device is Ready once added as a cast device, as its pipe opens (AirSocket.AddCastDevice).
         Busy = Ready,
-        // A mirror's state from its start (AirMirror.OnStart) until its first ICE connect, which tests it as None; a share's
-        // device started so is Ready once added as a cast device, after its code check.
-        Requesting = None,
+        // A mirror's state from its start (AirMirror.OnStart) until its first ICE connect: a cast still connecting, which that
+        // connect takes as SwitchDevice and the concurrency limit counts (AppDelegate.CheckConnectCount); a share's device
+        // started so is Ready once added as a cast device, after its code check, and no second share starts meanwhile.
+        Requesting = Connecting,
         // A share's states under the other names its windows and pipe read them by. It waits for the receiver's answer
         // once asked (AirDevicePipe, on the receiver's presence), connects once the receiver has set its configuration (the
         // cast window takes the connection of a share still connecting as SwitchDevice) and runs once the connection is up.
@@ -70,8 +70,9 @@ namespace SeldeVia
         SwitchDevice = Connecting,
         Started = Running,
         // A connected cast or share runs: the cast window sets and reads it as OK, the Dock, the quit check and the
-        // stream's stats as Running.
-        OK = Running
+        // stream's stats as Running, the audio menus' loops over all casts, the device list and a mirror's close as Connected.
+        OK = Running,
+        Connected = Running
     }
     /// <summary>
     /// Backed by long, so a value must be cast to long, not int, when it is read or compared as a
