@@ -101,7 +101,7 @@ namespace Cloud
 		}
 
 		// A handler answers with JSON (a JToken, or Sealed), text, bytes, or null for "not found"; path "*" takes every path of
-		// the host. A handler that returns a Task has taken the request over (a WebSocket on ws://127.0.0.1:<port>).
+		// the host. A handler that returns a Task has taken the request over (a WebSocket on ws://localhost:<port>).
 		public void Route (string host, string path, Func<Call, object> handler) => routes [host + path] = handler;
 
 		public void Start ()

@@ -102,7 +102,9 @@ namespace Cloud
 
 		public static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds ();
 
-		public string WebSocketUrl => "ws://127.0.0.1:" + Port;
+		// Named by host name: the program's WebSocket4Net/SuperSocket.ClientEngine drop the connect of an IP address that
+		// .NET completes at once (now and then on loopback), and then never send the handshake.
+		public string WebSocketUrl => "ws://localhost:" + Port;
 
 		// The data folder starts as a copy of the files shipped with the stand-in (cloud-data) and keeps what it writes.
 		public CloudState (string dataFolder)

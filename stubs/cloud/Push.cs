@@ -1,5 +1,5 @@
 // Stand-in of the product's cloud service (*.devicehub.example): the push channel, the WebSocket
-// ws://127.0.0.1:<port>/sub that the push load balancer names. A signed-in Mac subscribes with its push key, the key's
+// ws://localhost:<port>/sub that the push load balancer names. A signed-in Mac subscribes with its push key, the key's
 // token and its session; the channel answers its heart-beats, gives it its settings, and tells it of its account's
 // events: a sign-in of the account on another Mac (knock-out), a password change, a change of the account's record.
 using System;
@@ -34,7 +34,7 @@ namespace Cloud
 
 		internal static void Register (CloudServer server)
 		{
-			server.Route ("127.0.0.1", "/sub", subscribe);
+			server.Route ("localhost", "/sub", subscribe);
 		}
 
 		// The key names the session's device (t-713-<device_id> on the test servers, p-713- otherwise) and its token is
@@ -132,7 +132,7 @@ namespace Cloud
 
 		internal static void Log (string what, string text)
 		{
-			Console.WriteLine ("{0:HH:mm:ss.fff} ws://127.0.0.1{1}: {2}", DateTime.Now, what, text.Length > 160 ? text.Substring (0, 160) + "..." : text);
+			Console.WriteLine ("{0:HH:mm:ss.fff} ws://localhost{1}: {2}", DateTime.Now, what, text.Length > 160 ? text.Substring (0, 160) + "..." : text);
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in of the product's cloud service (*.devicehub.example): the device-pipe relay, the WebSocket
-// ws://127.0.0.1:<port>/data that the share-code replies name. The Mac that shows a code (the source) connects with the
+// ws://localhost:<port>/data that the share-code replies name. The Mac that shows a code (the source) connects with the
 // code and the token issued with it; a device that casts to the code (a node: a phone, or a Mac sharing its screen)
 // connects with the code and the cast key (rs_key) and token the code check issued. Frames go from a node to the source
 // unchanged, and from the source to the node whose cast key they name (to all the code's nodes when they name none);
@@ -20,7 +20,7 @@ namespace Cloud
 
 		internal static void Register (CloudServer server)
 		{
-			server.Route ("127.0.0.1", "/data", connect);
+			server.Route ("localhost", "/data", connect);
 		}
 
 		static object connect (Call call)

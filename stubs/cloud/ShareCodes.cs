@@ -1,6 +1,6 @@
 // Stand-in of the product's cloud service (*.devicehub.example): the share code a Mac shows, the check of a typed code
 // before this Mac shares its screen to it, and the signalling/TURN settings of a WebRTC cast. The device pipes these
-// answers name (ws://127.0.0.1:<port>/data) belong to the relay, which checks the codes, tokens and cast keys kept here.
+// answers name (ws://localhost:<port>/data) belong to the relay, which checks the codes, tokens and cast keys kept here.
 using Newtonsoft.Json.Linq;
 using SeldeVia;
 

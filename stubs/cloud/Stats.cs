@@ -1,6 +1,6 @@
 // Stand-in of the product's cloud service (*.devicehub.example): analytics and telemetry, accepted and counted (the
 // calls are logged in analytics.log of the data folder), and the load balancers of the push channel: they name the push
-// WebSocket of this server (ws://127.0.0.1:<port>/sub) and the address messages to phones are posted to.
+// WebSocket of this server (ws://localhost:<port>/sub) and the address messages to phones are posted to.
 using Newtonsoft.Json.Linq;
 
 namespace Cloud

@@ -317,7 +317,7 @@ namespace GarroVik.Tests
 		{
 			var code = TestCloud.State.IssueShareCode (Id, "", false);
 			Code = code.Code;
-			pipe.ConnectAsync (new Uri ($"ws://127.0.0.1:{TestCloud.Port}/data?type=source&key={Code}&token={code.Token}&unique_id={Id}"), default).Wait ();
+			pipe.ConnectAsync (new Uri ($"{TestCloud.State.WebSocketUrl}/data?type=source&key={Code}&token={code.Token}&unique_id={Id}"), default).Wait ();
 			Assert.True (ShareTests.RunUntil (() => TestCloud.State.Sources.ContainsKey (Code)), "the receiver is not on the relay");
 			Task.Run (listen);
 		}
