@@ -114,16 +114,16 @@ namespace GarroVik.Tests
         }
 
         // A sign-in opens the push channel: back when it has answered. A sign-out while its socket still connects would
-        // dispose it under WebSocket4Net's handshake; and now and then SuperSocket.ClientEngine leaves a socket it has
-        // connected on this machine without sending the handshake: the channel is then started again, as a sign-in starts it.
-        static void PushAnswered()
+        // dispose it under WebSocket4Net's handshake, which ends the process. Very seldom a connect never answers (the
+        // library drops a connect that .NET completes at once): the channel is then started again, as a sign-in starts it.
+        internal static void PushAnswered()
         {
             Func<bool> answered = () => AirSocket.Shares.PushConnectState != AirPushConnectState.Connecting;
-            for (var i = 0; i < 3 && !Turn(answered, 2); i++)
+            if (!Turn(answered))
             {
                 AirSocket.Shares.StartPushListen();
             }
-            Assert.True(answered(), "the push channel did not answer");
+            Assert.True(Turn(answered), "the push channel did not answer");
         }
 
         static void SignOut()

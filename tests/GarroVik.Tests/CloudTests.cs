@@ -57,6 +57,8 @@ namespace GarroVik.Tests
             finally
             {
                 socket.LoginCallBack -= handler;
+                // The sign-in's push socket first answers: a sign-out disposing it while it connects ends the process.
+                SpinWait.SpinUntil(() => socket.PushConnectState != AirPushConnectState.Connecting, TimeSpan.FromSeconds(10));
                 socket.Logout(false);
             }
         }

@@ -39,6 +39,7 @@ namespace GarroVik.Tests
             var socket = AirSocket.Shares;
             socket.Login(TestCloud.TryMail, TestCloud.TryPassword, false, false);
             Assert.True(socket.IsValid(), "not signed in");
+            AccountTests.PushAnswered();
             Assert.True(AccountTests.Turn(() => TestCloud.State.Pushes.Values.Any(s => s.Id == socket.SessionToken)), "no push channel");
             return socket;
         }
