@@ -2924,6 +2924,8 @@ namespace GarroVik
 				CastType = CastTypeEnum.ShareDesktop
 			};
 			dev.MirrorObject.RunTimestamp = runTimestamp;
+			// Started before the code check runs, whose answer makes the share Busy (AddCastDevice) to wait for the receiver.
+			dev.MirrorObject.OnStart(AirFeatureTypeEnum.Share, runTimestamp);
 			OnCallBack(AirMsgType.ShareDesktop_Start, dev, "", 0);
 
 			ThreadManager.Shares.Start("checkShareCode", delegate

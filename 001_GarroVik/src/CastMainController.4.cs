@@ -352,7 +352,6 @@ namespace GarroVik
                 // in history gets an empty remark.
                 device.Remark = AirConfig.Shares.GetShareCode(shareCode)?.Remark ?? "";
                 device.MirrorObject.MicrophoneStatusIsOk = AirHelper.CheckMicrophoneState();
-                device.MirrorObject.OnStart(AirFeatureTypeEnum.Share, _runTimestamp);
                 _shareConnectTip = new ShareConnectTipController(_device, this);
                 Window.AddChildWindow(_shareConnectTip.Window, NSWindowOrderingMode.Above);
                 _shareConnectTip.ToCenter(Window);
