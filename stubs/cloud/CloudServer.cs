@@ -78,17 +78,16 @@ namespace Cloud
 		}
 	}
 
-	public sealed class CloudServer : IDisposable
+	public sealed class CloudServer
 	{
 		readonly HttpListener listener = new HttpListener ();
 		readonly Dictionary<string, Func<Call, object>> routes = new Dictionary<string, Func<Call, object>> ();
 		public readonly CloudState State;
-		public readonly int Port;
 
 		public CloudServer (CloudState state, int port)
 		{
 			State = state;
-			Port = state.Port = port;
+			state.Port = port;
 			listener.Prefixes.Add (string.Format ("http://*:{0}/", port));
 			Accounts.Register (this);
 			ShareCodes.Register (this);
@@ -109,8 +108,6 @@ namespace Cloud
 			listener.Start ();
 			Task.Run (serve);
 		}
-
-		public void Dispose () => listener.Close ();
 
 		async Task serve ()
 		{

@@ -48,13 +48,13 @@ namespace Cloud
 	// A code shown by a Mac (the source) and the token its device pipe (/data?type=source) must bring with it.
 	public sealed class ShareCode
 	{
-		public string Code, Token, SourceUniqueId, AccountId;
+		public string Code, Token, SourceUniqueId;
 	}
 
 	// A Mac that checked a code to share its screen with the source (the node): its cast key (rs_key) and pipe token.
 	public sealed class NodeCast
 	{
-		public string RsKey, Token, Code, UniqueId;
+		public string RsKey, Token, Code;
 	}
 
 	public sealed class Release
@@ -173,7 +173,7 @@ namespace Cloud
 		}
 
 		// The code a Mac shows: the one it already has, unless it asks for a new one or has none yet.
-		public ShareCode IssueShareCode (string uniqueId, string accountId, bool refresh)
+		public ShareCode IssueShareCode (string uniqueId, bool refresh)
 		{
 			lock (ShareCodes) {
 				var old = ShareCodes.Values.FirstOrDefault (c => c.SourceUniqueId == uniqueId);
@@ -181,7 +181,7 @@ namespace Cloud
 					return old;
 				if (old != null)
 					ShareCodes.TryRemove (old.Code, out _);
-				var code = new ShareCode { Token = NewId (), SourceUniqueId = uniqueId, AccountId = accountId };
+				var code = new ShareCode { Token = NewId (), SourceUniqueId = uniqueId };
 				do
 					code.Code = RandomNumberGenerator.GetInt32 (100000000, 1000000000).ToString ();
 				while (!ShareCodes.TryAdd (code.Code, code));

@@ -29,7 +29,7 @@ namespace Cloud
 			var q = call.Q (Common.Get_Persion_Key) as JObject;
 			if (q == null || string.IsNullOrEmpty ((string) q ["unique_id"]))
 				return new Sealed (Accounts.Reply (-2, "parameters missing"), Common.Get_Persion_Key);
-			var code = call.State.IssueShareCode ((string) q ["unique_id"], (string) q ["account_id"], (bool?) q ["force_refresh"] ?? false);
+			var code = call.State.IssueShareCode ((string) q ["unique_id"], (bool?) q ["force_refresh"] ?? false);
 			return new Sealed (Accounts.Reply (1, "", new JObject {
 				["code"] = code.Code,
 				["token"] = code.Token,
@@ -48,7 +48,7 @@ namespace Cloud
 				return new Sealed (Accounts.Reply (-3, "no Mac shows this code"), Common.Get_Persion_Key);
 			if (!call.State.Sources.ContainsKey (code.Code))
 				return new Sealed (Accounts.Reply (-1, "the Mac that shows this code is offline"), Common.Get_Persion_Key);
-			var node = new NodeCast { RsKey = CloudState.NewId (), Token = CloudState.NewId (), Code = code.Code, UniqueId = (string) q ["unique_id"] };
+			var node = new NodeCast { RsKey = CloudState.NewId (), Token = CloudState.NewId (), Code = code.Code };
 			call.State.NodeCasts [node.RsKey] = node;
 			return new Sealed (Accounts.Reply (1, "", new JObject {
 				["token"] = node.Token,

@@ -235,7 +235,7 @@ namespace GarroVik.Tests
 		[InlineData (true)]
 		public void AnUnknownOrOfflineCodeIsRefusedByTheCheck (bool offline)
 		{
-			var code = offline ? TestCloud.State.IssueShareCode ("0ff1170ff1170ff1", "", false).Code : "123456789";
+			var code = offline ? TestCloud.State.IssueShareCode ("0ff1170ff1170ff1", false).Code : "123456789";
 			Assert.Equal (offline, TestCloud.State.ShareCodes.ContainsKey (code));
 			Assert.False (TestCloud.State.Sources.ContainsKey (code));
 			cast.Window.MakeFirstResponder (Outlet<NSTextField> (cast, "txtInputShareCode"));
@@ -315,7 +315,7 @@ namespace GarroVik.Tests
 
 		public Receiver ()
 		{
-			var code = TestCloud.State.IssueShareCode (Id, "", false);
+			var code = TestCloud.State.IssueShareCode (Id, false);
 			Code = code.Code;
 			pipe.ConnectAsync (new Uri ($"{TestCloud.State.WebSocketUrl}/data?type=source&key={Code}&token={code.Token}&unique_id={Id}"), default).Wait ();
 			Assert.True (ShareTests.RunUntil (() => TestCloud.State.Sources.ContainsKey (Code)), "the receiver is not on the relay");

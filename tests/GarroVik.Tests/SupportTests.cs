@@ -148,9 +148,9 @@ namespace GarroVik.Tests
 					var forced = Check (false);
 					Assert.True (Turn (() => App.Windows.All (w => w.IsVisible == (w == forced.Window))));
 					Assert.True (Outlet<NSButton> (forced, "btnIgnore").Hidden);
-					Assert.Same (forced.Window, App.ModalWindow);
+					Assert.NotEqual (IntPtr.Zero, forced.ModalSession);
 					forced.Window.Close ();
-					Assert.Null (App.ModalWindow);
+					Assert.Equal (IntPtr.Zero, forced.ModalSession);
 				} finally {
 					TestCloud.State.Releases.Clear ();
 					AppDelegate.Shares.UpdateSoftController = null;

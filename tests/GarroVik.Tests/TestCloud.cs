@@ -28,8 +28,6 @@ namespace GarroVik.Tests
         /// </summary>
         public static CloudState State => Server.State;
 
-        public static int Port => Server.Port;
-
         /// <summary>
         /// Called by TestHome once the test home is in place.
         /// </summary>

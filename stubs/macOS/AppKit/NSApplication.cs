@@ -175,21 +175,14 @@ namespace AppKit
 			MainLoop.Wake ();
 		}
 
-		// A modal session's window is the application's modal window until the session ends.
 		public virtual IntPtr BeginModalSession (NSWindow theWindow)
 		{
 			theWindow.MakeKeyAndOrderFront (this);
-			ModalWindow = theWindow;
 			return new IntPtr (theWindow.WindowNumber);
 		}
 
-		public virtual void EndModalSession (IntPtr session)
-		{
-			if (ModalWindow != null && ModalWindow.WindowNumber == (nint) session)
-				ModalWindow = null;
-		}
-
-		public virtual NSWindow ModalWindow { get; private set; }
+		// No event is kept from the other windows here, so ending a session changes nothing.
+		public virtual void EndModalSession (IntPtr session) { }
 
 		public void BeginSheet (NSWindow sheet, NSWindow docWindow, Action onEnded)
 		{
