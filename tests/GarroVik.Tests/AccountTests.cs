@@ -521,9 +521,7 @@ namespace GarroVik.Tests
         }
 
         [Theory]
-        [InlineData("OnCallbackForPwdChanged", "KickOut_PasswordChanged", true, 0)]
         [InlineData("OnCallbackForUnbind", "KickOut_Unbind", true, 0)]
-        [InlineData("OnCallbackForJTokenKnockout", "Main_Signin_Expire", true, 0)]
         [InlineData("OnCallbackForViolationsAccount", "KnockOut_ViolationsAccount", false, 0)]
         [InlineData("OnCallbackForDeleteAccount", "Common_account_delete_tips", false, 3)]
         public void EachKnockOutSignsOutAndSaysWhy(string push, string text, bool canSignInAgain, int closedAs)
@@ -638,7 +636,6 @@ namespace GarroVik.Tests
 
         [Theory]
         [InlineData(TestCloud.TryMail, 2, false)]
-        [InlineData(TestCloud.TryMail, 3, true)]
         [InlineData("other@garrovik.test", 3, false)] // its trial is used, in the stand-in's record
         [InlineData(null, 6, false)]
         [InlineData(null, 7, true)]

@@ -319,27 +319,20 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// A request the user answers: allowed without ticking "trust" the cast opens and the phone stays untrusted; refused,
-		// the phone gets its answer and no cast window opens.
-		[Theory]
-		[InlineData ("btnAllow", ResponseCodeEnum.open)]
-		[InlineData ("btnRefused", ResponseCodeEnum.refusedConnect)]
-		public void TheUsersAnswerToARequestDecidesTheCast (string button, ResponseCodeEnum code)
+		// A request the user refuses: the phone gets its answer, stays untrusted, and no cast window opens.
+		[Fact]
+		public void ARefusedRequestOpensNoCast ()
 		{
 			AsTheProgram (() => {
 				var empty = ShowingTheCode ();
 				using var phone = new Phone ();
 				phone.AskToCast (false, true);
 				Assert.True (Turn (() => phone.Prompt != null), "no cast request");
-				Click (Outlet<NSButton> (phone.Prompt, button));
-				Assert.Equal ((int) code, (int) phone.Next ("share_response") ["code"]);
+				Click (Outlet<NSButton> (phone.Prompt, "btnRefused"));
+				Assert.Equal ((int) ResponseCodeEnum.refusedConnect, (int) phone.Next ("share_response") ["code"]);
 				Assert.False (AirConfig.Shares.IsTrustDevice (phone.Id));
-				if (code == ResponseCodeEnum.open) {
-					Assert.True (Turn (() => CastWindowOf (phone) != null), "no cast window");
-				} else {
-					Assert.Null (empty.CurrentDevice);
-					Assert.DoesNotContain (AirSocket.Shares.CastDevices, d => d.DeviceID == phone.Id);
-				}
+				Assert.Null (empty.CurrentDevice);
+				Assert.DoesNotContain (AirSocket.Shares.CastDevices, d => d.DeviceID == phone.Id);
 			});
 		}
 

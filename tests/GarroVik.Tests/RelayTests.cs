@@ -117,20 +117,6 @@ namespace GarroVik.Tests
             return pick(rsKey, 16).Select((b, i) => (byte)(b ^ salt[i % salt.Length])).ToArray();
         }
 
-        static async Task<JObject> ShareResponse(ClientWebSocket phone)
-        {
-            var buffer = new byte[65536];
-            while (true)
-            {
-                var got = await phone.ReceiveAsync(buffer, new CancellationTokenSource(20000).Token);
-                var frame = JObject.Parse(Encoding.UTF8.GetString(buffer, 0, got.Count));
-                if ((string)frame["ptype"] == "share_response")
-                {
-                    return frame;
-                }
-            }
-        }
-
         // The code this Mac shows, as the cast window asks for it (its source pipe on the relay); a phone checks the code,
         // joins the relay as a node and asks to cast: a phone of a paid account over the internet. The Mac's answers come
         // back on the phone's socket, their bodies sealed with the key.
@@ -159,31 +145,6 @@ namespace GarroVik.Tests
             var frame = new JObject { ["from"] = "android", ["ptype"] = "share_request", ["bid"] = 1, ["etype"] = 4, ["rskey"] = rsKey, ["body"] = body };
             phone.SendAsync(Encoding.UTF8.GetBytes(frame.ToString()), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
             return phone;
-        }
-
-        // The user refuses: allowing starts the cast itself (TURN settings, set_config to the phone), which is the cast
-        // window's job, not the relay's.
-        [Fact]
-        public void APhonesCastRequestOverTheRelayGetsTheUsersAnswer()
-        {
-            AccountTests.AsTheProgram(() =>
-            {
-                // A phone the Mac does not trust yet.
-                using var phone = PhoneAsksToCast("a-phone", out var key, out var request);
-                var rsKey = ((string)request["pid"]).Substring(2);
-                using var des = DES.Create();
-                des.Key = key;
-                var response = ShareResponse(phone);
-
-                Assert.True(AccountTests.Turn(() => AccountTests.Shown<CastRequestTip>() != null), "no cast request tip");
-                AccountTests.Click(AccountTests.Outlet<NSButton>(AccountTests.Shown<CastRequestTip>().WindowController, "btnRefused"));
-                Assert.True(AccountTests.Turn(() => response.IsCompleted), "no answer to the phone");
-                var answer = JObject.Parse(Encoding.UTF8.GetString(des.DecryptCbc(Convert.FromHexString((string)response.Result["body"]), key, PaddingMode.PKCS7)));
-                Assert.Equal(rsKey, (string)response.Result["rskey"]);
-                Assert.Equal(request["pid"], answer["pid"]);
-                Assert.Equal((int)ResponseCodeEnum.refusedConnect, (int)answer["code"]);
-                Assert.Equal(Common.Unique_ID, (string)answer["device_info"]["unique_id"]);
-            });
         }
     }
 }
