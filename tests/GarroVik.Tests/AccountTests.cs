@@ -262,8 +262,7 @@ namespace GarroVik.Tests
                 }
                 sign.Window.Close();
                 SignIn();
-                var saved = new AirConfig();
-                saved.Initial();
+                var saved = SettingsTests.Launch();
                 Assert.True(saved.AutoLogin && saved.MainToken.IsValid); // what DidFinishLaunching asks
                 Assert.Equal(TestCloud.TryMail, saved.UserAccount);
 
@@ -314,8 +313,7 @@ namespace GarroVik.Tests
                 Assert.Equal(session.RefreshToken, token.RefreshToken);
                 Assert.Null(TestCloud.State.SessionByToken(old));
                 Assert.True(AirSocket.Shares.IsValid());
-                var saved = new AirConfig();
-                saved.Initial();
+                var saved = SettingsTests.Launch();
                 Assert.Equal(token.Token, saved.MainToken.Token);
             });
         }
@@ -556,7 +554,11 @@ namespace GarroVik.Tests
                     AfterTheTrialAnswer(() => TypeAndSignIn(account.Mail, account.Password));
                     PushAnswered();
                     Assert.True(Turn(() => TestCloud.State.Pushes.Values.Any(s => s.Id == AirSocket.Shares.SessionToken)), "no push channel");
-                    using var phone = RelayTests.PhoneAsksToCast("an-unverified-account's-phone", out _, out _);
+                    var shown = false;
+                    AirSocket.Shares.RefreshShareCode(false, (s, e) => shown = true);
+                    Assert.True(Turn(() => shown && TestCloud.State.Sources.ContainsKey(AirSocket.Shares.CastClient.TargetID)), "no source pipe");
+                    using var phone = new CastTests.Phone();
+                    phone.AskToCast(false, true);
                     Assert.True(Turn(() => Shown<CastRequestTip>() != null), "no cast request tip");
                     Click(Outlet<NSButton>(Shown<CastRequestTip>().WindowController, "btnAllow"));
                     Assert.True(Turn(() => Shown<PhoneVerify>() != null), "no phone check");
@@ -668,8 +670,7 @@ namespace GarroVik.Tests
                 Click(Outlet<NSButton>(Shown<CastReceviceTip>().WindowController, "btnDontShow"));
                 Assert.Null(Shown<CastReceviceTip>());
 
-                var next = new AirConfig();
-                next.Initial();
+                var next = SettingsTests.Launch();
                 Assert.False(next.AlwaysShowTrialAlert);
                 AirConfig.Shares.HasShowTrialAlert = false;
                 AfterTheTrialAnswer(AppDelegate.Shares.GetTrial);

@@ -109,7 +109,7 @@ namespace GarroVik.Tests
 
 		// A phone that casts to this Mac's code as its app does (cloud.md §3.5): it checks the code, joins the relay as a node
 		// and sends and reads frames whose bodies are sealed with the pipe key (§3.3). It answers the Mac's requests.
-		sealed class Phone : IDisposable
+		internal sealed class Phone : IDisposable
 		{
 			public readonly string Id = "phone-" + Guid.NewGuid ().ToString ("N").Substring (0, 8), RsKey;
 			readonly byte [] key;

@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using AppKit;
-using Foundation;
 using SeldeVia;
 using Xunit;
 
@@ -68,17 +67,7 @@ namespace GarroVik.Tests
 		static int ControlLogs () => TestCloud.State.Counts.TryGetValue ("cast.devicehub.example/stat/api/json/control_logs", out var n) ? n : 0;
 
 		// The main loop runs what the program's threads hand to it until the state is reached.
-		static void WaitFor (Func<bool> done, int seconds = 10)
-		{
-			var until = DateTime.UtcNow.AddSeconds (seconds);
-			var timer = NSTimer.CreateRepeatingScheduledTimer (0.02, t => {
-				if (done () || DateTime.UtcNow > until)
-					NSRunLoop.Main.Stop ();
-			});
-			NSRunLoop.Main.Run ();
-			timer.Invalidate ();
-			Assert.True (done ());
-		}
+		static void WaitFor (Func<bool> done, int seconds = 10) => Assert.True (AccountTests.Turn (done, seconds));
 
 		static T Shown<T> () where T : NSWindowController
 			=> App.Windows.Where (w => w.IsVisible).Select (w => w.WindowController).OfType<T> ().LastOrDefault ();

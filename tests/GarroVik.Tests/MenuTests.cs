@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using AppKit;
-using Foundation;
 using ObjCRuntime;
 using SeldeVia;
 using Xunit;
@@ -60,24 +59,7 @@ namespace GarroVik.Tests
 		}
 
 		// The main loop runs what the windows posted to it (a sheet taking the key status, an image drawn on a worker).
-		static void RunMainLoopUntil (Func<bool> done)
-		{
-			var until = DateTime.UtcNow.AddSeconds (10);
-			var timer = NSTimer.CreateRepeatingScheduledTimer (0.01, t => {
-				if (done () || DateTime.UtcNow > until)
-					NSRunLoop.Main.Stop ();
-			});
-			NSRunLoop.Main.Run ();
-			timer.Invalidate ();
-			Assert.True (done ());
-		}
-
-		static AirConfig NextLaunch ()
-		{
-			var config = new AirConfig ();
-			config.Initial ();
-			return config;
-		}
+		static void RunMainLoopUntil (Func<bool> done) => Assert.True (AccountTests.Turn (done));
 
 		[Fact]
 		public void AboutShowsTheVersionAndOpensTheHomePageThePrivacyPolicyAndFeedback ()
@@ -126,7 +108,7 @@ namespace GarroVik.Tests
 			Assert.Equal (NSCellStateValue.Off, Outlet<NSButton> (setting, "radClickMode").State);
 			Assert.False (AirConfig.Shares.MouseModeClick);
 
-			var next = NextLaunch ();
+			var next = SettingsTests.Launch ();
 			Assert.Equal (40, next.ImageFpsAndroid);
 			Assert.True (next.AllowUsbConnect);
 			Assert.Equal (1, next.ImageQuality);
@@ -161,7 +143,7 @@ namespace GarroVik.Tests
 			Assert.Equal ("1^11", AirConfig.Shares.GetHotKeys ("Back"));
 			Assert.Equal ("^B", back.Title);
 			AirConfig.Shares.Dispose (); // the settings are saved as the program quits
-			Assert.Equal ("1^11", NextLaunch ().GetHotKeys ("Back"));
+			Assert.Equal ("1^11", SettingsTests.Launch ().GetHotKeys ("Back"));
 		}
 
 		[Fact]

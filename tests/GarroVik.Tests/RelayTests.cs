@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Net.WebSockets;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using AppKit;
 using Newtonsoft.Json.Linq;
 using SeldeVia;
@@ -16,8 +12,8 @@ namespace GarroVik.Tests
 {
     /// <summary>
     /// The cloud stand-in's push channel and device-pipe relay with the program at their other end. The tests play the
-    /// account's other Mac (the stand-in's sign-in call) and a phone (a WebSocket client of the relay); the program's
-    /// side runs as in AccountTests, on a thread that is its main thread.
+    /// account's other Mac (the stand-in's sign-in call); the phone and the receiving Mac of CastTests and ShareTests
+    /// use its call and pipe key. The program's side runs as in AccountTests, on a thread that is its main thread.
     /// </summary>
     public class RelayTests
     {
@@ -115,36 +111,6 @@ namespace GarroVik.Tests
             Func<string, int, byte[]> pick = (s, n) => Convert.FromHexString(new string(Enumerable.Range(0, n).Select(i => s[i * (s.Length / n) + i % (s.Length / n)]).ToArray()));
             var salt = pick(sourceId, 8);
             return pick(rsKey, 16).Select((b, i) => (byte)(b ^ salt[i % salt.Length])).ToArray();
-        }
-
-        // The code this Mac shows, as the cast window asks for it (its source pipe on the relay); a phone checks the code,
-        // joins the relay as a node and asks to cast: a phone of a paid account over the internet. The Mac's answers come
-        // back on the phone's socket, their bodies sealed with the key.
-        internal static ClientWebSocket PhoneAsksToCast(string uniqueId, out byte[] key, out JObject request)
-        {
-            var shown = false;
-            AirSocket.Shares.RefreshShareCode(false, (s, e) => shown = true);
-            var mac = AirSocket.Shares.CastClient;
-            Assert.True(AccountTests.Turn(() => shown && TestCloud.State.Sources.ContainsKey(mac.TargetID)), "no source pipe");
-
-            var data = Call("http://uct.devicehub.example/20_12_30/referral/check_share_code_exsits", new JObject { ["code"] = mac.TargetID, ["unique_id"] = uniqueId }, false)["data"];
-            var rsKey = (string)data["cast_key"];
-            key = BodyKey(rsKey, (string)data["unique_id"]);
-            using var des = DES.Create();
-            des.Key = key;
-            var phone = new ClientWebSocket();
-            phone.ConnectAsync(new Uri(string.Format("{0}/data?type=node&key={1}&rs_key={2}&token={3}", data["forward_url"]["wss"], mac.TargetID, rsKey, data["token"])), CancellationToken.None).Wait();
-            request = new JObject
-            {
-                ["command"] = "remote_support/connect",
-                ["pid"] = "1_" + rsKey,
-                ["device_info"] = new JObject { ["name"] = "Phone", ["unique_id"] = uniqueId, ["device_type"] = 1, ["app_version"] = "100", ["manu"] = "Maker", ["model"] = "P1", ["use_wifi"] = 0, ["os_version"] = "14" },
-                ["user_info"] = new JObject { ["account_id"] = "2002", ["isvip"] = 1 },
-            };
-            var body = Convert.ToHexString(des.EncryptCbc(Encoding.UTF8.GetBytes(request.ToString()), key, PaddingMode.PKCS7)).ToLowerInvariant();
-            var frame = new JObject { ["from"] = "android", ["ptype"] = "share_request", ["bid"] = 1, ["etype"] = 4, ["rskey"] = rsKey, ["body"] = body };
-            phone.SendAsync(Encoding.UTF8.GetBytes(frame.ToString()), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
-            return phone;
         }
     }
 }

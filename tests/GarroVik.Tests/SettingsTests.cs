@@ -14,7 +14,7 @@ namespace GarroVik.Tests
     {
         static string SettingsFile => Path.Combine(Folder.DocumentFolder, string.Format("GarroVik-Cast{0}.plist", Common.IsDebug ? "_Debug" : ""));
 
-        static AirConfig Launch()
+        internal static AirConfig Launch()
         {
             var config = new AirConfig();
             config.Initial();

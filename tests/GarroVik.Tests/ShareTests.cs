@@ -50,18 +50,7 @@ namespace GarroVik.Tests
 			cast.CloseWindow ();
 		}
 
-		internal static bool RunUntil (Func<bool> done, double seconds = 10)
-		{
-			var until = DateTime.UtcNow.AddSeconds (seconds);
-			NSTimer.CreateRepeatingScheduledTimer (0.02, t => {
-				if (done () || DateTime.UtcNow > until) {
-					t.Invalidate ();
-					NSRunLoop.Main.Stop ();
-				}
-			});
-			NSRunLoop.Main.Run ();
-			return done ();
-		}
+		internal static bool RunUntil (Func<bool> done, double seconds = 10) => AccountTests.Turn (done, seconds);
 
 		static void Type (NSWindow window, string keys)
 		{

@@ -3,7 +3,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Threading;
 using AppKit;
 using Cloud;
 using Foundation;
@@ -23,37 +22,9 @@ namespace GarroVik.Tests
 	{
 		static NSApplication App => NSApplication.SharedApplication;
 
-		static void AsTheProgram (Action body)
-		{
-			if (AppDelegate.Shares == null)
-				new StartTests ().StartsWithTheCastWindowAndExitEndsMain ();
-			Exception error = null;
-			var main = new Thread (() => {
-				NSApplication.Init ();
-				try {
-					body ();
-				} catch (Exception ex) {
-					error = ex;
-				}
-			});
-			main.Start ();
-			main.Join ();
-			if (error != null)
-				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (error).Throw ();
-		}
+		static void AsTheProgram (Action body) => AccountTests.AsTheProgram (body);
 
-		// The main loop turns, as between the user's clicks, until the state is reached or the time is up.
-		static bool Turn (Func<bool> reached, double seconds = 20)
-		{
-			var until = DateTime.UtcNow.AddSeconds (seconds);
-			var timer = NSTimer.CreateRepeatingScheduledTimer (0.02, t => {
-				if (reached () || DateTime.UtcNow > until)
-					NSRunLoop.Main.Stop ();
-			});
-			NSRunLoop.Main.Run ();
-			timer.Invalidate ();
-			return reached ();
-		}
+		static bool Turn (Func<bool> reached, double seconds = 20) => AccountTests.Turn (reached, seconds);
 
 		// The item of the application menu, clicked.
 		static void Choose (string identifier)

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Cloud;
 using SeldeVia;
 
@@ -34,10 +32,7 @@ namespace GarroVik.Tests
         internal static void Start()
         {
             File.Create(Path.Combine(Folder.DocumentFolder, "debug.dll")).Close();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = WebHelperTests.FreePort();
             Server = new CloudServer(new CloudState(Path.Combine(TestHome.Path, "cloud")), port);
             Server.Start();
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);

@@ -86,7 +86,7 @@ namespace GarroVik.Tests
             }
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
