@@ -114,8 +114,8 @@ namespace GarroVik.Tests
         }
 
         // A sign-in opens the push channel: back when it has answered. A sign-out while its socket still connects would
-        // dispose it under WebSocket4Net's handshake, which ends the process. Very seldom a connect never answers (the
-        // library drops a connect that .NET completes at once): the channel is then started again, as a sign-in starts it.
+        // dispose it under WebSocket4Net's handshake, which ends the process. A connect that never answers has the channel
+        // started again, as a sign-in starts it.
         internal static void PushAnswered()
         {
             Func<bool> answered = () => AirSocket.Shares.PushConnectState != AirPushConnectState.Connecting;

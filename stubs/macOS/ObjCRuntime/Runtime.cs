@@ -1,5 +1,6 @@
 // Stand-in for the macOS ObjCRuntime framework: Runtime (native object pointers to managed objects), holding only the members this program calls.
-// Pointers here only ever come from native libraries of the Mac, which this host has none of: no managed object stands behind them.
+// Pointers here only ever come from native libraries of the Mac, here the C stand-ins of stubs/native, which make no Objective-C
+// object: no managed object stands behind them.
 using System;
 using Foundation;
 
