@@ -40,6 +40,11 @@ namespace AppKit
 		{
 			MainLoop.MarkMainThread ();
 			var app = SharedApplication;
+			// The host's request to quit (Ctrl-C in the terminal, as Quit from the Dock on a Mac) asks the application to terminate.
+			Console.CancelKeyPress += (sender, e) => {
+				e.Cancel = true;
+				MainLoop.Post (() => app.Terminate (app));
+			};
 			NibLoader.Load ("MainMenu", app);
 			app.FinishLaunching ();
 			if (!app.terminated)
