@@ -9,7 +9,6 @@ namespace SeldeVia
         Idle,
         Open,
         Connected,
-        Playing,
         Stopped,
         UserDisconnected,
         Abnormal,
@@ -18,6 +17,7 @@ namespace SeldeVia
         // has ended.
         Casting = Connected,
         Mirroring = Connected,
+        Playing = Connected,
         Disconnected = Open
     }
 }
