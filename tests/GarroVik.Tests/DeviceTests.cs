@@ -14,7 +14,8 @@ namespace GarroVik.Tests
 {
 	// The device jobs from the program's start: the AirPlay receiver, USB phones, phone control and screen sleep, through
 	// the program's own classes over the native stand-ins of stubs/native. A device's own event (a sender connecting, a
-	// phone plugged in) is raised by the test as the receiver or the detector raises it.
+	// phone plugged in) is raised by the test as the receiver or the detector raises it; a phone paired over Bluetooth is
+	// played through the Bluetooth stand-in's file.
 	public class DeviceTests
 	{
 		static NSApplication App => NSApplication.SharedApplication;
@@ -151,6 +152,13 @@ namespace GarroVik.Tests
 			}
 		}
 
+		// The phones paired over Bluetooth, played through the file the Bluetooth stand-in reads (stubs/native/dihconfig.c).
+		// It reads the host's environment, which Environment.SetEnvironmentVariable leaves alone on Linux: the variable is
+		// set through libc's setenv, which the program binds in AndroidUsbDll.
+		static readonly string Phones = Path.Combine (TestHome.Path, "bluetooth-phones.json");
+
+		static DeviceTests () => AndroidUsbDll.setenv ("GARROVIK_BLUETOOTH_PHONES", Phones, 1);
+
 		static void Detector (USBDeviceConnectEventArgs e)
 			=> ((Action<USBDeviceConnectEventArgs>) typeof (USBDetector).GetField ("ConnectionChanged", BindingFlags.Static | BindingFlags.NonPublic).GetValue (null)) (e);
 
@@ -258,10 +266,11 @@ namespace GarroVik.Tests
 			}
 		}
 
-		// J21 and B13: a paid user's sender is shown in the cast window; its first frame keeps the screen awake and looks
-		// for the iPhone's Bluetooth link; the sender's stop ends the cast, and closing its window lets the screen sleep.
+		// J21, J24 and B13: a paid user's sender is shown in the cast window; its first frame keeps the screen awake and
+		// looks for the iPhone's Bluetooth link; once the iPhone is paired, the window's control drives it; the sender's
+		// stop ends the cast, and closing its window lets the screen sleep.
 		[Fact]
-		public void AirPlayFromAPremiumUserIsShownAndKeepsTheScreenAwake ()
+		public void AirPlayFromAPremiumUserIsShownControlledAndKeepsTheScreenAwake ()
 		{
 			var app = Program ();
 			SignIn (true);
@@ -281,6 +290,21 @@ namespace GarroVik.Tests
 				Frame (handle, "AA:BB:CC:00:11:33");
 				WaitFor (() => cast.IsRunning);
 
+				// J24: the iPhone pairs; the cast window's control connects it, and Home, a typed key and a click on
+				// the picture (a touch, in the default click mode) reach it.
+				File.WriteAllText (Phones, "[{\"id\":\"BT-33\",\"name\":\"Test iPhone\",\"address\":\"AA:BB:CC:00:22:33\"}]");
+				Outlet<NSButton> (cast, "btnControl").PerformClick (null);
+				WaitFor (() => cast.CurrentDevice.BluetoothDevice?.IsConnected == true && cast.CurrentDevice.MirrorObject.IsAccessibilityOn);
+				Outlet<NSButton> (cast, "btnHome").PerformClick (null);
+				cast.Window.MakeKeyAndOrderFront (null);
+				App.SendEvent (NSEvent.KeyEvent (NSEventType.KeyDown, default, 0, 0, 0, null, "a", "a", false, 0));
+				Click (Outlet<NSImageView> (cast, "imgScreenshot"));
+				var sent = File.ReadAllLines (Phones + ".sent");
+				Assert.Contains ("BT-33 control 1024", sent); // Home
+				Assert.Contains ("BT-33 key 1 4", sent); // A down
+				Assert.Contains (sent, line => line.StartsWith ("BT-33 touch 1 ")); // down, then up
+				Assert.Contains (sent, line => line.StartsWith ("BT-33 touch 0 "));
+
 				// The sender stops: the cast ends, and closing its window lets the screen sleep.
 				Receiver ("OnDisconnected", handle, "AA:BB:CC:00:11:33");
 				Assert.DoesNotContain (cast.CurrentDevice, AirSocket.Shares.CastDevices);
@@ -290,6 +314,7 @@ namespace GarroVik.Tests
 				Assert.False (IOKit.IsDisableScreenSleep);
 				Assert.Null (app.GetDeviceWindow ("AA:BB:CC:00:11:33"));
 			} finally {
+				File.Delete (Phones);
 				SignOut ();
 			}
 		}
