@@ -621,7 +621,7 @@ namespace GarroVik
 
         private void initviewAirPlay() {
 		    try {
-		        settxtAirPlayService(iOSAirPlay.Status);
+		        settxtAirPlayService(iOSAirPlay.Status, true);
 		        
 		        CGRect srtFrame = viewAirPlay.Frame;
 		        nfloat guidWidth = srtFrame.Width - _cntGuidTextSplitWidth - 10;

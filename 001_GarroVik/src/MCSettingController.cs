@@ -1006,7 +1006,7 @@ namespace GarroVik
                 txtContentDelegate.CustomLinkAction += (sender, e) =>
                 {
                     // Only links tagged "link" open the upgrade page.
-                    if (sender.ToString().Compare("link"))
+                    if (e.CellNode.Key.Compare("link"))
                     {
                         collectBehavior(AirModelKey.ClickControlVip);
                         AirHelper.GoGarroVikPremium(AirPayFromType.UpgradeAirPlay);
