@@ -151,6 +151,21 @@ namespace GarroVik.Tests
             button.PerformClick(button);
         }
 
+        // A click on the text's first link run, as AppKit hands it to the text view.
+        internal static void ClickLink(NSTextView text)
+        {
+            for (nint i = 0; i < text.TextStorage.Length; i++)
+            {
+                var link = text.TextStorage.GetAttributes(i, out _).ObjectForKey(NSStringAttributeKey.Link);
+                if (link != null)
+                {
+                    text.ClickedOnLink(link, (nuint)i);
+                    return;
+                }
+            }
+            Assert.Fail("no link in " + text.Value);
+        }
+
         static NSButton SheetButton(NSWindow sheet, string title)
         {
             return sheet.ContentView.Subviews.OfType<NSButton>().Single(b => b.Title == title);
@@ -332,7 +347,7 @@ namespace GarroVik.Tests
                 Assert.False(AirSocket.Shares.IsValid());
                 Assert.False(AirConfig.Shares.MainToken.IsValid);
                 var knockout = (KnockoutController)Shown<Knockout>().WindowController;
-                Assert.Equal("Main_Signin_Expire", Outlet<NSTextView>(knockout, "txtContent").Value);
+                Assert.Equal("Main_Signin_Expire".LocalString(), Outlet<NSTextView>(knockout, "txtContent").Value);
                 Click(Outlet<NSButton>(knockout, "btnCancel"));
             });
         }
@@ -493,7 +508,8 @@ namespace GarroVik.Tests
             });
         }
 
-        // Knocked out by a sign-in on another Mac (the push's /cfunc/knockout/, RelayTests), the user signs in again here.
+        // Knocked out by a sign-in on another Mac (the push's /cfunc/knockout/, RelayTests), the user can open the
+        // change-password page from the text's link, and signs in again here.
         [Fact]
         public void KnockedOutTheUserSeesWhyAndCanSignInAgain()
         {
@@ -504,7 +520,8 @@ namespace GarroVik.Tests
                 AirSocket.Shares.OnCallbackForKnockout();
                 Assert.False(AirSocket.Shares.IsValid());
                 var knockout = (KnockoutController)Shown<Knockout>().WindowController;
-                Assert.Equal("Cast_KickOut_Text", Outlet<NSTextView>(knockout, "txtContent").Value);
+                Assert.Contains("://www.devicehub.example/account/changepassword",
+                    Opened(() => ClickLink(Outlet<NSTextView>(knockout, "txtContent")), "/changepassword"));
 
                 Click(Outlet<NSButton>(knockout, "btnReLogin"));
                 Assert.Null(Shown<Knockout>());

@@ -211,7 +211,8 @@ namespace GarroVik.Tests
 		}
 
 		// J22: with more phones plugged in than the cast window has tiles, the "more devices" button lists the others;
-		// choosing one checks the licence first, and a user who has not paid gets the upgrade prompt and no cast.
+		// choosing one checks the licence first, and a user who has not paid gets the upgrade prompt and no cast. The USB
+		// tab's how-to link opens the USB-debugging guide all the same.
 		[Fact]
 		public void AndroidOverUsbFromTheMoreDevicesMenuAsksAFreeUserToUpgrade ()
 		{
@@ -226,6 +227,10 @@ namespace GarroVik.Tests
 				Assert.Equal (ShowCastTipEnum.FreeCastPlay, tip.ShowTipType);
 				Assert.Null (app.GetDeviceWindow (phones [0].DeviceID));
 				tip.Close ();
+				AccountTests.ClickLink (Outlet<NSTextView> (cast, "txtUsbHowto"));
+				var guide = Shown<AndroidUSBGuidController> ();
+				Assert.NotNull (guide);
+				guide.Close ();
 			} finally {
 				foreach (var phone in phones)
 					Unplug (phone);

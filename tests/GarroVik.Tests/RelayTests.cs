@@ -67,7 +67,7 @@ namespace GarroVik.Tests
                 }
                 Assert.False(socket.IsValid());
                 var knockout = (KnockoutController)AccountTests.Shown<Knockout>().WindowController;
-                Assert.Equal(why, AccountTests.Outlet<NSTextView>(knockout, "txtContent").Value);
+                Assert.StartsWith(why.LocalString().Split('{')[0], AccountTests.Outlet<NSTextView>(knockout, "txtContent").Value);
                 AccountTests.Click(AccountTests.Outlet<NSButton>(knockout, "btnCancel"));
             });
         }

@@ -111,6 +111,13 @@ namespace AppKit
 			return (nuint) text.Length;
 		}
 
+		// A click on a link run: the delegate's LinkClicked gets it; one it does not take, if a URL, the workspace opens.
+		public virtual void ClickedOnLink (NSObject link, nuint charIndex)
+		{
+			if (!((Delegate as NSTextViewDelegate)?.LinkClicked (this, link, charIndex) ?? false) && link is NSUrl url)
+				NSWorkspace.SharedWorkspace.OpenUrl (url);
+		}
+
 		public virtual void DidChangeText ()
 		{
 			(Delegate as NSTextViewDelegate)?.TextDidChange (new NSNotification ("NSTextDidChangeNotification", this));
