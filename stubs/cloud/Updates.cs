@@ -16,11 +16,11 @@ namespace Cloud
 		{
 			server.Route (Api, "/zsupgrade/checkupdate/pc", checkUpdate);
 			server.Route (Api, "/zsupgrade", htmlPack);
-			server.Route (Api, "/zsupgrade/download", download);
+			server.Route (Api, "*", download);
 			server.Route (Api, "/info/deviceconfig", config);
 		}
 
-		static string downloadUrl (string file) => "http://" + Api + "/zsupgrade/download?file=" + file;
+		static string downloadUrl (string file) => "http://" + Api + "/zsupgrade/download/" + file;
 
 		static string md5 (CloudState state, string file) => CloudState.Md5 (File.ReadAllBytes (state.FilePath (file)));
 
@@ -50,11 +50,11 @@ namespace Cloud
 			return Accounts.Reply (1, "", new JObject { ["hash"] = md5 (call.State, Pack), ["url"] = downloadUrl (Pack) });
 		}
 
-		// Only the pack and the files of releases are served.
+		// Only the pack and the files of releases are served, each under /zsupgrade/download/<its name>.
 		static object download (Call call)
 		{
-			var file = call.Query ["file"];
-			if (file != Pack && !call.State.Releases.Any (r => r.File == file) || !File.Exists (call.State.FilePath (file)))
+			var file = Path.GetFileName (call.Path);
+			if (call.Path != "/zsupgrade/download/" + file || file != Pack && !call.State.Releases.Any (r => r.File == file) || !File.Exists (call.State.FilePath (file)))
 				return null;
 			return File.ReadAllBytes (call.State.FilePath (file));
 		}

@@ -79,7 +79,7 @@ namespace GarroVik.Tests
 					Assert.Equal ("Main_LatestVersion".LocalString (), latest.MessageText);
 					latest.Window.Close ();
 
-					AddRelease (10, file);
+					var release = AddRelease (10, file);
 					Choose ("update");
 					UpdateSoftController update = null;
 					Assert.True (Turn (() => (update = AppDelegate.Shares.UpdateSoftController)?.Window.IsVisible == true));
@@ -88,7 +88,7 @@ namespace GarroVik.Tests
 
 					var opened = Opened (() => Outlet<NSButton> (update, "btnUpdate").PerformClick (null), () => !update.Window.IsVisible);
 					var downloaded = Assert.Single (opened);
-					Assert.Equal (Folder.UpdateFolder, Path.GetDirectoryName (downloaded));
+					Assert.Equal (Path.Combine (Folder.UpdateFolder, release.File), downloaded);
 					Assert.Equal (file, File.ReadAllBytes (downloaded));
 				} finally {
 					TestCloud.State.Releases.Clear ();
