@@ -313,9 +313,13 @@ namespace GarroVik.Tests
 				Click (closeAnd ("Common_Cancel"));
 				Assert.True (cast.IsRunning);
 				var useLogs = TestCloud.State.Counts.GetValueOrDefault ("cast.devicehub.example/stat/api/json/console_logs");
-				Click (closeAnd ("Common_OK"));
+				var survey = MenuTests.Opened (() => Click (closeAnd ("Common_OK")));
 				Assert.True (Turn (() => !window.IsVisible), "not closed");
 				Assert.True (Turn (() => TestCloud.State.Counts.GetValueOrDefault ("cast.devicehub.example/stat/api/json/console_logs") > useLogs), "no use log");
+				// The first cast closed opens the survey of the cloud's config set; a later one does not.
+				Assert.Equal (new [] { (string) TestCloud.State.Configs.SelectToken ("cast_pcconfig_default.user_survey.urls.en") }, survey);
+				window = (cast = Casting (phone)).Window;
+				Assert.Empty (MenuTests.Opened (() => Click (closeAnd ("Common_OK"))));
 			});
 		}
 

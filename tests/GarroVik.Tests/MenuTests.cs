@@ -45,7 +45,7 @@ namespace GarroVik.Tests
 			=> owner.GetType ().GetProperty (name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue (owner) as T;
 
 		// What the Mac would open: the workspace's stand-in tells it on standard error.
-		static List<string> Opened (Action clicks)
+		internal static List<string> Opened (Action clicks)
 		{
 			var error = Console.Error;
 			var told = new StringWriter ();
