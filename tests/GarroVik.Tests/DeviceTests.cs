@@ -297,6 +297,7 @@ namespace GarroVik.Tests
 
 				// J24: the iPhone pairs; the cast window's control connects it, and Home, a typed key and a click on
 				// the picture (a touch, in the default click mode) reach it.
+				AirConfig.Shares.MouseModeClick = true; // the default, which Preferences' test turns off
 				File.WriteAllText (Phones, "[{\"id\":\"BT-33\",\"name\":\"Test iPhone\",\"address\":\"AA:BB:CC:00:22:33\"}]");
 				Outlet<NSButton> (cast, "btnControl").PerformClick (null);
 				WaitFor (() => cast.CurrentDevice.BluetoothDevice?.IsConnected == true && cast.CurrentDevice.MirrorObject.IsAccessibilityOn);
