@@ -18,6 +18,7 @@ namespace Foundation
 
 		// Like macOS, a launch path that is not an executable file fails the launch with an exception.
 		// A macOS system tool (/usr/sbin/lsof) is found under its own name on this host's PATH.
+		// The stand-in's macOS tools this host lacks (open) are in usr/bin under the app folder, first on the task's PATH.
 		public void Launch ()
 		{
 			if (process != null)
@@ -26,6 +27,7 @@ namespace Foundation
 			if (path == null)
 				throw new InvalidOperationException ("launch path not accessible: " + LaunchPath);
 			var info = new ProcessStartInfo (path) { UseShellExecute = false };
+			info.Environment ["PATH"] = Path.Join (AppContext.BaseDirectory, "usr", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable ("PATH");
 			foreach (var a in Arguments ?? Array.Empty<string> ())
 				info.ArgumentList.Add (a);
 			if (!string.IsNullOrEmpty (CurrentDirectoryPath))
