@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -165,6 +166,28 @@ namespace GarroVik.Tests
 			Assert.Empty (Directory.GetFiles (Folder.LogsFolder));
 			Assert.False (upload.Window.IsVisible);
 			File.Delete (zip);
+		}
+
+		// Developer mode's switch servers flips the mode (its debug.dll marker) and quits; the relaunch it hands to the shell,
+		// macOS's open of the bundle, starts the program again, which keeps its settings in the other mode's file. It is ended here.
+		[Fact]
+		public void SwitchServersStartsTheProgramAgainInTheOtherMode ()
+		{
+			Launch ();
+			bool debug = Common.IsDebug;
+			var other = Path.Combine (Folder.DocumentFolder, debug ? "GarroVik-Cast.plist" : "GarroVik-Cast_Debug.plist");
+			File.Delete (other);
+			try {
+				Choose ("switchmode");
+				Assert.True (AccountTests.Turn (() => File.Exists (other), 60), "the program did not start again in the other mode");
+			} finally {
+				Common.IsDebug = debug;
+				var program = Path.Combine (AppContext.BaseDirectory, "GarroVik");
+				foreach (var p in Process.GetProcessesByName ("GarroVik").Where (p => p.MainModule?.FileName == program)) {
+					p.Kill ();
+					p.WaitForExit ();
+				}
+			}
 		}
 
 		[Fact]
