@@ -237,8 +237,9 @@ namespace GarroVik.Tests
 				tip.Close ();
 				AccountTests.ClickLink (Outlet<NSTextView> (cast, "txtUsbHowto"));
 				var guide = Shown<AndroidUSBGuidController> ();
-				Assert.NotNull (guide);
-				guide.Close ();
+				// Its title view's close button reaches the guide's own close handler.
+				((TBTitleView) ((tbNSWindow) guide.Window).TitleView).Buttons.Single (b => b.ButtonStyle == StandWindowButtonEnum.Close).PerformClick (null);
+				Assert.Null (Shown<AndroidUSBGuidController> ());
 			} finally {
 				foreach (var phone in phones)
 					Unplug (phone);

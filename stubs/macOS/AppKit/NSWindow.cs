@@ -245,8 +245,12 @@ namespace AppKit
 			childWindows.Remove (childWin);
 		}
 
+		// As a click on the close button: the handler the program gave it runs where it has one, else the window closes.
+		[Export ("performClose:")]
 		public virtual void PerformClose (NSObject sender)
 		{
+			if (standardButtons.TryGetValue (NSWindowButton.CloseButton, out var close) && close.SendAction (close.Action, close.Target))
+				return;
 			Close ();
 		}
 
@@ -266,8 +270,10 @@ namespace AppKit
 		}
 		bool closed;
 
+		[Export ("performZoom:")]
 		public virtual void PerformZoom (NSObject sender) => Zoom (sender);
 
+		[Export ("performMiniaturize:")]
 		public virtual void Miniaturize (NSObject sender)
 		{
 			IsMiniaturized = true;
@@ -280,6 +286,7 @@ namespace AppKit
 			IsZoomed = !IsZoomed;
 		}
 
+		[Export ("toggleFullScreen:")]
 		public virtual void ToggleFullScreen (NSObject sender)
 		{
 			bool entering = (styleMask & NSWindowStyle.FullScreenWindow) == 0;
