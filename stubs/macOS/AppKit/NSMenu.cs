@@ -1,5 +1,6 @@
 // Stand-in for the macOS AppKit framework: NSMenu, NSMenuItem and the menu delegate, holding only the members this program calls.
-// A menu keeps its items; an item its title, tag, state, target and action. A popped-up menu closes at once: nobody picks here.
+// A menu keeps its items; an item its title, tag, state, target and action. A popped-up menu posts the begin-tracking
+// notification while it is open (whoever plays the user picks an item then, with PerformActionForItem) and the end one closed.
 using System;
 using System.Collections.Generic;
 using Foundation;
@@ -14,6 +15,9 @@ namespace AppKit
 	[Register ("NSMenu", true)]
 	public class NSMenu : NSObject
 	{
+		public static readonly NSString DidBeginTrackingNotification = new NSString ("NSMenuDidBeginTrackingNotification");
+		public static readonly NSString DidEndTrackingNotification = new NSString ("NSMenuDidEndTrackingNotification");
+
 		readonly List<NSMenuItem> items = new List<NSMenuItem> ();
 
 		public NSMenu () { }
@@ -61,15 +65,20 @@ namespace AppKit
 
 		public virtual void CancelTracking () { }
 
-		// The menu opens and, with no one to choose an item, closes again.
+		public virtual void PerformActionForItem (nint index) => ItemAt (index).SendAction ();
+
+		// The menu opens, is tracked while the begin-tracking notification's observers run (one of them may pick an item),
+		// and closes.
 		public static void PopUpContextMenu (NSMenu menu, NSEvent theEvent, NSView view)
 		{
 			view?.WillOpenMenu (menu, theEvent);
-			if (menu.Delegate != null) {
+			if (menu.Delegate != null)
 				ActionInvoker.TryInvoke (menu.Delegate, "menuWillOpen:", menu);
+			NSNotificationCenter.DefaultCenter.PostNotificationName (DidBeginTrackingNotification, menu);
+			if (menu.Delegate != null)
 				ActionInvoker.TryInvoke (menu.Delegate, "menuDidClose:", menu);
-			}
 			view?.DidCloseMenu (menu, theEvent);
+			NSNotificationCenter.DefaultCenter.PostNotificationName (DidEndTrackingNotification, menu);
 		}
 	}
 
@@ -106,8 +115,13 @@ namespace AppKit
 
 		public virtual bool HasSubmenu => submenu != null;
 
-#pragma warning disable CS0067 // never raised: no menu item is chosen on this host
 		public event EventHandler Activated;
-#pragma warning restore CS0067
+
+		// A click on the item: its Activated handlers, then its action to its target or along the responder chain.
+		internal void SendAction ()
+		{
+			Activated?.Invoke (this, EventArgs.Empty);
+			NSApplication.SharedApplication.SendAction (Action, Target, this);
+		}
 	}
 }
