@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using AppKit;
+using Foundation;
 using SeldeVia;
 using Xunit;
 
@@ -319,6 +320,47 @@ namespace GarroVik.Tests
 				((List<tbStandardWindowButton>) buttons).Single (b => b.ButtonStyle == StandWindowButtonEnum.Close).PerformClick (null);
 				Assert.False (IOKit.IsDisableScreenSleep);
 				Assert.Null (app.GetDeviceWindow ("AA:BB:CC:00:11:33"));
+			} finally {
+				File.Delete (Phones);
+				SignOut ();
+			}
+		}
+
+		// J24: the paired iPhone's name is not the sender's: the control's scan by name finds none and pops up the paired
+		// phones' menu; the phone picked from it connects, and Home reaches it.
+		[Fact]
+		public void AirPlayControlConnectsThePhonePickedFromTheBluetoothMenuAfterAScanFindsNone ()
+		{
+			var app = Program ();
+			SignIn (true);
+			var picked = false;
+			NSNotificationCenter.DefaultCenter.AddObserver (NSMenu.DidBeginTrackingNotification, n => {
+				var menu = (NSMenu) n.Object;
+				var index = Array.FindIndex (menu.Items, i => i.Title == "Office iPhone");
+				if (!picked && index >= 0) {
+					picked = true;
+					menu.PerformActionForItem (index);
+				}
+			});
+			try {
+				File.WriteAllText (Phones, "[{\"id\":\"BT-44\",\"name\":\"Office iPhone\",\"address\":\"AA:BB:CC:00:22:44\"}]");
+				Assert.True (iOSAirPlay.StartService (Common.NewGuid ()));
+				var handle = iOSAirPlay.CurrentHandle;
+				Receiver ("OnConnected", handle, "AA:BB:CC:00:11:44", Sender.Replace ("Test iPhone", "Guest iPhone"));
+				var cast = app.GetDeviceWindow ("AA:BB:CC:00:11:44");
+				Frame (handle, "AA:BB:CC:00:11:44");
+				WaitFor (() => IOKit.IsDisableScreenSleep);
+				Frame (handle, "AA:BB:CC:00:11:44");
+				WaitFor (() => cast.IsRunning);
+
+				Outlet<NSButton> (cast, "btnControl").PerformClick (null);
+				WaitFor (() => cast.CurrentDevice.BluetoothDevice?.IsConnected == true && cast.CurrentDevice.MirrorObject.IsAccessibilityOn, 20);
+				Assert.Equal ("Office iPhone", cast.CurrentDevice.BluetoothDevice.DeviceName);
+				Outlet<NSButton> (cast, "btnHome").PerformClick (null);
+				Assert.Contains ("BT-44 control 1024", File.ReadAllLines (Phones + ".sent"));
+
+				Receiver ("OnDisconnected", handle, "AA:BB:CC:00:11:44");
+				cast.Close ();
 			} finally {
 				File.Delete (Phones);
 				SignOut ();
