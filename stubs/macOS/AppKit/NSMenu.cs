@@ -1,6 +1,7 @@
 // Stand-in for the macOS AppKit framework: NSMenu, NSMenuItem and the menu delegate, holding only the members this program calls.
 // A menu keeps its items; an item its title, tag, state, target and action. A popped-up menu posts the begin-tracking
-// notification while it is open (whoever plays the user picks an item then, with PerformActionForItem) and the end one closed.
+// notification while it is open (whoever plays the user picks an item then, with PerformActionForItem), and the end one
+// once it has closed.
 using System;
 using System.Collections.Generic;
 using Foundation;
