@@ -438,6 +438,35 @@ namespace GarroVik.Tests
 			});
 		}
 
+		// J25 on a Mac with a microphone whose use the user allowed at the prompt of the cast window's start: after the first
+		// frame the microphone button is enabled, asks the phone to take the Mac's sound and shows on once it agrees.
+		[Fact]
+		public void TheMicrophoneButtonOfACastTurnsItOnWhenTheUserAllowedTheMicrophone ()
+		{
+			var answer = System.IO.Path.Combine (TestHome.Path, "microphone");
+			var before = AirConfig.Shares.MicrophoneAccessGranted;
+			System.IO.File.WriteAllText (answer, "authorized");
+			Environment.SetEnvironmentVariable ("GARROVIK_MICROPHONE", answer);
+			AirConfig.Shares.MicrophoneAccessGranted = TCC_AccessGrantedEnum.Init; // not asked yet, as at a first start
+			try {
+				AsTheProgram (() => {
+					ShowingTheCode ();
+					using var phone = new Phone ();
+					var cast = Casting (phone);
+					var microphone = Outlet<NSButton> (cast, "btnMicrophone");
+					// The first frame turns the Mac's sound to the phone off, the setting's default.
+					Assert.Equal (0, (int) phone.Next ("share_request", "remote_support/voip_speaker_status_sync") ["status"]);
+					Assert.True (Turn (() => microphone.Enabled), "the microphone button is not enabled");
+					Click (microphone);
+					Assert.Equal (1, (int) phone.Next ("share_request", "remote_support/voip_speaker_status_sync") ["status"]);
+					Assert.True (Turn (() => cast.CurrentDevice.MirrorObject.AllowsMicrophone), "the microphone is not on");
+				});
+			} finally {
+				Environment.SetEnvironmentVariable ("GARROVIK_MICROPHONE", null);
+				AirConfig.Shares.MicrophoneAccessGranted = before;
+			}
+		}
+
 		// J24, an Android phone over the network: the control button asks the phone's add-on, which takes control; Home (its hot
 		// key) then goes to the add-on, and text typed once the phone's input method is selected goes to it.
 		[Fact]
