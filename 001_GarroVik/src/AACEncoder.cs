@@ -119,9 +119,9 @@ namespace GarroVik
             }
             finally
             {
-                // Releases the sample buffer handle once per callback, even if the encode body
+                // Disposes the sample buffer once per callback, even if the encode body
                 // throws.
-                CFRelease(sampleBuffer.Handle);
+                sampleBuffer.Dispose();
             }
         }
         #endregion
