@@ -56,8 +56,8 @@ namespace GarroVik
             }
 
             var jsonSettings = new JsonObject();
-            // Both width and height are taken from imageSize.Height.
-            jsonSettings.Add("width", (int)imageSize.Height);
+            // Width and height are taken from imageSize.
+            jsonSettings.Add("width", (int)imageSize.Width);
             jsonSettings.Add("height", (int)imageSize.Height);
             jsonSettings.Add("sessionPreset", sessionPreset);
             var settings = JsonParser.SaveString(jsonSettings);
