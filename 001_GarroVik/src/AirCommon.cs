@@ -91,15 +91,18 @@ namespace GarroVik
             }
         }
 
+        private static AVAudioPlayer currentPlayer;
+
         public static void PlaySound(string soundFile,EventHandler<AVStatusEventArgs> finishedPlaying = null) 
         {
             try
             {
-                // The player is not kept after this block, and the finished handler is never
-                // attached.
+                // The player is kept in a static field so playback outlives this block; the
+                // finished handler is never attached.
                 using (NSAutoreleasePool pool = new NSAutoreleasePool())
                 {
                     var Nssound = AVAudioPlayer.FromUrl(NSUrl.FromFilename(soundFile));
+                    currentPlayer = Nssound;
                     Nssound.Volume = 1f;
                     Nssound.Play();
                 }

@@ -1046,9 +1046,11 @@ namespace GarroVik
             }
         }
 
+        private static AVFoundation.AVAudioPlayer currentPlayer;
+
         /// <summary>
-        /// The finishedPlaying callback is never attached. The player is a local that nothing keeps
-        /// a reference to once this method returns.
+        /// The finishedPlaying callback is never attached. The player is kept in a static field so
+        /// playback outlives this method.
         /// </summary>
         public static void PlaySound(string soundFile, EventHandler<AVFoundation.AVStatusEventArgs> finishedPlaying = null)
         {
@@ -1057,6 +1059,7 @@ namespace GarroVik
                 using (new Foundation.NSAutoreleasePool())
                 {
                     AVFoundation.AVAudioPlayer player = AVFoundation.AVAudioPlayer.FromUrl(Foundation.NSUrl.FromFilename(soundFile));
+                    currentPlayer = player;
                     player.Volume = 1.0f;
                     player.Play();
                 }
