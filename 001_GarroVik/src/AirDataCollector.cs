@@ -38,6 +38,10 @@ namespace GarroVik
         /// </summary>
         private readonly Queue<AirDataCollectorCommonTask> mTasks = new Queue<AirDataCollectorCommonTask>();
         /// <summary>
+        /// 任务队列锁
+        /// </summary>
+        private readonly object mTaskLocker = new object();
+        /// <summary>
         /// 统计数据库
         /// </summary>
         private readonly ActionCollectDB mPushStatDB = ActionCollectDB.GetInstance();
@@ -93,21 +97,24 @@ namespace GarroVik
                 // Each queued task is handled once and then, while the handler keeps returning
                 // false, re-queued up to MAX_RETYR more times, so a send is tried at most 11 times
                 // in all.
-                mTasks.Enqueue(new AirDataCollectorCommonTask(handler, objData));
-
-                // A new worker starts only when none is running. A running worker picks up this
-                // task because its loop keeps going until the queue is empty.
-                if (!mCommonDataCollectThread.IsALiveExt())
+                lock (mTaskLocker)
                 {
-                    // The thread name carries the handler method's name, so a log can tell which
-                    // kind of statistic started the worker.
-                    mCommonDataCollectThread = new Thread(ThreadSendCommonData)
-                    {
-                        Name = "AirDataCollector.AddTask." + handler.Method.Name,
-                        IsBackground = true
-                    };
+                    mTasks.Enqueue(new AirDataCollectorCommonTask(handler, objData));
 
-                    mCommonDataCollectThread.Start();
+                    // A new worker starts only when none is running. A running worker picks up this
+                    // task because its loop keeps going until the queue is empty.
+                    if (!mCommonDataCollectThread.IsALiveExt())
+                    {
+                        // The thread name carries the handler method's name, so a log can tell which
+                        // kind of statistic started the worker.
+                        mCommonDataCollectThread = new Thread(ThreadSendCommonData)
+                        {
+                            Name = "AirDataCollector.AddTask." + handler.Method.Name,
+                            IsBackground = true
+                        };
+
+                        mCommonDataCollectThread.Start();
+                    }
                 }
             }
             catch (ThreadStateException)
@@ -128,11 +135,20 @@ namespace GarroVik
             {
                 // The worker ends as soon as the queue is empty. The next AddTask call then starts
                 // a fresh thread.
-                while (mTasks.Count > 0)
+                while (true)
                 {
                     try
                     {
-                        var obj = mTasks.Dequeue();
+                        AirDataCollectorCommonTask obj;
+                        lock (mTaskLocker)
+                        {
+                            if (mTasks.Count == 0)
+                            {
+                                mCommonDataCollectThread = null;
+                                break;
+                            }
+                            obj = mTasks.Dequeue();
+                        }
 
                         if (obj != null)
                         {
@@ -158,7 +174,10 @@ namespace GarroVik
                                 obj.CurrentRetry += 1;
                                 // The task goes to the back of the queue, so other pending tasks
                                 // run before its next attempt.
-                                mTasks.Enqueue(obj);
+                                lock (mTaskLocker)
+                                {
+                                    mTasks.Enqueue(obj);
+                                }
                             }
                         }
                     }
@@ -553,7 +572,7 @@ namespace GarroVik
                     JToken etype = string.Empty;
                     dictMsg.TryGetValue("etype", out etype);
                     int intetype;
-                    int.TryParse(etype.ToString(), out intetype);
+                    int.TryParse(etype?.ToString(), out intetype);
 
                     dString.Add("key", AirSocket.Shares.GetPushKey());
                     dString.Add("device_id", AirSocket.Shares.DeviceID);

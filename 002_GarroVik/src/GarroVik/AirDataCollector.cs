@@ -84,17 +84,20 @@ namespace GarroVik
 			// will pick it up, and a new worker is started only when the old one has ended.
 			try
 			{
-				this.taskQueue.Enqueue(new AirDataCollectorTask(handler, objData));
-				if (!this.workThread.IsALiveExt())
+				lock (this.taskQueue)
 				{
-					// The thread name comes from whichever handler started it. Later tasks may
-					// belong to other handlers.
-					this.workThread = new Thread(new ThreadStart(this.WorkThread))
+					this.taskQueue.Enqueue(new AirDataCollectorTask(handler, objData));
+					if (!this.workThread.IsALiveExt())
 					{
-						Name = "AidDataCollector_" + handler.Method.Name,
-						IsBackground = true
-					};
-					this.workThread.Start();
+						// The thread name comes from whichever handler started it. Later tasks may
+						// belong to other handlers.
+						this.workThread = new Thread(new ThreadStart(this.WorkThread))
+						{
+							Name = "AidDataCollector_" + handler.Method.Name,
+							IsBackground = true
+						};
+						this.workThread.Start();
+					}
 				}
 			}
 			catch (ThreadStateException)
@@ -113,11 +116,20 @@ namespace GarroVik
 		{
 			try
 			{
-				while (this.taskQueue.Count > 0)
+				while (true)
 				{
 					try
 					{
-						AirDataCollectorTask task = this.taskQueue.Dequeue();
+						AirDataCollectorTask task;
+						lock (this.taskQueue)
+						{
+							if (this.taskQueue.Count == 0)
+							{
+								this.workThread = null;
+								break;
+							}
+							task = this.taskQueue.Dequeue();
+						}
 						bool flag = task != null;
 						if (flag)
 						{
@@ -134,7 +146,10 @@ namespace GarroVik
 							if (flag3)
 							{
 								task.RetryCount++;
-								this.taskQueue.Enqueue(task);
+								lock (this.taskQueue)
+								{
+									this.taskQueue.Enqueue(task);
+								}
 							}
 						}
 					}
@@ -657,13 +672,12 @@ namespace GarroVik
 				bool flag = AirConfig.Shares.EnableSendPushStat || (AirConfig.Shares.EnableSendSuccesPushStat && pushState == AirPushState.SendSuccess) || (AirConfig.Shares.EnableSendFailPushStat && pushState == AirPushState.SendFailed) || (AirConfig.Shares.EnablePreSendSuccesPushStat && pushState == AirPushState.PreSend);
 				if (flag)
 				{
-					// Key lookups start from an empty-string token. Because TryGetValue sets the
-					// output to null when a key is missing, a missing "msg_type" makes ToString
-					// throw, and the record is not stored.
+					// Key lookups start from an empty-string token. TryGetValue sets the output to
+					// null when a key is missing, so a missing "msg_type" gives 0.
 					JToken msgTypeToken = string.Empty;
 					dictMsg.TryGetValue("msg_type", out msgTypeToken);
 					int result;
-					int.TryParse(msgTypeToken.ToString(), out result);
+					int.TryParse(msgTypeToken?.ToString(), out result);
                     jObject.Add("user_key", AirSocket.Shares.GetPushKey());
                     jObject.Add("did", AirSocket.Shares.DeviceID);
                     jObject.Add("l", AirSocket.Shares.User.AccountId);
