@@ -452,14 +452,14 @@ namespace GarroVik
 
 		public void RemovePid(string pid)
 		{
-			// Throws if called after Dispose and before the next CurrentPid read, because mPids is
+			// Does nothing after Dispose and before the next CurrentPid read, because mPids is
 			// null then.
-			this.mPids.RemoveAll((string aa) => aa.Compare(pid));
+			this.mPids?.RemoveAll((string aa) => aa.Compare(pid));
 		}
 
 		public bool ExistsPid(string pid)
 		{
-			return this.mPids.Exists((string aa) => aa.Compare(pid));
+			return this.mPids != null && this.mPids.Exists((string aa) => aa.Compare(pid));
 		}
 
 		public bool HasMatch { set; get; }

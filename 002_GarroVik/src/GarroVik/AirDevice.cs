@@ -628,8 +628,7 @@ namespace GarroVik {
 
 				#region 预期的Msg作废
 				// After this the list is null until CurrentPid next recreates it; RemovePid and
-				// ExistsPid use it without a null check, so calling them after Dispose and before
-				// a new CurrentPid throws.
+				// ExistsPid then find no id.
 				if (_ExpectMsgIDS != null) {
 					_ExpectMsgIDS.Clear ();
 					_ExpectMsgIDS = null;
@@ -696,7 +695,7 @@ namespace GarroVik {
 		public void RemovePid (string pid)
 		{
 			// Removes every matching entry, so an id added more than once goes in a single call.
-			_ExpectMsgIDS.RemoveAll (aa => aa.Compare (pid));
+			_ExpectMsgIDS?.RemoveAll (aa => aa.Compare (pid));
 		}
 
 		/// <summary>
@@ -706,7 +705,7 @@ namespace GarroVik {
 		/// <param name="pid">Pid.</param>
 		public bool ExistsPid (string pid)
 		{
-			return _ExpectMsgIDS.Exists (aa => aa.Compare (pid));
+			return _ExpectMsgIDS != null && _ExpectMsgIDS.Exists (aa => aa.Compare (pid));
 		}
 
 		private bool _S_HasMatch;
