@@ -486,9 +486,10 @@ namespace GarroVik
 
         public void Send(byte[] bytes)
         {
-            if (_ws.IsAlive() == true)
+            var ws = _ws;
+            if (ws != null && ws.IsAlive() == true)
             {
-                _ws.Send(bytes, 0, bytes.Length);
+                ws.Send(bytes, 0, bytes.Length);
             }
             else
                 CreateDevicePipe("AirDevicePipe.Send", _wsStatus);

@@ -1079,9 +1079,10 @@ namespace GarroVik
 
         public void Send(byte[] bytes)
         {
-            if (ws_pipe.IsAlive())
+            var ws = ws_pipe;
+            if (ws.IsAlive())
             {
-                ws_pipe.Send(bytes, 0, bytes.Length);
+                ws.Send(bytes, 0, bytes.Length);
             }else
             {
                 CreateDevicePipe("_AirPipeSocket.cs Line:2135  socket send fail createDevicePipe ", socketStatus); // 发送失败
