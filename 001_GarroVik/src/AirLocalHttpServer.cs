@@ -93,6 +93,8 @@ namespace GarroVik
                         {
                             if (!started)
                             {
+                                listener.Stop();
+
                                 break;
                             }
 

@@ -87,6 +87,10 @@ namespace GarroVik
                             break;
                         }
                     }
+
+                    // Stop ended the loop; the listener is stopped so a later Start can bind again.
+                    if (!m_blnIsRunning)
+                        listener.Stop();
                 }
 
             }
