@@ -178,18 +178,26 @@ namespace GarroVik
                                     switch (includeKey)
                                     {
                                         case "account_id":
+                                            if (AirSocket.Shares.User == null)
+                                                continue;
                                             appendValue = AirSocket.Shares.User.AccountId;
                                             break;
                                         case "device_id":
+                                            if (AirSocket.Shares.User == null)
+                                                continue;
                                             appendValue = AirSocket.Shares.User.DeviceID;
                                             break;
                                         case "t":
                                             appendValue = DateTimeHelper.ToUnixMilliseconds(DateTime.Now);
                                             break;
                                         case "mail":
+                                            if (AirSocket.Shares.User == null)
+                                                continue;
                                             appendValue = AirSocket.Shares.User.Account;
                                             break;
                                         case "nickname":
+                                            if (AirSocket.Shares.User == null)
+                                                continue;
                                             appendValue = AirSocket.Shares.User.NickName;
                                             break;
                                         case "id":
