@@ -62,7 +62,9 @@ namespace GarroVik
                 }
             }
             catch
-            { }
+            {
+                this.mDataSet = new DataSet();
+            }
         }
 
         public bool Send(object obj)
@@ -132,12 +134,12 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Returns true when the response code is not STATUS_OK, because result starts as true. It
-        /// returns false only when the decrypted reply is not a success or an exception is thrown.
+        /// Returns false when the response code is not STATUS_OK, because result starts as false. It
+        /// returns true only when the decrypted reply is a success and no exception is thrown.
         /// </summary>
         public bool SendAppMsgStat(string strReq)
         {
-            bool result = true;
+            bool result = false;
             try
             {
                 string postData = AirHelper.GetEncryptString(strReq);
