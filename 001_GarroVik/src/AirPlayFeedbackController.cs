@@ -163,6 +163,7 @@ namespace GarroVik
 		/// </summary>
 		void btnSubmit_Activated (object sender, EventArgs e)
         {
+            this.btnSubmit.Enabled = false;
             string[] files = Directory.GetFiles(SeldeVia.Folder.LogsFolder);
             List<string> lstFiles = new List<string>();
             string airPlayTime = "Log" + DateTime.Now.ToString("yyyyMMdd");
