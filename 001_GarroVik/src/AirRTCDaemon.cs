@@ -103,9 +103,10 @@ namespace GarroVik {
             {
                 _isStopped = true;
                 _iceConnected = false;
+                string threadId = _threadId;
                 ThreadManager.Shares.Start("dispose", () =>
                 {
-                    disposeInstance(shareCode, forcedStop);
+                    disposeInstance(shareCode, forcedStop, threadId);
                     releaseHandler();
                 });
 
@@ -143,7 +144,7 @@ namespace GarroVik {
                 Log.Warning(ex, "disposeCallback");
             }
         }
-        private void disposeInstance(string shareCode, bool forcedStop)
+        private void disposeInstance(string shareCode, bool forcedStop, string threadId)
         {
             Log.Information("AirRTCDaemon.disposeInstance->{0},_isStopped={1}", shareCode, _isStopped);
             try
@@ -160,10 +161,12 @@ namespace GarroVik {
             }
             finally
             {
-                // Runs even if the dispose throws. It clears the callbacks only after DoDispose.
+                // Runs even if the dispose throws, unless LinkWebRTC has started a new session
+                // meanwhile. It clears the callbacks only after DoDispose.
                 // Until then _work keeps the delegates referenced while native code may still call
                 // them.
-                releaseCallback(shareCode);
+                if (threadId == _threadId)
+                    releaseCallback(shareCode);
             }
         }
         public bool LinkWebRTC(AirDevice dev)
