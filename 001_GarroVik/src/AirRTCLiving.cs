@@ -23,7 +23,7 @@ namespace GarroVik
 		AirDevice _device;
 		/// <summary>
 		/// Keeps the LivingWebRTC worker thread blocked inside DoWebRTC after DoLivestream returns.
-		/// It is never reset, so once it has been set, a later WaitOne returns at once.
+		/// It is reset when a session starts and set by Stop, which lets that thread finish.
 		/// </summary>
 		ManualResetEvent _manuEvent = new ManualResetEvent(false);
 
@@ -69,6 +69,7 @@ namespace GarroVik
 			_isStopped = true;
 			_isStarted = false;
 			_iceConnected = false;
+			_manuEvent.Set();
 			// Disposal runs on a worker thread so the caller is not held up by the half-second
 			// wait in StopLiving.
 			ThreadManager.Shares.Start("StopLiving", () => StopLiving(target), priority: System.Threading.ThreadPriority.Normal);
@@ -102,6 +103,7 @@ namespace GarroVik
 			_isStopped = false;
 			_isStarted = true;
 			_iceConnected = false;
+			_manuEvent.Reset();
 			ThreadManager.Shares.Start("LivingWebRTC", () => LivingWebRTC(_device.TargetID), priority: System.Threading.ThreadPriority.Normal);
 		}
 
@@ -232,9 +234,11 @@ namespace GarroVik
 			}
 			finally
 			{
-				// The callbacks are cleared even if disposal throws. This clears only the managed
+				// The callbacks are cleared even if disposal throws, unless a new session has
+				// started meanwhile. This clears only the managed
 				// struct; the copy already marshalled to unmanaged memory keeps the old pointers.
-				releaseCallback();
+				if (_isStopped)
+					releaseCallback();
 			}
 		}
 
@@ -284,8 +288,6 @@ namespace GarroVik
             Marshal.StructureToPtr(_living_work, workStream, false);
             Log.Debug("LivingWebRTC->{0},{1}", target, livingJson);
             DoWebRTC(target, livingJson, workStream);
-            // Setting the event lets a later DoWebRTC wait finish at once.
-            _manuEvent.Set();
         }
 
         void DoWebRTC(string target, string livingJson, IntPtr workStream)

@@ -240,7 +240,9 @@ namespace GarroVik
             }
             finally
             {
-                DisposeStreamDelegate();
+                // A session started meanwhile keeps its callbacks.
+                if (m_Stoped)
+                    DisposeStreamDelegate();
             }
         }
 
