@@ -1108,15 +1108,21 @@ namespace GarroVik
 		{
 			if (mRemoteMessages != null)
 			{
-				mRemoteMessages[key] = data;
+				lock (mTimeoutControllers)
+				{
+					mRemoteMessages[key] = data;
+				}
 			}
 		}
 
 		private void setRemoteTimeoutController(string key)
 		{
-			if (mTimeoutControllers.ContainsKey(key))
+			lock (mTimeoutControllers)
 			{
-				mTimeoutControllers[key].Set();
+				if (mTimeoutControllers.ContainsKey(key))
+				{
+					mTimeoutControllers[key].Set();
+				}
 			}
 		}
 		#endregion 碎片方式发送  end
@@ -2577,13 +2583,16 @@ namespace GarroVik
 				doAbortLoginThread();
 				try
 				{
-					if (mRemoteMessages != null)
+					lock (mTimeoutControllers)
 					{
-						mRemoteMessages.Clear();
-					}
-					if (mTimeoutControllers != null)
-					{
-						mTimeoutControllers.Clear();
+						if (mRemoteMessages != null)
+						{
+							mRemoteMessages.Clear();
+						}
+						if (mTimeoutControllers != null)
+						{
+							mTimeoutControllers.Clear();
+						}
 					}
 				}
 				catch (Exception ex)
@@ -2676,7 +2685,7 @@ namespace GarroVik
 					}
 					if (signIn.User.Account.IsEmpty() || string.Compare(signIn.User.Account.Trim(), mAcct.Trim(), true) != 0)
 					{
-						errText = Encoding.ASCII.GetString(AirHelper.GetLoginReq(mAcct, mPwd));
+						errText = Encoding.ASCII.GetString(AirHelper.GetLoginReq(mAcct, string.Empty));
 						sendLoginStat(signIn.User, 0.ToString(), AirErrorCode.UserAccountDoesNotMatch, errText, serverRet, false);
 						onLoginCallBack(AirMsgType.UserAccountDoesNotMatch);
 						return;
@@ -3618,6 +3627,7 @@ namespace GarroVik
 						if (szDic.Code == 1)
 						{
 							strValue = szDic.ToString();
+							result.Code = 0;
 						}
 						else
 						{
@@ -3660,17 +3670,30 @@ namespace GarroVik
 							SendCommand(dev, url4Device, out pid);
 						}
 						string key = dev.DeviceID + pid;
-						mTimeoutControllers[key] = new ManualResetEvent(false);
-						mTimeoutControllers[key].Reset();
-						if (mTimeoutControllers[key].WaitOne(inWanTimeOut * 1000, false))
+						ManualResetEvent waiter = new ManualResetEvent(false);
+						lock (mTimeoutControllers)
 						{
+							mTimeoutControllers[key] = waiter;
 							if (mRemoteMessages.ContainsKey(key))
 							{
-								strValue = mRemoteMessages[key];
-								mRemoteMessages.Remove(key);
+								waiter.Set();
 							}
 						}
-						mTimeoutControllers.Remove(key);
+						if (waiter.WaitOne(inWanTimeOut * 1000, false))
+						{
+							lock (mTimeoutControllers)
+							{
+								if (mRemoteMessages.ContainsKey(key))
+								{
+									strValue = mRemoteMessages[key];
+									mRemoteMessages.Remove(key);
+								}
+							}
+						}
+						lock (mTimeoutControllers)
+						{
+							mTimeoutControllers.Remove(key);
+						}
 					}
 					//验证Token忽略
 					if (ignoreVerify7bb)

@@ -244,6 +244,7 @@ namespace GarroVik
 						if (executeResult2.Code == 1)
 						{
 							empty = executeResult2.ToString();
+							executeResult.Code = 0;
 						}
 						else
 						{
