@@ -26,15 +26,16 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Never returns 0, even for equal indexes, so equal items are not reported as equal and
-        /// comparing an item with itself gives -1.
+        /// Orders by ascending index; equal indexes, and an item compared with itself, give 0.
         /// </summary>
         public int SortForDeviceByIndex(AirDevice aitem, AirDevice bItem)
         {
-            if (aitem.Index <= bItem.Index)
+            if (aitem.Index < bItem.Index)
                 return -1;
-            else
+            else if (aitem.Index > bItem.Index)
                 return 1;
+            else
+                return 0;
         }
 
         public int SortForBlueTooth(BluetoothDevice aItem, BluetoothDevice bItem)
