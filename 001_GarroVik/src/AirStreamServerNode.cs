@@ -24,7 +24,7 @@ namespace GarroVik
 		/// Joins all Uris with no separator, e.g. {"a","b"} gives "ab". Uris must be set, or the
 		/// loop throws.
 		/// </summary>
-		public string ToString()
+		public override string ToString()
 		{
 			string address = "";
 			foreach (string uri in Uris)

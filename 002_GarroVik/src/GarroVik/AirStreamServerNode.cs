@@ -33,7 +33,7 @@ namespace GarroVik
         /// <summary>
         /// Concatenates every entry of Uris with no separator; throws if Uris was never set.
         /// </summary>
-        public string ToString()
+        public override string ToString()
         {
             string str = "";
             foreach (string homestr in Uris)
