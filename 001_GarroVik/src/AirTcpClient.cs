@@ -90,12 +90,11 @@ namespace GarroVik
                 
                 if (!IPAddress.TryParse(uri.Host, out addr))
                 {
-                    // A host name uses the first address DNS returns. The socket is created as
-                    // InterNetwork, so that first address has to be IPv4 for the connect to
-                    // succeed.
+                    // A host name uses the first IPv4 address DNS returns, because the socket is
+                    // created as InterNetwork. Without one, the first address is used.
                     IPAddress[] ary = Dns.GetHostAddresses(uri.Host);
                     if (ary != null && ary.Length > 0)
-                        addr = ary[0];
+                        addr = ary.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork) ?? ary[0];
                 }
             }
             catch (Exception ex)
@@ -232,17 +231,24 @@ namespace GarroVik
                     mMemoryStream = new MemoryStream();
                 }
                 mMemoryStream.Write(e.Buffer, e.Offset, e.BytesTransferred);
-                // Frames are delimited by CRLF, but the end is only checked on this read's bytes.
-                // A read ending in "\r\n" flushes everything buffered so far, and a read ending
-                // mid-line keeps accumulating until some later read ends on CRLF.
-                if (e.BytesTransferred >= 2 && e.Buffer[e.BytesTransferred - 1] == Convert.ToByte('\n')
-                    && e.Buffer[e.BytesTransferred - 2] == Convert.ToByte('\r') )
+                // Frames are delimited by CRLF. Everything up to the last CRLF buffered so far is
+                // flushed, and a trailing partial line keeps accumulating for later reads.
+                var bytes = mMemoryStream.ToArray();
+                int end = -1;
+                for (int i = bytes.Length - 2; i >= 0; i--)
                 {
-                    var bytes = mMemoryStream.ToArray();
+                    if (bytes[i] == (byte)'\r' && bytes[i + 1] == (byte)'\n')
+                    {
+                        end = i + 2;
+                        break;
+                    }
+                }
+                if (end > 0)
+                {
                     // Empty entries are dropped, so blank lines and back-to-back CRLFs raise no
                     // event. A multibyte UTF-8 character split across reads is decoded only after
                     // the whole buffer is joined.
-                    var array = System.Text.Encoding.UTF8.GetString(bytes).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    var array = System.Text.Encoding.UTF8.GetString(bytes, 0, end).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var msg in array)
                     {
                         // Lines beginning with '$' are swallowed here and never reach
@@ -255,6 +261,11 @@ namespace GarroVik
                     mMemoryStream.Close();
                     mMemoryStream.Dispose();
                     mMemoryStream = null;
+                    if (end < bytes.Length)
+                    {
+                        mMemoryStream = new MemoryStream();
+                        mMemoryStream.Write(bytes, end, bytes.Length - end);
+                    }
                 }
                 StartReceive();
             }
@@ -306,26 +317,31 @@ namespace GarroVik
         private void StartSend()
         {
             bool willRaiseEvent = true;
+            SocketAsyncEventArgs args = null;
             try
             {
-                // Each send gets fresh args. The old handler is unhooked first so a late
-                // completion of the previous args does not run ProcessSend twice.
-                if (mSendArgs != null)
-                    mSendArgs.Completed -= ProcessSend;
-                
-                mSendArgs = CreateAsyncSend();
-                
-                string msg = QueueMsg(string.Empty);
-                
-                if (string.IsNullOrEmpty(msg))
-                    return;
-                
-                byte[] buf = Encoding.UTF8.GetBytes(msg);
-                
-                mSendArgs.SetBuffer(buf, 0, buf.Length);
-                
-                if (mClient != null)
-                    willRaiseEvent = mClient.SendAsync(mSendArgs);
+                lock (mLocker)
+                {
+                    // Each send gets fresh args. The old handler is unhooked first so a late
+                    // completion of the previous args does not run ProcessSend twice.
+                    if (mSendArgs != null)
+                        mSendArgs.Completed -= ProcessSend;
+                    
+                    mSendArgs = CreateAsyncSend();
+                    args = mSendArgs;
+                    
+                    string msg = QueueMsg(string.Empty);
+                    
+                    if (string.IsNullOrEmpty(msg))
+                        return;
+                    
+                    byte[] buf = Encoding.UTF8.GetBytes(msg);
+                    
+                    args.SetBuffer(buf, 0, buf.Length);
+                    
+                    if (mClient != null)
+                        willRaiseEvent = mClient.SendAsync(args);
+                }
             }
             catch (Exception ex)
             {
@@ -336,7 +352,7 @@ namespace GarroVik
             // triggers the inline ProcessSend. Only a synchronous SendAsync completion does.
             if (!willRaiseEvent)
             {
-                ProcessSend(Client, mSendArgs);
+                ProcessSend(Client, args);
             }
         }
         
@@ -418,7 +434,8 @@ namespace GarroVik
                 if (remote != null)
                 {
                     SocketAsyncEventArgs e = CreateAsyncConnect(remote);
-                    mClient.ConnectAsync(e);
+                    if (!mClient.ConnectAsync(e))
+                        ProcessConnect(mClient, e);
                 }
                 else
                     OnError("无法解析域名.\t" + mUri);
@@ -434,7 +451,7 @@ namespace GarroVik
         {
             try
             {
-                if (mClient != null && mClient.Connected)
+                if (mClient != null)
                 {
                     mClient.Close();
                     mClient = null;

@@ -143,11 +143,11 @@ namespace GarroVik
 
                 if (!IPAddress.TryParse(server.Host, out address))
                 {
-                    // When a host name resolves to several addresses, only the first is used; the
-                    // socket is IPv4, so an IPv6 first address fails to connect.
+                    // When a host name resolves to several addresses, the first IPv4 one is used,
+                    // because the socket is IPv4; without one, the first address is used.
                     IPAddress[] addresses = Dns.GetHostAddresses(server.Host);
                     if (null != addresses && addresses.Length > 0)
-                        address = addresses[0];
+                        address = addresses.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork) ?? addresses[0];
                 }
                 
 
@@ -282,8 +282,8 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Received bytes build up in _tmpMemoryStream until a read chunk ends with CR LF, and only
-        /// then is the whole buffer split into messages.
+        /// Received bytes build up in _tmpMemoryStream; everything up to the last CR LF buffered so
+        /// far is split into messages, and the rest stays for later reads.
         /// </summary>
         private void ReceiveCompleted(object sender, SocketAsyncEventArgs e)
         {
@@ -311,17 +311,26 @@ namespace GarroVik
                         this._tmpMemoryStream = new System.IO.MemoryStream();
                     }
                     // A message split over several reads is joined here; a partial line after the
-                    // last CRLF stays in the buffer until a later chunk ends with CRLF.
+                    // last CRLF stays in the buffer for later reads.
                     this._tmpMemoryStream.Write(e.Buffer, e.Offset, e.BytesTransferred);
 
                     //判断是否接收完了一条数据，命令以回车换行结尾
-                    if (e.BytesTransferred >= 2 && e.Buffer[e.BytesTransferred - 1] == 10 && e.Buffer[e.BytesTransferred - 2] == 13)
+                    byte[] sends = this._tmpMemoryStream.ToArray();
+                    int end = -1;
+                    for (int i = sends.Length - 2; i >= 0; i--)
+                    {
+                        if (sends[i] == 13 && sends[i + 1] == 10)
+                        {
+                            end = i + 2;
+                            break;
+                        }
+                    }
+                    if (end > 0)
                     {
 
-                        byte[] sends = this._tmpMemoryStream.ToArray();
                         // RemoveEmptyEntries drops blank lines, so the message "\r\n\r\n" produces
                         // no events.
-                        string[] datas = Encoding.UTF8.GetString(sends).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] datas = Encoding.UTF8.GetString(sends, 0, end).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                         foreach (string data in datas)
                         {
                             //判断是否为心跳包
@@ -333,6 +342,11 @@ namespace GarroVik
                         this._tmpMemoryStream.Close();
                         this._tmpMemoryStream.Dispose();
                         this._tmpMemoryStream = null;
+                        if (end < sends.Length)
+                        {
+                            this._tmpMemoryStream = new System.IO.MemoryStream();
+                            this._tmpMemoryStream.Write(sends, end, sends.Length - end);
+                        }
                     }
 
                     //接收下一段数据
@@ -407,21 +421,26 @@ namespace GarroVik
         private void _SendAsync() 
         {
             bool flag = true;
+            SocketAsyncEventArgs args = null;
             try
             {
-                if (this.tcpSendEa != null)
+                lock (_locker)
                 {
-                    this.tcpSendEa.Completed -= SendCompleted;
-                }
-                this.tcpSendEa = CreateSendEventArgs();
-                string data = SendMsg(string.Empty);
-                // An empty queue ends the send chain here; the next Send call starts it again.
-                if (string.IsNullOrEmpty(data)) return;
-                byte[] databyte = Encoding.UTF8.GetBytes(data);
-                this.tcpSendEa.SetBuffer(databyte, 0, databyte.Length);
-                if (this.client != null)
-                {
-                    flag = this.client.SendAsync(tcpSendEa);
+                    if (this.tcpSendEa != null)
+                    {
+                        this.tcpSendEa.Completed -= SendCompleted;
+                    }
+                    this.tcpSendEa = CreateSendEventArgs();
+                    args = this.tcpSendEa;
+                    string data = SendMsg(string.Empty);
+                    // An empty queue ends the send chain here; the next Send call starts it again.
+                    if (string.IsNullOrEmpty(data)) return;
+                    byte[] databyte = Encoding.UTF8.GetBytes(data);
+                    args.SetBuffer(databyte, 0, databyte.Length);
+                    if (this.client != null)
+                    {
+                        flag = this.client.SendAsync(args);
+                    }
                 }
             }
             catch (Exception ex)
@@ -433,7 +452,7 @@ namespace GarroVik
             // callback is called here directly.
             if (!flag)
             {
-                SendCompleted(this.Client, this.tcpSendEa);
+                SendCompleted(this.Client, args);
             } 
         }
         private void _ReceiveAsync()
@@ -488,7 +507,8 @@ namespace GarroVik
                 { 
                     //连接服务端
                     SocketAsyncEventArgs temp = CreateConnectEventArgs(server);
-                    this.client.ConnectAsync(temp);
+                    if (!this.client.ConnectAsync(temp))
+                        Connectcompleted(this.client, temp);
                 }
 
             }
@@ -503,7 +523,7 @@ namespace GarroVik
         {
             try
             {
-                if (this.client != null && this.client.Connected)
+                if (this.client != null)
                 {
                     this.client.Close();
                     this.client = null;
