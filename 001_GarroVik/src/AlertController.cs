@@ -264,6 +264,7 @@ namespace GarroVik
 
         public void CloseMe()
         {
+            _tmrAutoClose?.Invalidate();
             NSApplication.SharedApplication.EndSheet(Window);
             Window.CloseWindow();
         }
