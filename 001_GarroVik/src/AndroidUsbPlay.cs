@@ -36,6 +36,7 @@ namespace GarroVik
         [MTAThread]
         public void Start(int imagePreset, int imageQuality)
         {
+            _isStoped = false;
             ThreadManager.Shares.Start("startUsbPlay", () =>
             {
                 startUsbPlay(imagePreset, imageQuality);
@@ -255,7 +256,7 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Stop runs at most once, because _isStoped is set before stop_android is called. The
+        /// Stop runs at most once per start, because _isStoped is set before stop_android is called. The
         /// native stop call is made only while _isStarted is true.
         /// </summary>
         public void Stop()
