@@ -61,9 +61,9 @@ namespace GarroVik
                         yRadius = fixedRadius;
                     }
 
-                    // Uses Frame, which is in superview coordinates, not Bounds; the shape lines
-                    // up only when the frame origin is zero.
-                    var path = NSBezierPath.FromRoundedRect(Frame, xRadius, yRadius);
+                    // Uses Bounds, which is in the view's own coordinates, so the shape lines
+                    // up wherever the frame is placed.
+                    var path = NSBezierPath.FromRoundedRect(Bounds, xRadius, yRadius);
                     if (BackgroundColor == null)
                     {
                         NSColor.LightGray.SetFill();
