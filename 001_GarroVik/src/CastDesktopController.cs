@@ -896,6 +896,7 @@ namespace GarroVik
                         //用户权限有问题
                         message = "@无直播权限";
                         buttons = "Common_Back".LocalString();
+                        cntButton = _cntBack;
                         break;
                     case ShareDesktopErrorEnum.createRoomFail:
                         message = "@创建房间异常";
