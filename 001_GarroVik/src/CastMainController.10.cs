@@ -666,8 +666,13 @@ namespace GarroVik
 			try
 			{
 				// Assigning null dismisses whatever alert was tracked before (see the lastAlert
-				// setter). It runs before the checks, so even an empty queue clears the previous
-				// alert.
+				// setter). It runs after the attached-sheet check, so a sheet still on screen is
+				// kept, yet an empty queue still clears the previous alert.
+				if (Window?.AttachedSheet != null)
+				{
+					return;
+				}
+
 				lastAlert = null;
 
 				if (_qAlert == null || _qAlert.Count == 0 || Window == null || Window?.AttachedSheet != null)
@@ -701,10 +706,11 @@ namespace GarroVik
 							}
 
 							// When a sheet finishes, the next queued alert is shown, unless the
-							// window is about to close.
+							// window is about to close. The sheet ends only after this handler
+							// returns, so the next alert is shown on a later turn.
 							if (!_isWillClose)
 							{
-								showAlert();
+								BeginInvokeOnMainThread(showAlert);
 								return;
 							}
 						});

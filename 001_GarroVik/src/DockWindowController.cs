@@ -1981,7 +1981,12 @@ namespace GarroVik
         {
             try
             {
-                // Dismisses the previous alert before any new one is shown.
+                // A sheet still on screen is kept; otherwise the previous alert is dismissed
+                // before any new one is shown.
+                if (Window?.AttachedSheet != null)
+                {
+                    return;
+                }
                 lastAlert = null;
                 if (_qAlert != null && _qAlert.Count > 0 && Window != null && Window?.AttachedSheet == null)
                 {
@@ -2013,9 +2018,11 @@ namespace GarroVik
                             }
                             finally
                             {
+                                // The sheet ends only after this handler returns, so the next
+                                // alert is shown on a later turn.
                                 if (!_isClosedWindow)
                                 {
-                                    showAlert();
+                                    BeginInvokeOnMainThread(showAlert);
                                 }
                             }
                         });
