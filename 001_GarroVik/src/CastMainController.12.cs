@@ -370,18 +370,18 @@ namespace GarroVik
                     // silent.
                     if (e.Msg != null && e.Msg.ToString().Compare("remote"))
                     {
-                        showUserDisconnectedAlter(device.IsCastDevice, e.Type, false, false, isSucceed);
+                        showUserDisconnectedAlter(device?.IsCastDevice ?? false, e.Type, false, false, isSucceed);
                     }
                 }
                 else
                 {
-                    showUserDisconnectedAlter(device.IsCastDevice, e.Type, false, false, isSucceed);
+                    showUserDisconnectedAlter(device?.IsCastDevice ?? false, e.Type, false, false, isSucceed);
                 }
             }
             else
             {
                 // A share-cast session that is still OK ignores this error and shows no failure.
-                if (device.IsShareCast && _connectStatus == StatusEnum.OK)
+                if (device?.IsShareCast == true && _connectStatus == StatusEnum.OK)
                 {
                     return;
                 }
