@@ -257,10 +257,9 @@ namespace GarroVik
                 imgPopupQC.Image = NSImage.LocalImage("pic_code_failed.png");
             }
 
-            // Shown only when the result is false. A null state (neither success nor failure) also
-            // hides the refresh button, since null != null is false only for null... here state !=
-            // null is true for false, so the button shows only when state is null.
-            btnRefreshQrImage.Hidden = state == true || state != null;
+            // Hidden only when the result is true. A false or null state (a failed image or a failed
+            // code fetch) shows the refresh button, so the user can retry.
+            btnRefreshQrImage.Hidden = state == true;
         }
 
         void setprgGetQrCode(bool state)
