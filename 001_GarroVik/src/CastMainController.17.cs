@@ -210,7 +210,7 @@ namespace GarroVik
 					// clickable area is used for hit testing.
 					if (dockToolbarItem.ContainsMargin)
 					{
-						dockToolbarItem.ActionBounds = new CGRect(dockToolbarItem.Bounds.Left - dockToolbarItem.Margin.Left, dockToolbarItem.Margin.Top, num3 + dockToolbarItem.Margin.Left + dockToolbarItem.Margin.Right, _toolbarHeight - dockToolbarItem.Margin.Top - dockToolbarItem.Margin.Bottom).ToInt();
+						dockToolbarItem.ActionBounds = new CGRect(dockToolbarItem.Bounds.Left - dockToolbarItem.Margin.Left, dockToolbarItem.Margin.Top, dockToolbarItem.Bounds.Width + dockToolbarItem.Margin.Left + dockToolbarItem.Margin.Right, _toolbarHeight - dockToolbarItem.Margin.Top - dockToolbarItem.Margin.Bottom).ToInt();
 					}
 					else
 					{
