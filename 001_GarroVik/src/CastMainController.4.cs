@@ -653,8 +653,8 @@ namespace GarroVik
                 if (airSocket.CastDevices.Exists(aa=>aa is not null && !aa.Equals(device, false) && aa.IsUsbPlay && aa.DeviceType == deviceType && aa.HasUsbPlay == true))
                 {
                         // The limit message names the platform of the device already in use: when
-                        // this device is AndroidUsb it says "iOS", otherwise "Android".
-                        AirAlert alert2 = new AirAlert(SeldeVia.Common.GetApplicationName(), LocalizationExtensions.LocalString("Common_OK"), string.Format(LocalizationExtensions.LocalString("Cast_USBConnectLimit_Text"),deviceType== SeldeVia.AirDeviceType.AndroidUsb?"iOS":"Android"));
+                        // this device is AndroidUsb it says "Android", otherwise "iOS".
+                        AirAlert alert2 = new AirAlert(SeldeVia.Common.GetApplicationName(), LocalizationExtensions.LocalString("Common_OK"), string.Format(LocalizationExtensions.LocalString("Cast_USBConnectLimit_Text"),deviceType== SeldeVia.AirDeviceType.AndroidUsb?"Android":"iOS"));
                         ShowAlert(alert2);
                         return;
                 }
