@@ -173,6 +173,11 @@ namespace GarroVik
         {
             // The target state is the opposite of the current accessibility state. This one click
             // toggles control on or off.
+            if (_device == null)
+            {
+                hideNormalGuid("btnControl_Activated");
+                return;
+            }
             var targetValue = !_device.MirrorObject.IsAccessibilityOn;
 
             if (_isFullScreen)
