@@ -564,7 +564,7 @@ namespace GarroVik
                                                            d.MirrorObject.Status == StatusEnum.Connected)
                                                        {
                                                             if(isCurr)
-                                                                showGuidTip("btnVoiceMoreMenuItem_Activated", viewScreenshot);
+                                                                BeginInvokeOnMainThread(() => showGuidTip("btnVoiceMoreMenuItem_Activated", viewScreenshot));
 
                                                            int r = airSocket.CastClient.PipeWebSocket.SendRemoteSupportMicStatus(0, d.RS_Key);
                                                            // If the window is closing, the loop stops at once
@@ -612,7 +612,7 @@ namespace GarroVik
                                                            d.MirrorObject.Status == StatusEnum.Connected)
                                                        {
                                                             if(isCurr)
-                                                                showGuidTip("btnVoiceMoreMenuItem_Activated", viewScreenshot);
+                                                                BeginInvokeOnMainThread(() => showGuidTip("btnVoiceMoreMenuItem_Activated", viewScreenshot));
                                                            int r = airSocket.CastClient.PipeWebSocket.SendRemoteSupportMicStatus(1, d.RS_Key);
                                                            if (_isWillClose)
                                                                return;

@@ -84,7 +84,7 @@ namespace GarroVik
 						var isCurrentDevice = device.Equals (_device);
 						if (device.IsCastPlay && device.MirrorObject.Status == SeldeVia.StatusEnum.Connected) {
 							if (isCurrentDevice) {
-								showGuidTip (nameof (btnMicrophoneMoreMenuItem_Activated), viewScreenshot);
+								BeginInvokeOnMainThread (() => showGuidTip (nameof (btnMicrophoneMoreMenuItem_Activated), viewScreenshot));
 							}
 							// Sends 0 for this device. A return code of 1 means the remote side
 							// accepted it, and only then is the local microphone state changed and
