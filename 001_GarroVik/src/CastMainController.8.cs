@@ -290,7 +290,7 @@ namespace GarroVik
                     setTipAlpha(hidden);
                 }, 1f);
             } else {
-                setTipAlpha(true);
+                setTipAlpha(hidden);
             }
         }
         private void setTipAlpha(bool hidden) {
