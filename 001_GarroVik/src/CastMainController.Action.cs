@@ -162,11 +162,10 @@ namespace GarroVik
                 // reordering these calls changes what the phone receives.
                 if (_device.IsiOS())
                 {
-                    _device.BluetoothDevice.SendKeyboard(SeldeVia.EventKeyboard.KeyDown, SeldeVia.kVK.Space, "btnAssist_Activated");
-                    _device.BluetoothDevice.SendKeyboard(SeldeVia.EventKeyboard.KeyUp, SeldeVia.kVK.Control, "btnAssist_Activated");
-                    _device.BluetoothDevice.SendKeyboard(SeldeVia.EventKeyboard.KeyUp, SeldeVia.kVK.Space, "btnAssist_Activated");
                     _device.BluetoothDevice.SendKeyboard(SeldeVia.EventKeyboard.KeyDown, SeldeVia.kVK.Control, "btnAssist_Activated");
                     _device.BluetoothDevice.SendKeyboard(SeldeVia.EventKeyboard.KeyDown, SeldeVia.kVK.Space, "btnAssist_Activated");
+                    _device.BluetoothDevice.SendKeyboard(SeldeVia.EventKeyboard.KeyUp, SeldeVia.kVK.Space, "btnAssist_Activated");
+                    _device.BluetoothDevice.SendKeyboard(SeldeVia.EventKeyboard.KeyUp, SeldeVia.kVK.Control, "btnAssist_Activated");
                 }
                 else if (_device.IsEGGarroVikCast1030())
                 {
