@@ -262,13 +262,15 @@ namespace GarroVik {
 			}
 
 			btnAllow.SetTextColor(ThemeColor.GrayTextColor);
-			// Each Refresh with FirstConnect schedules another repeating timer and overwrites
-			// _tmrRefused; _tmrCount is never reset, so a second countdown continues from where
-			// the first stopped.
+			// Each Refresh stops any earlier countdown; FirstConnect then starts a new one from
+			// the full wait.
+			stopRefuseTimer ();
 			if (_eventArgs.ShowTipType == ShowCastTipEnum.FirstConnect) {
 				// The timer is created on a later main-loop turn, so it runs on the main run loop
 				// even when Refresh was reached from layout code.
 				BeginInvokeOnMainThread (() => {
+					stopRefuseTimer ();
+					_tmrCount = 0;
 					// Fires once a second; the label counts down from _waitTimer (60) to 1, e.g.
 					// at _tmrCount 15 it shows "(45)". On the tick where _tmrCount equals
 					// _waitTimer the refuse button is clicked once; later ticks do nothing visible
