@@ -609,14 +609,14 @@ namespace GarroVik
 		}
 
 		/// <summary>
-		/// This asks for the FixedPitch trait, not a plain face of the family.
+		/// This asks for a plain face of the family, with no traits and the normal weight.
 		/// </summary>
 		public static NSFont SystemFontOfSize(string familyName, nfloat fontSize)
 		{
 			NSFont font;
 			using (var manager = NSFontManager.SharedFontManager ?? new NSFontManager())
 			{
-				font = manager.FontWithFamily(familyName, NSFontTraitMask.FixedPitch, 0, fontSize);
+				font = manager.FontWithFamily(familyName, (NSFontTraitMask)0, 5, fontSize);
 			}
 			return font;
 		}
