@@ -552,13 +552,14 @@ namespace GarroVik
             if (CanClick && Activated != null)
             {
                 var e = new ActionViewEventArgs();
-                // Uses window coordinates against the view width, so the thirds line up only when
-                // the view sits at the window's left edge.
-                if (theEvent.LocationInWindow.X <= Frame.Width / 3)
+                // Converts the click from window coordinates to view coordinates before comparing
+                // it with the view width.
+                var clickX = ConvertPointFromView(theEvent.LocationInWindow, null).X;
+                if (clickX <= Frame.Width / 3)
                 {
                     e.Orietation = RotationOrietation.Left;
                 }
-                else if (theEvent.LocationInWindow.X >= Frame.Width - Frame.Width / 3)
+                else if (clickX >= Frame.Width - Frame.Width / 3)
                 {
                     e.Orietation = RotationOrietation.Right;
                 }
