@@ -68,7 +68,7 @@ namespace GarroVik
         /// </summary>
         public override NSWindowCollectionBehavior CollectionBehavior {
             get {
-                return NSWindowCollectionBehavior.FullScreenPrimary | NSWindowCollectionBehavior.FullScreenAuxiliary;
+                return NSWindowCollectionBehavior.CanJoinAllSpaces | NSWindowCollectionBehavior.FullScreenPrimary | NSWindowCollectionBehavior.FullScreenAuxiliary;
             }
         }
 
