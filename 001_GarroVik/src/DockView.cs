@@ -380,9 +380,10 @@ namespace GarroVik
             {
                 var spacing = 4f;
                 // Status tabs always draw the first available image regardless of hover, press or
-                // enabled state; with no image at all, img.Size throws and only the warning is
-                // logged.
+                // enabled state; with no image at all, only the title is drawn.
                 NSImage img = buttonItem.MouseExitImage ?? buttonItem.MouseHoverImage ?? buttonItem.DisableImage;
+                CGSize imgSize = img != null ? img.Size : CGSize.Empty;
+                if (img == null) spacing = 0;
                 NSMutableDictionary attrib = getTextAttrible(buttonItem.TextColor, StatusToolbarFont);
                 CGRect rect = buttonItem.Bounds;
                 CGSize sz = buttonItem.Title.StringSize(attrib);
@@ -391,17 +392,20 @@ namespace GarroVik
                 // only when the view is exactly DockHeight tall.
                 nfloat top = DockMode == DockModeEnum.Bottom ?
                     (DrawMainToolbar ? _toolbarHeight : 0) : 0;
-                nfloat y = top + ((_statusToolbarHeight - img.Size.Height) / 2);
-                nfloat imgTextWidth = img.Size.Width + sz.Width + spacing;
-                nfloat buttonItemHeight = img.Size.Height > sz.Height ? img.Size.Height : sz.Height;
+                nfloat y = top + ((_statusToolbarHeight - (img != null ? imgSize.Height : sz.Height)) / 2);
+                nfloat imgTextWidth = imgSize.Width + sz.Width + spacing;
+                nfloat buttonItemHeight = imgSize.Height > sz.Height ? imgSize.Height : sz.Height;
                 nfloat left = rect.Left + (rect.Width - imgTextWidth) / 2;
                 // The click area is narrowed to the icon plus title, so clicks in the empty parts
                 // of a 140-wide tab do not hit.
                 buttonItem.ActionBounds = new CGRect(left, y, imgTextWidth, buttonItemHeight);
-                var rectF = new CGRect(left, y, img.Size.Width, img.Size.Height).ToInt();
-                var fromRect = new CGRect(CGPoint.Empty, img.Size);
-                img.DrawInRect(rectF, fromRect, NSCompositingOperation.SourceOver, 1);
-                left += img.Size.Width + spacing;
+                if (img != null)
+                {
+                    var rectF = new CGRect(left, y, imgSize.Width, imgSize.Height).ToInt();
+                    var fromRect = new CGRect(CGPoint.Empty, imgSize);
+                    img.DrawInRect(rectF, fromRect, NSCompositingOperation.SourceOver, 1);
+                }
+                left += imgSize.Width + spacing;
                 y = top + ((_statusToolbarHeight - sz.Height) / 2);
                 // Two extra points of width keep the last glyph from being clipped by the rounded
                 // rect.
