@@ -20,12 +20,13 @@ namespace GarroVik
         {
             get
             {
-                // The instance is created inside the lock without a second null check.
+                // The instance is created inside the lock after a second null check.
                 if (_instance == null)
                 {
                     lock (_locker)
                     {
-                        _instance = new EventBus();
+                        if (_instance == null)
+                            _instance = new EventBus();
                     }
                 }
                 return _instance;

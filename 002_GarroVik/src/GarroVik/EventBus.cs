@@ -23,7 +23,10 @@ namespace GarroVik
                 {
                     lock (_lock)
                     {
-                        _shares = new EventBus();
+                        if (_shares == null)
+                        {
+                            _shares = new EventBus();
+                        }
                     }
                 }
 
