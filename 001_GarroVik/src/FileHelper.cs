@@ -121,13 +121,13 @@ namespace GarroVik
 
 			if (lngsize >= 1000000000)
 			{
-				strSize = (lngsize/1000000000).ToString("F1") + "GB";
+				strSize = (lngsize/1000000000.0).ToString("F1") + "GB";
 			}
 			else
 			{
 				if (lngsize >= 1000000)
 				{
-					strSize = (lngsize/1000000).ToString("F1") + "MB";
+					strSize = (lngsize/1000000.0).ToString("F1") + "MB";
 				}
 				else
 				{
