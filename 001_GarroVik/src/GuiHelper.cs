@@ -96,9 +96,9 @@ namespace GarroVik
 
             if(isFontBold)
             {
-                // Bold is imitated with a positive stroke width, which in AppKit draws an outline
-                // only and leaves the glyphs unfilled.
-                t_Dictionary.SetValueForKey(new NSNumber(1), NSStringAttributeKey.StrokeWidth);
+                // Bold is imitated with a negative stroke width, which in AppKit strokes the outline
+                // and also fills the glyphs.
+                t_Dictionary.SetValueForKey(new NSNumber(-1), NSStringAttributeKey.StrokeWidth);
             }
 
             if(isFontUnderLine)
