@@ -497,7 +497,7 @@ namespace GarroVik
 							_tmrDisplay?.Start();
 						}
 						else {
-							action?.Invoke();
+							BeginInvokeOnMainThread(() => action?.Invoke());
 						}
 					};
 					_tmrDisplay?.Start();
