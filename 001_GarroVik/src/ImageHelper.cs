@@ -93,7 +93,7 @@ namespace GarroVik
                 System.nfloat nWidth = size.Width;
                 System.nfloat nHeight = size.Height;
                 CoreGraphics.CGRect mImageDrawRect = CoreGraphics.CGRect.Empty;
-                if (deg <= 90f)
+                if (deg != 0f && deg <= 90f)
                 {
                     mImageDrawRect = new CoreGraphics.CGRect((System.nfloat)0.5f * (nWidth - nHeight), (System.nfloat)0.5f * (nHeight - nWidth), nHeight, nWidth);
                 }
@@ -174,7 +174,7 @@ namespace GarroVik
                     AppKit.NSBezierPath bp = AppKit.NSBezierPath.FromRoundedRect(new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height), radius, radius);
                     bp.WindingRule = AppKit.NSWindingRule.EvenOdd;
                     bp.AddClip();
-                    srcImage.DrawInRect(fromRect, fromRect, AppKit.NSCompositingOperation.PlusDarker, (System.nfloat)1f);
+                    srcImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height), fromRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
                     radiusColor.Set();
                     bp.Stroke();
                     nSImage.UnlockFocus();
@@ -214,7 +214,7 @@ namespace GarroVik
 
                 if (radius <= 0f)
                 {
-                    radius = (float)(size.Width < size.Height ? size.Width : size.Height);
+                    radius = (float)(size.Width < size.Height ? size.Width : size.Height) / 2f;
                 }
 
                 destSize = new CoreGraphics.CGSize(radius * 2f, radius * 2f);
@@ -271,7 +271,7 @@ namespace GarroVik
                 bool nOldAntialias = false;
                 if (radius <= 0f)
                 {
-                    radius = (float)(size.Width < size.Height ? size.Width : size.Height);
+                    radius = (float)(size.Width < size.Height ? size.Width : size.Height) / 2f;
                 }
 
                 destSize = new CoreGraphics.CGSize(radius * 2f, radius * 2f);
@@ -348,7 +348,7 @@ namespace GarroVik
                 CoreGraphics.CGSize destSize = new CoreGraphics.CGSize(size.Width, size.Height);
                 if (radius <= 0f)
                 {
-                    radius = (float)(size.Width > size.Height ? size.Height : size.Width);
+                    radius = (float)(size.Width > size.Height ? size.Height : size.Width) / 2f;
                 }
 
                 destSize = new CoreGraphics.CGSize(radius * 2f, radius * 2f);
@@ -516,7 +516,7 @@ namespace GarroVik
                             nDictionary.Dispose();
                         }
 
-                        if (nSImage1 != null)
+                        if (nSImage1 != null && nSImage1 != backgroupImage)
                         {
                             nSImage1.Dispose();
                         }
