@@ -636,9 +636,9 @@ namespace GarroVik
 						{
 							endIndexEnd = text.IndexOf(">", endIndexStart + 2, StringComparison.OrdinalIgnoreCase);
 
-							// A closing tag with a different name leaves endIndexEnd set and text
-							// unchanged, so the loop finds the same "<" again.
-							if (text.Substring(endIndexStart + 2, (endIndexEnd - endIndexStart - 2)).Trim().Compare(tag))
+							// A closing tag with a different name, or one with no ">", clears
+							// endIndexEnd so the open tag is kept as literal text below.
+							if (endIndexEnd != -1 && text.Substring(endIndexStart + 2, (endIndexEnd - endIndexStart - 2)).Trim().Compare(tag))
 							{
 								// indexStart and indexEnd are reused here to mark the inner
 								// content between the open and close tags.
@@ -650,9 +650,13 @@ namespace GarroVik
 								// to the remaining text.
 								text = text.Substring(endIndexEnd + 1);
 							}
+							else
+							{
+								endIndexEnd = -1;
+							}
 						}
 
-						// No closing tag at all: the open tag itself is kept as literal text.
+						// No matching closing tag: the open tag itself is kept as literal text.
 						if (endIndexEnd == -1)
 						{
 							nodes.Add(new AttributeNode(text.Substring(indexStart, indexEnd - indexStart + 1)));
