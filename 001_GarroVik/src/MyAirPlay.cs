@@ -289,12 +289,13 @@ namespace GarroVik{
 
 			// Serializes connect callbacks from native threads so devices are built and announced
 			// one at a time.
+			try {
 			lock (_nsobject) {
 				AirDevice inst = new AirDevice(deviceID);
 				JsonObject jo = JsonParser.ParseString (remoteArgs);
 				inst.AirPlayState = AirPlayState.Connected;
-				// Each listed key is read without a check, so a missing key throws out of the
-				// native callback instead of being skipped.
+				// Each listed key is read without a check, so a missing key throws and the
+				// connection is logged and dropped instead of being skipped.
 				inst.OS_BuildVersion = jo["osBuildVersion"].ToString();
 				inst.OS_Name = jo ["osName"].ToString ();
 				inst.OS_Version = jo ["osVersion"].ToString ();
@@ -318,6 +319,9 @@ namespace GarroVik{
 				inst.RS_Key = Common.NewGuid();
 				inst.AirPlayHandle = handle;
 				ConnectChanged?.Invoke(null, inst);
+			}
+			} catch(Exception ex) {
+				Log.Warning(ex.ToString(), "MyAirPlay.OnConnected");
 			}
 		}
 		static void OnDisconnected (string handle, string deviceID) {
