@@ -277,9 +277,9 @@ namespace GarroVik
 
                 if (edgeInsets.Left > 0)
                 {
-                    imageRectLeft = new CGRect(0, edgeInsets.Bottom,
+                    imageRectLeft = new CGRect(0, edgeInsets.Top,
                         edgeInsets.Left, drawBoundSize.Height - edgeInsets.Top - edgeInsets.Bottom);
-                    drawRectLeft = new CGRect(0, edgeInsets.Bottom, edgeInsets.Left,
+                    drawRectLeft = new CGRect(0, edgeInsets.Top, edgeInsets.Left,
                         srcSize.Height - edgeInsets.Top - edgeInsets.Bottom);
                     sourceImage.DrawInRect(imageRectLeft, drawRectLeft, NSCompositingOperation.SourceOver, 1);
                 }
@@ -303,8 +303,8 @@ namespace GarroVik
                 }
                 if (edgeInsets.Right > 0)
                 {
-                    imageRectLeft = new CGRect(drawBoundSize.Width - edgeInsets.Right, edgeInsets.Bottom, edgeInsets.Right, drawBoundSize.Height - edgeInsets.Bottom - edgeInsets.Top);
-                    drawRectLeft = new CGRect(srcSize.Width - edgeInsets.Right, edgeInsets.Bottom, edgeInsets.Right, srcSize.Height - edgeInsets.Top - edgeInsets.Bottom);
+                    imageRectLeft = new CGRect(drawBoundSize.Width - edgeInsets.Right, edgeInsets.Top, edgeInsets.Right, drawBoundSize.Height - edgeInsets.Bottom - edgeInsets.Top);
+                    drawRectLeft = new CGRect(srcSize.Width - edgeInsets.Right, edgeInsets.Top, edgeInsets.Right, srcSize.Height - edgeInsets.Top - edgeInsets.Bottom);
                     sourceImage.DrawInRect(imageRectLeft, drawRectLeft, NSCompositingOperation.SourceOver, 1);
                 }
                 if (edgeInsets.Right > 0 && edgeInsets.Top > 0)
@@ -528,7 +528,7 @@ namespace GarroVik
                 case RotateFlipTypeEnum.Rotate270FlipNone:
                     degree = 90;
                     break;
-                case RotateFlipTypeEnum.RotateNoneFlipNone:
+                case RotateFlipTypeEnum.Rotate180FlipNone:
                     degree = 180;
                     break;
                 case RotateFlipTypeEnum.Rotate90FlipNone:
@@ -543,7 +543,7 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Rotates around the image center by the given degrees. For angles up to 90, and from over
+        /// Rotates around the image center by the given degrees. For nonzero angles up to 90, and from over
         /// 180 up to 270, the width and height are swapped. For example, a 200x100 image turned 90
         /// degrees gives a drawing rect of (50,-50,100,200), and the result ends up sized 100x200.
         /// </summary>
@@ -561,7 +561,7 @@ namespace GarroVik
                 var width = size.Width;
                 var height = size.Height;
                 CGRect drect = CGRect.Empty;
-                if (degree <= 90)
+                if (degree != 0 && degree <= 90)
                 {
                     drect = new CGRect(0.5f * (width - height), 0.5f * (height - width), height, width);
                 }
