@@ -23,6 +23,7 @@ namespace GarroVik
 		/// Mac 客户端内核 Socket交互对象
 		/// </summary>
 		AirSocket _socket;
+		AirSocket _replySocket;
 		bool _mouseEntered;
 		bool _hasRead;
 		bool _hasTools;
@@ -367,7 +368,7 @@ namespace GarroVik
 			Identifier = DateTimeHelper.CurrentUnixMilliseconds.ToString();
 			if (_mainController != null)
 			{
-				(_mainController as IMainWindow).AddNotifyController(Identify, this);
+				(_mainController as IMainWindow).AddNotifyController(Identifier, this);
 			}
 		}
 		#endregion
@@ -650,10 +651,9 @@ namespace GarroVik
 				stopTask();
 				var airNotify = notify as AirNotify;
 				var device = airNotify.Device;
-				// _airNotify is replaced before the reply-mode check. In that branch notify1 is
-				// therefore the new notification, and its Content is extended with its own
+				// _airNotify is replaced after the reply-mode check. In that branch notify1 is
+				// therefore the current conversation, and its Content is extended with the new
 				// Content.
-				_airNotify = notify;
 				//是否已读
 				this.hasRead = false;
 				#region 不再提示相关UI设置
@@ -681,6 +681,7 @@ namespace GarroVik
 					}
 					return;
 				}
+				_airNotify = notify;
 				_autoClose = !airNotify.IgnoreAutoClose;
 				if (airNotify.NotifyType == AirNotifyType.Alert)//通知活动模式
 				{
@@ -875,7 +876,7 @@ namespace GarroVik
 
 					imgIcon.Image = ResourcesHelper.GetImage("app-moren.tiff");
 					//回复IconURL不为空表示是群回复模式
-					blnIsReplayIcon = airNotify.ChatId.IsNotEmpty() && airNotify.AppInfo.IconMd5.IsNotEmpty();
+					blnIsReplayIcon = airNotify.ChatId.IsNotEmpty() && airNotify.AppInfo != null && airNotify.AppInfo.IconMd5.IsNotEmpty();
 					if (blnIsReplayIcon)
 					{
 						imgfile = Path.Combine(Folder.AppImageCacheFolder, airNotify.AppInfo.IconMd5);
@@ -1311,6 +1312,7 @@ namespace GarroVik
 				return;
 			}
 			TD.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.SendReply);
+			_replySocket = _socket;
 			ThreadManager.Shares.Start("NotifyController.replyAction", () => replyAction(notify, strtext), null, ThreadPriority.Normal);
 			CloseWindow("NotifyController.btnSend_Action");
 		}
@@ -1322,7 +1324,7 @@ namespace GarroVik
 		private void replyAction(AirNotify airNotify, string replyText)
 		{
 			//Click replay successfully
-			var flag = _socket.ClickReply(airNotify.Device, airNotify, replyText);
+			var flag = _replySocket.ClickReply(airNotify.Device, airNotify, replyText);
 			if (!flag)
 			{
 				try
@@ -1333,7 +1335,7 @@ namespace GarroVik
 					{
 						title = airNotify.AppInfo.Name;
 					}
-					_socket.CreateCustomNotify(airNotify.Device, content, title);
+					_replySocket.CreateCustomNotify(airNotify.Device, content, title);
 				}
 				catch (Exception ex)
 				{
@@ -1563,7 +1565,7 @@ namespace GarroVik
 				try
 				{
 					var notify = _airNotify as AirNotify;
-					ICWindow mw = null;
+					ICWindow mw = _mainController as ICWindow;
 					switch (notify.NotifyType)
 					{
 						case AirNotifyType.Phone://手机通知模块
