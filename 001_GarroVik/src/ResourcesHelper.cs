@@ -78,11 +78,10 @@ namespace GarroVik
 
                                     if (WebHelper.Shares.DownloadFileForSync(url, download))
                                     {
-                                        // This checks the path the old hash was read from, not the
-                                        // downloaded file; if neither cached nor bundled package
-                                        // existed, a completed download is never verified or
-                                        // reported.
-                                        if (File.Exists(webResourcePath))
+                                        // This checks the downloaded file itself, so a completed
+                                        // download is verified and reported even when neither
+                                        // cached nor bundled package existed before.
+                                        if (File.Exists(download))
                                         {
                                             //接收结束
                                             oldHash = FileHelper.GetFileHash(download);
