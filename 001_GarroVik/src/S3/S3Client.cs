@@ -81,7 +81,7 @@ namespace GarroVik.S3
             }
             if (_task.IsNotCancel && _task.Status != TaskStatusEnum.Failed)
             {
-                _task.ProgressValue = (int)(_task.CompletedSize * 100 / _task.FileSize);
+                _task.ProgressValue = _task.FileSize > 0 ? (int)(_task.CompletedSize * 100 / _task.FileSize) : 100;
                 OnTaskUpdate(_task);
                 bool isSuccess = Mkfile();
                 OnTaskUpdate(isSuccess?TaskStatusEnum.Completed:TaskStatusEnum.Failed);
