@@ -212,8 +212,8 @@ namespace GarroVik
         /// <summary>
         /// Activated is raised before IsSelected is set, so handlers see this view still
         /// unselected. The SwitchDesktopController handler skips the sender, so the order does not
-        /// affect it. Orietation divides the width into thirds, but the check uses a
-        /// window-relative X against the view's own width.
+        /// affect it. Orietation divides the width into thirds, using the click X converted
+        /// into this view's coordinates.
         /// </summary>
         public override void MouseDown(NSEvent theEvent)
         {
@@ -221,9 +221,10 @@ namespace GarroVik
             if (this.Activated != null)
             {
                 ActionViewEventArgs a = new ActionViewEventArgs();
-                if ((double)theEvent.LocationInWindow.X <= (double)((NSView)this).Frame.Width / 3.0)
+                nfloat localX = this.ConvertPointFromView(theEvent.LocationInWindow, (NSView)null).X;
+                if ((double)localX <= (double)((NSView)this).Frame.Width / 3.0)
                     a.Orietation = RotationOrietation.Left;
-                else if ((double)theEvent.LocationInWindow.X >= (double)((NSView)this).Frame.Width - (double)((NSView)this).Frame.Width / 3.0)
+                else if ((double)localX >= (double)((NSView)this).Frame.Width - (double)((NSView)this).Frame.Width / 3.0)
                     a.Orietation = RotationOrietation.Right;
                 else
                     a.Orietation = RotationOrietation.Middle;
