@@ -57,10 +57,10 @@ namespace GarroVik
 			var showErrorDDLFromModule = "ShareConnectTipController.airSocket_CallBack.{0}".Format (e.Type.ToString ());
 
 			// The socket is shared and reports events for every device, so anything not about this
-			// dialog's device is ignored.
-			if (e.Device == null
+			// dialog's device is ignored. A network loss may carry no device and is still handled.
+			if ((e.Device == null && e.Type != AirMsgType.NetworkDisconnected)
             	|| _device == null
-                || !e.Device.Equals (_device, false)) {
+                || (e.Device != null && !e.Device.Equals (_device, false))) {
 				return;
 			}
 
@@ -365,8 +365,9 @@ namespace GarroVik
 				var status = CurrentDevice?.MirrorObject.Status;
 
 				// A timeout counts as a failure only if the link never got past the waiting
-				// states. WebRTCConnectWaiting is not checked here.
+				// states, WebRTCConnectWaiting included.
 				if (status == StatusEnum.WebRTCConnecting
+				    || status == StatusEnum.WebRTCConnectWaiting
 				    || status == StatusEnum.StartCastWating
 				    || status == StatusEnum.RegisterWaiting) {
 					showFail(AirConnectError.timeout, AirMsgType.Unknown, true, true, "startShareConnectTimer");
