@@ -62,7 +62,8 @@ namespace GarroVik
 					var myItemRef = LSSharedFileListInsertItemURL(kLoginItemsRef, kLSSharedFileListItemLast, IntPtr.Zero, IntPtr.Zero,
 						Foundation.NSBundle.MainBundle.BundleUrl.Handle, IntPtr.Zero, IntPtr.Zero);
 
-					CFRelease(myItemRef);
+					if (myItemRef != IntPtr.Zero)
+						CFRelease(myItemRef);
 					CFRelease(kLoginItemsRef);
 				}
 			}

@@ -399,7 +399,8 @@ namespace GarroVik
                     // Adds the app bundle as the last session login item. The returned item and
                     // the list are created references and are released here.
                     var tempItem = LSSharedFileListInsertItemURL(loginItems, kLSSharedFileListItemLast, IntPtr.Zero, IntPtr.Zero, Foundation.NSBundle.MainBundle.BundleUrl.Handle, IntPtr.Zero, IntPtr.Zero);
-                    CFRelease(tempItem);
+                    if (tempItem != IntPtr.Zero)
+                        CFRelease(tempItem);
                     CFRelease(loginItems);
                 }
             }
