@@ -42,7 +42,7 @@ namespace GarroVik
             }
             set
             {
-                _statusItem = null;
+                _statusItem = value;
             }
         }
 
@@ -273,7 +273,7 @@ namespace GarroVik
                 if (_statusImage != value)
                 {
                     _statusImage = value;
-                    this.NeedsDisplay = isMouseDown;
+                    this.NeedsDisplay = !isMouseDown;
 
                     if (_statusImage != null && _statusItem != null)
                     {
