@@ -163,7 +163,7 @@ namespace GarroVik
             if (Items != null)
                 Items.Clear();
 
-            Items = null;
+            Items = new List<T>();
 
             OnIsEmpty(Count);
 
@@ -181,7 +181,7 @@ namespace GarroVik
         public virtual void Reload(List<T> items)
         {
             InUpdating = true;
-            if (Items != null)
+            if (Items != null && !ReferenceEquals(Items, items))
                 Items.Clear();
 
             // set the Items to use the incoming list
