@@ -149,7 +149,7 @@ namespace GarroVik
         {
             try
             {
-                if ((long)_statusCode == 404)
+                if ((long)_statusCode < 200 || (long)_statusCode >= 300 || (_task.IsDownload && (long)_statusCode != 200 && (long)_statusCode != 206))
                 {
                     onTaskUpdate(TaskStatusEnum.Failed);
                     return;
@@ -161,11 +161,18 @@ namespace GarroVik
                         Folder.CreateFolder(Path.GetDirectoryName(_task.FilePath));
                         _task.FilePath.DeleteFile();
                         NSError error;
-                        _recvData.Save(_task.FilePath, false, out error);
+                        if (!_recvData.Save(_task.FilePath, false, out error))
+                        {
+                            Log.Debug("TBUrlConnectionDelegate.FinishedLoading.Save -> {0}", error != null ? error.LocalizedDescription : "");
+                            onTaskUpdate(TaskStatusEnum.Failed);
+                            return;
+                        }
                     }
                     catch (Exception ex)
                     {
                         Log.Warning(ex, "TBUrlConnectionDelegate.FinishedLoading.Save");
+                        onTaskUpdate(TaskStatusEnum.Failed);
+                        return;
                     }
                     if (GatherData)
                     {
