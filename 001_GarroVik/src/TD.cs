@@ -92,8 +92,11 @@ namespace GarroVik
 
             // The raw array is queued for the analytics worker, while the wrapped
             // {"action","list"} form is what gets stored.
-            _queueTD.Enqueue(arrData);
-            startPostData();
+            lock (_queueTD)
+            {
+                _queueTD.Enqueue(arrData);
+                startPostData();
+            }
 
             string value = jsData.ToString(Newtonsoft.Json.Formatting.None);
             SaveActionData(value);
@@ -108,9 +111,18 @@ namespace GarroVik
             {
                 _thdTask = new Thread(() =>
                 {
-                    while (_queueTD.Count > 0)
+                    while (true)
                     {
-                        JArray arrData = _queueTD.Dequeue() as JArray;
+                        JArray arrData;
+                        lock (_queueTD)
+                        {
+                            if (_queueTD.Count == 0)
+                            {
+                                _thdTask = null;
+                                break;
+                            }
+                            arrData = _queueTD.Dequeue() as JArray;
+                        }
 
                         // sourceModel and model were written as int strings by
                         // getOperateActionInfo, so they parse back into AirModelKey.
