@@ -14,6 +14,8 @@ namespace GarroVik
         private static AirSocket _socket = null;
         private static object _locker = new Object();
         private Queue<TaskInfo> _queue;
+        private readonly object _queueLocker = new object();
+        private bool _running = false;
         private bool _cancelCommit = false;
         private const string _cntThreadKey = "TaskCommint.Start.Commit";
         private TaskCommit()
@@ -41,10 +43,13 @@ namespace GarroVik
         {
 			try
 			{
-				if (!_queue.Contains(item))
+				lock (_queueLocker)
 				{
-                    _queue.Enqueue(item);
-                    Start();
+					if (!_queue.Contains(item))
+					{
+                        _queue.Enqueue(item);
+                        Start();
+					}
 				}
 			}
 			catch (Exception ex)
@@ -63,10 +68,11 @@ namespace GarroVik
 
         private void Start()
         {
-            if (ThreadManager.Shares.IsAlive(_cntThreadKey))
+            if (_running)
                 return;
+            _running = true;
             _cancelCommit = false;
-            ThreadManager.Shares.Add(_cntThreadKey, false, Commit);
+            ThreadManager.Shares.Start(_cntThreadKey, false, Commit);
         }
 
         public void Disopse()
@@ -89,13 +95,20 @@ namespace GarroVik
         {
             string accountID = _socket.User.AccountId;
             string country = _socket.User.Country;
-            while (_queue.Count > 0)
+            while (true)
             {
-                if (_cancelCommit)
-                    break;
+                TaskInfo task;
+                lock (_queueLocker)
+                {
+                    if (_cancelCommit || _queue.Count == 0)
+                    {
+                        _running = false;
+                        break;
+                    }
+                    task = _queue.Dequeue();
+                }
 				try
 				{
-                    TaskInfo task = _queue.Dequeue();
                     if (task.Status == TaskStatusEnum.Ready && task.IsDownload)
                     {
                         continue;
