@@ -53,12 +53,14 @@ namespace GarroVik
                             intHeaderCurrentLength, intHeaderLength - intHeaderCurrentLength);
 
                         intHeaderReadLenth = _client.Receive(arrHeader, intHeaderCurrentLength, intHeaderLength - intHeaderCurrentLength, SocketFlags.None);
+                        if (intHeaderReadLenth <= 0)
+                            break;
 
                         Log.Information("TaskSocket->socket reader == intHeaderReadLength : {0}", intHeaderReadLenth);
                         
                         intHeaderCurrentLength += intHeaderReadLenth;
                     }
-                    if (intHeaderCurrentLength <= 0)
+                    if (intHeaderCurrentLength < intHeaderLength)
                     {
                         Log.Information("TaskSocket->Empty Header!");
                         break;
