@@ -28,6 +28,8 @@ namespace GarroVik
 
 		private static readonly object _lockerForContent = new object();
 
+		private static readonly object _devicesLocker = new object();
+
 		private static string _ADBIniContent = "";
 
 		public static USBDetector Share {
@@ -402,7 +404,10 @@ namespace GarroVik
 				{
 					ThreadManager.Shares.Start("refreshDeviceInfos", () =>
 					{
-						foreach (var item in allUsbDevices)
+						AirDevice[] snapshot;
+						lock (_devicesLocker)
+							snapshot = allUsbDevices.ToArray();
+						foreach (var item in snapshot)
 						{
 							if (item.IsAndroid())
 							{
@@ -531,9 +536,15 @@ namespace GarroVik
 					{
 						// Only devices not already in the list are added and announced, so
 						// repeated attach notifications do not duplicate entries.
-						if (!allUsbDevices.Exists(aa => aa != null && aa.Equals(item, false)))
+						bool added;
+						lock (_devicesLocker)
 						{
-							addDevice(item);
+							added = !allUsbDevices.Exists(aa => aa != null && aa.Equals(item, false));
+							if (added)
+								addDevice(item);
+						}
+						if (added)
+						{
 							if (item.IsAndroid())
 							{
 								ConnectionChanged?.Invoke(new USBDeviceConnectEventArgs() { Connected = true, Device = item });
@@ -568,7 +579,8 @@ namespace GarroVik
 		{
 			try
 			{
-				allUsbDevices.RemoveAll(aa => aa.Equals(device.DeviceID, false));
+				lock (_devicesLocker)
+					allUsbDevices.RemoveAll(aa => aa.Equals(device.DeviceID, false));
 			}
 			catch (Exception ex)
 			{
