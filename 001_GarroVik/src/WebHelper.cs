@@ -312,7 +312,7 @@ namespace GarroVik
                                 returnData = NSUrlConnection.SendSynchronousRequest(request, out urlResponse, out error);
                                 // On any transport error the data is dropped, so callers see only
                                 // null.
-                                if (error != null)
+                                if (error != null || (urlResponse is NSHttpUrlResponse httpResponse && httpResponse.StatusCode != 200))
                                 {
                                     returnData = null;
                                 }
@@ -964,7 +964,7 @@ namespace GarroVik
 
         public ExecuteResult PostData(String url, string json, int timeout = 20, int tryCount = 1, string contentType = "application/x-www-form-urlencoded")
         {
-            // Unlike the byte[] overloads, this one passes tryCount on to postData.
+            // Like the byte[] overloads, this one passes tryCount on to postData.
             return postData(url, NSData.FromString(json), contentType, timeout, tryCount);
         }
 
@@ -985,7 +985,7 @@ namespace GarroVik
 
         public ExecuteResult PostData(String url, byte[] arrPost, int timeout = 20, int tryCount = 1, bool addJtoken = true)
         {
-            return postData(url, NSData.FromArray(arrPost), "application/x-www-form-urlencoded", timeout, 0, addJtoken);
+            return postData(url, NSData.FromArray(arrPost), "application/x-www-form-urlencoded", timeout, tryCount, addJtoken);
         }
 
         ExecuteResult postData(String url, NSData postdata, string contentType, int timeout, int tryCount = 0, bool addJtoken = true, bool addBasicUrl = true)
@@ -1011,8 +1011,8 @@ namespace GarroVik
                     {
                         request["Content-Type"] = contentType;
                     }
-                    // The length is taken from the body's text form.
-                    request["Content-Length"] = postdata.ToString().Length.ToString();
+                    // The length is taken from the body's byte count.
+                    request["Content-Length"] = postdata.Length.ToString();
                     request.Body = postdata;
                     request.TimeoutInterval = timeout;
                     NSUrlResponse response = new NSUrlResponse();
