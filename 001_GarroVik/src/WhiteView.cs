@@ -297,7 +297,7 @@ namespace GarroVik
 					}
 					path.LineTo (startPoint);
 					path.ClosePath ();
-						this.BackgroundColor.SetFill ();
+						this.BackgroundColor?.SetFill ();
 						path.Fill ();
 					path.Dispose ();
 				} else { 
@@ -336,7 +336,7 @@ namespace GarroVik
 
 						CGPoint topPointStart = CGPoint.Empty, topPointEnd;
 						if (DrawLineBorder.Contains(DrawLineBorder_Enum.Top)) {
-							CGPoint topPoint = new CGPoint (MarginLeft, r.Height - MarginTop - MarginBottom);
+							CGPoint topPoint = new CGPoint (MarginLeft, r.Height - MarginTop);
 							topPointEnd = new CGPoint (r.Width - MarginRight, r.Height - MarginTop);
 							NSBezierPath.StrokeLine (topPoint, topPointEnd);
 						}
