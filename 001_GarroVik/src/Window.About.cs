@@ -193,7 +193,7 @@ namespace GarroVik
                 nfloat width = btnFeedback.Frame.Right + 60;
                 if (width > Window.ContentView.Frame.Width)
                 {
-                    this.Window.ContentView.SetFrameSize(new CoreGraphics.CGSize(width, Window.ContentView.Frame.Height));
+                    this.Window.SetContentSize(new CoreGraphics.CGSize(width, Window.ContentView.Frame.Height));
                 }
 
                 lblVersion.SizeToFit();
