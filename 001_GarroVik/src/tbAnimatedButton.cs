@@ -85,10 +85,6 @@ namespace GarroVik
 
         private void stopAnimate()
         {
-            // This stops the run loop of the calling thread, which is usually the main thread, not
-            // the animation thread's loop.
-            NSRunLoop.Current.Stop();
-
             if (_tmrAnimate != null)
             {
                 _tmrAnimate.Invalidate();
@@ -98,8 +94,8 @@ namespace GarroVik
 
             if (_thdAnimate != null)
             {
-                // Cancel only marks the thread; the timer is invalidated just above so no further
-                // ticks fire.
+                // Cancel marks the thread; its loop sees the mark within one interval, leaves and
+                // invalidates its own timer, and its ticks stop at once.
                 _thdAnimate.Cancel();
                 _thdAnimate = null;
             }
@@ -126,7 +122,7 @@ namespace GarroVik
 
         /// <summary>
         /// Entry point of the animation thread: draws one frame at once, then schedules a repeating
-        /// timer on this thread's run loop and blocks in it.
+        /// timer on this thread's run loop and blocks in it until the thread is cancelled.
         /// </summary>
         [Export("animateStart")]
         void animateStart()
@@ -134,8 +130,16 @@ namespace GarroVik
             try
             {
                 runGifAnimate();
-                _tmrAnimate = NSTimer.CreateScheduledTimer(_interval, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
-                NSRunLoop.Current.Run();
+                NSTimer timer = NSTimer.CreateScheduledTimer(_interval, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
+                _tmrAnimate = timer;
+                while (!NSThread.Current.IsCancelled)
+                {
+                    NSRunLoop.Current.RunUntil(NSDate.FromTimeIntervalSinceNow(_interval));
+                }
+                if (timer.Handle != IntPtr.Zero)
+                {
+                    timer.Invalidate();
+                }
             }
             catch (Exception exp)
             {
@@ -148,7 +152,7 @@ namespace GarroVik
         [Export("runGifAnimate")]
         void runGifAnimate()
         {
-            if (!_animated)
+            if (!_animated || NSThread.Current.IsCancelled)
             {
                 return;
             }

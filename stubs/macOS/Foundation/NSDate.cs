@@ -11,6 +11,8 @@ namespace Foundation
 
 		internal double SecondsSinceReferenceDate { get; }
 
+		public static NSDate FromTimeIntervalSinceNow (double secs) => new NSDate ((DateTime.UtcNow - reference).TotalSeconds + secs);
+
 		public static explicit operator DateTime (NSDate d) => reference.AddSeconds (d.SecondsSinceReferenceDate);
 
 		public static explicit operator NSDate (DateTime dt)

@@ -39,6 +39,20 @@ namespace Foundation
 			MainLoop.Run (() => stopped);
 		}
 
+		// Runs the loop until the date or Stop. A worker thread's loop has no sources of its own, so it
+		// only waits.
+		public void RunUntil (NSDate date)
+		{
+			var until = (DateTime) date;
+			stopped = false;
+			if (isMain && MainLoop.IsMainThread) {
+				MainLoop.Run (() => stopped || DateTime.UtcNow >= until);
+				return;
+			}
+			while (!stopped && DateTime.UtcNow < until)
+				Thread.Sleep (10);
+		}
+
 		public void Stop ()
 		{
 			stopped = true;

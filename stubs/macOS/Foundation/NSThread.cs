@@ -11,6 +11,8 @@ namespace Foundation
 		readonly Selector selector;
 		readonly NSObject argument;
 		Thread thread;
+		volatile bool cancelled;
+		static readonly ThreadLocal<NSThread> current = new ThreadLocal<NSThread> (() => new NSThread (null, null, null));
 
 		public NSThread (NSObject target, Selector selector, NSObject argument)
 		{
@@ -20,6 +22,10 @@ namespace Foundation
 		}
 
 		public static bool IsMain => MainLoop.IsMainThread;
+
+		public static NSThread Current => current.Value;
+
+		public bool IsCancelled => cancelled;
 
 		public static void SleepFor (double timeInterval)
 		{
@@ -31,12 +37,15 @@ namespace Foundation
 		{
 			if (thread != null)
 				return;
-			thread = new Thread (() => selector?.Send (target, argument));
+			thread = new Thread (() => {
+				current.Value = this;
+				selector?.Send (target, argument);
+			});
 			thread.IsBackground = true;
 			thread.Start ();
 		}
 
-		// On macOS this only sets a mark for the thread's own code to read; nothing here reads it.
-		public void Cancel () { }
+		// As on macOS this only sets a mark for the thread's own code to read.
+		public void Cancel () { cancelled = true; }
 	}
 }
