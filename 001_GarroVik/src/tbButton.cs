@@ -21,6 +21,7 @@ namespace GarroVik
         #region "让按钮显示搜索中旋转的进度条动画 "
 		private NSTimer _tmrAnimation = null;
         private NSThread _thdTimer = null;
+        private readonly object _timerLock = new object();
 
         public int ActionCode { get; set; }
 
@@ -463,6 +464,8 @@ namespace GarroVik
 		/// </summary>
 		public tbButton()
 		{
+			//背景的合成模式
+			CompositingOperation = NSCompositingOperation.SourceOver;
 		}
 		#endregion
         #region "更新跟踪区域"
@@ -699,8 +702,8 @@ namespace GarroVik
 
                 dictAttr.SetValueForKey(textColor, NSStringAttributeKey.ForegroundColor);
                 dictAttr.SetValueForKey(paraStyle, NSStringAttributeKey.ParagraphStyle);
-                // The font is rebuilt from the family name and point size of the button's Font.
-                dictAttr.SetValueForKey(NSFont.FromFontName(Font.FamilyName, Font.PointSize), NSStringAttributeKey.Font);
+                // The button's Font is used as is.
+                dictAttr.SetValueForKey(Font, NSStringAttributeKey.Font);
             }catch(Exception err)
             {
                 Log.Warning(err,"tbButton.getTextAttrible");
@@ -867,7 +870,7 @@ namespace GarroVik
 
                         // An empty ImageSplit uses the image unstretched. Otherwise the image is
                         // split into nine parts and stretched to Frame.
-                        bgImage = ImageSplit.IsEmpty() ? img : img.GetNinePartImage(Frame, ImageSplit);
+                        bgImage = ImageSplit.IsEmpty() ? img?.Copy() as NSImage : img.GetNinePartImage(Frame, ImageSplit);
 
                         
                         if (Enabled)
@@ -1312,6 +1315,8 @@ namespace GarroVik
         public void StartAnimation()
 		{
 			_blnHasAnimation = true;
+			lock (_timerLock)
+			{
 			if(_thdTimer != null)
 			{
 				_thdTimer.Cancel();
@@ -1321,6 +1326,7 @@ namespace GarroVik
 			{
 				_tmrAnimation.Invalidate();
 				_tmrAnimation = null;
+			}
 			}
 			// The animation timer runs on its own NSThread with its own run loop, so the ticks
 			// keep coming while the main thread is busy. Any earlier thread and timer are
@@ -1363,15 +1369,23 @@ namespace GarroVik
 					Interval = 0.02;
 				}
 				
+				NSTimer timer;
+				lock (_timerLock)
+				{
+				if (NSThread.Current.IsCancelled) return;
 				_tmrAnimation = NSTimer.CreateScheduledTimer(Interval,
 				                                             this,
 				                                             new Selector("runAnimation"),
 				                                             null,
 				                                             true);
-				// This blocks the background thread inside its run loop, and the scheduled timer
-				// fires runAnimation from there. Without this call the timer would be scheduled on
-				// a run loop that never runs, and the arc would never move.
-				NSRunLoop.Current.Run();
+				timer = _tmrAnimation;
+				}
+				// This runs the background thread's run loop in short steps, and the scheduled timer
+				// fires runAnimation from there, until StopAnimation cancels the thread; the timer is
+				// then invalidated on this thread.
+				while (!NSThread.Current.IsCancelled)
+					NSRunLoop.Current.RunUntil(NSDate.FromTimeIntervalSinceNow(Interval));
+				if (timer.Handle != IntPtr.Zero) timer.Invalidate();
             }
             catch (Exception ex)
             {
@@ -1386,15 +1400,10 @@ namespace GarroVik
         /// </summary>
         public void StopAnimation()
 		{
-			if(this._blnHasAnimation)
-			{
-				// NSRunLoop.Current here is the run loop of the calling thread, which is usually
-				// the main thread, not the timer thread. Invalidating _tmrAnimation below is what
-				// takes the timer off the background run loop.
-				NSRunLoop.Current.Stop();
-			}
-			
+			// Cancelling _thdTimer below ends the timer thread's run loop.
 			_blnHasAnimation = false;
+			lock (_timerLock)
+			{
 			if(_thdTimer !=null)
 			{
 				_thdTimer.Cancel();
@@ -1406,6 +1415,7 @@ namespace GarroVik
 				_tmrAnimation.Invalidate();
 				_tmrAnimation.Dispose();
 				_tmrAnimation = null;
+			}
 			}
             this.NeedsDisplay = true;
 		}

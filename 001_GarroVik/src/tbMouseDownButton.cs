@@ -212,7 +212,7 @@ namespace GarroVik
                 style.LineBreakMode = this.Cell.LineBreakMode;
                 attributes.SetValueForKey(textColor, NSAttributedString.ForegroundColorAttributeName);
                 attributes.SetValueForKey(style, NSAttributedString.ParagraphStyleAttributeName);
-                attributes.SetValueForKey(NSFont.FromFontName(this.Font.FamilyName, this.Font.PointSize), NSAttributedString.FontAttributeName);
+                attributes.SetValueForKey(this.Font, NSAttributedString.FontAttributeName);
             }
             catch(Exception ex)
             {

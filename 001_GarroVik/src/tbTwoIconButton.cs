@@ -257,9 +257,8 @@ namespace GarroVik
                 };
                 attributes.SetValueForKey(textColor, NSStringAttributeKey.ForegroundColor);
                 attributes.SetValueForKey(textStyle, NSStringAttributeKey.ParagraphStyle);
-                // A new font is built from the family name and size, so any weight or trait of the
-                // button's font is dropped.
-                attributes.SetValueForKey(NSFont.FromFontName(this.Font.FamilyName, this.Font.PointSize), NSStringAttributeKey.Font);
+                // The button's font is used as is.
+                attributes.SetValueForKey(this.Font, NSStringAttributeKey.Font);
 
             }
             catch (Exception ex)
