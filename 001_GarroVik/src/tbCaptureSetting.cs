@@ -126,16 +126,16 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Native buffer descriptor; Width, Height and BytesPerRow are marshalled as int, so values
-        /// above int.MaxValue would overflow the casts made below.
+        /// Native buffer descriptor; Width, Height and BytesPerRow are pointer-sized, but the
+        /// values assigned below are cast through int, so values above int.MaxValue would overflow.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         private struct vImage_Buffer
         {
             public IntPtr Data;
-            public int Height;
-            public int Width;
-            public int BytesPerRow;
+            public nint Height;
+            public nint Width;
+            public nint BytesPerRow;
         }
 
         private const string PathAVFoundation = "/System/Library/Frameworks/AVFoundation.framework/AVFoundation";
@@ -360,7 +360,7 @@ namespace GarroVik
                     if (err != vImage_Error.kvImageNoError)
                     {
                         if (info_vImage_YpCbCrToARGB != IntPtr.Zero)
-                            Marshal.Release(info_vImage_YpCbCrToARGB);
+                            Marshal.FreeCoTaskMem(info_vImage_YpCbCrToARGB);
                         Console.WriteLine("convertYCbCrToBGRA: vImageConvert_YpCbCrToARGB_GenerateConversion failed.");
                         return false;
                     }
@@ -440,13 +440,13 @@ namespace GarroVik
             finally
             {
                 if (h_src_vImage_BufferYp != IntPtr.Zero)
-                    Marshal.Release(h_src_vImage_BufferYp);
+                    Marshal.FreeCoTaskMem(h_src_vImage_BufferYp);
                 if (h_src_vImage_BufferCbCr != IntPtr.Zero)
-                    Marshal.Release(h_src_vImage_BufferCbCr);
+                    Marshal.FreeCoTaskMem(h_src_vImage_BufferCbCr);
                 if (h_src_vImage_BufferCr != IntPtr.Zero)
-                    Marshal.Release(h_src_vImage_BufferCr);
+                    Marshal.FreeCoTaskMem(h_src_vImage_BufferCr);
                 if (h_dest_vImage_BufferARGB != IntPtr.Zero)
-                    Marshal.Release(h_dest_vImage_BufferARGB);
+                    Marshal.FreeCoTaskMem(h_dest_vImage_BufferARGB);
             }
 
             return bRtn;
