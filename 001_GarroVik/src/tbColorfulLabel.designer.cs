@@ -242,6 +242,13 @@ namespace GarroVik
                             textWidth += (nfloat)(2 * ValuePadding * Values.Length);
                         }
                     }
+                    else
+                    {
+                        using (NSString objStrTotal = new NSString(drawText))
+                        {
+                            textWidth += objStrTotal.StringSize(_dictText).Width;
+                        }
+                    }
 
                     // 设置起始点x坐标
                     if (Alignment == NSTextAlignment.Right)
