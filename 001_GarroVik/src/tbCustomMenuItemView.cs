@@ -189,6 +189,12 @@ namespace GarroVik
             base.MouseMoved(theEvent);
         }
 
+        public override void MouseExited(NSEvent theEvent)
+        {
+            IsMouseEntered = false;
+            base.MouseExited(theEvent);
+        }
+
         //鼠标抬起
         public override void MouseUp(NSEvent theEvent)
         {
@@ -224,6 +230,7 @@ namespace GarroVik
                     }
                     _menuItem.State = NSCellStateValue.On;
                     // Closes the menu before StateChanged fires.
+                    IsMouseEntered = false;
                     _menuItem.Menu.CancelTracking();
                     NeedsDisplay = true;
                     if (StateChanged != null)

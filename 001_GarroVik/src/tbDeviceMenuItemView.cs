@@ -177,6 +177,7 @@ namespace GarroVik
 					this._menuItem.State = NSCellStateValue.On;
 					// Tracking is cancelled after the state change so the menu closes with the new
 					// selection applied.
+					IsMouseEntered = false;
 					this._menuItem.Menu.CancelTracking();
 
 					this.NeedsDisplay = true;
@@ -208,6 +209,12 @@ namespace GarroVik
 
 			IsMouseEntered = true;
 			base.MouseMoved (theEvent);
+		}
+
+		public override void MouseExited (NSEvent theEvent)
+		{
+			IsMouseEntered = false;
+			base.MouseExited (theEvent);
 		}
 
 		/// <summary>
