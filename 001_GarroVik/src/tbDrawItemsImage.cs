@@ -447,6 +447,7 @@ namespace GarroVik
                 {
                     a.Margin = minMargin;
                     a.LeftMargin = (float)minMargin.Left;
+                    a.IsInitial = false;
                 }
             }
         }
