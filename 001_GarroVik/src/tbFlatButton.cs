@@ -327,7 +327,7 @@ namespace GarroVik
                 dict.SetValueForKey(p, NSStringAttributeKey.ParagraphStyle);
                 if (IsFontBold)
                 {
-                    dict.SetValueForKey(new NSNumber(1), NSStringAttributeKey.StrokeWidth);
+                    dict.SetValueForKey(new NSNumber(-1), NSStringAttributeKey.StrokeWidth);
                 }
 
                 if (IsFontUnderline)
