@@ -163,6 +163,7 @@ namespace GarroVik
         private NSMutableDictionary _buttonTitleAttr;
         private NSMutableDictionary _dictBackground;
         private CGRect _oldFrame = CGRect.Empty;
+        private NSImage _oldImage;
         private bool _mouseDown;
         private bool _isSelected;
         private NSImage _selectedBackgroundImage;
@@ -279,13 +280,14 @@ namespace GarroVik
                 CGRect FrameRect = this.Frame;
                 CGRect rectTo = CGRect.Empty;
                 NSImage imgBackground = null;
-                // The nine-part background is rebuilt only when the frame changes; otherwise the
+                // The nine-part background is rebuilt only when the frame or Image changes; otherwise the
                 // cached slice result is reused.
-                if (FrameRect.Equals(_oldFrame))
+                if (FrameRect.Equals(_oldFrame) && Image == _oldImage)
                 {
                     imgBackground = _selectedBackgroundImage;
                 }
                 _oldFrame = FrameRect;
+                _oldImage = Image;
 
                 if (imgBackground == null)
                 {
