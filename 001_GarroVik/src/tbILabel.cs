@@ -176,7 +176,7 @@ namespace GarroVik
                             }
                             else
                             {
-                                textX = AttributedStringValue.Size.Width + spance;
+                                textX = imgX + AttributedStringValue.Size.Width + spance;
                             }
                         }
 
