@@ -28,12 +28,13 @@ namespace GarroVik
 
 		public tbLine()
 		{
+			LineColor = ThemeColor.FromRgba(220, 223, 232, 1f);
 		}
 		override public void AwakeFromNib()
 		{
 			base.AwakeFromNib();
-			// Overrides any colour set before loading from a nib. A tbLine created in code has no
-			// LineColor until one is assigned.
+			// Overrides any colour set before loading from a nib. A tbLine created in code starts
+			// with the same default LineColor.
 			LineColor = ThemeColor.FromRgba(220, 223, 232, 1f);
 		}
 
