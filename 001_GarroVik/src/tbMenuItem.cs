@@ -151,7 +151,7 @@ namespace GarroVik
 			{
 				if (menuItem.GetType().IsEqualOrSubclassOf<tbNSMenuItem>())
 				{
-					// An item whose MenuKey is null throws here.
+					// An item whose MenuKey is null never matches.
 					if (((tbNSMenuItem)menuItem).MenuKey.Compare(menuKey))
 					{
 						item = menuItem;
