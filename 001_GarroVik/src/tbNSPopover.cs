@@ -62,7 +62,7 @@ namespace GarroVik
                 {
                     return;
                 }
-                base.Show(positioningView.Bounds, positioningView, preferredEdge);
+                Show(positioningView.Bounds, positioningView, preferredEdge);
             }
             catch (Exception exp)
             {
