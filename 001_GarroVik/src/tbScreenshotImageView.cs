@@ -1266,7 +1266,7 @@ namespace GarroVik
 
                 var offset = CGPoint.Empty;
 
-                // Skips the release when no two-finger touch was ever begun.
+                // Skips the release when no two-finger touch is in progress.
                 if (_initialTouches.Length == 0 || _initialTouches[0] == null)
                 {
                     return;
@@ -1278,6 +1278,8 @@ namespace GarroVik
                 newPoint.X += offset.X;
                 newPoint.Y += offset.Y;
                 onMouseEvent(newPoint, MouseEventTypeEnum.MouseUp);
+                _initialTouches[0] = null;
+                _initialTouches[1] = null;
             }
             catch (Exception ex)
             {
