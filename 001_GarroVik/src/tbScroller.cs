@@ -69,9 +69,9 @@ namespace GarroVik
 			{
 				NSScrollView scroller = this.Superview as NSScrollView;
 
-				// A scroll view with a vertical scroller is handled as vertical only; the
-				// horizontal branch runs only without one.
-				if (scroller.HasVerticalScroller)
+				// The scroll view's vertical scroller takes the vertical branch; any other
+				// scroller takes the horizontal branch.
+				if (scroller.HasVerticalScroller && scroller.VerticalScroller == this)
 				{
 					if (scroller.DocumentVisibleRect.Size.Height < scroller.ContentView.DocumentRect.Height)
 					{
