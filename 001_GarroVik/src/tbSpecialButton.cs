@@ -265,9 +265,13 @@ namespace GarroVik
                 // before it starts.
                 runGifAnimate();
                 //start timer
-                _tmrAnimates = NSTimer.CreateScheduledTimer(Interval, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
-                // Run blocks this thread until its run loop is stopped or has nothing left to run.
-                NSRunLoop.Current.Run();
+                var timer = NSTimer.CreateScheduledTimer(Interval, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
+                _tmrAnimates = timer;
+                // The run loop runs in short steps until this thread is cancelled; the timer is
+                // then invalidated on this thread.
+                while (!NSThread.Current.IsCancelled)
+                    NSRunLoop.Current.RunUntil(NSDate.FromTimeIntervalSinceNow(0.1));
+                timer.Invalidate();
             }
             catch (Exception ex)
             {
@@ -278,6 +282,9 @@ namespace GarroVik
         [Export("runGifAnimate")]
         void runGifAnimate()
         {
+            // A tick that comes after the thread was cancelled must not turn the GIF mode back on.
+            if (NSThread.Current.IsCancelled)
+                return;
             // Once this flag is set, DrawRect draws the frame stored in Image and skips the state
             // images. Only StopAnimates and startPrgAnimates clear it.
             _isGifAnimates = true;
@@ -290,6 +297,8 @@ namespace GarroVik
                     imageSource = _hoverInImageSource;
                 else
                     imageSource = _hoverOutImageSource;
+                if (imageSource == null || imageSource.ImageCount == 0)
+                    return;
 
                 // Frames step round-robin through the GIF. For a 12-frame source the index goes 1,
                 // 2 … 11, 0, so frame 0 shows last in each cycle. Moving the pointer in or out
@@ -611,7 +620,7 @@ namespace GarroVik
                     CGRect imgRect = CGRect.Empty;
                     CGRect fromDrawRect = CGRect.Empty;
                     //draw mouse down background
-                    if (AllowMouseDownBackground && _isMouseDownInButton && isEnabled)
+                    if (AllowMouseDownBackground && _isMouseDownInButton && isEnabled && MousePressBackgroundColor != null)
                     {
                         MousePressBackgroundColor.SetFill();
                         if (BackgroundRound > 0)
@@ -951,6 +960,8 @@ namespace GarroVik
         [Export("runPrgAnimation")]
         void RunAnimation()
         {
+            if (NSThread.Current.IsCancelled)
+                return;
             this.Value++;
         }
 
@@ -966,8 +977,8 @@ namespace GarroVik
 
         public void StartProgressAnimates()
         {
-            // The earlier animation thread is cancelled before a new one starts. Cancel only marks
-            // the thread; the old repeating timer is not invalidated here.
+            // The earlier animation thread is cancelled before a new one starts. Cancel marks
+            // the thread, which then invalidates its own repeating timer and ends.
             if (_thdTimer != null)
             {
                 _thdTimer.Cancel();
@@ -992,8 +1003,11 @@ namespace GarroVik
                 // seconds.
                 if (Interval <= 0)
                     Interval = 0.02;
-                _tmrAnimates = NSTimer.CreateScheduledTimer(Interval, this, new ObjCRuntime.Selector("runPrgAnimation"), null, true);
-                NSRunLoop.Current.Run();
+                var timer = NSTimer.CreateScheduledTimer(Interval, this, new ObjCRuntime.Selector("runPrgAnimation"), null, true);
+                _tmrAnimates = timer;
+                while (!NSThread.Current.IsCancelled)
+                    NSRunLoop.Current.RunUntil(NSDate.FromTimeIntervalSinceNow(0.1));
+                timer.Invalidate();
             }
             catch (Exception ex)
             {
@@ -1019,8 +1033,6 @@ namespace GarroVik
             }
             if (_tmrAnimates != null)
             {
-                _tmrAnimates.Invalidate();
-                _tmrAnimates.Dispose();
                 _tmrAnimates = null;
             }
             if (_tmrCloseAnimates != null)
@@ -1030,9 +1042,7 @@ namespace GarroVik
                 _tmrCloseAnimates = null;
             }
             canNeedsDisplay("StopAnimates");
-            // This stops the run loop of the thread that calls StopAnimates, not always the
-            // animation thread.
-            NSRunLoop.Current.Stop();
+            // The cancelled animation thread ends its own run loop and invalidates its timer.
         }
 
 
@@ -1304,9 +1314,9 @@ namespace GarroVik
                                 if (_mouseClick)
                                 {
                                     // The DoubleClick handler only fires when the up event carries
-                                    // a click count above 3 and a handler is set; lower counts go
+                                    // a click count of 2 and a handler is set; other counts go
                                     // to base.MouseDown like a single click.
-                                    if (theEvent.ClickCount > 3 && DoubleClick != null)
+                                    if (theEvent.ClickCount == 2 && DoubleClick != null)
                                     {
                                         DoubleClick?.Invoke(this, EventArgs.Empty);
                                     }
