@@ -733,7 +733,7 @@ namespace GarroVik
 
             // Only when the natural widths do not fit are VisibleRect and TitleRect shrunk;
             // otherwise VisibleRect stays equal to TabRect.
-            if (tabItemWidth > panelWidth)
+            if (tabItemWidth > panelWidth && TabItems.Count > 0)
             {
                 tbTabPanelItem selectedItem = TabItems.Find(a => a.IsFocus);
 
@@ -743,8 +743,8 @@ namespace GarroVik
                 // width.
                 nfloat normalWidth = (panelWidth - (selectedItem?.TabRect.Width ?? 0)) / count;
 
-                // First() throws on an empty list, but this branch needs a positive total width,
-                // so at least one item exists here.
+                // First() throws on an empty list, but this branch runs only when at least one
+                // item exists.
                 x = TabItems.First().TabRect.Left;
 
                 for (int i = 0; i < TabItems.Count; i++)
