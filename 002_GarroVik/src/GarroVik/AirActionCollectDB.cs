@@ -52,7 +52,14 @@ namespace GarroVik
 			{
 				if (global::System.IO.File.Exists(FilePath))
 				{
-					ds = SeldeVia.Common.Deserialize<global::System.Data.DataSet>(FilePath);
+					try
+					{
+						ds = SeldeVia.Common.Deserialize<global::System.Data.DataSet>(FilePath);
+					}
+					catch (global::System.Exception ex)
+					{
+						global::Serilog.Log.Warning(ex, global::uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(308522), global::System.Array.Empty<object>());
+					}
 				}
 				if (ds == null)
 				{
