@@ -2074,12 +2074,12 @@ namespace GarroVik
                 {
                     var str = Read("Language");
                     int tmpValue;
-                    // A numeric stored value always yields EN: the parsed number is immediately
-                    // overwritten by the EN default. Only names such as "DE" are honoured.
+                    // A numeric stored value is taken as the enum's number; names such as "DE" are
+                    // parsed as names.
                     if (int.TryParse(str, out tmpValue))
                     {
                         _Language = tmpValue;
-                        _Language = (int)value;
+                        value = (LanguageEnum)tmpValue;
                     }
                     else
                     {
@@ -2598,13 +2598,12 @@ namespace GarroVik
             get
             {
 
-                // The stored "UserAirMirror" value is read, but the cached result is always 0.
-                // Only a set during this session changes what the getter returns.
+                // The stored "UserAirMirror" value is read once and cached.
                 if (_UseAirMirror == -1)
                 {
                     int retValue = 0;
                     int.TryParse(Read("UserAirMirror"), out retValue);
-                    _UseAirMirror = 0;
+                    _UseAirMirror = retValue;
                 }
                 return _UseAirMirror;
             }

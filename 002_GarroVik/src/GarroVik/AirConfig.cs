@@ -1963,7 +1963,7 @@ namespace GarroVik
                     if (int.TryParse(lan, out languageInt))
                     {
                         LanguageInt = languageInt;
-                        LanguageInt = (int)language;
+                        language = (LanguageEnum)languageInt;
                     }
                     else
                     {
@@ -2514,7 +2514,7 @@ namespace GarroVik
                 {
                     int tempValue;
                     int.TryParse(Read("UseAirMirror"), out tempValue);
-                    _useAirMirror = 0;
+                    _useAirMirror = tempValue;
                 }
                 return _useAirMirror;
             }
