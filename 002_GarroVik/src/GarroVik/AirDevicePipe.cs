@@ -158,6 +158,8 @@ namespace GarroVik
             catch
             {
                 Log.Warning("无法开启socket{0} {1}", url,dev?.Name);
+                PipeIsOpend = null;
+                return false;
             }
             return true;
         }
@@ -361,8 +363,10 @@ namespace GarroVik
         /// </summary>
         void receivedLanPipMessage(string message)
         {
-            foreach (string socketStr in message.Split(JsonTailSplit, StringSplitOptions.RemoveEmptyEntries))
+            string[] socketParts = message.Split(JsonTailSplit, StringSplitOptions.None);
+            for (int i = 0; i < socketParts.Length; i++)
             {
+                string socketStr = (i > 0 ? "{" : "") + socketParts[i] + (i < socketParts.Length - 1 ? "}" : "");
                 JsonObject jsonObj = JsonParser.ParseString(socketStr);
                 if (jsonObj == null)
                 {
@@ -513,7 +517,7 @@ namespace GarroVik
                 foreach (IJsonType item in notifiesObj)
                 {
                     JsonObject subJsonObj = JsonParser.ParseString(((JsonString)item).Value);
-                    if (subJsonObj == null || !subJsonObj.ContainsKey("data") || !subJsonObj.ContainsKey("type"))
+                    if (subJsonObj != null && subJsonObj.ContainsKey("data") && subJsonObj.ContainsKey("type"))
                     {
                         if (subJsonObj.GetString("type").Compare("remotesupport"))
                         {
@@ -544,7 +548,7 @@ namespace GarroVik
                     {
                         string rs_key = jsObj.GetString("device_id");
                         string targetId = jsObj.GetString("target_id");
-                        int type = jsObj.GetInt("type");
+                        int type = jsObj.GetInt("device_type");
 
                         if (type == 4)
                         {
@@ -833,7 +837,7 @@ namespace GarroVik
                 if (body.IsNotEmpty())
                 {
                     string rs_key = jo.GetString("device_id");
-                    int type = jo.GetInt("type");
+                    int type = jo.GetInt("device_type");
                     string targetId = jo.GetString("target_id");
                     if (type == 4)
                     {
@@ -1032,6 +1036,7 @@ namespace GarroVik
                     if (invokeHeart > 2)
                     {
                         invokeHeart = 0;
+                        Close("reconn over limit", false);
                         CreateDevicePipe("reconn over limit", SeldeVia.AirDeviceStatus.Wan);
                         return;
                     }
