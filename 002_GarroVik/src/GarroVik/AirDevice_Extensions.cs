@@ -211,7 +211,7 @@ namespace GarroVik
             string _cmd = string.Format("/usr/sbin/arp -n {0}", dev.NetOption.IPAddress);
 
             // Any non-empty output from arp counts as reachable.
-            return LocalizationExtensions.IsNotEmpty(AirHelper.DoTaskAndReturn("/bin/bash", "-C", _cmd));
+            return LocalizationExtensions.IsNotEmpty(AirHelper.DoTaskAndReturn("/bin/bash", "-c", _cmd));
         }
 
         /// <summary>
