@@ -103,7 +103,7 @@ namespace GarroVik
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                retValue = Common.GetValue<int>(dt.Rows[0]["size"], 0);
+                retValue = Common.GetValue<int>(dt.Rows[0][0], 0);
             }
 
             return retValue;
@@ -232,7 +232,9 @@ hostId INTEGER DEFAULT 0,
 hostSessionType INTEGER DEFAULT 0,
 sourceCaseId INTEGER DEFAULT 0,
 sourceHostSessionType INTEGER DEFAULT 0,
-targetCaseId INTEGER DEFAULT 0)";
+targetCaseId INTEGER DEFAULT 0,
+state INTEGER NOT NULL DEFAULT 0,
+check_status INTEGER NOT NULL DEFAULT 0)";
 
             try
             {
@@ -279,6 +281,7 @@ targetCaseId INTEGER DEFAULT 0)";
             {
                 retValue = retValue && CreateTable_transfer_info(con);
                 retValue = retValue && CreateTable_vlan_info(con);
+                SqlClass.ExecuteNoneQuery("CREATE TABLE IF NOT EXISTS db_info (infokey INTEGER, infovalue TEXT)", con);
                 SetDBVersion(mCureenDBStructVersion, con);
             }
             catch
@@ -339,7 +342,7 @@ targetCaseId INTEGER DEFAULT 0)";
 
         private bool SetDBVersion(Version ver, SqliteConnection con)
         {
-            return Insert_DBInfo(DBInfoKey.key_Version, ver.ToString(2), con);
+            return Insert_DBInfo(DBInfoKey.key_Version, ver.ToString(), con);
         }
 
         public bool Insert_DBInfo(DBInfoKey key, string value)
@@ -376,7 +379,7 @@ targetCaseId INTEGER DEFAULT 0)";
 
         private bool UpdateDBVersion(Version ver)
         {
-            return Update_DBInfo(DBInfoKey.key_Version, ver.ToString(2));
+            return Update_DBInfo(DBInfoKey.key_Version, ver.ToString());
         }
 
         bool Update_DBInfo(DBInfoKey key, string value)
@@ -554,7 +557,7 @@ targetCaseId INTEGER DEFAULT 0)";
                 sbTwo.Append(", '" + DateTime2Millimseconds(task.ExpireTime) + "'");
 
                 //case_id
-                sbOne.Append(", case_id");
+                sbOne.Append(", cloud_id");
                 sbTwo.Append(", '" + task.CloudID + "'");
 
                 //13. transferFrom
@@ -648,7 +651,7 @@ targetCaseId INTEGER DEFAULT 0)";
                 if (taskInfo.IsCloud)
                 {
                     sbOne.Append(string.Format(", is_download = '{0}', cloud_type = '{1}', cloud_key = '{2}', cloud_token = '{3}'",
-                        taskInfo.IsCloud ? 1 : 0, SqlText(taskInfo.CloudType), SqlText(taskInfo.CloudKey), SqlText(taskInfo.CloudToken)));
+                        taskInfo.IsDownload ? 1 : 0, SqlText(taskInfo.CloudType), SqlText(taskInfo.CloudKey), SqlText(taskInfo.CloudToken)));
                 }
 
                 sbOne.Append(string.Format(", auth_cost_time = '{0}'", taskInfo.AuthCostTime));
@@ -903,7 +906,7 @@ targetCaseId INTEGER DEFAULT 0)";
             //init
             List<TaskInfo> retValue = new List<TaskInfo>();
 
-            string commandText = "SELECT * FROM transfer_info WHERE {0} LIMIT {1}";
+            string commandText = "SELECT * FROM transfer_info WHERE {0} ORDER BY stime DESC LIMIT {1}";
 
             StringBuilder sbReturnQuery = new StringBuilder("1=1");
             if (device.DeviceID.Length > 0)
@@ -1075,7 +1078,7 @@ targetCaseId INTEGER DEFAULT 0)";
                 retValue.ExpireTime = Millimseconds2DateTime(Common.GetValue<long>(dr["expire_time"], 0)); ;
 
                 //case_id
-                retValue.CloudID = Common.GetValue<int>(dr["case_id"], 0);
+                retValue.CloudID = Common.GetValue<int>(dr["cloud_id"], 0);
 
                 //13. transferFrom
                 retValue.TransferFrom = (AirTransferFrom)Common.GetValue<int>(dr["transfer_from"], -1);
