@@ -202,7 +202,7 @@ namespace GarroVik
         public static string GetEncryptString(string value, string keyvalue)
         {
             var strEncrypt = "";
-            byte[] bArry = Encoding.UTF8.GetBytes(Common.Live_DES_KEY);
+            byte[] bArry = Encoding.UTF8.GetBytes(keyvalue);
             if (value.IsNotEmpty())
             {
                 var r = Common.EncryptDES(Encoding.UTF8.GetBytes(value), bArry, bArry, System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);

@@ -294,7 +294,7 @@ namespace GarroVik
 		public static string GetEncryptString(string value, string keyvalue)
 		{
 			var ep = "";
-			var keyBytes = System.Text.Encoding.UTF8.GetBytes(Common.Live_DES_KEY);
+			var keyBytes = System.Text.Encoding.UTF8.GetBytes(keyvalue);
 			if (value.IsNotEmpty())
 			{
 				var encryptBytes = Common.EncryptDES(System.Text.Encoding.UTF8.GetBytes(value), keyBytes, keyBytes, System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
@@ -1188,7 +1188,7 @@ namespace GarroVik
 						break;
 					}
 
-					int endMarkIndex = result.IndexOf("</string>", StringComparison.OrdinalIgnoreCase);
+					int endMarkIndex = result.IndexOf("\n/string>", StringComparison.OrdinalIgnoreCase);
 					var newLineStr = "";
 					if (endMarkIndex > 0)
 					{
@@ -1293,12 +1293,12 @@ namespace GarroVik
 			string cmdStr = "";
 			string operateResult = "";
 			cmdStr = string.Format("{0} -s {1} shell pm list packages", adbPath, sn);
-			operateResult = DoTaskAndReturn("/bin/sh", new[] { "-C", cmdStr });
+			operateResult = DoTaskAndReturn("/bin/sh", new[] { "-c", cmdStr });
 			SpinWait.SpinUntil(() => false, 500);
 			if (operateResult.IsEmpty())
 			{
 				cmdStr = string.Format("{0} -P 5037 -s {1} shell pm list packages", adbPath, sn);
-				operateResult = DoTaskAndReturn("/bin/sh", new[] { "-C", cmdStr });
+				operateResult = DoTaskAndReturn("/bin/sh", new[] { "-c", cmdStr });
 				SpinWait.SpinUntil(() => false, 500);
 			}
 
@@ -1330,7 +1330,7 @@ namespace GarroVik
 			string cmdStr = "";
 			string operateResult = "";
 			cmdStr = string.Format("{0} -s {1} shell getprop", adbPath, sn);
-			operateResult = DoTaskAndReturn("/bin/sh", new[] { "-C", cmdStr });
+			operateResult = DoTaskAndReturn("/bin/sh", new[] { "-c", cmdStr });
 			operateResult = operateResult.TrimEnd("\n".ToCharArray()); //clear some \n
 			operateResult = operateResult.Replace("\n", ", ");  //clear some \n
 			operateResult = operateResult.Replace("\r", ""); //clear some \r
@@ -1367,15 +1367,15 @@ namespace GarroVik
 				DoTask("/bin/sh", shellFil, adbPath, sn, isAndroid8 ? "0" : "1");
 
 				operateCmd = string.Format("{0} -s {1} push {2}", adbPath, sn, jarPath);
-				DoTask("/bin/sh", "-C", operateCmd);
+				DoTask("/bin/sh", "-c", operateCmd);
 				SpinWait.SpinUntil(() => false, 500);
 
 				operateCmd = string.Format("{0} -s {1} shell chmod 755", adbPath, sn); //修改权限
-				DoTask("/bin/sh", "-C", operateCmd);
+				DoTask("/bin/sh", "-c", operateCmd);
 				SpinWait.SpinUntil(() => false, 100);
 
 				operateCmd = string.Format("{0} -s {1} shell sh {2} {3}", adbPath, sn, adbPort, port); //启动
-				operateResult = DoTaskAndReturn("/bin/sh", new[] { "-C", operateCmd });
+				operateResult = DoTaskAndReturn("/bin/sh", new[] { "-c", operateCmd });
 				if (operateResult.IsNotEmpty())
 				{
 					int startIndex = operateResult.IndexOf('{');
@@ -1397,7 +1397,7 @@ namespace GarroVik
 					var libvncServer = "";
 					libvncServer = GetMirrorLibraryPath(sn, AirHelper.LibStreamServerShortPath);
 					operateCmd = string.Format("{0} -s {1} shell {2}airmirror_server -port {3} -channel {4}", adbPath, sn, libvncServer, port, AirHelper.GarroVikSku);
-					DoTask("/bin/sh", "-C", operateCmd);
+					DoTask("/bin/sh", "-c", operateCmd);
 					Log.Debug("StartNewAirMirror lib", operateCmd, sn, deviceName);
 					Foundation.NSThread.SleepFor(2);
 					result = HasOpenStreamMirror(sn);
@@ -1405,7 +1405,7 @@ namespace GarroVik
 					{
 						libvncServer = AirHelper.LibStreamingServerPath;
 						operateCmd = string.Format("{0} -s {1} shell {2}airmirror_server -port {3} -channel {4}", adbPath, sn, libvncServer, port, AirHelper.GarroVikSku);
-						DoTask("/bin/sh", "-C", operateCmd);
+						DoTask("/bin/sh", "-c", operateCmd);
 						Foundation.NSThread.SleepFor(2);
 						result = HasOpenStreamMirror(sn);
 					}
@@ -1440,15 +1440,15 @@ namespace GarroVik
 				if (localPort == 0 && globalPort == 0)
 				{
 					operateCmd = string.Format("{0} -s {1} push {2}", adbPath, sn, jarPath);
-					DoTask("/bin/sh", "-C", operateCmd);
+					DoTask("/bin/sh", "-c", operateCmd);
 					SpinWait.SpinUntil(() => false, 500);
 
 					operateCmd = string.Format("{0} -s {1} shell chmod 755", adbPath, sn); //修改权限
-					DoTask("/bin/sh", "-C", operateCmd);
+					DoTask("/bin/sh", "-c", operateCmd);
 					SpinWait.SpinUntil(() => false, 100);
 
 					operateCmd = string.Format("{0} -s {1} shell sh {2} {3}", adbPath, sn, adbPort, port); //启动
-					operateResult = DoTaskAndReturn("/bin/sh", new[] { "-C", operateCmd });
+					operateResult = DoTaskAndReturn("/bin/sh", new[] { "-c", operateCmd });
 
 					if (operateResult.IsNotEmpty())
 					{
@@ -1479,7 +1479,7 @@ namespace GarroVik
 				if (parseResult)
 				{
 					operateCmd = string.Format("{0} -s {1} reverse tcp:{2} tcp:{3}", adbPath, sn, port, adbPort);
-					DoTask("/bin/sh", "-C", operateCmd);
+					DoTask("/bin/sh", "-c", operateCmd);
 				}
 
 				var packageName = GetGarroVikVersion(sn);
@@ -1488,15 +1488,16 @@ namespace GarroVik
 				libvncServer = GetMirrorLibraryPath(sn, AirHelper.LibvncServerShortPath);
 				operateCmd = string.Format("{0} -s {1} shell {4}libvncserver -port {2} -adbport {3} -sn {1}", adbPath, sn, port, adbPort, libvncServer);
 				Log.Debug("StartNewAirMirror lib", operateCmd, deviceName, packageName);
-				DoTask("/bin/sh", "-C", operateCmd);
+				DoTask("/bin/sh", "-c", operateCmd);
 
 				result = HasOpenAirMirror(sn);
 				if (!result && !libvncServer.Compare(AirHelper.LibvncServerPath))
 				{
 					libvncServer = AirHelper.LibvncServerPath;
 					operateCmd = string.Format("{0} -s {1} shell {4}libvncserver -port {2} -adbport {3} -sn {1}", adbPath, sn, port, adbPort, libvncServer);
-					DoTask("/bin/sh", "-C", operateCmd);
+					DoTask("/bin/sh", "-c", operateCmd);
 					Log.Debug("StartDefaultAirMirror lib", operateCmd, deviceName, packageName);
+					result = HasOpenAirMirror(sn);
 				}
 			}
 			catch (Exception ex)
@@ -1512,7 +1513,7 @@ namespace GarroVik
 		{
 			var adbPath = ResourcesHelper.GetFile("/usr/share/GarroVik", "tmp");
 			var versionPath = string.Format("{0} -s {1} shell pm list packages {2}", adbPath, serialNumber, AirHelper.GarroVikSku);
-			var versionResult = DoTaskAndReturn("/bin/sh", new[] { "-C", versionPath });
+			var versionResult = DoTaskAndReturn("/bin/sh", new[] { "-c", versionPath });
 			versionResult = versionResult.Replace("package:", ":").Replace("string>", "\n");
 			var mStr = versionResult.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 			if (mStr.Length > 0)
@@ -1530,7 +1531,7 @@ namespace GarroVik
 			var result = string.Empty;
 			var adbPath = ResourcesHelper.GetFile("/usr/share/GarroVik", "tmp");
 			var versionPath = string.Format("{0} -s {1} shell pm path", adbPath, serialNumber);
-			var versionResult = AirHelper.DoTaskAndReturn("/bin/sh", new[] { "-C", versionPath });
+			var versionResult = AirHelper.DoTaskAndReturn("/bin/sh", new[] { "-c", versionPath });
 			var dataPath = string.Empty;
 			if (versionResult.IsNotEmpty() && versionResult.Trim().Contains(":"))
 			{
@@ -1541,7 +1542,7 @@ namespace GarroVik
 					var tempIndex = versionResult.IndexOf(":", StringComparison.Ordinal);
 					dataPath = versionResult.Substring(tempIndex + 1, versionResult.Length - (tempIndex + 1));
 					versionPath = string.Format("{0} -s {1} shell ls {2}/lib", adbPath, serialNumber, dataPath);
-					var result1 = AirHelper.DoTaskAndReturn("/bin/sh", new[] { "-C", versionPath });
+					var result1 = AirHelper.DoTaskAndReturn("/bin/sh", new[] { "-c", versionPath });
 					if (result1.IsNotEmpty())
 					{
 						if (result1.ContainsEx(libName, false))
@@ -1572,12 +1573,12 @@ namespace GarroVik
 			var operateResult = "";
 			var currentVersion = 0;
 			operateCmd = string.Format("{0} -s {1} shell getprop ro.build.version.release", adbPath, sn);
-			operateResult = DoTaskAndReturn("/bin/sh", new[] { "-C", operateCmd });
+			operateResult = DoTaskAndReturn("/bin/sh", new[] { "-c", operateCmd });
 			if (operateResult.IsNotEmpty())
 			{
-				int.TryParse(operateResult, out currentVersion);
+				int.TryParse(operateResult.Trim().Split('.')[0], out currentVersion);
 			}
-			return currentVersion >= 26;
+			return currentVersion >= 8;
 		}
 
 		//关闭 AirMirror
@@ -1613,7 +1614,7 @@ namespace GarroVik
 			{
 				operateCmd = string.Format("{0} -s {1} shell {2}", adbPath, sn, AirHelper.LibvncServerShortPath) + " | busybox grep libvncserver";
 			}
-			return DoTaskAndReturn("/bin/sh", new[] { "-C", operateCmd }).IsNotEmpty();
+			return DoTaskAndReturn("/bin/sh", new[] { "-c", operateCmd }).IsNotEmpty();
 		}
 
 		//是否打开汽车支持1角标画中画
@@ -1634,7 +1635,7 @@ namespace GarroVik
 			{
 				operateCmd = string.Format("{0} -s {1} shell {2}", adbPath, sn, AirHelper.LibStreamServerShortPath) + " | busybox grep libvncserver";
 			}
-			return DoTaskAndReturn("/bin/sh", new[] { "-C", operateCmd }).IsNotEmpty();
+			return DoTaskAndReturn("/bin/sh", new[] { "-c", operateCmd }).IsNotEmpty();
 		}
 
 		//杀死adb
