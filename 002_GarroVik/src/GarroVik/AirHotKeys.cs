@@ -23,7 +23,9 @@ namespace GarroVik
         /// </summary>
         private static readonly string[] keyRestrictions =
         {
-            "c^3", "c^2", "c^4", "v^3", "v^4", "x^3", "x^4", "~c", "~v", "~x",
+            CommandKeyMask + "^" + (int)NSKey.C, AlternateKeyMask + "^" + (int)NSKey.C, ShiftKeyMask + "^" + (int)NSKey.C,
+            CommandKeyMask + "^" + (int)NSKey.V, ShiftKeyMask + "^" + (int)NSKey.V,
+            CommandKeyMask + "^" + (int)NSKey.X, ShiftKeyMask + "^" + (int)NSKey.X, "~c", "~v", "~x",
             "kVK_RightCommand", "kVK_RightShift"
         };
 
