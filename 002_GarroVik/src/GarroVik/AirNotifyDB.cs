@@ -216,7 +216,8 @@ namespace GarroVik
             try
             {
                 var Table = SqlClass.ExecuteSQL(
-                    "SELECT Value FROM DBInfo Order by ID DESC Limit 0,1 ",
+                    string.Format("SELECT Value FROM DBInfo where Key = {0} Order by ID DESC Limit 0,1 ",
+                        Convert.ToInt32(key.ToString("d"))),
                     _objDBcon);
 
                 if (Table != null && Table.Rows.Count > 0) result = Table.Rows[0][0].ToString();
