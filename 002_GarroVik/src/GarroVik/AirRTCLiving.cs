@@ -67,6 +67,7 @@ namespace GarroVik
             m_Stoped = true;
             m_Started = false;
             m_Connected = false;
+            m_ResetEvent.Set();
             if (inThread)
             {
                 ThreadManager.Shares.Start("mirror_Thread", () =>
@@ -106,6 +107,7 @@ namespace GarroVik
             m_Stoped = false;
             m_Started = true;
             m_Connected = false;
+            m_ResetEvent.Reset();
             ThreadManager.Shares.Start($"LinkLivingRTC", () =>
             {
                 RalationStreamPid(_selectDevice.TargetID, 1920, 1080);
@@ -144,7 +146,7 @@ namespace GarroVik
 
         public void BroadCast(string deviceId, bool enabled)
         {
-            if (deviceId.IsEmpty() && _selectDevice == null)
+            if (deviceId.IsEmpty() || _selectDevice == null)
                 return;
             if (_selectDevice.TargetID.Compare(deviceId))
             {
@@ -154,7 +156,7 @@ namespace GarroVik
 
         public void SetCurrentScreen(string deviceId, int screenId, int displayId)
         {
-            if (deviceId.IsEmpty() && _selectDevice == null)
+            if (deviceId.IsEmpty() || _selectDevice == null)
                 return;
             if (_selectDevice.TargetID.Compare(deviceId))
             {
@@ -289,9 +291,6 @@ namespace GarroVik
 
             Log.Debug("<-Connect(json) = ", deviceId, configJSON);
             DoStreamRTC(deviceId, configJSON, observerPtr);
-            // Releases the WaitOne in DoStreamRTC, so the "LinkLivingRTC" thread can finish after
-            // the native call has returned.
-            m_ResetEvent.Set();
         }
 
         private void DoStreamRTC(string deviceId, string configJSON, IntPtr observerPtr)
@@ -301,6 +300,8 @@ namespace GarroVik
             if (!m_Stoped)
             {
                 LibStreamDll.DoLivestream(deviceId, configJSON, observerPtr, SeldeVia.Common.GetCurrentApplicationPid());
+                // LinkLivingRTC resets the event and Stop sets it, so this thread waits here until
+                // the session is stopped.
                 m_ResetEvent.WaitOne();
             }
         }
