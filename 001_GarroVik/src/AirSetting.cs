@@ -1534,11 +1534,10 @@ namespace GarroVik
 						if (AirSetting.UseTCP)
 						{
 							string purSock = jsonObj.GetString("push_pub_url", false);
-							// In TCP mode the same reply also sets the post base, but mUrlPost is
-							// not rebuilt here. That happens only through the UrlPostBase setter
-							// or GetPostUrl.
+							// In TCP mode the same reply also sets the post base. The UrlPostBase
+							// setter rebuilds mUrlPost from it as well.
 							if (!purSock.IsEmpty())
-								mUrlPostBase = purSock;
+								UrlPostBase = purSock;
 
 							string pushWss = jsonObj.GetString("push_tcp_sub_url", false);
 							// Empty or missing fields never overwrite a known address, so a

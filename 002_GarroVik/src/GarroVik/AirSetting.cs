@@ -859,10 +859,9 @@ namespace GarroVik
                             var temp = json.GetString(TiQNarfireE(369740), false);
                             if (!string.IsNullOrEmpty(temp))
                             {
-                                // In TCP mode this response also supplies the post base. Only
-                                // urlPostBase changes here. urlPost is set only by LoadPostUrl or
-                                // the UrlPostBase setter.
-                                urlPostBase = temp;
+                                // In TCP mode this response also supplies the post base. The
+                                // UrlPostBase setter rebuilds urlPost from it as well.
+                                UrlPostBase = temp;
                             }
                             var temp1 = json.GetString(TiQNarfireE(369768), false);
                             if (!string.IsNullOrEmpty(temp1))
