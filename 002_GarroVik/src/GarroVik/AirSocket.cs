@@ -385,7 +385,7 @@ namespace GarroVik
                     jObject2.Add("cid", JToken.FromObject(strPid));
                     jObject2.Add("op", JToken.FromObject("clientTransData"));
                     jObject2.Add("server_enc", JToken.FromObject("true"));
-                    jObject2.Add("device_id", JToken.FromObject("4566-9127-7789-3819"));
+                    jObject2.Add("device_id", JToken.FromObject(this.DeviceID));
                     jObject2.Add("data", jObject);
                     // Formatting.None keeps the frame on a single line with no indentation.
                     var txt = (jObject2).ToString(Newtonsoft.Json.Formatting.None);
@@ -746,7 +746,7 @@ namespace GarroVik
                     // ignoring case, otherwise the session is not adopted.
                     if (LocalizationExtensions.IsEmpty(airSignIn.User.Account) || String.Compare(airSignIn.User.Account.Trim(), this.txtAccount.Trim(), true) != 0)
                     {
-                        reseponsePara = Encoding.ASCII.GetString(AirHelper.GetLoginReq(this.txtAccount, this.txtPassword));
+                        reseponsePara = Encoding.ASCII.GetString(AirHelper.GetLoginReq(this.txtAccount, string.Empty));
                         DoLoginDBLog(airSignIn.User, 0.ToString(), AirErrorCode.UserAccountDoesNotMatch, reseponsePara, requestPara, false);
                         var err = new LoginEventArgs(-1120003, "登录账号不匹配", null, isAutoLogin);
                         LoginCallBackSend(AirMsgType.UserAccountDoesNotMatch, err);
