@@ -36,14 +36,18 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Never returns 0, even for equal indexes or the same item, so the order of equal indexes
+        /// Returns 0 for equal indexes or the same item; the order of equal indexes
         /// is not kept stable.
         /// </summary>
         public int SortForDeviceByIndex(AirDevice aitem, AirDevice bItem) 
         {
-            if (aitem.Index <= bItem.Index)
+            if (aitem.Index < bItem.Index)
             {
                 return -1;
+            }
+            else if (aitem.Index == bItem.Index)
+            {
+                return 0;
             }
             else
             {
