@@ -35,6 +35,7 @@ namespace GarroVik
 		CVPixelBuffer _pixelBuffer;
 
 		object _que_lock = new object();
+		object _img_que_lock = new object();
 		public event EventHandler<string> Ticker;
 
 
@@ -198,7 +199,9 @@ namespace GarroVik
 			{
 				try
 				{
-					if (_cgImgQue.Count == 0)
+					bool empty;
+					lock (_img_que_lock) { empty = _cgImgQue.Count == 0; }
+					if (empty)
 					{
 						try { Thread.Sleep(System.Threading.Timeout.Infinite); continue; }
 						catch (ThreadInterruptedException) { continue; }
@@ -207,13 +210,14 @@ namespace GarroVik
 
 					using (new NSAutoreleasePool())
 					{
-						var cgImg = _cgImgQue.Dequeue();
+						CGImage cgImg;
+						lock (_img_que_lock) { cgImg = _cgImgQue.Dequeue(); }
 						var host = CvtGrpImg2Pixelbuffer(cgImg);
 						if (host != null)
 						{
 							host.Lock(0);
 							WriteFrameEncoding(host);
-							host.Unlock(0);
+							if (host.Handle != IntPtr.Zero) host.Unlock(0);
 							host.Dispose();
 						}
 						cgImg.Dispose();
@@ -303,9 +307,9 @@ namespace GarroVik
 
 		public void AddImage(CGImage image)
 		{
-			_cgImgQue.Enqueue(image);
-			// Wakes the encoding thread only when it is sleeping, waiting or joining.
-			if ((_th.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == System.Threading.ThreadState.WaitSleepJoin) { _th.Interrupt(); }
+			lock (_img_que_lock) { _cgImgQue.Enqueue(image); }
+			// Wakes the encoding thread; if it is not yet sleeping, its next sleep ends at once.
+			_th.Interrupt();
 		}
 		/// <summary>
 		/// Draws the image at Width x Height into a new 32-bit ARGB pixel buffer; returns null if
@@ -334,7 +338,7 @@ namespace GarroVik
 					// bytes per pixel gives 4004, which becomes 4032.
 					wXbytePerPixel = (wXbytePerPixel / pad + 1) * pad;
 				}
-				var bitmapContext = new CGBitmapContext(hptr, Width, Height, image.BitsPerComponent, wXbytePerPixel, image.ColorSpace, CGBitmapFlags.NoneSkipFirst);
+				var bitmapContext = new CGBitmapContext(hptr, Width, Height, image.BitsPerComponent, host.BytesPerRow, image.ColorSpace, CGBitmapFlags.NoneSkipFirst);
 
 				bitmapContext.ConcatCTM(CGAffineTransform.MakeRotation(0));
 

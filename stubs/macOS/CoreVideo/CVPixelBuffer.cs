@@ -55,7 +55,11 @@ namespace CoreVideo
 		public nint Width { get; }
 		public nint Height { get; }
 
+		// Zero once disposed.
+		public IntPtr Handle => memory;
+
 		public IntPtr BaseAddress => memory;
+		public nint BytesPerRow => planeRows [0];
 
 		public IntPtr GetBaseAddress (nint planeIndex) => planeIndex >= 0 && planeIndex < planeRows.Length && memory != IntPtr.Zero ? memory + planeOffsets [planeIndex] : IntPtr.Zero;
 		public nint GetBytesPerRowOfPlane (nint planeIndex) => planeIndex >= 0 && planeIndex < planeRows.Length ? planeRows [planeIndex] : 0;
