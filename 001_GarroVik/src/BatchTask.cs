@@ -234,9 +234,9 @@ namespace GarroVik
             }
             catch (Exception exp)
             {
-                // Errors during sending or receiving are only logged; the batch status is not
-                // changed here.
+                // Errors during sending or receiving fail the batch, as a failed connection does.
                 Log.Warning(exp, "SendVerify");
+                TransferManager.ShareInstance.FailBatchTask(Identity);
             }
             finally
             {

@@ -252,6 +252,7 @@ namespace GarroVik
             catch (Exception e)
             {
                 Log.Warning(e, LocalizedStrings.Instance.Get("BatchSendException"));
+                TransferManager.ShareInstance.FailBatchTask(Identity);
             }
             finally
             {
