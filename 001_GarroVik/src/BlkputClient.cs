@@ -62,10 +62,11 @@ namespace GarroVik
                 _task.BlockExtra = new BlkputExtra(3);
             }
 
-            if (_task.BlockExtra.Blocks == null)
+            if (_task.BlockExtra.Blocks == null || _task.BlockExtra.Blocks.Length != blockCount
+                || (blockCount > 1 && _task.BlockExtra.Blocks[0] != null && _task.BlockExtra.Blocks[0].Length != BlockSize))
             {
-                // The block array is sized only on first start. If FileSize or BlockSize changes
-                // later, the count no longer matches.
+                // The block array is sized on first start, and again when FileSize or BlockSize
+                // has changed since, so the count and the stored lengths match.
                 _task.BlockExtra.Blocks = new BlkputRet[blockCount];
             }
 

@@ -55,9 +55,10 @@ namespace GarroVik
             {
                 _task.BlockExtra = new BlkputExtra();
             }
-            // An existing Blocks array is kept so already-described blocks survive a restart. Its
-            // length is not checked against the current block count.
-            if (_task.BlockExtra.Blocks == null)
+            // An existing Blocks array is kept so already-described blocks survive a restart. It is
+            // rebuilt when its length or first block size no longer matches the current BlockSize.
+            if (_task.BlockExtra.Blocks == null || _task.BlockExtra.Blocks.Length != blocks
+                || (blocks > 1 && _task.BlockExtra.Blocks[0] != null && _task.BlockExtra.Blocks[0].Length != BlockSize))
             {
                 _task.BlockExtra.Blocks = new BlkputRet[blocks];
             }
@@ -73,8 +74,8 @@ namespace GarroVik
                     blockSize = _task.FileSize - (blockIndex * BlockSize);
                 }
 
-                // Existing entries keep their stored offset and length even if BlockSize has
-                // changed since they were created.
+                // Existing entries keep their stored offset and length; the array is rebuilt
+                // above when BlockSize has changed since they were created.
                 if (_task.BlockExtra.Blocks[blockIndex] == null)
                 {
                     _task.BlockExtra.Blocks[blockIndex] = new BlkputRet();
