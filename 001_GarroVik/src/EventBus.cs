@@ -72,12 +72,22 @@ namespace GarroVik
                     foreach (EventListener eventListener in Shares.listeners.ToArray())
                         foreach (MethodInfo method in eventListener.Methods)
                             if (method.GetParameters()[0].ParameterType == e.GetType())
-                                Shares.invoke(eventListener, method, e);
+                            {
+                                // An exception from one handler is logged; the remaining handlers
+                                // still receive the event.
+                                try
+                                {
+                                    Shares.invoke(eventListener, method, e);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Log.Warning(ex, "Post");
+                                }
+                            }
                 }
             }
             catch (Exception ex)
             {
-                // An exception from one handler stops delivery to all remaining handlers.
                 Log.Warning(ex, "Post");
                 return;
             }

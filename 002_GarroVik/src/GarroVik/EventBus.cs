@@ -80,7 +80,14 @@ namespace GarroVik
                         // taking a base class or interface receives nothing.
                         if (method.GetParameters()[0].ParameterType == paramType)
                         {
-                            Shares.InvokeMethod(entry, method, e);
+                            try
+                            {
+                                Shares.InvokeMethod(entry, method, e);
+                            }
+                            catch (Exception ex)
+                            {
+                                Log.Warning(ex, "dxD");
+                            }
                         }
                     }
                 }
