@@ -126,7 +126,7 @@ namespace GarroVik
             {
                 // Releases the sample buffer in a finally block so the release runs even if
                 // handling throws.
-                CFRelease(sampleBuffer.Handle);
+                sampleBuffer.Dispose();
             }
         }
     }
