@@ -311,7 +311,8 @@ namespace GarroVik
 						fTQYwXn3MJj[key].Reset();
 						// The wait is in milliseconds, so the default 30 second WAN timeout
 						// becomes 30000. A signal with no stored reply leaves the result empty.
-						if (fTQYwXn3MJj[key].WaitOne(inWanTimeOut * 1000) && QMyYwSPWpIY.ContainsKey(key))
+						// A reply already stored for the key is taken without waiting.
+						if ((QMyYwSPWpIY.ContainsKey(key) || fTQYwXn3MJj[key].WaitOne(inWanTimeOut * 1000)) && QMyYwSPWpIY.ContainsKey(key))
 						{
 							empty = QMyYwSPWpIY[key];
 							QMyYwSPWpIY.Remove(key);
