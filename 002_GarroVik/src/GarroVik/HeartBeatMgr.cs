@@ -79,7 +79,7 @@ namespace GarroVik
                 // interval; PingInterval must exceed 10 or the Timer constructor throws.
                 m_Timer = new Timer(1000 * (this.config.PingInterval - 10)); 
                 m_Timer.Elapsed += OnTimedEvent;
-                m_Timer.AutoReset = true;
+                m_Timer.AutoReset = false;
                 m_Timer.Start();
 
                 _hasStarted = true;
@@ -135,8 +135,8 @@ namespace GarroVik
                 }
             }
 
-            // After a stop m_Timer is null and nothing restarts; otherwise Start is harmless on an
-            // auto-resetting timer.
+            // After a stop m_Timer is null and nothing restarts; otherwise Start arms the one-shot
+            // timer for the next tick.
             m_Timer?.Start();
         }
 
