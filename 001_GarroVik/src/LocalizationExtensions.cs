@@ -666,7 +666,7 @@ namespace GarroVik
 					else
 					{
 						//it`s error test
-						nodes.Add(new AttributeNode(text));
+						nodes.Add(new AttributeNode(text.Substring(indexStart)));
 						break;
 					}
 

@@ -927,7 +927,7 @@ namespace GarroVik
                         if (closePos >= 0)
                         {
                             endClosePos = text.IndexOf(">", closePos + 2, StringComparison.OrdinalIgnoreCase);
-                            if (text.Substring(closePos + 2, endClosePos - closePos - 2).Trim().Compare(tag))
+                            if (endClosePos >= 0 && text.Substring(closePos + 2, endClosePos - closePos - 2).Trim().Compare(tag))
                             {
                                 startPos = endPos + 1;
                                 endPos = closePos;
@@ -950,7 +950,7 @@ namespace GarroVik
                     }
                     else
                     {
-                        retAttrs.Add(new AttributeNode(text));
+                        retAttrs.Add(new AttributeNode(text.Substring(startPos)));
                         break;
                     }
                     startPos = text.IndexOf("<", StringComparison.OrdinalIgnoreCase);
