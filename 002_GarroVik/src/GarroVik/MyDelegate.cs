@@ -103,8 +103,7 @@ namespace GarroVik
 
 		public override void DidReceiveChallenge (NSUrlSession session, NSUrlAuthenticationChallenge challenge, Action<NSUrlSessionAuthChallengeDisposition, NSUrlCredential> completionHandler)
 		{
-			// Only server-trust challenges get an answer here; for other kinds completionHandler
-			// is not called.
+			// Server-trust challenges are evaluated here; other kinds get the default handling.
 			if (challenge.ProtectionSpace.AuthenticationMethod == NSUrlProtectionSpace.AuthenticationMethodServerTrust) {
 
 				SecTrust trust = challenge.ProtectionSpace.ServerSecTrust;
@@ -115,6 +114,8 @@ namespace GarroVik
 				} else {
 					completionHandler (NSUrlSessionAuthChallengeDisposition.CancelAuthenticationChallenge, null);
 				}
+			} else {
+				completionHandler (NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
 			}
 		}
 

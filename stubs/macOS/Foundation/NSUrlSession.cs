@@ -11,6 +11,7 @@ namespace Foundation
 	public enum NSUrlSessionAuthChallengeDisposition : long
 	{
 		UseCredential = 0,
+		PerformDefaultHandling = 1,
 		CancelAuthenticationChallenge = 2,
 	}
 
