@@ -210,11 +210,11 @@ namespace GarroVik
 					// copies the source's middle height, s.Height - Top - Bottom, into the
 					// target's w.Height - Top - Bottom.
 					draw = new CGRect(0,
-					        edgeInsets.Bottom,
+					        edgeInsets.Top,
 					        edgeInsets.Left,
 					        w.Height - edgeInsets.Top - edgeInsets.Bottom);
 					img = new CGRect(0,
-					        edgeInsets.Bottom,
+					        edgeInsets.Top,
 					        edgeInsets.Left,
 					        s.Height - edgeInsets.Top - edgeInsets.Bottom);
 					sourceImage.DrawInRect(draw, img, NSCompositingOperation.SourceOver, 1);
@@ -252,11 +252,11 @@ namespace GarroVik
 				if (edgeInsets.Right > 0)
 				{
 					draw = new CGRect(w.Width - edgeInsets.Right,
-					        edgeInsets.Bottom,
+					        edgeInsets.Top,
 					        edgeInsets.Right,
 					        w.Height - edgeInsets.Bottom - edgeInsets.Top);
 					img = new CGRect(s.Width - edgeInsets.Right,
-					        edgeInsets.Bottom,
+					        edgeInsets.Top,
 					        edgeInsets.Right,
 					        s.Height - edgeInsets.Top - edgeInsets.Bottom);
 					sourceImage.DrawInRect(draw, img, NSCompositingOperation.SourceOver, 1);
@@ -504,12 +504,11 @@ namespace GarroVik
 			switch (rotateFlipType)
 			{
 				// Each case maps to the angle passed to the rotate overload, and any other value
-				// gives 0. The 0 case falls in the "<= 90" branch, which still swaps width and
-				// height.
+				// gives 0. The 0 case keeps width and height unswapped.
 				case RotateFlipTypeEnum.Rotate270FlipNone:
 					degree = 90;
 					break;
-				case RotateFlipTypeEnum.RotateNoneFlipNone:
+				case RotateFlipTypeEnum.Rotate180FlipNone:
 					degree = 180;
 					break;
 				case RotateFlipTypeEnum.Rotate90FlipNone:
@@ -537,7 +536,7 @@ namespace GarroVik
 				var sourceImageSizeW = sourceImageSize.Width;
 				var sourceImageSizeH = sourceImageSize.Height;
 				var virtualImageRect = CGRect.Empty;
-				if (degree <= 90)
+				if (degree != 0 && degree <= 90)
 				{
 					// For 90 degrees the target frame swaps width and height and is centred on the
 					// source. For a 100x40 image it is (30, -30, 40, 100), which the rotation
