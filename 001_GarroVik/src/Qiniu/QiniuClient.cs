@@ -113,7 +113,7 @@ namespace GarroVik.Qiniu
             // cancelled.
             if (_task.IsNotCancel && _task.Status != TaskStatusEnum.Failed)
             {
-                _task.ProgressValue = (int)(_task.CompletedSize * 100 / _task.FileSize);
+                _task.ProgressValue = _task.FileSize > 0 ? (int)(_task.CompletedSize * 100 / _task.FileSize) : 100;
                 onTaskUpdate(_task);
                 var ret = Mkfile(_task.CloudKey, _task.FileSize);
                 if (ret != null && ret.OK)

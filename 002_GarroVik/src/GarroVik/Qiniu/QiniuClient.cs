@@ -111,7 +111,7 @@ namespace GarroVik.Qiniu
             // Ctx of every block in order.
             if (mTask.IsNotCancel && mTask.Status != TaskStatusEnum.Failed)
             {//非取消
-                mTask.ProgressValue = (int)(mTask.CompletedSize * 100 / mTask.FileSize);
+                mTask.ProgressValue = mTask.FileSize > 0 ? (int)(mTask.CompletedSize * 100 / mTask.FileSize) : 100;
                 OnTaskUpdate(mTask);
                 CallRet ret = FinishUpload(mTask.CloudKey, mTask.FileSize);
                 if (ret != null && ret.OK)
