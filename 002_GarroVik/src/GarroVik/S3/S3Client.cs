@@ -132,7 +132,7 @@ namespace GarroVik.S3
             // Completion is requested only when no part failed and the task was not cancelled.
             if (task.IsNotCancel && task.Status != TaskStatusEnum.Failed)
             {
-                task.ProgressValue = (int)(task.CompletedSize * 100 / task.FileSize);
+                task.ProgressValue = (task.FileSize > 0) ? (int)(task.CompletedSize * 100 / task.FileSize) : 100;
                 fire(task);
                 bool flag = mkComplete();
                 updateStatus((!flag) ? TaskStatusEnum.Failed : TaskStatusEnum.Completed);
