@@ -93,6 +93,7 @@ namespace GarroVik
 				// the positional Left,Top,Right,Bottom form applies.
 				if(split.Contains("P_L_"))
 				{
+					array = split.Split(new char[] { ',' });
 					for(int i = 0; i < array.Length; i++)
 					{
 						string text = array[i];
