@@ -140,8 +140,8 @@ namespace GarroVik
         {
             try {
 
-                // Data is kept only for 200 and 206. Other statuses leave RecvData empty, so
-                // FinishedLoading would save an empty file.
+                // Data is kept only for 200 and 206. Other statuses leave RecvData empty, and
+                // FinishedLoading marks a download with them Failed.
                 if (StatusCode == 200 || StatusCode == 206) {
 
                     //只有下载文件的时候才加这些文件信息到内存中
@@ -255,8 +255,9 @@ namespace GarroVik
         public override void FinishedLoading (NSUrlConnection connection)
         {
             try {
-                // Only 404 counts as failure here; other non-2xx statuses still reach Completed.
-                if (this.StatusCode == 404) {
+                // Any non-2xx status, and for a download any status but 200 or 206, counts as
+                // failure here.
+                if (this.StatusCode < 200 || this.StatusCode >= 300 || (mTask.IsDownload && StatusCode != 200 && StatusCode != 206)) {
                     UpdateStatus (TaskStatusEnum.Failed);
                     return;
                 }
@@ -266,16 +267,20 @@ namespace GarroVik
 
                     try {
                         // Create the folder and delete any old file first, so Save writes a fresh
-                        // file. A save failure is logged but the task is still marked Completed
-                        // below.
+                        // file. A save failure is logged and the task is marked Failed.
                         Folder.CreateFolder (Path.GetDirectoryName (mTask.FilePath));
                         LocalizationExtensions.DeleteFile (mTask.FilePath);
 
                         NSError error;
-                        RecvData.Save (mTask.FilePath, false, out error);
+                        if (!RecvData.Save (mTask.FilePath, false, out error)) {
+                            UpdateStatus (TaskStatusEnum.Failed);
+                            return;
+                        }
 
                     } catch (Exception e) {
                         Log.Warning (e, StringDecoder.Decode (358860), new object[0]);
+                        UpdateStatus (TaskStatusEnum.Failed);
+                        return;
                     }
 
                     if (this.GatherData) {
