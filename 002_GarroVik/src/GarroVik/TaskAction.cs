@@ -513,7 +513,7 @@ namespace GarroVik {
                                     break;
                                 case "aws":
                                     if (!_task.IsValid) {
-                                        JsonObject up_servers = authInfo ["up_server_array"] as JsonObject;
+                                        JsonObject up_servers = authInfo;
                                         _task.CloudKey = up_servers.GetString ("authcode");
                                         _task.CloudToken = up_servers.GetString ("src_body");
                                     }
