@@ -20,8 +20,10 @@ namespace GarroVik
         static AirSocket _socket = null;
         private static object _lock = new object();
         Queue<TaskInfo> _commitQueue;
+        private readonly object _queueLock = new object();
 
         bool _stop = false;
+        bool _running = false;
 
         private TaskCommit() 
         {
@@ -49,10 +51,13 @@ namespace GarroVik
             {
                 // Queue.Contains compares by reference unless TaskInfo overrides Equals, so the
                 // same object is never queued twice while it waits.
-                if (!_commitQueue.Contains(item))
+                lock (_queueLock)
                 {
-                    _commitQueue.Enqueue(item);
-                    this.StartCommitThread();
+                    if (!_commitQueue.Contains(item))
+                    {
+                        _commitQueue.Enqueue(item);
+                        this.StartCommitThread();
+                    }
                 }
             }
             catch (Exception ex)
@@ -73,14 +78,15 @@ namespace GarroVik
         {
             // Only one commit thread runs at a time. A thread already running drains the newly
             // queued items itself.
-            if (ThreadManager.Shares.IsAlive("CommitTaskThread"))
+            if (_running)
             {
                 return;
             }
 
+            _running = true;
             _stop = false;
 
-            ThreadManager.Shares.Add("CommitTaskThread", false,
+            ThreadManager.Shares.Start("CommitTaskThread", false,
                                      new ThreadStart(this.ProcessCommit), null);
         }
 
@@ -91,10 +97,13 @@ namespace GarroVik
         public void Disopse()
         {
             _stop = true;
-            if (_commitQueue != null)
+            lock (_queueLock)
             {
-                _commitQueue.Clear();
-                _commitQueue = null;
+                if (_commitQueue != null)
+                {
+                    _commitQueue.Clear();
+                    _commitQueue = null;
+                }
             }
 
             _task = null;
@@ -113,15 +122,22 @@ namespace GarroVik
             string country = _socket.User.Country;
 
             // The loop ends when the queue is empty. A later Add starts a new thread because this
-            // one is no longer alive.
-            while (_commitQueue.Count > 0)
+            // one has marked itself not running.
+            while (true)
             {
-                if (_stop)
-                    break;
+                TaskInfo task;
+                lock (_queueLock)
+                {
+                    if (_stop || _commitQueue == null || _commitQueue.Count == 0)
+                    {
+                        _running = false;
+                        break;
+                    }
+                    task = _commitQueue.Dequeue();
+                }
 
                 try
                 {
-                    TaskInfo task = _commitQueue.Dequeue();
                     // A download still in the Waiting state never started, so it is dropped with
                     // no report.
                     if (task.Status == TaskStatusEnum.Waiting
@@ -198,7 +214,7 @@ namespace GarroVik
                         urlStat = AirSetting.UrlUploadStat;
                     }
                     root.Add("filesize", JToken.FromObject(task.FileSize));
-                    root.Add("caller_token", JToken.FromObject(task.CloudToken));
+                    root.Add("caller_token", JToken.FromObject(task.CloudToken ?? string.Empty));
                     root.Add("state", JToken.FromObject(state));
                     root.Add("consume_time", JToken.FromObject(consumeTime));
                     root.Add("type", JToken.FromObject(task.CloudType));
