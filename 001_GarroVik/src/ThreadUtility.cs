@@ -336,7 +336,7 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Takes the same path as Abort, aborting without a join.
+        /// Aborts like Abort, then waits for the thread to finish.
         /// </summary>
         public void AbortWithJoin(string name)
         {
@@ -350,7 +350,7 @@ namespace GarroVik
                 {
                     if (thd.IsAlive)
                     {
-                        thd.Abort();
+                        thd.AbortWithJoin();
                     }
                     Remove(name);
                 }

@@ -334,7 +334,7 @@ namespace GarroVik
                 {
                     if (item.IsAlive)
                     {
-                        item.Abort();
+                        item.AbortWithJoin();
                     }
                     RemoveAll(name);
                 }
