@@ -167,11 +167,14 @@ namespace GarroVik
         private TaskActionCollection GetCollection(string strDeviceId)
         {
             TaskActionCollection collection;
-            collectionDictionary.TryGetValue(strDeviceId, out collection);
-            if (collection == null)
+            lock (collectionDictionary)
             {
-                collection = new TaskActionCollection();
-                collectionDictionary.Add(strDeviceId, collection);
+                collectionDictionary.TryGetValue(strDeviceId, out collection);
+                if (collection == null)
+                {
+                    collection = new TaskActionCollection();
+                    collectionDictionary.Add(strDeviceId, collection);
+                }
             }
 
             return collection;
@@ -726,6 +729,7 @@ namespace GarroVik
             monitorPollingTimer.Stop();
             try
             {
+                lock (collectionDictionary)
                 foreach (KeyValuePair<string, TaskActionCollection> item in collectionDictionary)
                 {
                     var actions = item.Value.Where((aa) =>
@@ -823,10 +827,11 @@ namespace GarroVik
                     case TaskStatusEnum.LengthLimit:
                         // For Nearby transfers, socket and length errors are reported as a plain
                         // Failed unless the cause was lack of space; the entry stays in the
-                        // collection and no slot is released.
+                        // collection, and a task made Failed frees its device slot as Failed does.
                         if (task.TransferFrom == AirTransferFrom.Nearby && !task.NotEnoughSpace)
                         {
                             task.Status = TaskStatusEnum.Failed;
+                            ReleaseBusyTask(task, collection);
                         }
                         break;
                     default:
