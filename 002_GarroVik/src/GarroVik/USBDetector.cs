@@ -67,7 +67,7 @@ namespace GarroVik
 		{
 			string adbPath = ResourcesHelper.GetFile (Locales.Main, "adb");
 			string args = "";
-			args = string.Format ("-d {0} devices -l", adbPath);
+			args = string.Format ("{0} devices -l", adbPath);
 
 			return Common.DoTaskAndReturn ("/bin/bash", new string[] { "-c", args });
 		}
@@ -84,19 +84,19 @@ namespace GarroVik
 				string args = "";
 				// The serial is single-quoted for bash via QuoteShellArgument, so spaces or quotes
 				// in it cannot split or end the command string.
-				args = string.Format ("-d {0} shell getprop -s {1}", adbPath, QuoteShellArgument (deviceSerial));
+				args = string.Format ("{0} -s {1} shell getprop", adbPath, QuoteShellArgument (deviceSerial));
 				string content = Common.DoTaskAndReturn ("/bin/bash", new string[] { "-c", args });
 				content = content.TrimEnd ("\n\r".ToCharArray ());
 				content = content.Replace ("\r\n", "\n");
 				content = content.Replace ("\r", "\n");
 				// getprop prints lines like "[key]: [value]"; these steps turn them into "key":
 				// "value" pairs joined by commas so the whole output parses as one JSON object.
-				content = content.Replace ("][", "],[");
-				content = content.Replace ("\n", ",");
-				// Only the outermost brackets are trimmed here; the inner "],[" seams become
-				// separators once the object is parsed.
+				content = content.Replace ("]: [", "\":\"");
+				content = content.Replace ("]\n[", "\",\"");
+				// Only the outermost brackets are trimmed here; the inner ones have already been
+				// turned into quotes and separators.
 				content = content.TrimStart ('[').TrimEnd (']');
-				content = "{" + content + "}";
+				content = "{\"" + content + "\"}";
 				return JsonParser.ParseString (content);
 			}
 			catch (Exception ex)
@@ -249,7 +249,7 @@ namespace GarroVik
 								CastType = CastTypeEnum.UsbPlay,
 								DeviceID = text3,
 								Name = text4,
-								DeviceType = flag ? AirDeviceType.AndroidPhone : AirDeviceType.Other,
+								DeviceType = flag ? AirDeviceType.Other : AirDeviceType.AndroidPhone,
 								RS_Key =  Common.NewGuid(),
 							};
 							if (airDeivce.IsAndroid ())
@@ -407,9 +407,9 @@ namespace GarroVik
 				{
 					ThreadManager.Shares.Start ("GetConnectedDevices", new ThreadStart (delegate ()
 					{
-						foreach (var aa in DevicesFound)
+						foreach (var aa in DevicesFound.ToArray ())
 						{
-							if (aa.IsAndroid ())
+							if (aa != null && aa.IsAndroid ())
 							{
 								RefreshDeviceInfo (aa, 10);
 							}
