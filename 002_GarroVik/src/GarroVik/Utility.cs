@@ -88,7 +88,7 @@ namespace GarroVik
                                     // the server sent; a mismatching download is deleted again, so
                                     // the cache never keeps a partial or different package and the
                                     // callback is not raised.
-                                    if (WebHelper.Shares.DownloadFileForSync(format, str3) && File.Exists(path2))
+                                    if (WebHelper.Shares.DownloadFileForSync(format, str3) && File.Exists(str3))
                                     {
                                         str = FileHelper.GetFileHash(str3);
                                         if (str.Compare(str2))
