@@ -56,7 +56,7 @@ namespace GarroVik
 				}
 				else
 				{
-					var num = strReceive.IndexOf("\"x\":") + 2;
+					var num = strReceive.IndexOf("\"x\":") + 4;
 					// A value runs up to the next ',' or ']'. If neither follows, IndexOfAny gives
 					// -1, Substring throws, and the catch returns false.
 					var num2 = strReceive.IndexOfAny(new[]
@@ -65,35 +65,35 @@ namespace GarroVik
 						']'
 					}, num);
 					var x = int.Parse(strReceive.Substring(num, num2 - num));
-					num = strReceive.IndexOf("\"y\":") + 2;
+					num = strReceive.IndexOf("\"y\":") + 4;
 					num2 = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
 					}, num);
 					var y = int.Parse(strReceive.Substring(num, num2 - num));
-					num = strReceive.IndexOf("\"width\":") + 2;
+					num = strReceive.IndexOf("\"width\":") + 8;
 					num2 = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
 					}, num);
 					var width = int.Parse(strReceive.Substring(num, num2 - num));
-					num = strReceive.IndexOf("\"height\":") + 2;
+					num = strReceive.IndexOf("\"height\":") + 9;
 					num2 = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
 					}, num);
 					var height = int.Parse(strReceive.Substring(num, num2 - num));
-					num = strReceive.IndexOf("\"len\":") + 4;
+					num = strReceive.IndexOf("\"len\":") + 6;
 					num2 = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
 					}, num);
 					var len = int.Parse(strReceive.Substring(num, num2 - num));
-					num = strReceive.IndexOf("\"end\":") + 4;
+					num = strReceive.IndexOf("\"end\":") + 6;
 					num2 = strReceive.IndexOfAny(new[]
 					{
 						',',
@@ -102,14 +102,14 @@ namespace GarroVik
 					// Only the exact text "true" sets IsEnd. Any other text, including "True",
 					// gives false.
 					bool end = strReceive.Substring(num, num2 - num) == "true";
-					num = strReceive.IndexOf("\"direction\":") + 7;
+					num = strReceive.IndexOf("\"direction\":") + 12;
 					num2 = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
 					}, num);
 					var direction = strReceive.Substring(num, num2 - num);
-					num = strReceive.IndexOf("\"imeboard\":") + 5;
+					num = strReceive.IndexOf("\"imeboard\":") + 11;
 					num2 = strReceive.IndexOfAny(new[]
 					{
 						',',
