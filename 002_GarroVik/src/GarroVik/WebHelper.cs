@@ -363,6 +363,7 @@ namespace GarroVik
                             result.Data = del.Data;
                             result.Error = del.Error;
                             result.Response = del.Response;
+                            ns.FinishTasksAndInvalidate();
                         }
                         else
                         {
@@ -468,6 +469,7 @@ namespace GarroVik
                             result.Data = del.Data;
                             result.Error = del.Error;
                             result.Response = del.Response;
+                            ns.FinishTasksAndInvalidate();
                         }
                         else
                         {
