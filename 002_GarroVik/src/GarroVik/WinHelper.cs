@@ -111,7 +111,7 @@ namespace GarroVik
 			CATransaction.CompletionBlock = action;
 			CATransaction.AnimationTimingFunction = CAMediaTimingFunction.FromName(CAMediaTimingFunction.EaseInEaseOut);
 
-			((NSView) view.Animator).SetFrameOrigin(new CGPoint(x, 0f));
+			((NSView) view.Animator).SetFrameOrigin(new CGPoint(x, view.Frame.Top));
 
 			CATransaction.Flush();
 			CATransaction.Commit();
