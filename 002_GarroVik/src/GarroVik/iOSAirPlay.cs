@@ -130,9 +130,9 @@ namespace GarroVik
 
         public static bool PortIsOccupy(int port)
         {
-            // grep -w matches the port as a whole word anywhere in netstat output, so any line
-            // containing that number counts as occupied, not only listening sockets.
-            var x = $"netstat -an | grep -w {port}";
+            // Only the local address column is matched, so a socket counts as occupied only when
+            // it uses that number as its local port.
+            var x = $"netstat -an | awk '$4 ~ /[.:]{port}$/'";
             var s = AirHelper.DoTaskAndReturn("/bin/bash", new[] { "-c", x });
             Log.Debug("[127]> PortIsOccupy : ", s, port);
             return !s.IsEmpty();
@@ -145,8 +145,8 @@ namespace GarroVik
             var mdns_port = AirConfig.Shares.AirPlay_Port;
             var mirror_raop_port = AirConfig.Shares.AirPlay_Mirror_Port;
 
-            // Each loop exits only when netstat shows no match for the port. Because the retry
-            // reads the same config value again, it spins for as long as that port stays in use.
+            // Each loop exits only when netstat shows no match for the port. Each retry reads the
+            // config property again, which hands out the next port number on every read.
             while (true)
             {
                 if (PortIsOccupy(raop_port) == false) break;
