@@ -61,9 +61,9 @@ namespace GarroVik
 									// Lead byte 163 holds full-width ASCII. For example, trail 193
 									// minus 128 gives 65, which is 'A'.
 									value = Convert.ToChar(bytes[num + 1] - 128).ToString();
-									if ((options & PinYinOptions.KeepExceptAsciiChar) == PinYinOptions.KeepExceptAsciiChar)
+									if ((options & PinYinOptions.KeepExceptAsciiChar) != PinYinOptions.KeepExceptAsciiChar)
 									{
-										// When KeepExceptAsciiChar is set, a full-width character
+										// When KeepExceptAsciiChar is not set, a full-width character
 										// outside a-z, A-Z and 0-9 becomes empty here.
 										if (value.ToCharArray()[0] < char.ConvertFromUtf32(97).ToCharArray()[0] || value.ToCharArray()[0] > char.ConvertFromUtf32(122).ToCharArray()[0])
 										{
