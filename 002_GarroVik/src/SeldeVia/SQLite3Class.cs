@@ -68,8 +68,8 @@ namespace SeldeVia
         /// <returns></returns>
         public static DataTable ExecuteSQL(String sql, SQLiteConnection conn, ref String errMsg)
         {
-            // Always returns a table, never null: on error it is empty or partly filled, so
-            // failure looks like an empty result.
+            // Always returns a table, never null: on error it is empty or partly filled, and
+            // errMsg holds the error.
             DataTable Result = new DataTable("ASSYS70_SQLITE");
             try
             {
@@ -104,9 +104,9 @@ namespace SeldeVia
             }
             catch (Exception ex)
             {
-                // Errors go to the console only; errMsg is set only when the reader cannot be
-                // made.
+                // Errors go to the console and to errMsg.
                 Console.WriteLine(ex.ToString());
+                errMsg = ex.ToString();
             }
             return Result;
         }
