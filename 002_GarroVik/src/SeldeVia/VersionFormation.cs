@@ -39,7 +39,7 @@ namespace SeldeVia
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
-                lngVersion = Convert.ToInt64(strVersion);
+                long.TryParse(strVersion, out lngVersion);
             }
             
             if (lngVersion == 0)
