@@ -202,7 +202,7 @@ namespace SeldeVia
 				{
 					System.Text.RegularExpressions.Match match = new System.Text.RegularExpressions.Regex("IMEI:\\W*(\\d{15})", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace).Match(SerialNumber);
 					if (match.Success)
-						_deviceid = match.Groups["imei"].Value ?? "";
+						_deviceid = match.Groups[1].Value ?? "";
 					else
 						_deviceid = SerialNumber;
 				}
