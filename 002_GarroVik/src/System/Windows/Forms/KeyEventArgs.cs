@@ -41,8 +41,8 @@ namespace System.Windows.Forms
 
         public bool Command{
             get {
-                // The left Windows key flag is used to carry the Mac Command key.
-                return (keyData & Keys.LWin) == Keys.LWin;
+                // The left Windows key code is used to carry the Mac Command key.
+                return (keyData & Keys.KeyCode) == Keys.LWin;
             }
         }
 
