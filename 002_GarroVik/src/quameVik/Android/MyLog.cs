@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -76,7 +77,8 @@ namespace quameVik.Android
                     keepDay = 3;
                 }
                 
-                foreach (string strFile in Directory.GetFiles(dirLog, "*.log", SearchOption.AllDirectories))
+                foreach (string strFile in Directory.GetFiles(dirLog, "*.log", SearchOption.AllDirectories)
+                    .Concat(Directory.GetFiles(dirLog, "*.dat", SearchOption.AllDirectories)))
                 {
                     FileInfo file = new FileInfo(strFile);
                     // A file is kept only while both its last write and its creation are within
