@@ -83,12 +83,15 @@ namespace quameVik.Android
             if (mqtt == null)
                 return;
 
-            foreach (var pair in mMqttClients)
+            lock (mMqttClients)
             {
-                if (pair.Value == mqtt)
+                foreach (var pair in mMqttClients)
                 {
-                    mMqttClients.Remove(pair.Key);
-                    break;
+                    if (pair.Value == mqtt)
+                    {
+                        mMqttClients.Remove(pair.Key);
+                        break;
+                    }
                 }
             }
         }
