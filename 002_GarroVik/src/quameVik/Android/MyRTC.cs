@@ -1014,12 +1014,19 @@ namespace quameVik.Android
         public static bool SendData(string peer_name, byte[] arrData, bool showInRichTextBox = true)
         {
             bool bRet = false;
-            // The array is not pinned, so its address is only valid as long as the collector does
-            // not move it during the native call. arrData must not be empty, because index 0 is
-            // read.
-            IntPtr ptrContent = Marshal.UnsafeAddrOfPinnedArrayElement(arrData, 0);
-            LOG(peer_name, $"回调发送Data:{Common.ToHexString(arrData)}", true, false, "HID");
-            bRet = AirWebrtc_DataChannelSend(peer_name, ptrContent, arrData.Length);
+            // The array is pinned for the native call, so its address stays valid while the
+            // library reads it. arrData must not be empty, because index 0 is read.
+            GCHandle hData = GCHandle.Alloc(arrData, GCHandleType.Pinned);
+            try
+            {
+                IntPtr ptrContent = Marshal.UnsafeAddrOfPinnedArrayElement(arrData, 0);
+                LOG(peer_name, $"回调发送Data:{Common.ToHexString(arrData)}", true, false, "HID");
+                bRet = AirWebrtc_DataChannelSend(peer_name, ptrContent, arrData.Length);
+            }
+            finally
+            {
+                hData.Free();
+            }
             LOG(peer_name, $"回调sendData:{bRet}", bRet, showInRichTextBox, "HID");
             return bRet;
         }
