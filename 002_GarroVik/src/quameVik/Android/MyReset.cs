@@ -45,7 +45,7 @@ namespace quameVik.Android
                                 List<string> L_del_keys = new List<string>();
                                 foreach (var pair in mDictReset)
                                 {
-                                    if (pair.Key.StartsWith(groupKey) == true)
+                                    if (pair.Key.StartsWith(groupKey + "|") == true)
                                     {
                                         L_del_keys.Add(pair.Key);
                                         Dispose(pair.Value);
