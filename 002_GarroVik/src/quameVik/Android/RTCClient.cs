@@ -1249,9 +1249,8 @@ namespace quameVik.Android
             {
                 GetScreensBySort(false);
             }
-            // There is no bounds check here. The code relies on the ScreenIndex setter having
-            // clamped mScreenIndex against the same list.
-            return mListScreen[mScreenIndex];
+            // GetScreenRectByIndex clamps mScreenIndex against the current list.
+            return GetScreenRectByIndex(mScreenIndex);
         }
 
         /// <summary>
@@ -1700,18 +1699,21 @@ namespace quameVik.Android
                 if (MyRTC.CeratePeerConnection(PeerName, rtcConfigJson) == false)
                 {
                     OnHandleError(RTCStep.Init, RTCErrorType.InitError, "CeratePeerConnection Error");
+                    IsStarted = false;
                     return isSuccess;
                 }
 
                 if (MyRTC.SetMediaCallBack(PeerName) == false)
                 {
                     OnHandleError(RTCStep.SetMediaCallback, RTCErrorType.SetMediaCallbackError, "SetMediaCallback Error");
+                    IsStarted = false;
                     return isSuccess;
                 }
 
                 if (MyRTC.Start(PeerName) == false)
                 {
                     OnHandleError(RTCStep.SetMediaCallback, RTCErrorType.StartError, "Start Error");
+                    IsStarted = false;
                     return isSuccess;
                 }
 
