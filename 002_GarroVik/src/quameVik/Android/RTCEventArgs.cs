@@ -797,9 +797,8 @@ namespace quameVik.Android
         /// </summary>
         public string CodecName
         {
-            // Removes the "video" or "audio/" prefix only when mimeType has exactly one slash. For
-            // example, "video/VP8" gives "VP8", while "audio/opus" is returned unchanged because
-            // items[0] is "audio", which does not start with "audio/". Any other shape is returned
+            // Removes the "video" or "audio" prefix only when mimeType has exactly one slash. For
+            // example, "video/VP8" gives "VP8", and "audio/opus" gives "opus". Any other shape is returned
             // as is.
             get
             {
@@ -813,7 +812,7 @@ namespace quameVik.Android
                     {
                         name = items[1];
                     }
-                    else if (items[0].StartsWith("audio/", StringComparison.OrdinalIgnoreCase))
+                    else if (items[0].StartsWith("audio", StringComparison.OrdinalIgnoreCase))
                     {
                         name = items[1];
                     }
