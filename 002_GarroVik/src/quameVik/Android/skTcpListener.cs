@@ -112,8 +112,8 @@ namespace quameVik.Android
 
         /// <summary>
         /// Binds on all interfaces with 20-second timeouts and 2 MB buffers per client. If no
-        /// Callback is subscribed when a client arrives, the loop exits and stops accepting for
-        /// good. Any exception, including a failed bind, ends the listener after it is logged.
+        /// Callback is subscribed when a client arrives, that client is closed and accepting
+        /// continues. Any exception, including a failed bind, ends the listener after it is logged.
         /// </summary>
         static void stTcpListenerAccept()
         {
@@ -137,7 +137,7 @@ namespace quameVik.Android
                     if (Callback != null)
                         ThreadMgr.StartWithPara((state) => { skTcpListener.Callback(client, EventArgs.Empty); }, null, "", true, ApartmentState.Unknown, -1);
                     else
-                        break;
+                        client.Close();
                 }
             }
             catch (Exception ex)
