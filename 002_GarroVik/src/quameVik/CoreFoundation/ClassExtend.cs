@@ -737,7 +737,10 @@ namespace quameVik.CoreFoundation
                 return;
 
             if (item.Window != null)
-                item.Window.ResignFirstResponder();
+            {
+                if (item.Window.FirstResponder == item)
+                    item.Window.MakeFirstResponder(null);
+            }
             else
                 item.ResignFirstResponder();
 
