@@ -110,6 +110,10 @@ namespace quameVik.CoreFoundation
 				{
 					jsonValue = new JsonNumber(((double)objValue));
 				}
+				else if (objValue is decimal)
+				{
+					jsonValue = new JsonNumber(Convert.ToDouble(objValue));
+				}
 				else if (objValue is bool || objValue is Boolean)
 				{
 					jsonValue = ((bool)objValue) ? JsonBoolean.True : JsonBoolean.False;
@@ -1069,10 +1073,10 @@ namespace quameVik.CoreFoundation
 						}
 						else
 						{
-							// With enums kept by name in lists and dictionaries, a top-level enum
-							// still becomes its underlying number here, not its name.
+							// As in lists and dictionaries, the enum is kept so that it is
+							// written by its name.
 							Type enumDataType = GetEnumUnderlyingType(t);
-							value = Convert.ChangeType(objValue, enumDataType);
+							value = objValue;
 						}
 					}
 					else if (IsClass(t))
