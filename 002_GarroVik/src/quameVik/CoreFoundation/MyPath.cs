@@ -66,8 +66,8 @@ namespace quameVik.CoreFoundation
                 return strPath.Substring(pos + 1, (strPath.Length - pos - 1));
             }
 
-            // A bare name with no separator gives an empty string here, not the name itself.
-            return string.Empty;
+            // A bare name with no separator is returned as the name itself.
+            return strPath;
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace quameVik.CoreFoundation
                 pos = strPath.LastIndexOf(m_AltDirectorySeparatorStr);
             }
 
-            if (pos >= 0)
+            if (strPath.Length > 0)
             {
                 retVal = strPath.Substring(pos + 1, (strPath.Length - pos - 1));
                 int dotPos = retVal.LastIndexOf('.');
@@ -119,7 +119,7 @@ namespace quameVik.CoreFoundation
                 pos = strPath.LastIndexOf(m_AltDirectorySeparatorStr);
             }
 
-            if (pos >= 0)
+            if (strPath.Length > 0)
             {
                 string strFilename = strPath.Substring(pos + 1, (strPath.Length - pos - 1));
                 int dotPos = strFilename.LastIndexOf('.');
