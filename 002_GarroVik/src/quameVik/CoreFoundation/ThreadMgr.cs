@@ -9,7 +9,7 @@ namespace quameVik.CoreFoundation
     public class ThreadMgr
     {
         /// <summary>
-        /// Guards m_DictThread; only NowDoThreadOp takes this lock.
+        /// Guards m_DictThread; NowDoThreadOp and AbortAll take this lock.
         /// </summary>
         private static object m_LockObj = new object();
         private static Dictionary<string, Thread> m_DictThread = new Dictionary<string, Thread>();
@@ -216,14 +216,17 @@ namespace quameVik.CoreFoundation
             try
             {
                 List<Thread> thdList = new List<Thread>();
-                // This reads and clears the dictionary without m_LockObj. The threads are copied
+                // This reads and clears the dictionary under m_LockObj. The threads are copied
                 // first because Clear empties the collection the loop enumerates.
-                foreach (Thread thd in ThreadMgr.m_DictThread.Values)
+                lock (m_LockObj)
                 {
-                    thdList.Add(thd);
-                }
+                    foreach (Thread thd in ThreadMgr.m_DictThread.Values)
+                    {
+                        thdList.Add(thd);
+                    }
 
-                ThreadMgr.m_DictThread.Clear();
+                    ThreadMgr.m_DictThread.Clear();
+                }
 
                 foreach (Thread thd in thdList)
                 {
