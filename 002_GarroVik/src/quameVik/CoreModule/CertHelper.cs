@@ -152,6 +152,10 @@ namespace quameVik.CoreModule
                         // A profile may embed several certificates. The first one found in the
                         // keychain list becomes its certificate.
                         List<string> internalName = QueryCertName(cert.CertContent);
+                        if (internalName.Count == 0)
+                        {
+                            continue;
+                        }
                         foreach (string name in internalName)
                         {
                             if (listCert.Contains(name))
