@@ -60,11 +60,11 @@ namespace quameVik.CoreModule
 
             NSScreen fitScreen = NSScreen.MainScreen;
 
-            // CGPoint.Empty is (0,0), so an explicit origin point is also replaced by the cursor
-            // hot spot.
+            // CGPoint.Empty is (0,0), so an explicit origin point is also replaced by the current
+            // mouse location.
             if (pos.IsEmpty)
             {
-                pos = NSCursor.CurrentCursor.HotSpot;
+                pos = NSEvent.CurrentMouseLocation;
             }
             foreach (NSScreen var in NSScreen.Screens)
             {
