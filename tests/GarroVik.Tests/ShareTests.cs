@@ -163,6 +163,24 @@ namespace GarroVik.Tests
 			Assert.True (field.Enabled);
 		}
 
+		// The Mac loses its network while the receiver is asked: the connecting window closes and the cast window says the
+		// share failed. The network watcher's events are raised as the program's watcher raises them; the network comes back.
+		[Fact]
+		public void ANetworkLostWhileConnectingEndsTheShareWithTheFailure ()
+		{
+			var device = TypeTheCode ();
+			Assert.True (RunUntil (() => ConnectingWindow ()?.CurrentDevice == device), "no connecting window");
+			receiver.Asked ("remote_support/connect");
+			try {
+				AirSocket.Shares.OnCallBack (AirMsgType.NetworkDisconnected);
+				Assert.True (RunUntil (() => ConnectingWindow () == null), "the connecting window stayed open");
+				Assert.True (RunUntil (() => SheetText (cast.Window).Contains ("Cast_PCcast_Fail")), "no failure shown");
+			} finally {
+				AirSocket.Shares.OnCallBack (AirMsgType.NetworkConnected);
+				RunUntil (() => AirSocket.Shares.CastClient?.PipeWebSocket.IsAlive != false);
+			}
+		}
+
 		// While the share runs, the Dock's controls act on it: pause and resume go to the receiver as broadcasts (and to the
 		// streaming engine), the receiver's audio is switched once the receiver agrees, the microphone is refused on a Mac
 		// that has none, the bar shrinks and expands. The app losing focus with the code still in the field starts no
