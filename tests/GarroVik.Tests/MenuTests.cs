@@ -83,6 +83,18 @@ namespace GarroVik.Tests
 			Assert.NotNull (app.Feedback);
 		}
 
+		// The About window widens to the row of buttons its titles give, so the last one (Feedback) is not cut off.
+		[Fact]
+		public void AboutWidensToShowItsLastButtonWhole ()
+		{
+			Launch ();
+			Choose ("about");
+			var about = KeyWindowController<GarroVikAboutController> ();
+			var feedback = Outlet<NSButton> (about, "btnFeedback");
+			Assert.True (feedback.Frame.Right + 60 <= about.Window.Frame.Width, "the feedback button is cut off");
+			about.Window.Close ();
+		}
+
 		[Fact]
 		public void PreferencesChangeTheSettingsTheNextLaunchReads ()
 		{
