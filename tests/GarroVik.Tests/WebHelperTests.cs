@@ -250,5 +250,17 @@ namespace GarroVik.Tests
                 Assert.Equal("/res/pack.zip", server.Single().Url.AbsolutePath);
             }
         }
+
+        [Fact]
+        public void DownloadFileForSyncKeepsTheFileWhenTheServerAnswersAnErrorPage()
+        {
+            var path = Path.Combine(TestHome.Path, "download-" + Guid.NewGuid().ToString("N") + ".zip");
+            File.WriteAllText(path, "old");
+            using (var server = new LocalServer(404, "<html>Not Found</html>"))
+            {
+                Assert.False(WebHelper.Shares.DownloadFileForSync(server.Url + "res/pack.zip", path));
+                Assert.Equal("old", File.ReadAllText(path));
+            }
+        }
     }
 }
