@@ -262,5 +262,27 @@ namespace GarroVik.Tests
                 Assert.Equal("old", File.ReadAllText(path));
             }
         }
+
+        [Fact]
+        public void ACloudDownloadAnsweredWithAServerErrorFailsAndKeepsTheFile()
+        {
+            var path = Path.Combine(TestHome.Path, "cloud-" + Guid.NewGuid().ToString("N") + ".jpg");
+            File.WriteAllText(path, "old");
+            using (var server = new LocalServer(500, "<html>Server Error</html>"))
+            {
+                var task = new TaskInfo { IsDownload = true, FilePath = path, Url = server.Url + "files/photo.jpg", Status = TaskStatusEnum.Start };
+                var ended = new System.Threading.ManualResetEventSlim();
+                // As TaskAction starts a cloud download: a GET with the task's delegate.
+                var connDelegate = new TBUrlConnectionDelegate(task);
+                connDelegate.TaskUpdate += (t, e) => { if (t.Status != TaskStatusEnum.Start) ended.Set(); };
+                var request = new Foundation.NSMutableUrlRequest { HttpMethod = "GET", Url = Foundation.NSUrl.FromString(task.Url) };
+                var starter = new System.Threading.Thread(() => Foundation.NSUrlConnection.FromRequest(request, connDelegate));
+                starter.Start();
+
+                Assert.True(ended.Wait(10000), "the download did not end");
+                Assert.Equal(TaskStatusEnum.Failed, task.Status);
+                Assert.Equal("old", File.ReadAllText(path));
+            }
+        }
     }
 }
