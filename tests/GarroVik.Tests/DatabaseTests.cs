@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Cloud;
 using SeldeVia;
 using Xunit;
 
@@ -141,6 +144,33 @@ namespace GarroVik.Tests
             next.DeleteRow(batch);
 
             Assert.Equal(new[] { "{\"event\":\"d\"}" }, next.GetAllRow().Select(r => r["Json"].ToString()));
+        }
+
+        // The main timer's notification statistics (AirNotifyCollector.Send): a batch the stat server did not take stays
+        // and goes with the next send.
+        [Fact]
+        public void NotificationStatsTheServerDidNotTakeAreSentWithTheNextSend()
+        {
+            const string host = "stat.devicehub.example", path = "/api/json/appmsg_logs";
+            var routes = (Dictionary<string, Func<Call, object>>)typeof(CloudServer).GetField("routes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(TestCloud.Server);
+            var take = routes[host + path];
+            var collector = (AirNotifyCollector)Activator.CreateInstance(typeof(AirNotifyCollector), true);
+            var notify = AirNotify.Convert(AirSocket.Shares, JsonParser.ParseString("{\"apkid\":\"com.example.chat\",\"id\":\"msg'1\",\"title\":\"Mum's message\",\"time\":1700000000000}"), "");
+            notify.Device = new AirDevice { DeviceID = NewId("phone") };
+            collector.AddNotify(notify, 1);
+
+            TestCloud.Server.Route(host, path, call => null);
+            try
+            {
+                collector.Send();
+            }
+            finally
+            {
+                TestCloud.Server.Route(host, path, take);
+            }
+            var sent = TestCloud.State.Counts.GetValueOrDefault(host + path);
+            collector.Send();
+            Assert.True(TestCloud.State.Counts.GetValueOrDefault(host + path) > sent, "the batch the server did not take was dropped");
         }
     }
 }
