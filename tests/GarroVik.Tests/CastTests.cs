@@ -323,6 +323,29 @@ namespace GarroVik.Tests
 			});
 		}
 
+		// J26 and the host's Quit while a cast plays: the Quit prompt (ApplicationShouldTerminate's, on the casting window)
+		// stays until the user answers it, and the close confirmation asked meanwhile comes after it; No keeps the program,
+		// Cancel the cast.
+		[Fact]
+		public void TheCloseConfirmationWaitsUntilTheQuitPromptIsAnswered ()
+		{
+			AsTheProgram (() => {
+				ShowingTheCode ();
+				using var phone = new Phone ();
+				var cast = Casting (phone);
+				var window = cast.Window;
+				Assert.Equal (NSApplicationTerminateReply.Cancel, AppDelegate.Shares.ApplicationShouldTerminate (App));
+				var quit = window.AttachedSheet;
+				Assert.Contains (quit.ContentView.Subviews.OfType<NSTextField> (), t => t.StringValue == "Cast_ShouldTerminate_Tip".LocalString ());
+				Click (TitleButton (cast, StandWindowButtonEnum.Close));
+				Assert.Same (quit, window.AttachedSheet);
+				Click (quit.ContentView.Subviews.OfType<NSButton> ().Single (b => b.Title == "Common_No".LocalString ()));
+				Assert.True (Turn (() => window.AttachedSheet != null && window.AttachedSheet != quit), "no close confirmation");
+				Click (window.AttachedSheet.ContentView.Subviews.OfType<NSButton> ().Single (b => b.Title == "Common_Cancel".LocalString ()));
+				Assert.True (cast.IsRunning);
+			});
+		}
+
 		// A request the user refuses: the phone gets its answer, stays untrusted, and no cast window opens.
 		[Fact]
 		public void ARefusedRequestOpensNoCast ()
