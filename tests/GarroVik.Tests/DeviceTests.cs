@@ -312,6 +312,11 @@ namespace GarroVik.Tests
 				Assert.Contains ("BT-33 key 1 4", sent); // A down
 				Assert.Contains (sent, line => line.StartsWith ("BT-33 touch 1 ")); // down, then up
 				Assert.Contains (sent, line => line.StartsWith ("BT-33 touch 0 "));
+				// The assist button sends Control and Space down, then up, so no key stays held.
+				Outlet<NSButton> (cast, "btnAssist").PerformClick (null);
+				Func<EventKeyboard, kVK, string> key = (e, k) => string.Format ("BT-33 key {0} {1}", (uint) e, MyKeyCode.GetHIDKeyCodeForMacOS ((ushort) k));
+				Assert.Equal (new [] { key (EventKeyboard.KeyDown, kVK.Control), key (EventKeyboard.KeyDown, kVK.Space), key (EventKeyboard.KeyUp, kVK.Space), key (EventKeyboard.KeyUp, kVK.Control) },
+					File.ReadAllLines (Phones + ".sent").Skip (sent.Length).Where (line => line.StartsWith ("BT-33 key ")));
 
 				// The sender stops: the cast ends, and closing its window lets the screen sleep.
 				Receiver ("OnDisconnected", handle, "AA:BB:CC:00:11:33");
