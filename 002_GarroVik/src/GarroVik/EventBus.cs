@@ -23,7 +23,10 @@ namespace GarroVik
                 {
                     lock (_lock)
                     {
-                        _shares = new EventBus();
+                        if (_shares == null)
+                        {
+                            _shares = new EventBus();
+                        }
                     }
                 }
 
@@ -77,7 +80,14 @@ namespace GarroVik
                         // taking a base class or interface receives nothing.
                         if (method.GetParameters()[0].ParameterType == paramType)
                         {
-                            Shares.InvokeMethod(entry, method, e);
+                            try
+                            {
+                                Shares.InvokeMethod(entry, method, e);
+                            }
+                            catch (Exception ex)
+                            {
+                                Log.Warning(ex, "dxD");
+                            }
                         }
                     }
                 }

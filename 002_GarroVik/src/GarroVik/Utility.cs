@@ -88,7 +88,7 @@ namespace GarroVik
                                     // the server sent; a mismatching download is deleted again, so
                                     // the cache never keeps a partial or different package and the
                                     // callback is not raised.
-                                    if (WebHelper.Shares.DownloadFileForSync(format, str3) && File.Exists(path2))
+                                    if (WebHelper.Shares.DownloadFileForSync(format, str3) && File.Exists(str3))
                                     {
                                         str = FileHelper.GetFileHash(str3);
                                         if (str.Compare(str2))
@@ -399,7 +399,8 @@ namespace GarroVik
                     // Adds the app bundle as the last session login item. The returned item and
                     // the list are created references and are released here.
                     var tempItem = LSSharedFileListInsertItemURL(loginItems, kLSSharedFileListItemLast, IntPtr.Zero, IntPtr.Zero, Foundation.NSBundle.MainBundle.BundleUrl.Handle, IntPtr.Zero, IntPtr.Zero);
-                    CFRelease(tempItem);
+                    if (tempItem != IntPtr.Zero)
+                        CFRelease(tempItem);
                     CFRelease(loginItems);
                 }
             }
