@@ -60,7 +60,7 @@ namespace GarroVik.Tests
 			return code == null ? null : string.Format ("{0}-{1}-{2}", code.Substring (0, 3), code.Substring (3, 3), code.Substring (6, 3));
 		}
 
-		// J18: the window shows the code the cloud issued for this Mac and the QR code made of it on this Mac.
+		// The window shows the code the cloud issued for this Mac and the QR code made of it on this Mac.
 		[Fact]
 		public void TheCastWindowShowsTheIssuedShareCodeAndItsQrCode ()
 		{
@@ -76,7 +76,7 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// J18 when the cloud does not answer the share-code call: the window says the code could not be had and offers its
+		// When the cloud does not answer the share-code call, the window says the code could not be had and offers its
 		// refresh button, which gets the code once the cloud answers again.
 		[Fact]
 		public void ACodeThatCouldNotBeHadIsFetchedAgainByTheRefreshButton ()
@@ -107,8 +107,8 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// A phone that casts to this Mac's code as its app does (cloud.md §3.5): it checks the code, joins the relay as a node
-		// and sends and reads frames whose bodies are sealed with the pipe key (§3.3). It answers the Mac's requests.
+		// A phone that casts to this Mac's code as its app does: it checks the code, joins the relay as a node
+		// and sends and reads frames whose bodies are sealed with the pipe key. It answers the Mac's requests.
 		internal sealed class Phone : IDisposable
 		{
 			public readonly string Id = "phone-" + Guid.NewGuid ().ToString ("N").Substring (0, 8), RsKey;
@@ -119,7 +119,7 @@ namespace GarroVik.Tests
 			int pid;
 			// What the phone answers the Mac's requests (set_config, the audio switches): 1 takes them.
 			public int Answer = 1;
-			// Its app's version: from 1030 its add-on takes control and text input (J24).
+			// Its app's version: from 1030 its add-on takes control and text input.
 			public string AppVersion = "100";
 
 			public Phone ()
@@ -203,7 +203,7 @@ namespace GarroVik.Tests
 		static CastMainController CastWindowOf (Phone phone)
 			=> App.Windows.Select (w => w.WindowController).OfType<CastMainController> ().FirstOrDefault (c => c.Window.IsVisible && c.CurrentDevice?.DeviceID == phone.Id);
 
-		// J19 and J20: the user allows a phone's cast and trusts it; the Mac answers over the relay, opens a cast window for
+		// The user allows a phone's cast and trusts it; the Mac answers over the relay, opens a cast window for
 		// it, sends it the signalling and TURN settings the cloud issued for the cast, and starts the stream once the phone
 		// has taken them.
 		[Fact]
@@ -268,7 +268,7 @@ namespace GarroVik.Tests
 		static NSButton TitleButton (CastMainController cast, StandWindowButtonEnum which)
 			=> cast.Window.ContentView.Superview.Subviews.OfType<TBTitleView> ().Single ().Buttons.Single (b => b.ButtonStyle == which);
 
-		// J26: the user manages a playing cast's window through its own buttons, and closes it after confirming (Cancel keeps
+		// The user manages a playing cast's window through its own buttons, and closes it after confirming (Cancel keeps
 		// it); the use log of the cast reaches the cloud.
 		[Fact]
 		public void ThePlayingCastsWindowRotatesGoesFullScreenPinsMinimisesAddsAWindowAndClosesAfterAsking ()
@@ -363,7 +363,7 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// J19, the concurrency limit (cloud.md §3.5): with the cloud's PC config allowing one connecting cast, a phone asking
+		// The limit of casts still connecting: with the cloud's PC config allowing one connecting cast, a phone asking
 		// while another phone's cast still connects (accepted, its stream not yet up) is answered maxConcurrent (5) and the
 		// user is told why.
 		[Fact]
@@ -425,7 +425,7 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// J25: the speaker button asks the phone to send its sound and plays it once the phone agrees, and says so when the
+		// The speaker button asks the phone to send its sound and plays it once the phone agrees, and says so when the
 		// phone refuses; the microphone buttons stay off on a Mac without a microphone (this host), and the phone asking for
 		// the Mac's microphone is told the host has not allowed it.
 		[Fact]
@@ -461,8 +461,8 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// J25 on a Mac with a microphone whose use the user allowed at the prompt of the cast window's start: after the first
-		// frame the microphone button is enabled, asks the phone to take the Mac's sound and shows on once it agrees.
+		// Cast audio on a Mac with a microphone whose use the user allowed at the prompt of the cast window's start: after the
+		// first frame the microphone button is enabled, asks the phone to take the Mac's sound and shows on once it agrees.
 		[Fact]
 		public void TheMicrophoneButtonOfACastTurnsItOnWhenTheUserAllowedTheMicrophone ()
 		{
@@ -490,8 +490,8 @@ namespace GarroVik.Tests
 			}
 		}
 
-		// J24, an Android phone over the network: the control button asks the phone's add-on, which takes control; Home (its hot
-		// key) then goes to the add-on, and text typed once the phone's input method is selected goes to it.
+		// Control of an Android phone over the network: the control button asks the phone's add-on, which takes control; Home
+		// (its hot key) then goes to the add-on, and text typed once the phone's input method is selected goes to it.
 		[Fact]
 		public void AnAndroidPhonesCastIsControlledThroughItsAddOn ()
 		{
@@ -528,7 +528,7 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// J26: a cast that fails (the stream never connects) shows the failure page, whose Retry closes the window.
+		// A cast that fails (the stream never connects) shows the failure page, whose Retry closes the window.
 		[Fact]
 		public void RetryClosesTheWindowOfAFailedCast ()
 		{
