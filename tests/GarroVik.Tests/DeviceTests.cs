@@ -163,7 +163,7 @@ namespace GarroVik.Tests
 		static void Detector (USBDeviceConnectEventArgs e)
 			=> ((Action<USBDeviceConnectEventArgs>) typeof (USBDetector).GetField ("ConnectionChanged", BindingFlags.Static | BindingFlags.NonPublic).GetValue (null)) (e);
 
-		// B3: the launch starts the AirPlay receiver only when "start AirPlay automatically" is on, on ports lsof finds
+		// The launch starts the AirPlay receiver only when "start AirPlay automatically" is on, on ports lsof finds
 		// free; Preferences' AirPlay switch stops it and starts it again.
 		[Fact]
 		public void AirPlayReceiverStartsAtLaunchAndFromPreferences ()
@@ -196,7 +196,7 @@ namespace GarroVik.Tests
 			setting.Close ();
 		}
 
-		// B4: the first sign-in result starts the USB detection, which finds no phone on this host; a phone the detector
+		// The first sign-in result starts the USB detection, which finds no phone on this host; a phone the detector
 		// then reports plugged in gets a tile on the cast window (no cast starts for a user who has not paid), and its
 		// unplugging takes the tile away.
 		[Fact]
@@ -219,7 +219,7 @@ namespace GarroVik.Tests
 			Assert.False (Outlet<NSImageView> (cast, "imgUSBPlay").Hidden);
 		}
 
-		// J22: with more phones plugged in than the cast window has tiles, the "more devices" button lists the others;
+		// With more phones plugged in than the cast window has tiles, the "more devices" button lists the others;
 		// choosing one checks the licence first, and a user who has not paid gets the upgrade prompt and no cast. The USB
 		// tab's how-to link opens the USB-debugging guide all the same.
 		[Fact]
@@ -248,7 +248,7 @@ namespace GarroVik.Tests
 			}
 		}
 
-		// J21: a sender connects to the receiver of a user who has not paid: the upgrade prompt, the session stopped once
+		// A sender connects to the receiver of a user who has not paid: the upgrade prompt, the session stopped once
 		// its first frame is in, and the receiver started again for the next sender.
 		[Fact]
 		public void AirPlayFromAFreeUserIsStoppedWithTheUpgradePrompt ()
@@ -273,7 +273,7 @@ namespace GarroVik.Tests
 			}
 		}
 
-		// J21, J24 and B13: a paid user's sender is shown in the cast window; its first frame keeps the screen awake and
+		// A paid user's sender is shown in the cast window; its first frame keeps the screen awake and
 		// looks for the iPhone's Bluetooth link; once the iPhone is paired, the window's control drives it; the sender's
 		// stop ends the cast, and closing its window lets the screen sleep.
 		[Fact]
@@ -291,13 +291,13 @@ namespace GarroVik.Tests
 				var controlLogs = ControlLogs ();
 				Frame (handle, "AA:BB:CC:00:11:33");
 				WaitFor (() => IOKit.IsDisableScreenSleep);
-				// J24: the Bluetooth link to the iPhone is looked for over libDIHConfig; no phone is paired on this host,
+				// The Bluetooth link to the iPhone is looked for over libDIHConfig; no phone is paired on this host,
 				// which the control log tells the cloud.
 				WaitFor (() => ControlLogs () > controlLogs);
 				Frame (handle, "AA:BB:CC:00:11:33");
 				WaitFor (() => cast.IsRunning);
 
-				// J24: the iPhone pairs; the cast window's control connects it, and Home, a typed key and a click on
+				// The iPhone pairs; the cast window's control connects it, and Home, a typed key and a click on
 				// the picture (a touch, in the default click mode) reach it.
 				AirConfig.Shares.MouseModeClick = true; // the default, which Preferences' test turns off
 				File.WriteAllText (Phones, "[{\"id\":\"BT-33\",\"name\":\"Test iPhone\",\"address\":\"AA:BB:CC:00:22:33\"}]");
@@ -332,7 +332,7 @@ namespace GarroVik.Tests
 			}
 		}
 
-		// J24: the paired iPhone's name is not the sender's: the control's scan by name finds none and pops up the paired
+		// The paired iPhone's name is not the sender's: the control's scan by name finds none and pops up the paired
 		// phones' menu; the phone picked from it connects, and Home reaches it.
 		[Fact]
 		public void AirPlayControlConnectsThePhonePickedFromTheBluetoothMenuAfterAScanFindsNone ()
@@ -373,7 +373,7 @@ namespace GarroVik.Tests
 			}
 		}
 
-		// J22: for a paid user a phone chosen from the "more devices" menu is checked in turn: with no SDK level from adb
+		// For a paid user a phone chosen from the "more devices" menu is checked in turn: with no SDK level from adb
 		// the USB-debugging guide opens; from Android 5 its cast starts in libscrcpy, and the screen-off button reaches it.
 		[Fact]
 		public void AndroidOverUsbFromTheMoreDevicesMenuStartsForAPremiumUser ()
@@ -410,7 +410,7 @@ namespace GarroVik.Tests
 			}
 		}
 
-		// J22 and B4: one phone over USB per platform at a time, and Android 5 or later: a phone plugged in casts by itself
+		// One phone over USB per platform at a time, and Android 5 or later: a phone plugged in casts by itself
 		// for a paid user only under both rules, and a phone chosen from the menu against them gets the alert saying why.
 		[Fact]
 		public void AndroidOverUsbTakesOnePhoneAtATimeFromAndroid5 ()
@@ -443,7 +443,7 @@ namespace GarroVik.Tests
 			}
 		}
 
-		// B13 and J24: a phone's cast over USB keeps the screen awake from its first frame and has its control on; the
+		// A phone's cast over USB keeps the screen awake from its first frame and has its control on; the
 		// navigation buttons, a hot key and typed text go to the phone through libscrcpy; closing the cast lets the
 		// screen sleep again.
 		[Fact]

@@ -7,7 +7,7 @@ namespace GarroVik.Tests
 	// of stubs/native built into the test output (the other native services are tried in DeviceTests and ShareTests).
 	public class NativeTests
 	{
-		// B10: the Bluetooth service publishes and lists no phone.
+		// The Bluetooth service publishes and lists no phone.
 		[Fact]
 		public void BluetoothServiceStartsWithNoPhone ()
 		{
