@@ -20,7 +20,7 @@ namespace GarroVik.Tests
         // Through http_proxy, as the program's own calls go.
         static readonly HttpClient Cloud = new HttpClient();
 
-        // A call as the program makes it: q is the JSON, DES-encrypted and hex (cloud.md §0.4); the reply may be sealed so too.
+        // A call as the program makes it: q is the JSON, DES-encrypted and hex; the reply may be sealed so too.
         internal static JObject Call(string url, JObject q, bool post)
         {
             var hex = AirHelper.GetEncryptString(q.ToString(), Common.Get_Persion_Key);
@@ -105,7 +105,7 @@ namespace GarroVik.Tests
             });
         }
 
-        // The pipe body key of cloud.md §3.3: characters picked from the cast key and the source's unique id, XORed.
+        // The pipe body key, which both ends derive: characters picked from the cast key and the source's unique id, XORed.
         internal static byte[] BodyKey(string rsKey, string sourceId)
         {
             Func<string, int, byte[]> pick = (s, n) => Convert.FromHexString(new string(Enumerable.Range(0, n).Select(i => s[i * (s.Length / n) + i % (s.Length / n)]).ToArray()));

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace GarroVik.Tests
 {
-	// J27 (sharing this Mac's screen to a share code) and J28 (the share-code history menu), as a user drives them: keys
+	// Sharing this Mac's screen to a share code and the share-code history menu, as a user drives them: keys
 	// sent to the cast window, buttons and Dock items clicked, a history row selected. The code is checked by the cloud
 	// stand-in and the share goes over its relay to a receiver the test plays.
 	public class ShareTests : IDisposable
@@ -307,7 +307,7 @@ namespace GarroVik.Tests
 		}
 	}
 
-	// The device that shows the code this Mac shares to (another Mac of this program, J18), played over the relay: its
+	// The device that shows the code this Mac shares to (another Mac of this program), played over the relay: its
 	// source pipe, with the code the cloud stand-in issued to it. It answers the sharing Mac's heart-beats, keeps its other
 	// requests and answers them as the test says, as the program's own ReplyResponse does.
 	sealed class Receiver : IDisposable
@@ -398,7 +398,7 @@ namespace GarroVik.Tests
 			send ("share_response", answer);
 		}
 
-		// The share's signalling broker and TURN server, set once the receiver has accepted (cloud.md §3.6).
+		// The share's signalling broker and TURN server, set once the receiver has accepted.
 		public void SetConfiguration ()
 			=> send ("share_request", new JObject {
 				["command"] = "remote_support/set_config", ["pid"] = "3_" + DateTimeOffset.UtcNow.ToUnixTimeMilliseconds (), ["data"] = new JObject {
