@@ -323,7 +323,7 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// J26 and the host's Quit while a cast plays: the Quit prompt (ApplicationShouldTerminate's, on the casting window)
+		// The host's Quit while a cast plays: the Quit prompt (ApplicationShouldTerminate's, on the casting window)
 		// stays until the user answers it, and the close confirmation asked meanwhile comes after it; No keeps the program,
 		// Cancel the cast.
 		[Fact]
