@@ -250,7 +250,7 @@ namespace GarroVik
             TD.Shares.Collect(_device, AirModelKey.MainWindow, AirModelKey.ClickBluetoothGuid);
             // Only guide 3 opens the Bluetooth FAQ page, formatted with the filtered language
             // name. All other guides do nothing here.
-            if (_currCtrlGuid == 3)
+            if (_currCtrlGuid == _cntBluetoothGuid)
             {
                 AirHelper.OpenUrl(string.Format(AirSetting.UrlBluetoothFAQ, AirConfig.Shares.FilterLanguageName));
             }
@@ -262,15 +262,15 @@ namespace GarroVik
             // Help is shown only when no control guide is open. A device with IsOver1340 true gets
             // guide 5 and false gets guide 6. When there is no Bluetooth device, IsOver1340 is
             // null and nothing is shown.
-            if (_currCtrlGuid == -1)
+            if (_currCtrlGuid == _cntNone)
             {
                 if (_device.BluetoothDevice?.IsOver1340 ?? false)
                 {
-                    showCtrlGuid(5, false, false ,true);
+                    showCtrlGuid(_cntAuxiliaryTouchHelp, false, false ,true);
                 }
                 else if(_device.BluetoothDevice?.IsOver1340 == false)
                 {
-                    showCtrlGuid(6, false, false ,false);
+                    showCtrlGuid(_cntLandscapeLockHelp, false, false ,false);
                 }
             }
         }
@@ -335,7 +335,7 @@ namespace GarroVik
         void chkCtrlNotShow_Activated(object sender, EventArgs e)
         {
             // Does nothing when no guide is open.
-            if (_currCtrlGuid == -1)
+            if (_currCtrlGuid == _cntNone)
             {
                 return;
             }
@@ -352,26 +352,26 @@ namespace GarroVik
             // 4 (landscape lock guide still on).
             switch (guid)
             {
-                case 1:
+                case _cntAuxiliaryTouch:
                     AirConfig.Shares.SetAuxiliaryTouchState(key, false);
                     if (_device.BluetoothDevice.IsiPad && _device.BluetoothDevice.IsOver1340 && AirConfig.Shares.GetTurnoffPointerState(key))
                     {
-                        showCtrlGuid(7, false, true ,AirConfig.Shares.GetLandscapeLockState(key));
+                        showCtrlGuid(_cntTurnoffPointer, false, true ,AirConfig.Shares.GetLandscapeLockState(key));
                     }
                     else if (AirConfig.Shares.GetLandscapeLockState(key))
                     {
-                        showCtrlGuid(4, false, true);
+                        showCtrlGuid(_cntLandscapeLock, false, true);
                     }
                     break;
 
-                case 7:
+                case _cntTurnoffPointer:
                     AirConfig.Shares.SetTurnoffPointerState(key, false);
                     if (AirConfig.Shares.GetLandscapeLockState(key))
                     {
-                        showCtrlGuid(4, false, true);
+                        showCtrlGuid(_cntLandscapeLock, false, true);
                     }
                     break;
-                case 4:
+                case _cntLandscapeLock:
                     AirConfig.Shares.SetLandscapeLockState(key, false);
                     break;
             }
@@ -391,33 +391,33 @@ namespace GarroVik
                 // Moves to the next guide without changing any stored flags. The chains are 1→7→4,
                 // 5→8→6 (iPad with IsOver1340) or 5→6, and 7 or 4 ending with the completion
                 // message.
-                if (guid == 1)
+                if (guid == _cntAuxiliaryTouch)
                 {
                     if (_device.BluetoothDevice.IsiPad && _device.BluetoothDevice.IsOver1340 && AirConfig.Shares.GetTurnoffPointerState(key))
                     {
-                        showCtrlGuid(7, false, true, AirConfig.Shares.GetLandscapeLockState(key));
+                        showCtrlGuid(_cntTurnoffPointer, false, true, AirConfig.Shares.GetLandscapeLockState(key));
                     }
                     else if (AirConfig.Shares.GetLandscapeLockState(key))
                     {
-                        showCtrlGuid(4, false, true);
+                        showCtrlGuid(_cntLandscapeLock, false, true);
                     }
                 }
-                else if (guid == 5)
+                else if (guid == _cntAuxiliaryTouchHelp)
                 {
                     if (_device.BluetoothDevice.IsiPad && _device.BluetoothDevice.IsOver1340)
                     {
-                        showCtrlGuid(8, false, false, true);
+                        showCtrlGuid(_cntTurnoffPointerHelp, false, false, true);
                     }
                     else
                     {
-                        showCtrlGuid(6, false, false, false);
+                        showCtrlGuid(_cntLandscapeLockHelp, false, false, false);
                     }
                 }
-                else if (guid == 7)
+                else if (guid == _cntTurnoffPointer)
                 {
                     if (AirConfig.Shares.GetLandscapeLockState(key))
                     {
-                        showCtrlGuid(4, false, true);
+                        showCtrlGuid(_cntLandscapeLock, false, true);
                     }
                     else
                     {
@@ -425,11 +425,11 @@ namespace GarroVik
                         exitTip = true;
                     }
                 }
-                else if (guid == 8)
+                else if (guid == _cntTurnoffPointerHelp)
                 {
-                    showCtrlGuid(6, false, false, false);
+                    showCtrlGuid(_cntLandscapeLockHelp, false, false, false);
                 }
-                else if (guid == 4)
+                else if (guid == _cntLandscapeLock)
                 {
                     showGuidInfo("ad_biz_permission_remotecontrol_normal_title".LocalString(), 3);
                     exitTip = true;

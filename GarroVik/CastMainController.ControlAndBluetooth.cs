@@ -226,7 +226,7 @@ namespace GarroVik
                     }
                     else
                     {
-                        showCtrlGuid(0);
+                        showCtrlGuid(_cntNotInstalledplugins);
                         // For Android over the network, the button is enabled again from the
                         // callback once the add-on request is answered.
                         sendAddOnrequest(true,()=>
@@ -589,16 +589,16 @@ namespace GarroVik
                                     {
                                         if (auxiliaryTouch)
                                         {
-                                            showCtrlGuid(1, false, true,
+                                            showCtrlGuid(_cntAuxiliaryTouch, false, true,
                                                 btDevice.IsiPad ? realTurnoffULControl || landscapeLock : landscapeLock);
                                         }
                                         else if (btDevice.IsiPad && realTurnoffULControl)
                                         {
-                                            showCtrlGuid(7, false, true, landscapeLock);
+                                            showCtrlGuid(_cntTurnoffPointer, false, true, landscapeLock);
                                         }
                                         else if (landscapeLock)
                                         {
-                                            showCtrlGuid(4, false, true);
+                                            showCtrlGuid(_cntLandscapeLock, false, true);
                                         }
                                         else
                                         {
@@ -610,7 +610,7 @@ namespace GarroVik
                                     {
                                         if (landscapeLock)
                                         {
-                                            showCtrlGuid(4, false, true);
+                                            showCtrlGuid(_cntLandscapeLock, false, true);
                                         }
                                         else
                                             showGuidInfo("ad_biz_permission_remotecontrol_normal_title".LocalString(),

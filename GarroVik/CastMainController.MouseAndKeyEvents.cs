@@ -588,7 +588,7 @@ namespace GarroVik
 			int action = view.ActionCode;
 			switch (action)
 			{
-				case 3:
+				case _cntBluetoothGuid:
 					showBlueToothMenu (view);
 					break;
 				default:

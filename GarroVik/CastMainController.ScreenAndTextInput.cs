@@ -277,7 +277,7 @@ namespace GarroVik
 			} finally {
 				currentView = viewScreenshot;
 
-				if (_currCtrlGuid != -1) {
+				if (_currCtrlGuid != _cntNone) {
 					showCtrlGuid (_currCtrlGuid, true, true, false);
 				}
 				

@@ -294,7 +294,7 @@ namespace GarroVik
             }
 
             // -1 marks that no guide is showing.
-            _currCtrlGuid = -1;
+            _currCtrlGuid = _cntNone;
             // The GIF is stopped before the view is removed so it does not keep animating while
             // detached.
             imgCtrlGuid.Animates = false;
@@ -362,12 +362,12 @@ namespace GarroVik
                 bool isShowDescriptLink = false;
                 // Pages 7 and 8 use the stacked text-and-image layout. All other pages use one
                 // image between the description and the buttons.
-                bool isMacPointerStyle = status == 7 || status == 8;
+                bool isMacPointerStyle = status == _cntTurnoffPointer || status == _cntTurnoffPointerHelp;
 
-                hadGuidNotShow = (status == 1 || status == 4 || status == 7) && showAgain;
+                hadGuidNotShow = (status == _cntAuxiliaryTouch || status == _cntLandscapeLock || status == _cntTurnoffPointer) && showAgain;
                 hadBtnOk = true;
-                hadBtnNoBluetooth = status == 3;
-                isShowDescriptLink = status == 3;
+                hadBtnNoBluetooth = status == _cntBluetoothGuid;
+                isShowDescriptLink = status == _cntBluetoothGuid;
                 // For a full rebuild, every optional subview is detached first so only the
                 // controls for this status get added back. A resize keeps the existing set.
                 if (!fromResizeWin)
@@ -392,27 +392,27 @@ namespace GarroVik
                     chkNotShow = "Cast_CloseCtrlGuid_Text".LocalString();
                     switch (status)
                     {
-                        case 0:
+                        case _cntNotInstalledplugins:
                             title = "Cast_InstallPlugin_Title".LocalString();
                             description = "Cast_InstallPlugin_Description".LocalString();
                             img = "cast_addon";
                             btnOk = "Common_gotit_tip".LocalString();
                             isGif = false;
                             break;
-                        case 1:
-                        case 5:
+                        case _cntAuxiliaryTouch:
+                        case _cntAuxiliaryTouchHelp:
                             title = "Cast_AuxiliaryTouch_Title".LocalString();
                             description = "Cast_AuxiliaryTouch_Description".LocalString();
                             img = "gif_touch";
                             btnOk = "Common_Complete".LocalString();
                             break;
-                        case 2:
+                        case _cntNoAuthorizeAuxiliary:
                             title = "Cast_PluginAuthorize_Title".LocalString();
                             description = "Cast_PluginAuthorize_Description".LocalString();
                             img = "gif_bluetooth";
                             btnOk = "Common_gotit_tip".LocalString();
                             break;
-                        case 3:
+                        case _cntBluetoothGuid:
                             title = "Cast_BluetoothGuid_Title".LocalString();
                             description = string.Format("Cast_BluetoothGuid_Description".LocalString(),SeldeVia.Common.GetComputerName());
                             img = "gif_bluetooth";
@@ -420,15 +420,15 @@ namespace GarroVik
                             btnOk = "Cast_Bluetooth_disalbed_control_button".LocalString();
                             descriptLink = "iOS16_Bluetooth_list".LocalString();
                             break;
-                        case 4:
-                        case 6:
+                        case _cntLandscapeLock:
+                        case _cntLandscapeLockHelp:
                             title = "Cast_LandscapeLock_Title".LocalString();
                             description = "Cast_LandscapeLock_Description".LocalString();
                             img = "gif_lock";
                             btnOk = "Common_Complete".LocalString();
                             break;
-                        case 7:
-                        case 8:
+                        case _cntTurnoffPointer:
+                        case _cntTurnoffPointerHelp:
                             title = "Cast_TurnoffPointerAnimations_Title".LocalString();
                             description = "Cast_Accessibility_Guid".LocalString();
                             btnOk = "Common_Complete".LocalString();
