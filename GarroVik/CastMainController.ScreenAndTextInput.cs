@@ -187,7 +187,7 @@ namespace GarroVik
 				CGRect winFrame = this.viewMain.Superview.Frame;
                 // In full screen the view fills the window. Otherwise it starts at x 46 and leaves
                 // room for the toolbar and title.
-                this.viewMain.Frame = _isFullScreen ? new CGRect(CGPoint.Empty, winFrame.Size) : new CGRect(46,0, winFrame.Width - (nfloat)_cntToolbarWidth, winFrame.Height - (nfloat)_cntTitleHeight).ToInt();
+                this.viewMain.Frame = _isFullScreen ? new CGRect(CGPoint.Empty, winFrame.Size) : new CGRect(_cntToolbarWidth,0, winFrame.Width - _cntToolbarWidth, winFrame.Height - _cntTitleHeight).ToInt();
                 CGRect themainFrame = this.viewMain.Frame;
                 if (_isFullScreen)
                 {

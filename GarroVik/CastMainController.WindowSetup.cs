@@ -120,7 +120,7 @@ namespace GarroVik
             view.AddSubview(viewMain);
             // Same layout as in initWindow: viewMain sits right of the toolbar and both leave out
             // the title bar height.
-            viewMain.Frame = new CGRect(new CGPoint(46, 0), new CGSize(rect.Width - _cntToolbarWidth, rect.Height - _cntTitleHeight));
+            viewMain.Frame = new CGRect(new CGPoint(_cntToolbarWidth, 0), new CGSize(rect.Width - _cntToolbarWidth, rect.Height - _cntTitleHeight));
             view.AddSubview(viewTools);
             viewTools.Frame = new CGRect(CGPoint.Empty, new CGSize(_cntToolbarWidth, rect.Height - _cntTitleHeight));
 
@@ -612,7 +612,7 @@ namespace GarroVik
             btnAnchor.SetFrameOrigin(new CGPoint(titleView.Frame.Width - btnAnchor.Frame.Width - y, _contentSize.Height + y).ToInt());
             CGRect rect = titleView.Frame;
             titleView.AddSubview(viewMain);
-            viewMain.Frame = new CGRect(new CGPoint(46, 0), new CGSize(rect.Width - _cntToolbarWidth, rect.Height - _cntTitleHeight));
+            viewMain.Frame = new CGRect(new CGPoint(_cntToolbarWidth, 0), new CGSize(rect.Width - _cntToolbarWidth, rect.Height - _cntTitleHeight));
             titleView.AddSubview(viewTools);
             viewTools.Frame = new CGRect(CGPoint.Empty, new CGSize(_cntToolbarWidth, rect.Height - _cntTitleHeight));
             viewTools.ToObject<WhiteView>().DrawLineBorder = DrawLineBorder_Enum.Right;
