@@ -26,7 +26,7 @@ namespace GarroVik
             {
                 var tmpbtn = (sender).ToObject<NSButton>();
                 var usbdevices = AppDelegate.Shares.UsbDevices;
-                var more = usbdevices.Count > 3;
+                var more = usbdevices.Count > _cntMaxDevices;
                 if (more)
                 {
                     _popupMoreDevices = new tbNSMenu();
@@ -35,7 +35,7 @@ namespace GarroVik
                     nfloat maxLength = 0;
                     // Starts at index 3 because the first three devices are left out of this menu.
                     // With 5 devices, indexes 3 and 4 become two menu items tagged 0 and 1.
-                    for (int i = 3; i < usbdevices.Count; i++)
+                    for (int i = _cntMaxDevices; i < usbdevices.Count; i++)
                     {
                         var device = usbdevices[i];
                         var item = new NSMenuItem();

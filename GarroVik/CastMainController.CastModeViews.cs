@@ -570,7 +570,7 @@ namespace GarroVik
 					nfloat viewsWidth = 0;
 					// Caps the count at 3 to match the three fixed slot views; anything higher
 					// would index past them.
-					int deviceCount = usbDeviceCount>3 ? 3 : usbDeviceCount;
+					int deviceCount = usbDeviceCount>_cntMaxDevices ? _cntMaxDevices : usbDeviceCount;
 					for (int i = 0; i < deviceCount; i++) {
 						AirDevice device = lstUsbDevice[i];
 						ActionImageView imgView = lstImgView[i].ToObject<ActionImageView>();
@@ -593,14 +593,14 @@ namespace GarroVik
 					// Three or fewer devices are centred. With more than three the row starts at
 					// x=24. For example, 2 slots 100 wide in a 400-wide strip: viewsWidth = 208,
 					// fX = 96.
-					nfloat fX = usbDeviceCount>3 ? 24 : (viewUsbDevices.Frame.Width-viewsWidth) / 2;
+					nfloat fX = usbDeviceCount>_cntMaxDevices ? 24 : (viewUsbDevices.Frame.Width-viewsWidth) / 2;
 					nfloat fY = (srtFrame.Height - viewDevice1.Frame.Height) / 2;
 					for (int i = 0; i < deviceCount; i++) {
 						lstView[i].SetFrameOrigin(new CGPoint(fX, fY).ToInt());
 						fX += lstView[i].Frame.Width + 4;
 					}
 
-					hideMoreButton = usbDeviceCount <= 3;
+					hideMoreButton = usbDeviceCount <= _cntMaxDevices;
 					lstImgView.Clear();
 					lstTxtView.Clear();
 				}
