@@ -185,26 +185,26 @@ namespace GarroVik
 			{
 				if (!dockToolbarItem.Hidden)
 				{
-					CGSize size = (dockToolbarItem.DrawTitle && !dockToolbarItem.IsDivider) ? dockToolbarItem.Title.StringSize(textAttrible) : CGSize.Empty;
-					NSImage nsimage = dockToolbarItem.MouseExitImage ?? dockToolbarItem.MouseHoverImage ?? dockToolbarItem.DisableImage;
-					CGSize cgsize = (nsimage != null) ? nsimage.Size : CGSize.Empty;
+					CGSize titleSize = (dockToolbarItem.DrawTitle && !dockToolbarItem.IsDivider) ? dockToolbarItem.Title.StringSize(textAttrible) : CGSize.Empty;
+					NSImage image = dockToolbarItem.MouseExitImage ?? dockToolbarItem.MouseHoverImage ?? dockToolbarItem.DisableImage;
+					CGSize imageSize = (image != null) ? image.Size : CGSize.Empty;
 					// A divider fills the toolbar height minus its top and bottom margins. Any
 					// other item is centred vertically, using the image height, or the title
 					// height when it has no image.
-					nfloat num2 = dockToolbarItem.IsDivider ? (_toolbarHeight - dockToolbarItem.Margin.Top - dockToolbarItem.Margin.Bottom) : ((nsimage != null) ? cgsize.Height : size.Height);
-					nfloat yPos = dockToolbarItem.IsDivider ? dockToolbarItem.Margin.Top : ((_toolbarHeight - num2) / 2);
+					nfloat itemHeight = dockToolbarItem.IsDivider ? (_toolbarHeight - dockToolbarItem.Margin.Top - dockToolbarItem.Margin.Bottom) : ((image != null) ? imageSize.Height : titleSize.Height);
+					nfloat yPos = dockToolbarItem.IsDivider ? dockToolbarItem.Margin.Top : ((_toolbarHeight - itemHeight) / 2);
 					// Example: a 24-wide image with a title 30.4 wide gives 24 + ceil(30.4) + 20 =
 					// 75. The extra 20 matches the 10-point left inset in drawToolbarItem plus the
 					// right padding. A divider is always 1 wide.
-					double num3 = dockToolbarItem.IsDivider ? 1.0 : (cgsize.Width + (dockToolbarItem.DrawTitle ? (Math.Ceiling(size.Width) + 20.0) : 0.0));
-					CGRect cgrect = new CGRect(xPos + dockToolbarItem.Margin.Left, yPos, num3, num2).ToInt();
+					double itemWidth = dockToolbarItem.IsDivider ? 1.0 : (imageSize.Width + (dockToolbarItem.DrawTitle ? (Math.Ceiling(titleSize.Width) + 20.0) : 0.0));
+					CGRect itemBounds = new CGRect(xPos + dockToolbarItem.Margin.Left, yPos, itemWidth, itemHeight).ToInt();
 					// An item's width can only grow across refreshes. A wider width set earlier is
 					// kept even when a shorter title would need less space.
-					if (dockToolbarItem.Bounds.Width > cgrect.Width)
+					if (dockToolbarItem.Bounds.Width > itemBounds.Width)
 					{
-						cgrect.Width = dockToolbarItem.Bounds.Width;
+						itemBounds.Width = dockToolbarItem.Bounds.Width;
 					}
-					dockToolbarItem.Bounds = cgrect;
+					dockToolbarItem.Bounds = itemBounds;
 					// With ContainsMargin, the clickable area stretches over the left and right
 					// margins and the full height between the top and bottom margins. Only the
 					// clickable area is used for hit testing.
@@ -233,30 +233,29 @@ namespace GarroVik
 		/// </summary>
 		private NSMutableDictionary getTextAttrible(NSObject textColor, NSFont font)
 		{
-			NSMutableDictionary nsmutableDictionary = new NSMutableDictionary();
+			NSMutableDictionary attributes = new NSMutableDictionary();
             try
             {
-				NSMutableParagraphStyle nsl = new NSMutableParagraphStyle();
-				nsl.Alignment = NSTextAlignment.Center;
-				NSMutableParagraphStyle nsmutableParagraphStyle = nsl;
+				NSMutableParagraphStyle paragraphStyle = new NSMutableParagraphStyle();
+				paragraphStyle.Alignment = NSTextAlignment.Center;
 				try
 				{
-					nsmutableParagraphStyle.LineBreakMode = NSLineBreakMode.Clipping;
+					paragraphStyle.LineBreakMode = NSLineBreakMode.Clipping;
 				}
 				catch (Exception ex)
 				{
 					Log.Warning(ex, "tbSpeciaButton.getTextAttrible.setLineBreakMode");
-					nsmutableParagraphStyle.LineBreakMode = NSLineBreakMode.Clipping;
+					paragraphStyle.LineBreakMode = NSLineBreakMode.Clipping;
 				}
-				nsmutableDictionary.SetValueForKey(textColor, NSStringAttributeKey.ForegroundColor);
-				nsmutableDictionary.SetValueForKey(nsmutableParagraphStyle, NSStringAttributeKey.ParagraphStyle);
-				nsmutableDictionary.SetValueForKey(font, NSStringAttributeKey.Font);
+				attributes.SetValueForKey(textColor, NSStringAttributeKey.ForegroundColor);
+				attributes.SetValueForKey(paragraphStyle, NSStringAttributeKey.ParagraphStyle);
+				attributes.SetValueForKey(font, NSStringAttributeKey.Font);
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Log.Warning(ex2, "tbSpeciaButton.getTextAttrible");
+				Log.Warning(ex, "tbSpeciaButton.getTextAttrible");
 			}
-			return nsmutableDictionary;
+			return attributes;
 		}
 
 		private void drawToolbarItems(CGRect dirtyRect)
@@ -327,13 +326,12 @@ namespace GarroVik
 		{
 			try
 			{
-				bool flag = true;
-				bool flag2 = true;
-				CGPoint empty = CGPoint.Empty;
+				bool isTracking = true;
+				bool isInView = true;
 				CGRect bounds = Bounds;
-				empty = ConvertPointFromView(theEvent.LocationInWindow, null);
-				currMouseDownBarItem = hitTest(empty);
-				while (flag)
+				CGPoint mouse = ConvertPointFromView(theEvent.LocationInWindow, null);
+				currMouseDownBarItem = hitTest(mouse);
+				while (isTracking)
 				{
 					if (Window == null)
 					{
@@ -344,16 +342,16 @@ namespace GarroVik
 					{
 						break;
 					}
-					empty = ConvertPointFromView(theEvent.LocationInWindow, null);
+					mouse = ConvertPointFromView(theEvent.LocationInWindow, null);
 					// A release outside the view raises MouseHit(false) instead of a click.
-					flag2 = IsMouseInRect(empty, bounds);
+					isInView = IsMouseInRect(mouse, bounds);
 					NSEventType type = theEvent.Type;
 					if (type == NSEventType.LeftMouseUp)
 					{
-						flag = false;
-						if (flag2)
+						isTracking = false;
+						if (isInView)
 						{
-							DockToolbarItem dockToolbarItem = hitTest(empty);
+							DockToolbarItem dockToolbarItem = hitTest(mouse);
 							if (dockToolbarItem != null && dockToolbarItem.Equals(currMouseDownBarItem) && !dockToolbarItem.Hidden && dockToolbarItem.CanMouseDown && dockToolbarItem.Enabled)
 							{
 								EventHandler buttonClick = ButtonClick;
@@ -482,13 +480,13 @@ namespace GarroVik
 		private void drawItemBackground(DockToolbarItem item)
 		{
 			item.BackgroundColor.Set();
-			NSBezierPath nsbezierPath = new NSBezierPath();
+			NSBezierPath path = new NSBezierPath();
 			// The rectangle starts at Margin.Bottom and spans the toolbar height minus both
 			// margins. The corners are rounded with a radius of 2.
 			CGRect rect = new CGRect(item.Bounds.Left, item.Margin.Bottom, item.Bounds.Width, _toolbarHeight - item.Margin.Top - item.Margin.Bottom);
-			nsbezierPath.AppendPathWithRoundedRect(rect, 2f, 2f);
-			nsbezierPath.Fill();
-			nsbezierPath.Dispose();
+			path.AppendPathWithRoundedRect(rect, 2f, 2f);
+			path.Fill();
+			path.Dispose();
 		}
 
 		private void drawToolbarItem(DockToolbarItem item, bool mouseIn, bool mouseDown)
@@ -506,7 +504,7 @@ namespace GarroVik
 					NSBezierPath.FillRect(item.Bounds);
 					return;
 				}
-				NSImage nsimage = null;
+				NSImage image = null;
 				if (item.BackgroundColor != null)
 				{
 					drawItemBackground(item);
@@ -518,60 +516,60 @@ namespace GarroVik
 				{
 					if (item.IsSelected)
 					{
-						nsimage = item.SelectedImage;
+						image = item.SelectedImage;
 					}
 					else if (mouseIn)
 					{
-						nsimage = item.MouseHoverImage;
+						image = item.MouseHoverImage;
 					}
 					else
 					{
-						nsimage = item.MouseExitImage;
+						image = item.MouseExitImage;
 					}
 				}
 				else
 				{
-					nsimage = item.DisableImage;
+					image = item.DisableImage;
 				}
-				if (nsimage != null)
+				if (image != null)
 				{
-					CGSize size = nsimage.Size;
-					float num = 10f;
-					nfloat num2 = bounds.Top;
-					nfloat num3 = bounds.Left + (nfloat)(item.DrawTitle ? num : 0f);
-					CGRect rect = new CGRect(num3, num2, size.Width, size.Height).ToInt();
-					CGRect zero = CGRect.Empty;
-					zero.Size = nsimage.Size;
+					CGSize imageSize = image.Size;
+					float titleInset = 10f;
+					nfloat y = bounds.Top;
+					nfloat x = bounds.Left + (nfloat)(item.DrawTitle ? titleInset : 0f);
+					CGRect rect = new CGRect(x, y, imageSize.Width, imageSize.Height).ToInt();
+					CGRect sourceRect = CGRect.Empty;
+					sourceRect.Size = image.Size;
 					// The pressed look comes from Lighten compositing, and only for items that
 					// accept presses.
 					if (mouseDown && item.CanMouseDown)
 					{
-						nsimage.DrawInRect(rect, zero, NSCompositingOperation.Lighten, item.ImageDelta);
+						image.DrawInRect(rect, sourceRect, NSCompositingOperation.Lighten, item.ImageDelta);
 					}
 					else
 					{
-						nsimage.DrawInRect(rect, zero, NSCompositingOperation.SourceOver, item.ImageDelta);
+						image.DrawInRect(rect, sourceRect, NSCompositingOperation.SourceOver, item.ImageDelta);
 					}
 					if (item.DrawTitle && item.Title != null)
 					{
 						// The title starts 2 points after the image and is centred vertically on
 						// its own height.
-						nfloat num4 = 2f;
-						num3 = num3 + size.Width + num4;
-						NSColor nscolor;
+						nfloat titleSpacing = 2f;
+						x = x + imageSize.Width + titleSpacing;
+						NSColor textColor;
 						if (!item.Enabled)
 						{
-							nscolor = (item.DisableTextColor ?? ThemeColor.GrayTextColor);
+							textColor = (item.DisableTextColor ?? ThemeColor.GrayTextColor);
 						}
 						else
 						{
-							nscolor = item.TextColor;
+							textColor = item.TextColor;
 						}
-						NSMutableDictionary textAttrible = getTextAttrible(nscolor, MainToolbarFont);
-						CGSize cgsize = item.Title.StringSize(textAttrible);
-						num2 = (_toolbarHeight - cgsize.Height) / 2;
-						CGRect cgrect = new CGRect(num3, num2, cgsize.Width, cgsize.Height).ToInt();
-						item.Title.DrawInRect(cgrect, textAttrible);
+						NSMutableDictionary textAttrible = getTextAttrible(textColor, MainToolbarFont);
+						CGSize titleSize = item.Title.StringSize(textAttrible);
+						y = (_toolbarHeight - titleSize.Height) / 2;
+						CGRect titleRect = new CGRect(x, y, titleSize.Width, titleSize.Height).ToInt();
+						item.Title.DrawInRect(titleRect, textAttrible);
 						textAttrible.Dispose();
 					}
 				}
@@ -592,74 +590,74 @@ namespace GarroVik
 			try
 			{
 				ThemeColor.FromRgba(32, 34, 36, 1f).Set();
-				nfloat num = Bounds.Width / 2;
-				NSBezierPath nsbezierPath = new NSBezierPath
+				nfloat midX = Bounds.Width / 2;
+				NSBezierPath path = new NSBezierPath
 				{
 					LineCapStyle = NSLineCapStyle.Round,
 					LineJoinStyle = NSLineJoinStyle.Round
 				};
-				nfloat num2 = 0;
-				nfloat num3 = 0;
-				nfloat num4 = 0;
+				nfloat minY = 0;
+				nfloat maxYInset = 0;
+				nfloat minX = 0;
 				nfloat width = Bounds.Width;
-				nfloat num5 = 10;
-				CGPoint a = new CGPoint(num, num2);
+				nfloat radius = 10;
+				CGPoint start = new CGPoint(midX, minY);
 				if (DockMode == DockModeEnum.Top)
 				{
-					nsbezierPath.MoveTo(a);
-					CGPoint a2 = new CGPoint(width - num5, num2);
-					nsbezierPath.LineTo(a2);
-					a2 = new CGPoint(width, num2);
-					nsbezierPath.CurveTo(new CGPoint(width, num2 + num5), a2, a2);
-					a2 = new CGPoint(width, Bounds.Height - num3);
-					nsbezierPath.LineTo(a2);
-					a2 = new CGPoint(num4, Bounds.Height - num3);
-					nsbezierPath.LineTo(a2);
-					a2 = new CGPoint(num4, num2 + num5);
-					nsbezierPath.LineTo(a2);
-					a2 = new CGPoint(num4, num2);
-					nsbezierPath.CurveTo(new CGPoint(num5, num2), a2, a2);
+					path.MoveTo(start);
+					CGPoint point = new CGPoint(width - radius, minY);
+					path.LineTo(point);
+					point = new CGPoint(width, minY);
+					path.CurveTo(new CGPoint(width, minY + radius), point, point);
+					point = new CGPoint(width, Bounds.Height - maxYInset);
+					path.LineTo(point);
+					point = new CGPoint(minX, Bounds.Height - maxYInset);
+					path.LineTo(point);
+					point = new CGPoint(minX, minY + radius);
+					path.LineTo(point);
+					point = new CGPoint(minX, minY);
+					path.CurveTo(new CGPoint(radius, minY), point, point);
 				}
 				else if (DockMode == DockModeEnum.Left)
 				{
-					nsbezierPath.MoveTo(a);
-					CGPoint a3 = new CGPoint(width - num5, num2);
-					nsbezierPath.LineTo(a3);
-					a3 = new CGPoint(width, num2);
-					nsbezierPath.CurveTo(new CGPoint(width, num2 + num5), a3, a3);
-					a3 = new CGPoint(width, Bounds.Height - num3 - num5);
-					nsbezierPath.LineTo(a3);
-					a3 = new CGPoint(width, Bounds.Height - num3);
-					nsbezierPath.CurveTo(new CGPoint(width - num5, Bounds.Height - num3), a3, a3);
-					a3 = new CGPoint(num5, Bounds.Height - num3);
-					nsbezierPath.LineTo(a3);
-					a3 = new CGPoint(num4, Bounds.Height - num3);
-					nsbezierPath.CurveTo(new CGPoint(num4, Bounds.Height - num3 - num5), a3, a3);
-					a3 = new CGPoint(num4, num2 + num5);
-					nsbezierPath.LineTo(a3);
-					a3 = new CGPoint(num4, num2);
-					nsbezierPath.CurveTo(new CGPoint(num5, num2), a3, a3);
+					path.MoveTo(start);
+					CGPoint point = new CGPoint(width - radius, minY);
+					path.LineTo(point);
+					point = new CGPoint(width, minY);
+					path.CurveTo(new CGPoint(width, minY + radius), point, point);
+					point = new CGPoint(width, Bounds.Height - maxYInset - radius);
+					path.LineTo(point);
+					point = new CGPoint(width, Bounds.Height - maxYInset);
+					path.CurveTo(new CGPoint(width - radius, Bounds.Height - maxYInset), point, point);
+					point = new CGPoint(radius, Bounds.Height - maxYInset);
+					path.LineTo(point);
+					point = new CGPoint(minX, Bounds.Height - maxYInset);
+					path.CurveTo(new CGPoint(minX, Bounds.Height - maxYInset - radius), point, point);
+					point = new CGPoint(minX, minY + radius);
+					path.LineTo(point);
+					point = new CGPoint(minX, minY);
+					path.CurveTo(new CGPoint(radius, minY), point, point);
 				}
 				else if (DockMode == DockModeEnum.Bottom)
 				{
-					nsbezierPath.MoveTo(a);
-					CGPoint a4 = new CGPoint(width, num2);
-					nsbezierPath.LineTo(a4);
-					a4 = new CGPoint(width, Bounds.Height - num3 - num5);
-					nsbezierPath.LineTo(a4);
-					a4 = new CGPoint(width, Bounds.Height - num3);
-					nsbezierPath.CurveTo(new CGPoint(width - num5, Bounds.Height - num3), a4, a4);
-					a4 = new CGPoint(num5, Bounds.Height - num3);
-					nsbezierPath.LineTo(a4);
-					a4 = new CGPoint(num4, Bounds.Height - num3);
-					nsbezierPath.CurveTo(new CGPoint(num4, Bounds.Height - num3 - num5), a4, a4);
-					a4 = new CGPoint(num4, num2);
-					nsbezierPath.LineTo(a4);
+					path.MoveTo(start);
+					CGPoint point = new CGPoint(width, minY);
+					path.LineTo(point);
+					point = new CGPoint(width, Bounds.Height - maxYInset - radius);
+					path.LineTo(point);
+					point = new CGPoint(width, Bounds.Height - maxYInset);
+					path.CurveTo(new CGPoint(width - radius, Bounds.Height - maxYInset), point, point);
+					point = new CGPoint(radius, Bounds.Height - maxYInset);
+					path.LineTo(point);
+					point = new CGPoint(minX, Bounds.Height - maxYInset);
+					path.CurveTo(new CGPoint(minX, Bounds.Height - maxYInset - radius), point, point);
+					point = new CGPoint(minX, minY);
+					path.LineTo(point);
 				}
-				nsbezierPath.LineTo(a);
-				nsbezierPath.ClosePath();
-				nsbezierPath.Fill();
-				nsbezierPath.Dispose();
+				path.LineTo(start);
+				path.ClosePath();
+				path.Fill();
+				path.Dispose();
 			}
 			catch (Exception ex)
 			{
