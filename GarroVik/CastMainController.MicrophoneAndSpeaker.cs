@@ -582,7 +582,7 @@ namespace GarroVik
 			try {
 				// The counter rather than a flag lets nested selection changes keep it raised
 				// until the outermost one finishes.
-				isProcessing++;
+				processingCount++;
 				var device = _dsCastDevices.Items [e.NewSelectedRow];
 				if (device != null && !device.Equals (currFullDevice, false)) {
 					// Another window's full-screen view is released first, but never this window's
@@ -603,7 +603,7 @@ namespace GarroVik
 			} catch (Exception ex) {
 				Log.Warning (ex, "", Array.Empty<object> ());
 			} finally {
-				isProcessing--;
+				processingCount--;
 			}
 		}
 

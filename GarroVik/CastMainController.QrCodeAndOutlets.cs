@@ -421,10 +421,10 @@ namespace GarroVik
 
             try
             {
-                // isProcessing is a counter rather than a flag, so nested or overlapping rotations
+                // processingCount is a counter rather than a flag, so nested or overlapping rotations
                 // balance out. The finally block always undoes the increment, even when the
                 // rotation throws.
-                isProcessing++;
+                processingCount++;
 
                 if (recvImage)
                 {
@@ -439,7 +439,7 @@ namespace GarroVik
             }
             finally
             {
-                isProcessing--;
+                processingCount--;
             }
         }
 

@@ -39,9 +39,9 @@ namespace GarroVik
                 // RealRotation, so the size per orientation can be looked up later.
                 _winSizeHistory[(int)RealRotation] = Window.ContentView.Frame.Size;
                 currFullDevice = _device;
-                // isProcessing is raised here and lowered in WindowDidEnterFullScreen; the two
+                // processingCount is raised here and lowered in WindowDidEnterFullScreen; the two
                 // callbacks must stay paired or the counter drifts.
-                isProcessing++;
+                processingCount++;
                 _beforeFullScreenRotation = RealRotation;
                 _isFullScreen = true;
                 // -1 marks an exit not started by this window's own buttons; afterExitFullScreen
@@ -63,11 +63,11 @@ namespace GarroVik
                 resetFullToolButtons(isUseControl, true);
                 // Passes fromDelegate = true so _isShowFullTools is updated to shown.
                 showFullTools(true, true, false, true, guidSpecialView, "WindowDidEnterFullScreen");
-                isProcessing--;
+                processingCount--;
             };
             delegateWindow.WindowWillExitFullScreen += (sender, notification) => {
                 // Lowered in WindowDidExitFullScreen; keep the pair balanced.
-                isProcessing++;
+                processingCount++;
                 AirConfig.Shares.IsFullScreen = false;
                 _dsCastDevices = null;// 全屏切换屏幕，需要重新获取/处理设备列表
                 currFullDevice = null;
@@ -86,7 +86,7 @@ namespace GarroVik
                     showviewScreenshot(rtCurrentDisplay, RealRotation, "WindowDidExitFullScreen", true);
                 }
                 _currentScreenFrame = CGRect.Empty;
-                isProcessing--;
+                processingCount--;
             };
             return delegateWindow;
         }
@@ -198,7 +198,7 @@ namespace GarroVik
         /// <summary>
         /// Shows or hides the floating full-screen tool panel. Always runs on the main thread,
         /// re-posting itself when called from another thread. Exceptions are logged and swallowed,
-        /// and isProcessing is lowered in finally so it stays balanced.
+        /// and processingCount is lowered in finally so it stays balanced.
         /// </summary>
         private void showFullTools(bool state, bool isFullScreen, bool isAnimator = false, bool fromDelegate = true, NSView superView = null, string fromModule = "") {
             if (!NSThread.IsMain) {
@@ -209,7 +209,7 @@ namespace GarroVik
             }
 
             try {
-                isProcessing++;
+                processingCount++;
 
                 // Only delegate-driven calls record the shown state; other callers change the
                 // layout without changing the remembered state.
@@ -256,7 +256,7 @@ namespace GarroVik
             }catch(Exception ex) {
                 Log.Warning(ex, "showTools");
             }finally {
-                isProcessing--;
+                processingCount--;
             }
         }
         /// <summary>

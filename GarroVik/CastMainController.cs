@@ -55,7 +55,7 @@ namespace GarroVik
 
         private long _runTimestamp = 0;
         private int _exitFullMode = 0;
-        private int _isProcessing = 0;
+        private int _processingCount = 0;
 
         private bool _isLiving = false,
             _isWillClose = false,
@@ -580,9 +580,9 @@ namespace GarroVik
             try {
                 Log.Debug("setWindowFrame->{0},{1}", rect, fromModule);
 
-                // Raising isProcessing makes doAirMirrorScreenshot hold queued frames while the
+                // Raising processingCount makes doAirMirrorScreenshot hold queued frames while the
                 // window is resized. The finally block lowers it again, even when resizing throws.
-                this.isProcessing += 1;
+                this.processingCount += 1;
                 var size = CGSize.Empty;
 
                 var toPoint = Window.Frame.ToHalf();
@@ -616,7 +616,7 @@ namespace GarroVik
             } catch (Exception ex) {
                 Log.Warning(ex, "setWindowFrame");
             } finally {
-                this.isProcessing -= 1;
+                this.processingCount -= 1;
             }
         }
 
@@ -910,7 +910,7 @@ namespace GarroVik
                 }
 
                 try {
-                    if ((this.queueOfScreenshot.Count > 0) && !this._isTransScreenshot && isProcessing <= 0) {
+                    if ((this.queueOfScreenshot.Count > 0) && !this._isTransScreenshot && processingCount <= 0) {
                         AirMirrorScreenshotArgs args = null;
                         this.queueOfScreenshot.TryDequeue(out args);
                         if (args != null) {
@@ -933,13 +933,13 @@ namespace GarroVik
         /// The getter never reports a negative count, so an unbalanced decrement cannot unblock the
         /// worker permanently.
         /// </summary>
-        private int isProcessing {
-            get { return _isProcessing < 0 ? 0 : _isProcessing; }
+        private int processingCount {
+            get { return _processingCount < 0 ? 0 : _processingCount; }
             set {
                 if (value < 0) {
-                    this._isProcessing = 0;
+                    this._processingCount = 0;
                 }
-                this._isProcessing = value;
+                this._processingCount = value;
             }
         }
     }
