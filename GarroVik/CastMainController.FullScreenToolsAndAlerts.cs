@@ -691,14 +691,14 @@ namespace GarroVik
 
 						airAlert.Alert.BeginSheetForResponse(Window, code =>
 						{
-							nint flag = 0;
+							nint suppressed = 0;
 							if (airAlert.Alert.ShowsSuppressionButton)
 							{
-								flag = airAlert.Alert.SuppressionButton.State == NSCellStateValue.On ? 1 : 0;
+								suppressed = airAlert.Alert.SuppressionButton.State == NSCellStateValue.On ? 1 : 0;
 							}
 							// The suppression flag is 1 only when the checkbox is shown and on,
 							// otherwise 0.
-							airAlert.OnAction(code, flag);
+							airAlert.OnAction(code, suppressed);
 
 							if (airAlert.Alert.Window != null || airAlert.Alert.Window != null)
 							{

@@ -225,22 +225,22 @@ namespace GarroVik
 			// This uses SendRemoteSupportMicStatus, while the microphone paths use
 			// SendRemoteSupportSpeakerStatus. The speaker and microphone wire calls are swapped
 			// relative to their local names.
-			int num = airSocket.CastClient.PipeWebSocket.SendRemoteSupportMicStatus (isOpen ? 1 : 0, _device.RS_Key, true);
+			int result = airSocket.CastClient.PipeWebSocket.SendRemoteSupportMicStatus (isOpen ? 1 : 0, _device.RS_Key, true);
 			if (_isWillClose) {
 				return;
 			}
 			hideNormalGuid ("setSpeaker");
 			// A return of 1 is success. The negative codes -1, -2 and -3 map to specific messages,
 			// and any other value gets the generic sync-failure text.
-			if (num == 1) {
+			if (result == 1) {
 				_device.MirrorObject.SetSpeaker (isOpen);
 				setbtnVoice (isOpen);
 			} else if (showPrompt) {
-				if (num == -1) {
+				if (result == -1) {
 					showOkAlert (LocalizationExtensions.LocalString ("Microphone_Other_Device_Disabled"));
-				} else if (num == -2) {
+				} else if (result == -2) {
 					showOkAlert (LocalizationExtensions.LocalString ("common_microphone_sync_without_hardware"));
-				} else if (num == -3) {
+				} else if (result == -3) {
 					showOkAlert (LocalizationExtensions.LocalString ("common_microphone_sync_unsupport"));
 				} else {
 					showOkAlert (LocalizationExtensions.LocalString ("Cast_Sync_Fail"));
@@ -457,11 +457,11 @@ namespace GarroVik
 
 		private void btnShowTools_Activated (object sender, EventArgs e)
 		{
-			bool flag = !_isShowFullTools;
-			showFullTools (flag, _isFullScreen, true, true, guidSpecialView, nameof (btnShowTools_Activated));
+			bool showTools = !_isShowFullTools;
+			showFullTools (showTools, _isFullScreen, true, true, guidSpecialView, nameof (btnShowTools_Activated));
 			// The tip is shown only when the toolbar is being hidden and the tip has not been
 			// shown yet.
-			if (!flag && !_isShowFullToolTip) {
+			if (!showTools && !_isShowFullToolTip) {
 				showFullToolPopupTip ();
 			}
 		}
