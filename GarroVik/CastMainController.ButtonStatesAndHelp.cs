@@ -55,14 +55,13 @@ namespace GarroVik
 
         private void setWindowFullscreenButtonsState(bool state)
         {
-            var cvb = Window.TitleView.ToObject<TBTitleView>();
-            NSButton fullscreenButton = cvb.FullScreenButton;
+            var titleView = Window.TitleView.ToObject<TBTitleView>();
+            NSButton fullscreenButton = titleView.FullScreenButton;
             if (fullscreenButton != null)
             {
                 // Enabled is written only when it differs from the current value, to avoid
                 // redundant updates.
-                bool enabled = fullscreenButton.Enabled;
-                if (enabled != state) 
+                if (fullscreenButton.Enabled != state) 
                     fullscreenButton.Enabled = state;
             }
         }
@@ -531,23 +530,22 @@ namespace GarroVik
 
         private void setlblHelp(string helpTip)
         {
-            string str = helpTip;
             // The font and wrap mode must be set before measuring, because TextBounds depends on
             // the attributed string now held by the label.
-            lblHelp.SetAttribute(2, str, ThemeColor.BlackTextColor, NSTextAlignment.Left, ThemeFont.SystemFontOfSize(12), -1, NSLineBreakMode.ByWordWrapping, -1);
+            lblHelp.SetAttribute(2, helpTip, ThemeColor.BlackTextColor, NSTextAlignment.Left, ThemeFont.SystemFontOfSize(12), -1, NSLineBreakMode.ByWordWrapping, -1);
             // Measure the wrapped text inside a 160-point width. The 1000-point height is only an
             // upper bound, so long tips grow taller rather than wider.
             CGRect textRect = NSView_Extension.TextBounds(lblHelp, 160, 1000);
 
             // The box is the measured text plus 20 points of width and 24 of height, rounded to
             // whole points so the popover edges do not land on half pixels.
-            CGRect labelRectNSGraphicsContext = new CGRect(0, 0, textRect.Width + 20, textRect.Height + 24).ToInt();
-            viewHelp.Frame = labelRectNSGraphicsContext;
+            CGRect boxRect = new CGRect(0, 0, textRect.Width + 20, textRect.Height + 24).ToInt();
+            viewHelp.Frame = boxRect;
 
             // Centre the label in the padded box, with 3 extra points on the left. Example: text
             // 140x40 gives a box of 160x64, so x = 3 + (160 - 140) / 2 = 13 and y = (64 - 40) / 2
             // = 12.
-            lblHelp.Frame = new CGRect(new CGPoint(3 + (labelRectNSGraphicsContext.Width - textRect.Width) / 2, (labelRectNSGraphicsContext.Height - textRect.Height) / 2), textRect.Size).ToInt();
+            lblHelp.Frame = new CGRect(new CGPoint(3 + (boxRect.Width - textRect.Width) / 2, (boxRect.Height - textRect.Height) / 2), textRect.Size).ToInt();
         }
 
         private void setlblAirPlayGuid()
@@ -559,14 +557,14 @@ namespace GarroVik
             CGRect textRect = NSView_Extension.TextBounds(lblAirPlayGuid, confrect.Width - 40, 1000);
             // Height is text height plus image height plus _cntGuidTextSplitWidth. The width stays
             // the configured frame width.
-            CGRect padding = new CGRect(0, 0, confrect.Width, textRect.Height + imgAirPlayGuid.Frame.Height + _cntGuidTextSplitWidth).ToInt();
-            viewAirPlayHelper.Frame = padding;
+            CGRect helperFrame = new CGRect(0, 0, confrect.Width, textRect.Height + imgAirPlayGuid.Frame.Height + _cntGuidTextSplitWidth).ToInt();
+            viewAirPlayHelper.Frame = helperFrame;
             // Centre the image horizontally, 20 points in from the origin edge.
-            imgAirPlayGuid.SetFrameOrigin(new CGPoint((padding.Width - imgAirPlayGuid.Frame.Width) / 2, 20).ToInt());
+            imgAirPlayGuid.SetFrameOrigin(new CGPoint((helperFrame.Width - imgAirPlayGuid.Frame.Width) / 2, 20).ToInt());
             // Place the label 20 points past the image's bottom edge. The text is centred on the
             // measured width, but 12 extra points are added to the frame so the last glyphs are
             // not clipped.
-            lblAirPlayGuid.Frame = new CGRect((padding.Width - textRect.Width) / 2, imgAirPlayGuid.Frame.Bottom + 20, textRect.Width + 12, textRect.Height).ToInt();
+            lblAirPlayGuid.Frame = new CGRect((helperFrame.Width - textRect.Width) / 2, imgAirPlayGuid.Frame.Bottom + 20, textRect.Width + 12, textRect.Height).ToInt();
 
         }
 
@@ -594,11 +592,11 @@ namespace GarroVik
             // base coordinates into viewFullTools.
             mousePoint = viewFullTools.ConvertPointFromView(mousePoint, null);
             mousePoint = new CGPoint(mousePoint.X - rect.X, mousePoint.Y);
-            bool rtn = viewFullTools.IsMouseInRect(mousePoint, viewFullTools.Bounds);
+            bool isInView = viewFullTools.IsMouseInRect(mousePoint, viewFullTools.Bounds);
             // The point is returned even when the mouse is outside, so callers get a usable
             // position either way.
             point = mousePoint;
-            return rtn;
+            return isInView;
         }
     }
 }
