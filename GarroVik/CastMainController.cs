@@ -421,11 +421,11 @@ namespace GarroVik
             try {
                 if ((this._device != null) && (this._device.AirPlayHandle.IsNotEmpty())
                      && (this._device.DeviceID.IsNotEmpty())) {
-                    var isNotExists = iOSAirPlay.Exists(this._device.AirPlayHandle, this._device.DeviceID);
-                    if (isNotExists) {
+                    var isHandleUsedByOther = iOSAirPlay.Exists(this._device.AirPlayHandle, this._device.DeviceID);
+                    if (isHandleUsedByOther) {
                         Log.Write("CloseWindow-> Exists AirPlayHandle: {0}", this._device.AirPlayHandle);
                     }
-                    if (isNotExists == false) {
+                    if (isHandleUsedByOther == false) {
                         iOSAirPlay.StopService(this._device.AirPlayHandle, this._device.DeviceID);
                     }
 
