@@ -107,7 +107,7 @@ namespace GarroVik
 		private void startCastPlay(AirDevice device) {
 			// Unknown only until one of the branches below sets it; None is the single value that
 			// lets the stream start.
-			AirMsgType _RemoteSupportConfig = AirMsgType.Unknown;
+			AirMsgType configResult = AirMsgType.Unknown;
 			try{
 			    Log.Information("startConnectDevice->{0}", device.Info);
 			    // The mirror object is started before the config is fetched, so GetServerConfig
@@ -120,17 +120,17 @@ namespace GarroVik
 			        // which is kept apart from RtcGetConfigFail for a failed fetch.
 			        if (AirSocket.Shares.CastClient.PipeWebSocket.SetRemoteSupportConfig
 			            (device.MirrorObject.ClientNode.Data, device.RS_Key)) {
-						_RemoteSupportConfig = AirMsgType.None;
+						configResult = AirMsgType.None;
 			        }
 					else {
-						_RemoteSupportConfig = AirMsgType.RtcSetConfigFail;	
+						configResult = AirMsgType.RtcSetConfigFail;	
 					}
 			    }
 			    else {
-					_RemoteSupportConfig = AirMsgType.RtcGetConfigFail;
+					configResult = AirMsgType.RtcGetConfigFail;
 			    }
-				Log.Information("startConnectDevice.GetServerConfig->{0},{1}",device?.Info, _RemoteSupportConfig);
-				if (_RemoteSupportConfig == AirMsgType.None){
+				Log.Information("startConnectDevice.GetServerConfig->{0},{1}",device?.Info, configResult);
+				if (configResult == AirMsgType.None){
 					// The check keeps _device from being added to the cast list twice when this
 					// runs again. This block works on _device while the rest uses the device
 					// parameter.
@@ -146,15 +146,15 @@ namespace GarroVik
 					device.MirrorObject.StartStream(device);
 					device.MirrorObject.MicrophoneStatusIsOk = AirHelper.CheckMicrophoneState();
 				} else {
-					airSocket.OnCallBack(_RemoteSupportConfig, device,
-					                     _RemoteSupportConfig.ToString(), null);
+					airSocket.OnCallBack(configResult, device,
+					                     configResult.ToString(), null);
 				}
 			} catch (Exception ex){
 				Log.Warning(ex, "connectThread.connect");
 				// An exception at any step, including one thrown after the config was applied, is
 				// reported as RtcSetConfigFail with the exception text.
-				_RemoteSupportConfig = AirMsgType.RtcSetConfigFail;
-			    airSocket.OnCallBack(_RemoteSupportConfig, device,
+				configResult = AirMsgType.RtcSetConfigFail;
+			    airSocket.OnCallBack(configResult, device,
 			                         ex.ToString(), null);
 			}
 		}
@@ -271,14 +271,13 @@ namespace GarroVik
 		            }
 		        };
 		        txtQrTitle.SetParagraphStyle(4, NSTextAlignment.Left, fontSize:_cntPageTitleFontSize);
-		        string qrBottom = "Cast_Code_Label_Title".LocalString();
-		        txtQrTitle.CreateAttributes(qrBottom, 0);
+		        txtQrTitle.CreateAttributes("Cast_Code_Label_Title".LocalString(), 0);
 		    
 		        CGRect srtFrame = viewCastPlay.Frame;
-		        NSScrollView scrollView1 = txtQrTitle.Superview.Superview as NSScrollView;
-		        scrollView1.SetFrameSize(new CGSize(
+		        NSScrollView scrollView = txtQrTitle.Superview.Superview as NSScrollView;
+		        scrollView.SetFrameSize(new CGSize(
 		            srtFrame.Width - _cntGuidTextSplitWidth, 
-		            scrollView1.Frame.Height
+		            scrollView.Frame.Height
 		        ));
 		        tbTextView textView = txtQrTitle.ToObject<tbTextView>();
 		        textView.FitHeight();
@@ -286,16 +285,16 @@ namespace GarroVik
 		        // Centred horizontally and shifted 3 points left. It is placed below the title
 		        // band with a 3-point overlap. FitHeight must run first because the Y position
 		        // depends on the fitted height.
-		        scrollView1.SetFrameOrigin(new CGPoint(
-		            (srtFrame.Width - scrollView1.Frame.Width) / 2 - 3,
-		            srtFrame.Height - scrollView1.Frame.Height - _cntTitleHeight + 3
+		        scrollView.SetFrameOrigin(new CGPoint(
+		            (srtFrame.Width - scrollView.Frame.Width) / 2 - 3,
+		            srtFrame.Height - scrollView.Frame.Height - _cntTitleHeight + 3
 		        ).ToInt());
 		        
 		        // Hangs below the text scroll view, spaced by _cntSelectedFontSize, so it must be
 		        // placed after the scroll view.
 		        viewQrCodeSub.SetFrameOrigin(new CGPoint(
 		            (srtFrame.Width - viewQrCodeSub.Frame.Width) / 2,
-		            scrollView1.Frame.Y - viewQrCodeSub.Frame.Height - _cntSelectedFontSize
+		            scrollView.Frame.Y - viewQrCodeSub.Frame.Height - _cntSelectedFontSize
 		        ).ToInt());
 		    
 		        setbtnHowtoFrameOrigin();
@@ -381,21 +380,20 @@ namespace GarroVik
 		    };
 		    
 		    txtSharePrompt.SetParagraphStyle(4, NSTextAlignment.Left, fontSize:_cntPageTitleFontSize);
-		    string sharePromptBottom = "Cast_PCcast_Content".LocalString();
-		    txtSharePrompt.CreateAttributes(sharePromptBottom, 0);
+		    txtSharePrompt.CreateAttributes("Cast_PCcast_Content".LocalString(), 0);
 		    
 		    CGRect srtFrame = viewLivePlayFirst.Frame;
-		    NSScrollView scrollView1 = txtSharePrompt.Superview.Superview as NSScrollView;
-		    scrollView1.SetFrameSize(new CGSize(
+		    NSScrollView scrollView = txtSharePrompt.Superview.Superview as NSScrollView;
+		    scrollView.SetFrameSize(new CGSize(
 		        srtFrame.Width - _cntGuidTextSplitWidth,
-		        scrollView1.Frame.Height
+		        scrollView.Frame.Height
 		    ));
 		    tbTextView textView = txtSharePrompt.ToObject<tbTextView>();
 		    textView.FitHeight();
 		    textView.AllowsDrawInsertionPoint = false;
-		    scrollView1.SetFrameOrigin(new CGPoint(
-		        (srtFrame.Width - scrollView1.Frame.Width) / 2 - 3,
-		        srtFrame.Height - scrollView1.Frame.Height - _cntTitleHeight + 3
+		    scrollView.SetFrameOrigin(new CGPoint(
+		        (srtFrame.Width - scrollView.Frame.Width) / 2 - 3,
+		        srtFrame.Height - scrollView.Frame.Height - _cntTitleHeight + 3
 		    ).ToInt());
 
 
@@ -405,7 +403,7 @@ namespace GarroVik
 		    CGRect imgShareCGRect = imgShareTitle.Frame;
 		    imgShareTitle.Frame = new CGRect(
 		        (srtFrame.Width - imgShareCGRect.Width) / 2,
-		        scrollView1.Frame.Y - 36 - imgShareCGRect.Height,
+		        scrollView.Frame.Y - 36 - imgShareCGRect.Height,
 		        imgShareCGRect.Width,
 		        imgShareCGRect.Height
 		    ).ToInt();
@@ -487,8 +485,7 @@ namespace GarroVik
 				
 				txtUsbHowto.SetParagraphStyle(4, NSTextAlignment.Left, fontSize:_cntNormalFontSize);
 				setbtnMoreUsbDevices();
-				string qrBottom = "Cast_Usb_Howto_Guid_Text".LocalString();
-				txtUsbHowto.CreateAttributes(qrBottom, 0);
+				txtUsbHowto.CreateAttributes("Cast_Usb_Howto_Guid_Text".LocalString(), 0);
 
 			    // Layout runs top-down. The title sits 24 points below the top, the device caption
 			    // 24 below the title, the device strip 12 below that, and the how-to text 24 below
@@ -514,17 +511,17 @@ namespace GarroVik
 				    viewUsbDevices.Frame.Height
 				).ToInt();
 
-				NSScrollView scrollView1 = txtUsbHowto.Superview.Superview as NSScrollView;
-				scrollView1.SetFrameSize(new CGSize(
+				NSScrollView scrollView = txtUsbHowto.Superview.Superview as NSScrollView;
+				scrollView.SetFrameSize(new CGSize(
 					srtFrame.Width - _cntGuidTextSplitWidth, 
-					scrollView1.Frame.Height
+					scrollView.Frame.Height
 				));
 				tbTextView textView = txtUsbHowto.ToObject<tbTextView>();
 				textView.FitHeight();
 				textView.AllowsDrawInsertionPoint = false;
-				scrollView1.SetFrameOrigin(new CGPoint(
-					(srtFrame.Width - scrollView1.Frame.Width) / 2 - 3,
-				    viewUsbDevices.Frame.Y - scrollView1.Frame.Height - 24
+				scrollView.SetFrameOrigin(new CGPoint(
+					(srtFrame.Width - scrollView.Frame.Width) / 2 - 3,
+				    viewUsbDevices.Frame.Y - scrollView.Frame.Height - 24
 					).ToInt());
 				
 				loadUsbDevices();
