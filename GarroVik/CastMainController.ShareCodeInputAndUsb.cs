@@ -17,8 +17,7 @@ namespace GarroVik
 
             txtInputShareCode.TextColor = ThemeColor.BlackTextColor;
             txtInputShareCode.Font = ThemeFont.SystemFontOfSize(22);
-            NSMutableAttributedString AttributedString = WinHelper.GetPlaceholderAttributedString(txtInputShareCode, LocalizationExtensions.LocalString("Cast_PCcast_Input"), NSTextAlignment.Center, 12, ThemeColor.GrayTextColor, 21, true, NSLineBreakMode.Clipping);
-            txtInputShareCode.Cell.PlaceholderAttributedString = AttributedString;
+            txtInputShareCode.Cell.PlaceholderAttributedString = WinHelper.GetPlaceholderAttributedString(txtInputShareCode, LocalizationExtensions.LocalString("Cast_PCcast_Input"), NSTextAlignment.Center, 12, ThemeColor.GrayTextColor, 21, true, NSLineBreakMode.Clipping);
             // Key commands are inspected before the field handles them. The delete flags and
             // CurrentRange set here are read by the formatter callback on the same edit, and
             // Clear() resets what the last key left behind. Returning false lets AppKit still run
@@ -412,8 +411,7 @@ namespace GarroVik
         /// </summary>
         void showScreencaptureAlert(Action action)
         {
-            var main = Foundation.NSThread.IsMain;
-            if (!main)
+            if (!Foundation.NSThread.IsMain)
             {
                 BeginInvokeOnMainThread(() =>
                 {
@@ -476,8 +474,7 @@ namespace GarroVik
         /// </summary>
         void showShareDesktopWindow()
         {
-            var main = Foundation.NSThread.IsMain;
-            if (!main)
+            if (!Foundation.NSThread.IsMain)
             {
                 BeginInvokeOnMainThread(showShareDesktopWindow);
                 return;
@@ -575,7 +572,7 @@ namespace GarroVik
 
         void btnAndroidScrOff_Activated(object sender, EventArgs e)
         {
-            TD.Shares.Collect(_device, AirModelKey.MainWindow, (AirModelKey)(_isFullScreen ? 64000077 : 64000076), "");
+            TD.Shares.Collect(_device, AirModelKey.MainWindow, _isFullScreen ? AirModelKey.ClickFullAndroidScroff : AirModelKey.ClickAndroidScrOff, "");
             if (_device is  null)
             {
                 return;
@@ -654,20 +651,20 @@ namespace GarroVik
                 {
                         // The limit message names the platform of the device already in use: when
                         // this device is AndroidUsb it says "Android", otherwise "iOS".
-                        AirAlert alert2 = new AirAlert(SeldeVia.Common.GetApplicationName(), LocalizationExtensions.LocalString("Common_OK"), string.Format(LocalizationExtensions.LocalString("Cast_USBConnectLimit_Text"),deviceType== SeldeVia.AirDeviceType.AndroidUsb?"Android":"iOS"));
-                        ShowAlert(alert2);
+                        AirAlert alert = new AirAlert(SeldeVia.Common.GetApplicationName(), LocalizationExtensions.LocalString("Common_OK"), string.Format(LocalizationExtensions.LocalString("Cast_USBConnectLimit_Text"),deviceType== SeldeVia.AirDeviceType.AndroidUsb?"Android":"iOS"));
+                        ShowAlert(alert);
                         return;
                 }
 
                 if (device.IsAndroid())
                 {
                     string LIBSDLFILEPATH = "/Contents/MacOS/libSDL2-2.0.0.dylib";
-                    string str = NSBundle.MainBundle.BundlePath;
-                    if (!File.Exists($"{str}{LIBSDLFILEPATH}"))
+                    string bundlePath = NSBundle.MainBundle.BundlePath;
+                    if (!File.Exists($"{bundlePath}{LIBSDLFILEPATH}"))
                     {
-                        AirAlert alert2 = new AirAlert(SeldeVia.Common.GetApplicationName(),
+                        AirAlert alert = new AirAlert(SeldeVia.Common.GetApplicationName(),
                             LocalizationExtensions.LocalString("Common_OK"), "Android Usb play Dll not find");
-                        ShowAlert(alert2);
+                        ShowAlert(alert);
                         return;
                     }
 
@@ -688,8 +685,8 @@ namespace GarroVik
                     if (!device.IsAndroidEqualOrGreater5x())
                     {
                         TD.Shares.Collect(null, AirModelKey.MainWindow, AirModelKey.UsbAndroidEqualOrGreater5x, "");
-                        AirAlert alert2 = new AirAlert(SeldeVia.Common.GetApplicationName(), LocalizationExtensions.LocalString("Common_OK"), LocalizationExtensions.LocalString("Cast_OnlySupportAndroid5x_Prompt"));
-                        ShowAlert(alert2);
+                        AirAlert alert = new AirAlert(SeldeVia.Common.GetApplicationName(), LocalizationExtensions.LocalString("Common_OK"), LocalizationExtensions.LocalString("Cast_OnlySupportAndroid5x_Prompt"));
+                        ShowAlert(alert);
                         return;
                     }
                 }
