@@ -116,12 +116,12 @@ namespace GarroVik
 
         void setControlButtonTip(NSButton button, string tip, string hotKey)
         {
-            string ss = AirConfig.Shares.GetHotKeys(hotKey);
-            if (ss.IsNotEmpty())
+            string hotKeyText = AirConfig.Shares.GetHotKeys(hotKey);
+            if (hotKeyText.IsNotEmpty())
             {
-                ss = AirHotKeys.GetHotKeyString(ss, false);
+                hotKeyText = AirHotKeys.GetHotKeyString(hotKeyText, false);
             }
-            button.ToolTip = tip + (ss.IsNotEmpty() ? "(" + ss + ")" : "");
+            button.ToolTip = tip + (hotKeyText.IsNotEmpty() ? "(" + hotKeyText + ")" : "");
         }
 
 		void setbtnHome(bool isAndroid)
@@ -204,7 +204,7 @@ namespace GarroVik
                 return;
             }
 
-            _connectStatus = (StatusEnum)(-1);
+            _connectStatus = StatusEnum.Failure;
 
 			if (currentView == viewFail)
 			{
@@ -350,7 +350,7 @@ namespace GarroVik
 						buttonLabel2 = "Common_Retry".LocalString();
 						action = (nint retCode) =>
 						{
-							if (retCode == (nint)(int)AirAlertButtonEnum.Alternate)
+							if (retCode == (int)AirAlertButtonEnum.Alternate)
 							{
 								string targetCode = txtInputShareCode.StringValue.Replace(" ", "").Replace("-", "");
 								startShareDesktop(targetCode);
@@ -497,7 +497,7 @@ namespace GarroVik
 
 		void setButtonStyle(NSButton button, nfloat width, string title = "", float minWidth = 0, bool grayImage = false, int errorCode = 0)
 		{
-			nfloat ww = width == 0 ? button.Frame.Width : width;
+			nfloat buttonWidth = width == 0 ? button.Frame.Width : width;
 			var img = errorCode == 6 ? "Button_Normal_Green.png".LocalImage() : "btn_backbg.png".LocalImage();
 			var grayImg = errorCode == 6 ? "Button_Normal_Gray.png".LocalImage() : "btn_backbg_disable.png".LocalImage();
 			var color = errorCode == 6 ? ThemeColor.WhiteColor : ThemeColor.BlackTextColor;
@@ -505,21 +505,21 @@ namespace GarroVik
 			if (title.IsNotEmpty())
 			{
 				button.Title = title;
-				ww = button.AttributedTitle.Size.Width + 60;
+				buttonWidth = button.AttributedTitle.Size.Width + 60;
 
-				if (ww > button.Frame.Width)
+				if (buttonWidth > button.Frame.Width)
 				{
-					ww = button.Frame.Width;
+					buttonWidth = button.Frame.Width;
 				}
 			}
 
-			if (minWidth != 0 && ww < minWidth)
+			if (minWidth != 0 && buttonWidth < minWidth)
 			{
-				ww = minWidth;
+				buttonWidth = minWidth;
 			}
-			button.Image = img.GetThreePartImage(ww, 15, 15);
+			button.Image = img.GetThreePartImage(buttonWidth, 15, 15);
 
-			button.AlternateImage = grayImg.GetThreePartImage(ww, 15, 15);
+			button.AlternateImage = grayImg.GetThreePartImage(buttonWidth, 15, 15);
 			button.SetTextColor(color);
 			button.ToObject<tbHanderButton>().ActionCode = errorCode;
 		}
