@@ -268,18 +268,18 @@ namespace GarroVik
             // Scanning blocks, so it runs on a worker thread and never on the UI thread.
             ThreadManager.Shares.Start("startBluetooth", () =>
             {
-                var ret = MyBluetooth.Shares.Scan(true,deviceName,address);
+                var scanResult = MyBluetooth.Shares.Scan(true,deviceName,address);
 
                 string msg;
                 string guidMsg;
                 var reason = DisconnectReason.None;
                 // On success nothing is shown here. The connect event drives the rest.
-                if (ret == BthAdapterResult.Success)
+                if (scanResult == BthAdapterResult.Success)
                 {
                     return;
                 }
 
-                if (ret == BthAdapterResult.AutoPaired || ret == BthAdapterResult.ManualPair)
+                if (scanResult == BthAdapterResult.AutoPaired || scanResult == BthAdapterResult.ManualPair)
                 {
                     // Paired results split by phone app version: one branch asks the user to pair,
                     // the other says the device is already paired and shown.
@@ -298,7 +298,7 @@ namespace GarroVik
                         TD.Shares.Collect(_device, AirModelKey.MainWindow, AirModelKey.ScanFailByDisplayed);
                     }
                 }
-                else if (ret == BthAdapterResult.Scanning)
+                else if (scanResult == BthAdapterResult.Scanning)
                 {
                     guidMsg = "ad_Zorro_occupy_title".LocalString();
                     msg = "ad_Zorro_occupy_detail".LocalString();
@@ -349,11 +349,11 @@ namespace GarroVik
 
             if (models.Count > 0)
             {
-                var bs = models.Values.ToList();
-                bs.Sort(AirSort.Instance.SortForBlueTooth);
+                var sortedDevices = models.Values.ToList();
+                sortedDevices.Sort(AirSort.Instance.SortForBlueTooth);
 
                 var tag = 0;
-                foreach (var model in bs)
+                foreach (var model in sortedDevices)
                 {
                     var title = model.DeviceName;
                     var addr = model.MacAddress;
@@ -363,8 +363,8 @@ namespace GarroVik
                     {
                         // The menu key carries the MAC address, so choosing an item rescans by
                         // both name and address.
-                        menu.AddItem(new tbNSMenuItem(title, (sender, e) => {   var mi = sender.ToObject<tbNSMenuItem>();
-                            connectBlueTooth(mi.Title, mi.MenuKey); }
+                        menu.AddItem(new tbNSMenuItem(title, (sender, e) => {   var menuItem = sender.ToObject<tbNSMenuItem>();
+                            connectBlueTooth(menuItem.Title, menuItem.MenuKey); }
                             , tag, addr));
                         tag++;
                     }
@@ -375,12 +375,12 @@ namespace GarroVik
             var btnFrame = btn.Frame;
             // The X expression reduces to btn.Frame.X. The menu is anchored at the button's left
             // edge, 6 points below its origin, converted to window coordinates.
-            var frame = btn.Superview.ConvertPointToView(new CGPoint(btn.Frame.X - btnFrame.Width + btn.Frame.Width,
+            var location = btn.Superview.ConvertPointToView(new CGPoint(btn.Frame.X - btnFrame.Width + btn.Frame.Width,
                 btn.Frame.Y - 6), null);
             
             // This window-bound event is built only so PopUpContextMenu has a location and a
             // window to attach to.
-            var evt = NSEvent.OtherEvent(NSEventType.ApplicationDefined, frame, 0, 0, (int)btn.Window.WindowNumber,
+            var evt = NSEvent.OtherEvent(NSEventType.ApplicationDefined, location, 0, 0, (int)btn.Window.WindowNumber,
                 btn.Window.GraphicsContext, 15, 0, 0);
 
             NSMenu.PopUpContextMenu(menu, evt, btn);
@@ -697,13 +697,13 @@ namespace GarroVik
         {
             get
             {
-                var d = _device;
-                if (d == null)
+                var device = _device;
+                if (device == null)
                 {
                     return false;
                 }
             
-                return d.IsPC();
+                return device.IsPC();
             }
         }
 
@@ -835,15 +835,14 @@ namespace GarroVik
             var btn = sender as NSButton;
             if (menu == null)
             {
-                var s = _device.MirrorObject.AllowsMicrophone ? "Microphone_Mute".LocalString() : "Microphone_Recevie_Sound".LocalString();
-                var a = _device.MirrorObject.AllowsMicrophone ? "disable" : "enable";
+                var titles = _device.MirrorObject.AllowsMicrophone ? "Microphone_Mute".LocalString() : "Microphone_Recevie_Sound".LocalString();
+                var keys = _device.MirrorObject.AllowsMicrophone ? "disable" : "enable";
                 // The titles and the actions are built as parallel lists. The "|-|" in titles and
                 // the "||" in actions keep the two lists aligned item by item.
-                s = s + "|-|" + ((AirConfig.Shares.AllowsMicrophone == false) ? "Microphone_Recevie_All".LocalString() : "Microphone_Disable_Mute_All".LocalString());
-                a = a + "||" + ((AirConfig.Shares.AllowsMicrophone == false) ? "enable_all" : "disable_all");
-                menu = WinHelper.CreatePopupMenu("btnPopup.menuitem", s, btnMicrophoneMoreMenuItem_Activated, -1, a);
+                titles = titles + "|-|" + ((AirConfig.Shares.AllowsMicrophone == false) ? "Microphone_Recevie_All".LocalString() : "Microphone_Disable_Mute_All".LocalString());
+                keys = keys + "||" + ((AirConfig.Shares.AllowsMicrophone == false) ? "enable_all" : "disable_all");
+                menu = WinHelper.CreatePopupMenu("btnPopup.menuitem", titles, btnMicrophoneMoreMenuItem_Activated, -1, keys);
             }
-            var frame = btn.Frame.Location;
             var evt = NSEvent.OtherEvent(NSEventType.ApplicationDefined,
                 new CGPoint(viewFullTools.Frame.Left + btnFullMicrophone.Frame.Left, viewFullTools.Frame.Top),
                 0, 0, (int)btn.Window.WindowNumber, btn.Window.GraphicsContext, 15, 0, 0);
