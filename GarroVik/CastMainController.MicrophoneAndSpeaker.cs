@@ -173,9 +173,9 @@ namespace GarroVik
 		{
 			TD.Shares.Collect (_device, AirModelKey.MainWindow, AirModelKey.ClickMicrophoneMore);
 
-			NSMenu td = null;
-			NSButton nsButton = sender as NSButton;
-			if (td == null) {
+			NSMenu menu = null;
+			NSButton button = sender as NSButton;
+			if (menu == null) {
 				string title;
 				string identifier;
 
@@ -188,14 +188,13 @@ namespace GarroVik
 				title += "|-|" + (AirConfig.Shares.AllowsMicrophone == false ? LocalizationExtensions.LocalString ("Microphone_Recevie_All") : LocalizationExtensions.LocalString ("Microphone_Disable_Mute_All"));
 				identifier += "||" + (AirConfig.Shares.AllowsMicrophone == false ? "enable_all" : "disable_all");
 
-				td = WinHelper.CreatePopupMenu ("btnPopup.menuitem", title, btnMicrophoneMoreMenuItem_Activated, -1, identifier);
+				menu = WinHelper.CreatePopupMenu ("btnPopup.menuitem", title, btnMicrophoneMoreMenuItem_Activated, -1, identifier);
 			}
-			CGPoint point = nsButton.Frame.Location;
-			CGSize p2 = nsButton.Window.Frame.Size;
+			CGPoint point = button.Frame.Location;
 			// A synthetic application-defined event anchors the popup 5 points below the button's
 			// origin, in window coordinates.
-			NSEvent nSEvent = NSEvent.OtherEvent (NSEventType.ApplicationDefined, new CGPoint (point.X, point.Y - 5), (NSEventModifierMask)0L, 0.0, nsButton.Window.WindowNumber, nsButton.Window.GraphicsContext, 15, (nint)0, (nint)0);
-			NSMenu.PopUpContextMenu (td, nSEvent, nsButton);
+			NSEvent evt = NSEvent.OtherEvent (NSEventType.ApplicationDefined, new CGPoint (point.X, point.Y - 5), (NSEventModifierMask)0L, 0.0, button.Window.WindowNumber, button.Window.GraphicsContext, 15, 0, 0);
+			NSMenu.PopUpContextMenu (menu, evt, button);
 		}
 
 		private void btnVoice_Activated (object sender, EventArgs e)
@@ -527,37 +526,35 @@ namespace GarroVik
 				lblConnectTip.SetAttribute (text, ThemeColor.BlackTextColor, ThemeFont.SystemFontOfSize (_cntPageTitleFontSize), NSLineBreakMode.ByWordWrapping, 4f, NSTextAlignment.Center, -1f, 0f);
 			}
 			lblConnectTip.SizeToFit ();
-			CGSize size_lblConnectTip;
-			size_lblConnectTip = lblConnectTip.Frame.Size;
+			CGSize tipSize;
 			var initSize = viewInit.Frame.Size;
 			// Labels wider than 320 points wrap into a box at most 320×150. Narrower labels keep
 			// their width and are fixed at a single line height of 18.
 			if (lblConnectTip.Frame.Width > 320) {
-				size_lblConnectTip = lblConnectTip.TextBounds (320, 150, 0).Size;
+				tipSize = lblConnectTip.TextBounds (320, 150, 0).Size;
 			} else {
-				size_lblConnectTip = new CGSize (lblConnectTip.Frame.Width, 18);
+				tipSize = new CGSize (lblConnectTip.Frame.Width, 18);
 			}
-			var loc = lblConnectTip.Frame.Location;
 			// The label and the icon are centred as one group, with the label shifted 20 to the
 			// right. For example, an initSize width of 400, a label of 200 and an icon of 16 give
 			// x = (400 − 216) / 2 + 20 = 112, and the icon sits at x 92.
-			var x = (initSize.Width - (size_lblConnectTip.Width + imgConnectTip.Frame.Width)) / 2 + 20;
-			loc = new CGPoint (x, lblConnectTip.Frame.Y).ToInt ();
-			lblConnectTip.Frame = new CGRect (loc, size_lblConnectTip);
-			imgConnectTip.SetFrameOrigin (new CGPoint (loc.X - 20, loc.Y + (size_lblConnectTip.Height - imgConnectTip.Frame.Height) / 2).ToInt ());
+			var x = (initSize.Width - (tipSize.Width + imgConnectTip.Frame.Width)) / 2 + 20;
+			var tipOrigin = new CGPoint (x, lblConnectTip.Frame.Y).ToInt ();
+			lblConnectTip.Frame = new CGRect (tipOrigin, tipSize);
+			imgConnectTip.SetFrameOrigin (new CGPoint (tipOrigin.X - 20, tipOrigin.Y + (tipSize.Height - imgConnectTip.Frame.Height) / 2).ToInt ());
 		}
 
 		private void inittbvDevices (AirDevice currDevice)
 		{
-			var tbve = tbvDevices.Delegate?.ToObject<tbTableViewDelegateForCastDevice> ();
-			if (tbve == null) {
-				tbve = new tbTableViewDelegateForCastDevice (tbvDevices, tbvDevices_SelectedDidChanged);
+			var tableDelegate = tbvDevices.Delegate?.ToObject<tbTableViewDelegateForCastDevice> ();
+			if (tableDelegate == null) {
+				tableDelegate = new tbTableViewDelegateForCastDevice (tbvDevices, tbvDevices_SelectedDidChanged);
 			}
 			// IsInitial is set while the data is reloaded and the selection restored, so the
 			// programmatic SelectRow is known to the delegate as not being a user choice.
-			tbve.IsInitial = true;
+			tableDelegate.IsInitial = true;
 			if (tbvDevices.Delegate == null) {
-				tbvDevices.Delegate = tbve;
+				tbvDevices.Delegate = tableDelegate;
 			}
 			_dsCastDevices = new TBTableViewDataSourceFoCastDevice () {
 				Items = airSocket.CastDevices.Where (aa => aa.MirrorObject.Status == SeldeVia.StatusEnum.Connected && aa.IsCastDevice).ToList ()
@@ -571,7 +568,7 @@ namespace GarroVik
 			if (index != -1) {
 				tbvDevices.SelectRow (index, false);
 			}
-			tbve.IsInitial = false;
+			tableDelegate.IsInitial = false;
 		}
 
 		private void tbvDevices_SelectedDidChanged (object sender, ShouldSelectRowEventArg e)
@@ -591,14 +588,14 @@ namespace GarroVik
 						currFullDevice.MirrorObject.DisplayWindow.ToObject<CastMainController> ().ExitFullScreen ();
 					}
 					currFullDevice = device;
-					var wf = device.MirrorObject.DisplayWindow.ToObject<CastMainController> ();
-					var view = wf.MainView;
+					var castWindow = device.MirrorObject.DisplayWindow.ToObject<CastMainController> ();
+					var view = castWindow.MainView;
 					// The chosen device's view is borrowed from its own window and placed below
 					// the device list, so the list stays on top.
 					Window.ContentView.AddSubview (view, NSWindowOrderingMode.Below, viewDevices);
 					view.Frame = new CGRect (CGPoint.Empty, Window.Frame.Size);
-					wf.IsFullScreen = true;
-					wf.SetFitSize (_isFitSize);
+					castWindow.IsFullScreen = true;
+					castWindow.SetFitSize (_isFitSize);
 				}
 			} catch (Exception ex) {
 				Log.Warning (ex, "", Array.Empty<object> ());
