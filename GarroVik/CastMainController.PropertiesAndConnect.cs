@@ -498,9 +498,9 @@ namespace GarroVik
 		void setButtonStyle(NSButton button, nfloat width, string title = "", float minWidth = 0, bool grayImage = false, int errorCode = 0)
 		{
 			nfloat buttonWidth = width == 0 ? button.Frame.Width : width;
-			var img = errorCode == 6 ? "Button_Normal_Green.png".LocalImage() : "btn_backbg.png".LocalImage();
-			var grayImg = errorCode == 6 ? "Button_Normal_Gray.png".LocalImage() : "btn_backbg_disable.png".LocalImage();
-			var color = errorCode == 6 ? ThemeColor.WhiteColor : ThemeColor.BlackTextColor;
+			var img = errorCode == (int)AirConnectError.cameraAccessFailed ? "Button_Normal_Green.png".LocalImage() : "btn_backbg.png".LocalImage();
+			var grayImg = errorCode == (int)AirConnectError.cameraAccessFailed ? "Button_Normal_Gray.png".LocalImage() : "btn_backbg_disable.png".LocalImage();
+			var color = errorCode == (int)AirConnectError.cameraAccessFailed ? ThemeColor.WhiteColor : ThemeColor.BlackTextColor;
 
 			if (title.IsNotEmpty())
 			{

@@ -221,7 +221,7 @@ namespace GarroVik
             // camera privacy settings.
             CloseWindow(true,true);
 
-            if(sender.ToObject<tbHanderButton>().ActionCode == 6){
+            if(sender.ToObject<tbHanderButton>().ActionCode == (int)AirConnectError.cameraAccessFailed){
                 AirHelper.OpenPrivacy_Camera();
             }
         }
