@@ -135,7 +135,7 @@ namespace GarroVik
 			viewFullTools.SetFrameSize(new CGSize(w, h));
 
 			var x = (nfloat)4;
-			var ii = 0;
+			var index = 0;
 			foreach (var button in btnList)
 			{
 				viewFullTools.AddSubview(button);
@@ -160,15 +160,15 @@ namespace GarroVik
 				{
 					// A separator advances x by a small gap only. It uses the spacing value when
 					// the separator is second in the list and 8 everywhere else.
-					x += ii == 1 ? _cntSelectedFontSize : 8;
+					x += index == 1 ? _cntSelectedFontSize : 8;
 				}
-				else if (ii < btnList.Count - 1)
+				else if (index < btnList.Count - 1)
 				{
 					// The gap before a separator differs from the gap between buttons. It is 4
 					// after the first item and 8 after any later one.
-					if (btnList[ii + 1].IsEqualOrSubclassOf<NSBox>())
+					if (btnList[index + 1].IsEqualOrSubclassOf<NSBox>())
 					{
-						x = button.Frame.Right + (ii == 0 ? 4 : 8);
+						x = button.Frame.Right + (index == 0 ? 4 : 8);
 					}
 					else
 					{
@@ -176,7 +176,7 @@ namespace GarroVik
 					}
 				}
 				// The last item (the close button) never advances x, so no trailing gap is added.
-				ii++;
+				index++;
 			}
 
 			_maxToolsSize = viewFullTools.Frame.Size;
@@ -478,17 +478,16 @@ namespace GarroVik
 			setbtnSelectUsbPlay(isUsbPlay,false);
 			setbtnSelectLivePlay(isLivePlay,false);
 
-			var frameSize = viewSelecter.Frame;
 			var startX = (nfloat)_cntSelectedFontSize;
-			var wid = (nfloat)24;
+			var buttonHeight = (nfloat)24;
 			var spaceX = (nfloat)6;
 
 			var y = btnSelectCastPlay.Frame.Y;
 
-			btnSelectCastPlay.ToObject<tbSpecialButton>().Frame = new CGRect(startX, btnSelectCastPlay.Frame.Y, btnSelectCastPlay.ToObject<tbSpecialButton>().ContentWidth, wid).ToInt();
-			btnSelectAirPlay.ToObject<tbSpecialButton>().Frame = new CGRect(btnSelectCastPlay.Frame.Right + spaceX, y, btnSelectAirPlay.ToObject<tbSpecialButton>().ContentWidth, wid).ToInt();
-			btnSelectUsbPlay.ToObject<tbSpecialButton>().Frame = new CGRect(btnSelectAirPlay.Frame.Right + spaceX, y, btnSelectUsbPlay.ToObject<tbSpecialButton>().ContentWidth, wid).ToInt();
-			btnSelectLivePlay.ToObject<tbSpecialButton>().Frame = new CGRect(btnSelectUsbPlay.Frame.Right + spaceX, y, btnSelectLivePlay.ToObject<tbSpecialButton>().ContentWidth, wid).ToInt();
+			btnSelectCastPlay.ToObject<tbSpecialButton>().Frame = new CGRect(startX, btnSelectCastPlay.Frame.Y, btnSelectCastPlay.ToObject<tbSpecialButton>().ContentWidth, buttonHeight).ToInt();
+			btnSelectAirPlay.ToObject<tbSpecialButton>().Frame = new CGRect(btnSelectCastPlay.Frame.Right + spaceX, y, btnSelectAirPlay.ToObject<tbSpecialButton>().ContentWidth, buttonHeight).ToInt();
+			btnSelectUsbPlay.ToObject<tbSpecialButton>().Frame = new CGRect(btnSelectAirPlay.Frame.Right + spaceX, y, btnSelectUsbPlay.ToObject<tbSpecialButton>().ContentWidth, buttonHeight).ToInt();
+			btnSelectLivePlay.ToObject<tbSpecialButton>().Frame = new CGRect(btnSelectUsbPlay.Frame.Right + spaceX, y, btnSelectLivePlay.ToObject<tbSpecialButton>().ContentWidth, buttonHeight).ToInt();
 		}
 
 		NSView currentSelecter
