@@ -213,7 +213,7 @@ namespace GarroVik
 				// only while the cursor is hidden and away from the edges.
 				if (!ble.MouseModeClick && ble.IsOver1340)
 				{
-					if (e.MouseEventType == 0 && !IsHideCursor)
+					if (e.MouseEventType == MouseEventTypeEnum.MouseDown && !IsHideCursor)
 					{
 						IsHideCursor = true;
 						ble.SendClear(true); //cursor clear
@@ -302,14 +302,14 @@ namespace GarroVik
 				}
 
 				var pt = converttoDeviceScreenPoint (e.Location);
-				var res = _device.MirrorObject.DeviceResolution;
+				var resolution = _device.MirrorObject.DeviceResolution;
 				e.Location = pt.ToInt ();
 				// Builds the second finger by mirroring the first point through the centre of the
 				// device resolution. Example: on 1080x1920 with center (540,960), point (300,500)
 				// becomes (780,1420), which gives a symmetric pinch.
 				if (e.HasOtherPoint)
 				{
-					var center = new CGPoint (res.Width / 2, res.Height / 2).ToInt ();
+					var center = new CGPoint (resolution.Width / 2, resolution.Height / 2).ToInt ();
 					nfloat x = pt.X, y = pt.Y;
 				
 					if (x < center.X)
@@ -482,9 +482,9 @@ namespace GarroVik
 			);
 			foreach (var item in new NSView[] { viewDevice1, viewDevice2, viewDevice3 })
 			{
-				var v = item.ToObject<WhiteView> ();
-				v.MLayerBackgroundImage = viewLayerImageTools;
-				v.MouseEnterOperate += usbDevice_MouseEnterIn;
+				var deviceView = item.ToObject<WhiteView> ();
+				deviceView.MLayerBackgroundImage = viewLayerImageTools;
+				deviceView.MouseEnterOperate += usbDevice_MouseEnterIn;
 			}
 			
 			btnBrokenGuid.Activated += btnBrokenGuid_Activated;
@@ -685,7 +685,7 @@ namespace GarroVik
 				return;
 			
 			TD.Shares.Collect (null, AirModelKey.ShareDesktop, AirModelKey.ClickShareHistory, "", FunctionSucceed.None);
-			var v = sender.ToObject<NSButton> ();
+			var button = sender.ToObject<NSButton> ();
 			// The history menu is created once and reused. Its single item hosts the history view,
 			// and later opens only reload its data.
 			if (_showHistoryMenu == null)
@@ -696,9 +696,9 @@ namespace GarroVik
 					// When the menu closes, the first item's view is told to UpdateMark(true).
 					if ((s1 as NSMenu).Items.Length != 0)
 					{
-						var v2 = _showHistoryMenu.Items [0].View.ToObject<CastShareHistory> ();
-						if (v2 != null)
-							v2.Controller.UpdateMark (true);
+						var historyView = _showHistoryMenu.Items [0].View.ToObject<CastShareHistory> ();
+						if (historyView != null)
+							historyView.Controller.UpdateMark (true);
 					}
 				};
 				
@@ -730,12 +730,12 @@ namespace GarroVik
 			var view = _showHistoryMenu.Items [0].View;
 			view.ToObject<CastShareHistory> ().Controller.ReloadData (AirConfig.Shares.GetShareCodes ());
 			var frame = view.Frame;
-			var sframe = v.Superview.Frame;
+			var sframe = button.Superview.Frame;
 			// The popup is centred horizontally on the button's superview, shifted 23 points
 			// right, and placed 5 points below its top Y. The values are rounded to integers.
 			var pt = new CGPoint (sframe.Left + sframe.Width / 2 - frame.Width / 2 + 23, sframe.Y - 5).ToInt ();
 			var mouseEvent = NSEvent.OtherEvent (NSEventType.ApplicationDefined, pt, 0, 0,
-				                 v.Window.WindowNumber, v.Window.GraphicsContext, 15, 0, 0);
+				                 button.Window.WindowNumber, button.Window.GraphicsContext, 15, 0, 0);
 			NSMenu.PopUpContextMenu (_showHistoryMenu, mouseEvent, btnShowShareCodeHistory);
 		}
         
