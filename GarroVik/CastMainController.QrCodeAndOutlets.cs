@@ -40,8 +40,8 @@ namespace GarroVik
                 txtAirPlayService.AutomaticDataDetectionEnabled = true;
                 txtAirPlayService.SetParagraphStyle(4.0f, NSTextAlignment.Center, null, null, _cntNormalFontSize, true);
 
-                var dr = new TBTextViewDelegate(txtAirPlayService);
-                dr.CustomLinkAction += delegate (object sender, CustomLinkActionEventArgs e)
+                var textViewDelegate = new TBTextViewDelegate(txtAirPlayService);
+                textViewDelegate.CustomLinkAction += delegate (object sender, CustomLinkActionEventArgs e)
                 {
                     if (e.CellNode.Key.Compare("link"))
                     {
@@ -91,25 +91,25 @@ namespace GarroVik
                 imgAirPlayService.Image = NSImage.LocalImage("cast_airplaystatus_close.tiff");
             }
 
-            var t = txtAirPlayService.ToObject<tbTextView>();
+            var textView = txtAirPlayService.ToObject<tbTextView>();
             var scrollView = txtAirPlayService.Superview.Superview as NSScrollView;
 
             // The text is first measured at unbounded width. Only when it would exceed the panel
             // width minus a 100-point allowance for the icon and margins is it measured again,
             // wrapped to that width.
-            var size = t.GetContentSize(tbTextView.FLT_MAX);
+            var size = textView.GetContentSize(tbTextView.FLT_MAX);
             var frame = viewAirPlay.Frame;
             if (size.Width > frame.Width - 100)
             {
-                size = t.GetContentSize(frame.Width - 100);
+                size = textView.GetContentSize(frame.Width - 100);
             }
 
-            t.AllowsDrawInsertionPoint = false;
+            textView.AllowsDrawInsertionPoint = false;
 
             // Six extra points keep the text from wrapping inside the scroll view. The view is
             // centred horizontally, 20 points from the bottom.
             scrollView.SetFrameSize(new CGSize(size.Width + 6, size.Height).ToInt());
-            t.FitHeight();
+            textView.FitHeight();
             scrollView.SetFrameOrigin(new CGPoint((frame.Width - size.Width) / 2, 20).ToInt());
 
             frame = scrollView.Frame;
@@ -564,20 +564,20 @@ namespace GarroVik
 
         void showExitControlTip(bool isInitial = false)
         {
-            var subitem = viewExitControlTip.ToObject<WhiteView>();
+            var tipView = viewExitControlTip.ToObject<WhiteView>();
             if (isInitial)
             {
-                subitem.BackgroundColor = ThemeColor.ExitControlTipColor;
-                subitem.CornerRadius = 4.0f;
+                tipView.BackgroundColor = ThemeColor.ExitControlTipColor;
+                tipView.CornerRadius = 4.0f;
             }
             else
             {
                 var rt = displayImageView.Frame;
-                displayImageView.AddSubview(subitem);
+                displayImageView.AddSubview(tipView);
 
                 nfloat height = 50;
                 nfloat margin = 12;
-                subitem.Frame = new CGRect(margin, rt.Height - height - margin, rt.Width - margin * 2, height);
+                tipView.Frame = new CGRect(margin, rt.Height - height - margin, rt.Width - margin * 2, height);
 
                 setlblExitControlTip();
 
