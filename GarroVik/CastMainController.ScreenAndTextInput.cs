@@ -142,7 +142,7 @@ namespace GarroVik
 			// sides are compared against the rotated view.
 			var isPortrait = RealRotation == ScreenRotationEnum.Normal || RealRotation == ScreenRotationEnum.Flipped;
 			// Full screen reserves one point for the top menu.
-			nfloat topMenuHeightInWindow = (nfloat) (_isFullScreen ? 1 : 0);
+			nfloat topMenuHeightInWindow = _isFullScreen ? 1 : 0;
 			nfloat statusHeight = 0;
 			nfloat titleHeigt = 0;
 
@@ -244,11 +244,11 @@ namespace GarroVik
 					if (!_isFullScreen)
 					{
 						if(scaleWidth != themainFrame.Width || scaleHeight != themainFrame.Height){
-							CGRect themainFrame1 = new CGRect (CGPoint.Empty, new CGSize (scaleWidth, scaleHeight));
+							CGRect scaledFrame = new CGRect (CGPoint.Empty, new CGSize (scaleWidth, scaleHeight));
 
 							// After resizing the window, the real frame is read back because
 							// setWindowFrame may not apply the exact size requested.
-							setWindowFrame (themainFrame1, CGSize.Empty, false, "showviewScreenshot", 0f, 0f, false);
+							setWindowFrame (scaledFrame, CGSize.Empty, false, "showviewScreenshot", 0f, 0f, false);
 							themainFrame = this.viewMain.Frame;
 							scaleWidth = themainFrame.Width;
 							scaleHeight = themainFrame.Height;
@@ -258,16 +258,16 @@ namespace GarroVik
 				rtCanvas.Width = scaleWidth;
 				rtCanvas.Height = scaleHeight;
 				
-				marginTop = ((nfloat)themainFrame.Height - rtCanvas.Height) / 2;
-				marginLeft = ((nfloat)themainFrame.Width - rtCanvas.Width) / 2;
+				marginTop = (themainFrame.Height - rtCanvas.Height) / 2;
+				marginLeft = (themainFrame.Width - rtCanvas.Width) / 2;
 				
 				viewScreenshot.Frame = new CGRect (CGPoint.Empty, themainFrame.Size);
                 themainFrame = viewScreenshot.Frame;
 				
 				// The margins are computed again after viewScreenshot takes the main frame, so the
 				// image is centered in that frame.
-				marginTop = ((nfloat)themainFrame.Height - rtCanvas.Height) / 2;
-				marginLeft = ((nfloat)themainFrame.Width - rtCanvas.Width) / 2;
+				marginTop = (themainFrame.Height - rtCanvas.Height) / 2;
+				marginLeft = (themainFrame.Width - rtCanvas.Width) / 2;
 				
 				displayImageView.Frame = new CGRect (marginLeft, marginTop, scaleWidth, scaleHeight).ToInt();
 
@@ -550,46 +550,46 @@ namespace GarroVik
             if (e.EventMask == NSEventMask.KeyDown && txt.Length == 0)
             {
                 var isShiftKeyPressed = (e.EventArg.ModifierFlags & NSEventModifierMask.ShiftKeyMask) == NSEventModifierMask.ShiftKeyMask;
-                var keyCode = (Keys) 0;
-                var txtContent = "";
+                var keyCode = Keys.None;
+                var imeText = "";
                 switch (e.EventArg.KeyCode)
                 {
                     case 36:
                     case 0x4C: //小键盘Enter
                         keyCode = Keys.Enter;
-                        txtContent = "A\n";
+                        imeText = "A\n";
                         break;
                     case 51: //已转换delete
 					case 117: //脚下fn + delete
                         keyCode = Keys.Back;
-                        txtContent = e.EventArg.KeyCode == 51 ? "B1" : "D1";
+                        imeText = e.EventArg.KeyCode == 51 ? "B1" : "D1";
                         break;
                     case 53: //已转换 Escape
                         keyCode = Keys.Escape;
                         break;
                     case 115: //Home
                         keyCode = Keys.Home;
-                        txtContent = "MH1";
+                        imeText = "MH1";
                         break;
 					case 119: //End
                         keyCode = Keys.End;
-                        txtContent = "ME1";
+                        imeText = "ME1";
                         break;
                     case 123: //快捷方向键
                         keyCode = Keys.Left;
-                        txtContent = "ML1";
+                        imeText = "ML1";
                         break;
                     case 124:
                         keyCode = Keys.Right;
-                        txtContent = "MR1";
+                        imeText = "MR1";
                         break;
                     case 125:
                         keyCode = Keys.Down;
-                        txtContent = "MD1";
+                        imeText = "MD1";
                         break;
                     case 126:
                         keyCode = Keys.Up;
-                        txtContent = "MU1";
+                        imeText = "MU1";
                         break;
                 }
                 if (_device.BluetoothDevice?.IsConnected == true && _device.IsAndroid())
@@ -610,9 +610,9 @@ namespace GarroVik
                             }
                         }
                     }
-                    else if(_device.IsCastPlay && txtContent.IsNotEmpty() && _device.MirrorObject.ImeStatusOn)
+                    else if(_device.IsCastPlay && imeText.IsNotEmpty() && _device.MirrorObject.ImeStatusOn)
                     {
-                        airSocket.CastClient.PipeWebSocket.SendRemoteSupportImeText(_device.RS_Key, txtContent);
+                        airSocket.CastClient.PipeWebSocket.SendRemoteSupportImeText(_device.RS_Key, imeText);
                     }
                 }
             }
@@ -630,13 +630,13 @@ namespace GarroVik
 
 						// Cast sessions prefix typed text with "A", the same prefix the Enter
 						// mapping uses.
-						var txt1 = _device.IsUsbPlay ? txt : "A" + txt;
+						var sendText = _device.IsUsbPlay ? txt : "A" + txt;
 						if (_device.IsUsbPlay) {
-							_device.BluetoothDevice.SendKeyboard (EventKeyboard.Down, new BluetoothKeyboardEventArgs (txt1));
+							_device.BluetoothDevice.SendKeyboard (EventKeyboard.Down, new BluetoothKeyboardEventArgs (sendText));
 						}
 						else {
 							if (_device.MirrorObject.ImeStatusOn && _device.IsCastPlay) {
-								airSocket.CastClient.PipeWebSocket.SendRemoteSupportImeText (_device.RS_Key, txt1);
+								airSocket.CastClient.PipeWebSocket.SendRemoteSupportImeText (_device.RS_Key, sendText);
 							}
 						}
 					}
@@ -742,37 +742,37 @@ namespace GarroVik
 		private CGPoint converttoDeviceScreenPoint (CGPoint locationPoint)
 		{
 			// A null target view converts from window coordinates.
-			var point0 = displayImageView.ConvertPointFromView (locationPoint, null);
-			var point1 = CGPoint.Empty;
+			var viewPoint = displayImageView.ConvertPointFromView (locationPoint, null);
+			var devicePoint = CGPoint.Empty;
 			
 			var displayRect = displayImageView.Frame;
 			var ratation = RealRotation;
-			var poX = _device.MirrorObject.DeviceResolution.Width;
-			var poY = _device.MirrorObject.DeviceResolution.Height;
+			var deviceWidth = _device.MirrorObject.DeviceResolution.Width;
+			var deviceHeight = _device.MirrorObject.DeviceResolution.Height;
 			switch (ratation) {
 			case ScreenRotationEnum.Normal:
 				// AppKit's Y axis points up, so Y is inverted. For example, view 400x800, device
 				// 1080x2340 and point (200,200) give (540, 1755).
-				point1.X = poX * (point0.X / displayRect.Width);
-				point1.Y = poY - poY * (point0.Y / displayRect.Height);
+				devicePoint.X = deviceWidth * (viewPoint.X / displayRect.Width);
+				devicePoint.Y = deviceHeight - deviceHeight * (viewPoint.Y / displayRect.Height);
 				
 				break;
 			case ScreenRotationEnum.Right:
 				// For sideways rotations the view's vertical axis maps to the device X axis.
-				point1.X = poX * (point0.Y / displayRect.Height);
-				point1.Y = poY * (point0.X / displayRect.Width);
+				devicePoint.X = deviceWidth * (viewPoint.Y / displayRect.Height);
+				devicePoint.Y = deviceHeight * (viewPoint.X / displayRect.Width);
 				break;
 			case ScreenRotationEnum.Flipped:
-				point1.X = poX - poX * (point0.X / displayRect.Width);
-				point1.Y = poY * (point0.Y / displayRect.Height);
+				devicePoint.X = deviceWidth - deviceWidth * (viewPoint.X / displayRect.Width);
+				devicePoint.Y = deviceHeight * (viewPoint.Y / displayRect.Height);
 				break;
 			case ScreenRotationEnum.Left:
-				point1.X = poX - poX * (point0.Y / displayRect.Height);
-				point1.Y = poY - poY * (point0.X / displayRect.Width);
+				devicePoint.X = deviceWidth - deviceWidth * (viewPoint.Y / displayRect.Height);
+				devicePoint.Y = deviceHeight - deviceHeight * (viewPoint.X / displayRect.Width);
 				break;
 			}
 			
-			return point1;
+			return devicePoint;
 		}
 
 	    private CGRect converttoDeviceScreenRect(CGPoint locationPoint, bool convertPoint = true, bool isAndroid = false)
