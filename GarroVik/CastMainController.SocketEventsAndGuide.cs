@@ -503,12 +503,11 @@ namespace GarroVik
                 nfloat cntTextHeight = 0;
                 nfloat cntTextX = 0;
                 nfloat cntTextY = 0;
-                nfloat cntImgWidth = 300f;
                 nfloat cntImgHeight = 378f;
                 nfloat cntTextPanddingHeight = 24f;
                 nfloat cnyTextSplitHeight = _cntSelectedFontSize;
-                nfloat btnWidth = 50f;
-                nfloat chkWidth = 18f;
+                nfloat okButtonHeight = 50f;
+                nfloat optionHeight = 18f;
                 // The content width is the guide width minus 100, capped at 380. For example, a
                 // 400-wide view gives 300, and a 600-wide view gives 380.
                 nfloat imgWidth = viewCtrlGuid.Frame.Width - 100;
@@ -535,7 +534,7 @@ namespace GarroVik
                                      imgCtrlGuid2.Frame.Height + cntTextPanddingHeight + lblCtrlGuidDescript3.Frame.Height + cnyTextSplitHeight +
                                      imgCtrlGuid3.Frame.Height;
 
-                    nfloat offset = (hadBtnOk ? btnWidth : 0) + (hadGuidNotShow ? chkWidth : 0) + (hadBtnNoBluetooth ? chkWidth : 0);
+                    nfloat offset = (hadBtnOk ? okButtonHeight : 0) + (hadGuidNotShow ? optionHeight : 0) + (hadBtnNoBluetooth ? optionHeight : 0);
                     cntTextHeight += offset;
 
                     if (cntTextHeight > (viewCtrlGuid.Frame.Height - _cntGuidTextSplitWidth))
@@ -571,7 +570,7 @@ namespace GarroVik
                     nfloat cntTextBetweenHeight = cntImgHeight + cntTextPanddingHeight;
                     // Reserved space: 50 for the OK button, plus 18 each for the checkbox and the
                     // no-Bluetooth button when they are shown.
-                    nfloat buttonHeight = (hadBtnOk ? btnWidth : 0) + (hadGuidNotShow ? chkWidth : 0) + (hadBtnNoBluetooth ? chkWidth : 0);
+                    nfloat buttonHeight = (hadBtnOk ? okButtonHeight : 0) + (hadGuidNotShow ? optionHeight : 0) + (hadBtnNoBluetooth ? optionHeight : 0);
                     cntTextHeight = textHeight + cntTextBetweenHeight + buttonHeight;
                     if (cntTextHeight > (viewCtrlGuid.Frame.Height - _cntGuidTextSplitWidth))
                     {
