@@ -108,54 +108,54 @@ namespace GarroVik
                 // Every NSButton and NSBox is detached first, including the ones this call will
                 // not show, so views dropped from the list disappear. Image views and other
                 // subviews stay put.
-                foreach(var v in viewTools.Subviews)
+                foreach(var view in viewTools.Subviews)
                 {
-                    if(v.IsEqualOrSubclassOf<NSButton>())
+                    if(view.IsEqualOrSubclassOf<NSButton>())
                     {
-                        v.RemoveFromSuperview();
+                        view.RemoveFromSuperview();
                     }
-                    else if(v.IsEqualOrSubclassOf<NSBox>())
+                    else if(view.IsEqualOrSubclassOf<NSBox>())
                     {
-                        v.RemoveFromSuperview();
+                        view.RemoveFromSuperview();
                     }
                 }
                 for (int i = 0; i < views.Count;i++ )
                 {
-                    NSView v = views[i];
+                    NSView view = views[i];
 
                     // Each view is centered horizontally in the toolbar using its own width.
-                    x = (viewTools.Frame.Width - v.Frame.Width) / 2;
+                    x = (viewTools.Frame.Width - view.Frame.Width) / 2;
 
-                    viewTools.AddSubview(v);
-                    CGRect frame = v.Frame;
+                    viewTools.AddSubview(view);
+                    CGRect frame = view.Frame;
                     // The view's top edge goes at the running y, since its origin is y minus its
                     // height.
-                    v.Frame = new CGRect(x, y - frame.Height, frame.Width, frame.Height).ToInt();
-                    if (v == btnVoice)
+                    view.Frame = new CGRect(x, y - frame.Height, frame.Width, frame.Height).ToInt();
+                    if (view == btnVoice)
                     {
                         // The "more" arrow overlaps the right edge of its button by 5 points and
                         // is centered vertically on it. It is not in the list, so it has to be
                         // added here each time.
                         viewTools.AddSubview(btnVoiceMore);
                         frame = btnVoiceMore.Frame;
-                        btnVoiceMore.Frame = new CGRect(v.Frame.Right - 5, v.Frame.Top + (v.Frame.Height - frame.Height)/2, frame.Width, frame.Height).ToInt();
-                    }else if(v == btnMicrophone)
+                        btnVoiceMore.Frame = new CGRect(view.Frame.Right - 5, view.Frame.Top + (view.Frame.Height - frame.Height)/2, frame.Width, frame.Height).ToInt();
+                    }else if(view == btnMicrophone)
                     {
                         viewTools.AddSubview(btnMicrophoneMore);
                         frame = btnMicrophoneMore.Frame;
-                        btnMicrophoneMore.Frame = new CGRect(v.Frame.Right - 5, v.Frame.Top + (v.Frame.Height - frame.Height) / 2, frame.Width, frame.Height).ToInt();
+                        btnMicrophoneMore.Frame = new CGRect(view.Frame.Right - 5, view.Frame.Top + (view.Frame.Height - frame.Height) / 2, frame.Width, frame.Height).ToInt();
 
                     }
                     // Gaps next to a separator use the tighter 8-point spacing, both before and
                     // after the NSBox. Other gaps use the font size, so with a 14-point font the
                     // buttons sit 14 apart and a separator sits 8 from its neighbours.
-                    if ((i + 1) < views.Count && views[i + 1].IsEqualOrSubclassOf<NSBox>() || v.IsEqualOrSubclassOf<NSBox>())
+                    if ((i + 1) < views.Count && views[i + 1].IsEqualOrSubclassOf<NSBox>() || view.IsEqualOrSubclassOf<NSBox>())
                     {
-                        y = v.Frame.Top - smallSpacing;
+                        y = view.Frame.Top - smallSpacing;
                     }
                     else
                     {
-                        y = v.Frame.Top - minSpacing;
+                        y = view.Frame.Top - minSpacing;
                     }
                 }
                 // In windowed mode with controls shown, a window too short for the whole toolbar
@@ -387,8 +387,8 @@ namespace GarroVik
             nfloat width = 0;
             nfloat height = 20;
             nfloat y = 10;
-            NSImage nsimage = imageName.LocalImage();
-            if (!nsimage.IsValid())
+            NSImage image = imageName.LocalImage();
+            if (!image.IsValid())
             {
                 return;
             }
@@ -409,7 +409,7 @@ namespace GarroVik
             btnLogin.Frame = new CGRect((maxWidth - width) / 2, y, width, height).ToInt();
             // The image is nine-part stretched to the final frame, so it must be applied after the
             // frame is set.
-            btnLogin.Image = nsimage.GetNinePartImage(btnLogin.Frame, "10,10,10,10");
+            btnLogin.Image = image.GetNinePartImage(btnLogin.Frame, "10,10,10,10");
             btnLogin.SetTextColor(textColor, false);
 
             btnLogin.NeedsDisplay = true;
@@ -442,14 +442,14 @@ namespace GarroVik
         }
 
         private void setbtnLogout(){
-            tbSpecialButton b = btnLogout as tbSpecialButton;
-            b.AllowMouseDownBackground = false;
-            b.AllowMouseHoverBackground = false;
-            b.MouseHoverImage = ResourcesHelper.GetImage("cast_exit_full_hover.png");
-            b.MouseExitImage = ResourcesHelper.GetImage("cast_exit_full.png");
-            b.DisabledImage = "cast_exit_full_disable.png".LocalImage();
-            b.ToolTip = LocalizationExtensions.LocalString("cast_pc_logout");
-            b.NeedsDisplay = true;
+            tbSpecialButton button = btnLogout as tbSpecialButton;
+            button.AllowMouseDownBackground = false;
+            button.AllowMouseHoverBackground = false;
+            button.MouseHoverImage = ResourcesHelper.GetImage("cast_exit_full_hover.png");
+            button.MouseExitImage = ResourcesHelper.GetImage("cast_exit_full.png");
+            button.DisabledImage = "cast_exit_full_disable.png".LocalImage();
+            button.ToolTip = LocalizationExtensions.LocalString("cast_pc_logout");
+            button.NeedsDisplay = true;
         }
 
         void setviewUser(){
@@ -554,33 +554,33 @@ namespace GarroVik
                     ThreadManager.Shares.Start("disable_all",
                                                delegate
                                                {
-                                                   foreach (AirDevice d in airSocket.CastDevices)
+                                                   foreach (AirDevice device in airSocket.CastDevices)
                                                    {
-                                                       bool isCurr = d.Equals(_device, false);
+                                                       bool isCurrentDevice = device.Equals(_device, false);
                                                        // Only devices that are casting and connected are
                                                        // changed; the guide tip is shown only around the
                                                        // current device's request.
-                                                       if (d.IsCastPlay &&
-                                                           d.MirrorObject.Status == StatusEnum.Connected)
+                                                       if (device.IsCastPlay &&
+                                                           device.MirrorObject.Status == StatusEnum.Connected)
                                                        {
-                                                            if(isCurr)
+                                                            if(isCurrentDevice)
                                                                 BeginInvokeOnMainThread(() => showGuidTip("btnVoiceMoreMenuItem_Activated", viewScreenshot));
 
-                                                           int r = airSocket.CastClient.PipeWebSocket.SendRemoteSupportMicStatus(0, d.RS_Key);
+                                                           int result = airSocket.CastClient.PipeWebSocket.SendRemoteSupportMicStatus(0, device.RS_Key);
                                                            // If the window is closing, the loop stops at once
                                                            // and the remaining devices keep their old speaker
                                                            // state.
                                                            if (_isWillClose)
                                                                return;
                                                            
-                                                           if(isCurr)
+                                                           if(isCurrentDevice)
                                                                 hideNormalGuid("VoiceMore.disable_all");
                                                            // Local state changes and listeners are notified
                                                            // only when the remote side reports 1.
-                                                           if (r == 1)
+                                                           if (result == 1)
                                                            {
-                                                               d.MirrorObject.SetSpeaker(false);
-                                                               airSocket.OnCallBack(AirMsgType.SetSpeaker, "fromWindow", d);
+                                                               device.MirrorObject.SetSpeaker(false);
+                                                               airSocket.OnCallBack(AirMsgType.SetSpeaker, "fromWindow", device);
                                                            }
                                                        }
                                                    }
@@ -605,28 +605,28 @@ namespace GarroVik
                     ThreadManager.Shares.Start("enable_all",
                                                delegate
                                                {
-                                                   foreach (AirDevice d in airSocket.CastDevices)
+                                                   foreach (AirDevice device in airSocket.CastDevices)
                                                    {
-                                                       bool isCurr = d.Equals(_device, false);
-                                                       if (d.IsCastPlay &&
-                                                           d.MirrorObject.Status == StatusEnum.Connected)
+                                                       bool isCurrentDevice = device.Equals(_device, false);
+                                                       if (device.IsCastPlay &&
+                                                           device.MirrorObject.Status == StatusEnum.Connected)
                                                        {
-                                                            if(isCurr)
+                                                            if(isCurrentDevice)
                                                                 BeginInvokeOnMainThread(() => showGuidTip("btnVoiceMoreMenuItem_Activated", viewScreenshot));
-                                                           int r = airSocket.CastClient.PipeWebSocket.SendRemoteSupportMicStatus(1, d.RS_Key);
+                                                           int result = airSocket.CastClient.PipeWebSocket.SendRemoteSupportMicStatus(1, device.RS_Key);
                                                            if (_isWillClose)
                                                                return;
                                                            
-                                                           if(isCurr)
+                                                           if(isCurrentDevice)
                                                                 hideNormalGuid("VoiceMore.enable_all");
-                                                           if (r == 1)
+                                                           if (result == 1)
                                                            {
-                                                               d.MirrorObject.SetSpeaker(true);
-                                                               airSocket.OnCallBack(AirMsgType.SetSpeaker, "fromWindow", d);
+                                                               device.MirrorObject.SetSpeaker(true);
+                                                               airSocket.OnCallBack(AirMsgType.SetSpeaker, "fromWindow", device);
                                                            }
-                                                           else if (d.Equals(_device, false))
+                                                           else if (device.Equals(_device, false))
                                                            {
-                                                               airSocket.OnCallBack(AirMsgType.SetSpeakerEnableStatus, "fromWindow", d, "", r);
+                                                               airSocket.OnCallBack(AirMsgType.SetSpeakerEnableStatus, "fromWindow", device, "", result);
                                                            }
                                                        }
                                                    }
@@ -671,18 +671,18 @@ namespace GarroVik
             {
             // A zero timer selects the special controller and any other value selects the normal
             // one. Any tip already shown by that controller is hidden first.
-            GuidTipController tc = showTimer == 0 ? guidSpecial : guidNormal;
-            tc.HideTip($"showGuidTip.{fromModule}");
-            var style = new GuidTextStyle() { Text = title };
-            var style1 = new GuidTextStyle() { Text = descripText, TextAlignment = NSTextAlignment.Center };
+            GuidTipController guidController = showTimer == 0 ? guidSpecial : guidNormal;
+            guidController.HideTip($"showGuidTip.{fromModule}");
+            var titleStyle = new GuidTextStyle() { Text = title };
+            var descriptionStyle = new GuidTextStyle() { Text = descripText, TextAlignment = NSTextAlignment.Center };
 
             // Closable tips get a zero timer so they stay until closed, and they also get a close
             // button.
-            tc.ShowTip(subView, style, style1, imageName, displaySize, imageSize, 6,
+            guidController.ShowTip(subView, titleStyle, descriptionStyle, imageName, displaySize, imageSize, 6,
                 allowClose ? 0 : showTimer, action, null,
                 allowClose? GuidTipStyleEnum.LeftWhiteStyle | GuidTipStyleEnum.ShowCloseButton : GuidTipStyleEnum.LeftWhiteStyle,
                 showDisplayTimer, fillSuperView, belowView);
-            return tc.View;
+            return guidController.View;
         }
         #endregion
     }
