@@ -25,9 +25,9 @@ namespace GarroVik
             {
                 // Scales the source by _screenZoomScale and snaps to whole pixels. For example, a
                 // 100x200 image at scale 2 gives a 200x400 draw rect.
-                var size = new CGRect(CGPoint.Empty, new CGSize(image.Size.Width * _screenZoomScale, image.Size.Height * _screenZoomScale)).ToInt();
+                var drawRect = new CGRect(CGPoint.Empty, new CGSize(image.Size.Width * _screenZoomScale, image.Size.Height * _screenZoomScale)).ToInt();
                 var angle = 0f;
-                var cgSize = size;
+                var canvasRect = drawRect;
 
                 switch (rotation)
                 {
@@ -35,7 +35,7 @@ namespace GarroVik
                         angle = 90;
                         // A quarter turn swaps width and height, so a 200x400 frame needs a
                         // 400x200 canvas.
-                        cgSize = new CGRect(0, 0, size.Height, size.Width);
+                        canvasRect = new CGRect(0, 0, drawRect.Height, drawRect.Width);
                         break;
                     case ScreenRotationEnum.ReversePortrait:
                         // A half turn keeps the canvas size. Only the draw direction changes.
@@ -43,24 +43,24 @@ namespace GarroVik
                         break;
                     case ScreenRotationEnum.ReverseLandScape:
                         angle = -90;
-                        cgSize = new CGRect(0, 0, size.Height, size.Width);
+                        canvasRect = new CGRect(0, 0, drawRect.Height, drawRect.Width);
                         break;
                 }
-                newImage = new NSImage(cgSize.Size);
+                newImage = new NSImage(canvasRect.Size);
                 // Centers the unrotated draw rect on the canvas. For a 200x400 image on a 400x200
                 // canvas this gives X=100 and Y=-100, so the rotation about the center lands it
                 // exactly inside.
-                size.X = (cgSize.X + cgSize.Width) / 2 - size.Width / 2;
-                size.Y = (cgSize.Y + cgSize.Height) / 2 - size.Height / 2;
+                drawRect.X = (canvasRect.X + canvasRect.Width) / 2 - drawRect.Width / 2;
+                drawRect.Y = (canvasRect.Y + canvasRect.Height) / 2 - drawRect.Height / 2;
 
                 using (NSAffineTransform transform = new NSAffineTransform())
                 {
                     // Rotates about the canvas center by translating there, rotating, then
                     // translating back. Without the first translate the image would swing around
                     // the bottom-left origin and leave the canvas.
-                    transform.Translate(cgSize.Width / 2, cgSize.Height / 2);
+                    transform.Translate(canvasRect.Width / 2, canvasRect.Height / 2);
                     transform.RotateByDegrees(angle);
-                    transform.Translate(-1 * cgSize.Width / 2, -1 * cgSize.Height / 2);
+                    transform.Translate(-1 * canvasRect.Width / 2, -1 * canvasRect.Height / 2);
 
                     newImage.LockFocus();
                     // The transform must be concatenated after LockFocus, because it applies to
@@ -68,7 +68,7 @@ namespace GarroVik
                     transform.Concat();
                     // An empty source rect draws the whole image. Copy replaces the canvas pixels
                     // rather than blending them.
-                    image.DrawInRect(size, CGRect.Empty, NSCompositingOperation.Copy, 1.0f);
+                    image.DrawInRect(drawRect, CGRect.Empty, NSCompositingOperation.Copy, 1.0f);
                     newImage.UnlockFocus();
                 }
 
@@ -588,12 +588,12 @@ namespace GarroVik
                 {
                     // Reloading clears the selection, so the selected row is saved and restored
                     // afterward. This assumes the new device was appended after it.
-                    var tmp = tbvDevices.SelectedRow;
+                    var selectedRow = tbvDevices.SelectedRow;
                     tbvDevices.ReloadData();
 
-                    if (tmp != -1)
+                    if (selectedRow != -1)
                     {
-                        tbvDevices.SelectRow(tmp, false);
+                        tbvDevices.SelectRow(selectedRow, false);
                     }
                 });
             }
@@ -642,9 +642,9 @@ namespace GarroVik
             var btn = btnStopShareDesktop.ToObject<tbButton>();
 
             btn.ToRedStyle("Cast_PCcast_Stop_Btn".LocalString(), 30, 0, 76, 136);
-            var size = btn.Superview.Frame;
-            var btnInfo = btn.Frame;
-            btn.Frame = new CGRect((size.Width - btnInfo.Width) / 2, btnInfo.Y, btnInfo.Width, btnInfo.Height).ToInt();
+            var superFrame = btn.Superview.Frame;
+            var btnFrame = btn.Frame;
+            btn.Frame = new CGRect((superFrame.Width - btnFrame.Width) / 2, btnFrame.Y, btnFrame.Width, btnFrame.Height).ToInt();
         }
 
         #endregion
@@ -799,9 +799,9 @@ namespace GarroVik
             // here.
             if (e.Value != null && _device.MirrorObject.HasTriedControl)
             {
-                var jsonString = e.Value.ToObject<JsonObject>();
-                var code = (AddonStatusEnum)jsonString.GetInt("code");
-                var gestureMode = jsonString.GetInt("gesture_mode");
+                var json = e.Value.ToObject<JsonObject>();
+                var code = (AddonStatusEnum)json.GetInt("code");
+                var gestureMode = json.GetInt("gesture_mode");
 
                 // Every code is recorded, including out-of-range ones, before validation.
                 TD.Shares.Collect(_device, AirModelKey.MainWindow, AirModelKey.AddOnControlState, ((int)code).ToString());
@@ -944,7 +944,6 @@ namespace GarroVik
             if (e.Value != null)
             {
                 var code = e.Value.ToObject<int>();
-                var isRes = e.Type;
                 switch (code)
                 {
                     // Only code 1 shows an alert. Every other microphone code is ignored.
@@ -975,26 +974,26 @@ namespace GarroVik
             if (e.Value != null)
             {
                 var code = e.Value.ToObject<int>();
-                string tmpStr;
+                string message;
                 switch (code)
                 {
                     case -1:
-                        tmpStr = "Microphone_Other_Device_Disabled".LocalString();
+                        message = "Microphone_Other_Device_Disabled".LocalString();
                         break;
                     case -2:
-                        tmpStr = "common_microphone_sync_without_hardware".LocalString();
+                        message = "common_microphone_sync_without_hardware".LocalString();
                         break;
                     case -3:
-                        tmpStr = "common_microphone_sync_unsupport".LocalString();
+                        message = "common_microphone_sync_unsupport".LocalString();
                         break;
                     // Any code other than -1 to -3, including 0 and positive values, is shown as a
                     // sync failure.
                     default:
-                        tmpStr = "Cast_Sync_Fail".LocalString();
+                        message = "Cast_Sync_Fail".LocalString();
                         break;
                 }
 
-                showGuidInfo(tmpStr, 3, _device?.IsPC() ?? false);
+                showGuidInfo(message, 3, _device?.IsPC() ?? false);
             }
         }
         #endregion
