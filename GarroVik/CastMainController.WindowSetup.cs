@@ -218,7 +218,7 @@ namespace GarroVik
                 }
                 if(state)
                     setTipAlpha(true);
-                NSView sv = superView ?? viewMain;
+                NSView parentView = superView ?? viewMain;
                 //更改折叠按钮的图片
                 setbtnShowToolsState(state);
                 if (!isFullScreen) {
@@ -228,8 +228,8 @@ namespace GarroVik
                     // Removed first so the next check always re-adds the panel above
                     // viewScreenshot, keeping it on top.
                     viewFullTools.RemoveFromSuperview();
-                    if (viewFullTools.Superview == null || viewFullTools.Superview != sv) {
-                        sv.AddSubview(viewFullTools, NSWindowOrderingMode.Above, viewScreenshot);
+                    if (viewFullTools.Superview == null || viewFullTools.Superview != parentView) {
+                        parentView.AddSubview(viewFullTools, NSWindowOrderingMode.Above, viewScreenshot);
                     }
                     // The crop badge is added once, pinned 6 px from the screenshot's origin.
                     if (viewFullCrop.Superview == null) {
@@ -237,13 +237,12 @@ namespace GarroVik
                         viewFullCrop.SetFrameOrigin(new CGPoint(6, 6));
                     }
                     //让左下角的折叠按钮位置固定
-                    CGRect rtSupViewFrame = sv.Frame;
-                    CGPoint originalPoint = CGPoint.Empty;
+                    CGRect rtSupViewFrame = parentView.Frame;
                     // The panel is anchored by its right edge: x = parent width - panel width + 6,
                     // so collapsing and expanding keep the fold button in place. Example: parent
                     // 1440, expanded width 400 gives x = 1046.
                     CGSize newSize = state ? _maxToolsSize : _minToolsSize;
-                    originalPoint = new CGPoint((rtSupViewFrame.Width - newSize.Width + 6), rtSupViewFrame.Height - viewFullTools.Frame.Height - 4);
+                    CGPoint originalPoint = new CGPoint((rtSupViewFrame.Width - newSize.Width + 6), rtSupViewFrame.Height - viewFullTools.Frame.Height - 4);
                     if (isAnimator) {
                         WinHelper.AnimatorView(() => {
                             viewFullTools.Animator.Frame = new CGRect(originalPoint, newSize);
@@ -278,9 +277,9 @@ namespace GarroVik
                 CGSize size = new CGSize(237, 86 + height);
                 // The nine-part insets keep the bubble's corners and arrow unstretched while it
                 // grows.
-                NSImage ningImage = NSImage.LocalImage("pic_popbg.png").GetNinePartImage(new CGRect(CGPoint.Empty, size), "l=40,t=40,r=80,b=30");
+                NSImage backgroundImage = NSImage.LocalImage("pic_popbg.png").GetNinePartImage(new CGRect(CGPoint.Empty, size), "l=40,t=40,r=80,b=30");
                 CGRect rtWindow = viewScreenshot.Frame;
-                imgFullPopTip.Image = ningImage;
+                imgFullPopTip.Image = backgroundImage;
                 imgFullPopTip.Frame = new CGRect(rtWindow.Width - size.Width - 60, 135, size.Width, size.Height);
                 size = new CGSize(200, height + 20);
                 lblFullPopTip.Frame = new CGRect(rtWindow.Width - size.Width - 70, imgFullPopTip.Frame.Y + (imgFullPopTip.Frame.Height - size.Height) / 2, size.Width, size.Height).ToInt();
