@@ -39,7 +39,7 @@ namespace GarroVik
                     {
                         var device = usbdevices[i];
                         var item = new NSMenuItem();
-                        var dv = new tbDeviceMenuItemView(device, item)
+                        var itemView = new tbDeviceMenuItemView(device, item)
                         {
                             MenuItemViews = itemViews ,
                             HoverImage = device.IsiOS()? NSImage_Extension.LocalImage("cast_apple_menuon.png") : NSImage_Extension.LocalImage("cast_android_menuon.png"),
@@ -53,7 +53,7 @@ namespace GarroVik
                         // The handler reads the device back from the sender view instead of
                         // capturing the loop variable, and it skips the connect when that view has
                         // no device.
-                        dv.StateChanged += delegate (object s1, EventArgs e1)
+                        itemView.StateChanged += delegate (object s1, EventArgs e1)
                         {
                             tbDeviceMenuItemView mv = s1 as tbDeviceMenuItemView;
                             if (mv.Device != null)
@@ -63,15 +63,15 @@ namespace GarroVik
                         };
                         // Tracks the widest label text so that every item can later be given one
                         // common width.
-                        if (maxLength < dv.TextLength)
+                        if (maxLength < itemView.TextLength)
                         {
-                            maxLength = dv.TextLength;
+                            maxLength = itemView.TextLength;
                         }
-                        itemViews.Add(dv);
+                        itemViews.Add(itemView);
                         // This 160-point width is temporary; the loop after the items are built
                         // resizes every view to the common width.
-                        dv.SetFrameSize(new CGSize(160f, CommonSetting.CustomizedMenuItemHeight));
-                        item.View = dv;
+                        itemView.SetFrameSize(new CGSize(160f, CommonSetting.CustomizedMenuItemHeight));
+                        item.View = itemView;
 
                         item.Tag = tag;
                         _popupMoreDevices.AddItem(item);
