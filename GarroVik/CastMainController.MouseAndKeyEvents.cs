@@ -85,20 +85,20 @@ namespace GarroVik
 				if (oX != 0 || oY != 0)
 				{
 					bValid = false;
-					var p2base = displayImageView.ConvertPointToBase (p2image);
-					var p2img2 = Window.ConvertBaseToScreen (p2base);
+					var basePoint = displayImageView.ConvertPointToBase (p2image);
+					var screenPoint = Window.ConvertBaseToScreen (basePoint);
 					
 					// Converts to top-left-origin screen coordinates by flipping Y against the
 					// screen height. In full screen the image frame X is added on top.
-					p2img2 = new CGPoint ((_isFullScreen ? displayFrame.X : 0) + p2img2.X, Window.Screen.Frame.Height - p2img2.Y);
+					screenPoint = new CGPoint ((_isFullScreen ? displayFrame.X : 0) + screenPoint.X, Window.Screen.Frame.Height - screenPoint.Y);
 					
-					moveScreenCursor (p2img2);
+					moveScreenCursor (screenPoint);
 					
 					// The device point is taken from the clamped view point, so the phone cursor
 					// follows the same inward jump as the host cursor.
-					var pt2 = converttoDeviceScreenRect (p2image, !_isFullScreen, false);
+					var deviceRect = converttoDeviceScreenRect (p2image, !_isFullScreen, false);
 					
-					_device.BluetoothDevice.SetPoint (pt2.Location, true);
+					_device.BluetoothDevice.SetPoint (deviceRect.Location, true);
 				}
 			}
 			
