@@ -467,13 +467,13 @@ namespace GarroVik
                         // The button is 20 points wider than its title and never narrower than
                         // 280. For example, a 150-point title gives 280, and a 300-point title
                         // gives 320.
-                        nfloat cx = btnCtrlOk.AttributedTitle.Size.Width + 20;
-                        if (cx < 280)
+                        nfloat okButtonWidth = btnCtrlOk.AttributedTitle.Size.Width + 20;
+                        if (okButtonWidth < 280)
                         {
-                            cx = 280;
+                            okButtonWidth = 280;
                         }
-                        btnCtrlOk.SetFrameSize(new CGSize(cx, 38).ToInt());
-                        setbtnCtrlOk(cx);
+                        btnCtrlOk.SetFrameSize(new CGSize(okButtonWidth, 38).ToInt());
+                        setbtnCtrlOk(okButtonWidth);
                         btnCtrlOk.SetTextColor(ThemeColor.WhiteColor);
                     }
 
