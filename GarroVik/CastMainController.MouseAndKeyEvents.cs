@@ -64,7 +64,7 @@ namespace GarroVik
 				{
 					// When not in full screen, the left jump target is 146 instead of 100.
 					// Example: X=10 in windowed mode becomes 146.
-					p2image.X = 100 + (_isFullScreen ? 0 : 46);
+					p2image.X = 100 + (_isFullScreen ? 0 : _cntToolbarWidth);
 				}
 				else if (p2image.X >= sizes.Width - distance)
 				{
