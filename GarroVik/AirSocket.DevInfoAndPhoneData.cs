@@ -35,7 +35,7 @@ namespace GarroVik
 		public bool SendDevInfoRequest(AirDevice dev, int intExpire)
 		{
 			// With no signed-in user there is nothing to send, and this still reports success.
-			if (Yr7Yw0IgB33 == null || Yr7Yw0IgB33.IsEmpty)
+			if (user == null || user.IsEmpty)
 			{
 				return true;
 			}
@@ -52,7 +52,7 @@ namespace GarroVik
 				},
 				{
 					GForce2BMV.TrBgOFDKJ3V(40716),
-					Yr7Yw0IgB33?.AccountId ?? ""
+					user?.AccountId ?? ""
 				},
 				{
 					GForce2BMV.TrBgOFDKJ3V(40740),
@@ -70,7 +70,7 @@ namespace GarroVik
 		/// </summary>
 		public void PushPCInfo()
 		{
-			if (Yr7Yw0IgB33 == null || Yr7Yw0IgB33.IsEmpty)
+			if (user == null || user.IsEmpty)
 			{
 				return;
 			}
@@ -92,7 +92,7 @@ namespace GarroVik
 					},
 					{
 						GForce2BMV.TrBgOFDKJ3V(40716),
-						Yr7Yw0IgB33?.AccountId ?? ""
+						user?.AccountId ?? ""
 					}
 				};
 				JObject value = new JObject
@@ -112,21 +112,21 @@ namespace GarroVik
 				};
 				string text = string.Format(AirSetting.UrlPushToDevice, new object[7]
 				{
-					AirSetting.UrlPostNoPrivate(Yr7Yw0IgB33?.AccountId ?? ""),
+					AirSetting.UrlPostNoPrivate(user?.AccountId ?? ""),
 					AirConfig.Shares.AppType,
-					Yr7Yw0IgB33?.AccountId ?? "",
+					user?.AccountId ?? "",
 					GForce2BMV.TrBgOFDKJ3V(304826),
 					WebHelper.Shares.UrlEncode(value.ToString()),
 					GForce2BMV.TrBgOFDKJ3V(40514),
-					PushVerify(Yr7Yw0IgB33?.AccountId ?? "")
+					PushVerify(user?.AccountId ?? "")
 				});
 				text = WebHelper.Shares.AppendBasicInfoToUrl(text, bAddToken: true, bAddCountry: true);
 				// The push request and the update request are independent; if the first throws,
 				// the second is skipped.
-				WebHelper.Shares.GetString(text, EdRYwg3DnBA);
-				string url = string.Format(AirSetting.UrlUpdatePC, bJ7Yw56LVF0, Common.GetMacAddress(), Common.GetIPAddress(), AirFileServer.FILE_SERVER_PORT);
+				WebHelper.Shares.GetString(text, strTimeSession);
+				string url = string.Format(AirSetting.UrlUpdatePC, strDeviceID, Common.GetMacAddress(), Common.GetIPAddress(), AirFileServer.FILE_SERVER_PORT);
 				url = WebHelper.Shares.AppendBasicInfoToUrl(url, bAddToken: true, bAddCountry: true);
-				WebHelper.Shares.GetString(url, EdRYwg3DnBA);
+				WebHelper.Shares.GetString(url, strTimeSession);
 			}
 			catch (Exception exception)
 			{
@@ -307,19 +307,19 @@ namespace GarroVik
 						// the command, so replies from concurrent requests to the same device do
 						// not mix.
 						string key = dev.DeviceID + text2;
-						fTQYwXn3MJj[key] = new ManualResetEvent(initialState: false);
-						fTQYwXn3MJj[key].Reset();
+						dic[key] = new ManualResetEvent(initialState: false);
+						dic[key].Reset();
 						// The wait is in milliseconds, so the default 30 second WAN timeout
 						// becomes 30000. A signal with no stored reply leaves the result empty.
 						// A reply already stored for the key is taken without waiting.
-						if ((QMyYwSPWpIY.ContainsKey(key) || fTQYwXn3MJj[key].WaitOne(inWanTimeOut * 1000)) && QMyYwSPWpIY.ContainsKey(key))
+						if ((autoRegeistDic.ContainsKey(key) || dic[key].WaitOne(inWanTimeOut * 1000)) && autoRegeistDic.ContainsKey(key))
 						{
-							empty = QMyYwSPWpIY[key];
-							QMyYwSPWpIY.Remove(key);
+							empty = autoRegeistDic[key];
+							autoRegeistDic.Remove(key);
 						}
 						// The handle is removed whether or not the wait succeeded, so a late reply
 						// finds no waiter for this key.
-						fTQYwXn3MJj.Remove(key);
+						dic.Remove(key);
 					}
 					// The ping sent during token recovery passes ignoreVerify7bb so that it
 					// returns without starting another recovery.
@@ -461,8 +461,8 @@ namespace GarroVik
 		/// </summary>
 		static AirSocket()
 		{
-			Pa9YwB4ANEw = null;
-			s4XYwbrL5tD = new object();
+			shares = null;
+			lock_obj = new object();
 		}
 	}
 }

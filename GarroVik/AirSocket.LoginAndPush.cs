@@ -28,7 +28,7 @@ namespace GarroVik
 
             // Callers that queued on the lock re-check here. If another caller got a new token in
             // the last 20 seconds, they return true instead of refreshing again.
-            lock (ljPYwq1lppe)
+            lock (refreshJTokenLock)
             {
                 //if update in 20s
                 if (DateTimeHelper.CurrentUnixSeconds - AirConfig.Shares.MainToken.LastTokenTime <= 20)
@@ -90,8 +90,8 @@ namespace GarroVik
         /// </summary>
         public void Login(string acct, string pwd, bool useToken, bool useThread = true)
         {
-            this.dVUYwyNgbkp = acct;
-            this.WqYYwiTvF4e = pwd;
+            this.txtAccount = acct;
+            this.txtPassword = pwd;
 
             if (useThread)
             {
@@ -145,10 +145,10 @@ namespace GarroVik
                                          { "pid",           task.Pid                            },
                                          { "type",          "transfer_text"                     },
                                          { "transfer_text", task.Body                           },
-                                         { "account_id",    Yr7Yw0IgB33?.AccountId   ?? ""      },
+                                         { "account_id",    user?.AccountId   ?? ""      },
                                          { "mobile_model",  AirHelper.Device_Type               },
                                          { "transfer_from", (int)task.TransferFrom              },
-                                         { "mobile_alias",  Yr7Yw0IgB33?.NickName    ?? ""      }
+                                         { "mobile_alias",  user?.NickName    ?? ""      }
                                      };
 
                 JObject objMakeData = new JObject { { "do_notification", "1" } };
@@ -187,7 +187,7 @@ namespace GarroVik
                                                { "computer_name",  SeldeVia.Common.GetComputerName() },
                                                { "ip_address",     SeldeVia.Common.GetIPAddress() },
                                                { "file_port",       AirFileServer.FILE_SERVER_PORT },
-                                               { "account_id",     Yr7Yw0IgB33?.AccountId  ?? ""    }
+                                               { "account_id",     user?.AccountId  ?? ""    }
                                          };
 
             Newtonsoft.Json.Linq.JObject objNoticeData = new Newtonsoft.Json.Linq.JObject {
@@ -210,7 +210,7 @@ namespace GarroVik
         /// </summary>
         private string BuildPushUrl(AirDevice device, int expire, PushTypeEnum pushType, string action, string tmpData)
         {
-            string deviceId = this.bJ7Yw56LVF0;
+            string deviceId = this.strDeviceID;
             bool isAndriod = true;
             if (device != null)
             {
@@ -224,7 +224,7 @@ namespace GarroVik
             
             string deviceKey   = AirHelper.GetPhonePushKey(deviceId, isAndriod);
             string sTcpPushKey = GetPushKey();
-            string url1        = string.Format(AirSetting.UrlPost(Yr7Yw0IgB33?.AccountId ?? "", out _, out _), deviceId);
+            string url1        = string.Format(AirSetting.UrlPost(user?.AccountId ?? "", out _, out _), deviceId);
 
             string url = string.Format(Transform.Words[160612],
                                        url1,
@@ -234,7 +234,7 @@ namespace GarroVik
                                        Transform.Words[40776],
                                        Transform.Words[39938],
                                        expire,
-                                       this.EdRYwg3DnBA,
+                                       this.strTimeSession,
                                        device?.PubKeyMd5     ?? "",
                                        WebHelper.Shares.UrlEncode(sTcpPushKey));
 
@@ -418,7 +418,7 @@ namespace GarroVik
             {
                 JObject request = new Newtonsoft.Json.Linq.JObject {
 											{ "request_action", "send_app_msg"                   },
-                                            { "device",         this.bJ7Yw56LVF0                 },
+                                            { "device",         this.strDeviceID                 },
                                             { "msg_b",          message                          },
                                             { "mobile_version", SeldeVia.Common.GetSoftVersion() },
                                             { "msg_time",       DateTimeHelper.CurrentUnixMilliseconds.ToString() }
@@ -442,7 +442,7 @@ namespace GarroVik
             Newtonsoft.Json.Linq.JObject request =
                 new Newtonsoft.Json.Linq.JObject {
                     { "request_action",  "send_app_msg"                      },
-                    { "device",          Yr7Yw0IgB33?.AccountId    ?? ""     },
+                    { "device",          user?.AccountId    ?? ""     },
                     { "msg_b",           message                             },
                     { "mobile_version",  SeldeVia.Common.GetSoftVersion() },
                     { "msg_time",        DateTimeHelper.CurrentUnixMilliseconds }
@@ -598,7 +598,7 @@ namespace GarroVik
         public bool SendWakeupCmd(AirDevice dev, int intExpire, string fromWhere = "")
         {
             // With no user info, this reports success without sending anything.
-            if (this.Yr7Yw0IgB33 == null)
+            if (this.user == null)
             {
                 return true;
             }
@@ -611,7 +611,7 @@ namespace GarroVik
             Newtonsoft.Json.Linq.JObject objNoticeData = new Newtonsoft.Json.Linq.JObject {
                                            { "wakeup", 1 },
                                            { "pid",    strPid },
-                                           { "device", this.bJ7Yw56LVF0 }
+                                           { "device", this.strDeviceID }
                                        };
             // Wake-ups are sent unencrypted through GCM, so DoPushToPhone also records the
             // device's wake-up status.

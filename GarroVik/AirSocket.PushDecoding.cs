@@ -79,8 +79,8 @@ namespace GarroVik
                 {
                     // The latest message id is kept both on this instance and in the shared config
                     // whenever it is present, even if the message is otherwise not handled.
-                    iPcYwfuhdhQ = dic.GetLong(uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(132058));
-                    AirConfig.Shares.LatestPushMid = iPcYwfuhdhQ;
+                    latestPushMid = dic.GetLong(uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(132058));
+                    AirConfig.Shares.LatestPushMid = latestPushMid;
                 }
 
                 // A message carrying this key is handed off whole and handled no further. The
@@ -112,7 +112,7 @@ namespace GarroVik
                 if (json.IsNotEmpty())
                 {
                     json = json.Replace(uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(42224), "");
-                    LKcYwegU3MC = true;
+                    isHeartBeatSuccess = true;
                 }
 
                 // A message that equals this fixed value after stripping is dropped before any
@@ -139,17 +139,17 @@ namespace GarroVik
 
         private void NewRequestToAdd(string strheader, string strDid)
         {
-            if (QMyYwSPWpIY != null)
+            if (autoRegeistDic != null)
             {
-                QMyYwSPWpIY[strheader] = strDid;
+                autoRegeistDic[strheader] = strDid;
             }
         }
 
         private void CheckResetEvent(string strheader)
         {
-            if (fTQYwXn3MJj.ContainsKey(strheader))
+            if (dic.ContainsKey(strheader))
             {
-                fTQYwXn3MJj[strheader].Set();
+                dic[strheader].Set();
             }
         }
 
@@ -639,7 +639,7 @@ namespace GarroVik
                 // wait for the lock is already turned away by the check above.
                 PushConnectState = AirPushConnectState.ReConnecting;
                 Log.Information(uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(348626), fromModule);
-                lock (nGNYFLkFCbZ)
+                lock (restartListenLock)
                 {
                     try
                     {
@@ -650,7 +650,7 @@ namespace GarroVik
                         {
                             // With no signed-in account there is nothing to reconnect for. Leaving
                             // the loop here is the only exit besides a successful connection.
-                            if (Yr7Yw0IgB33 == null || Yr7Yw0IgB33.AccountId.IsEmpty())
+                            if (user == null || user.AccountId.IsEmpty())
                             {
                                 break;
                             }
@@ -661,14 +661,14 @@ namespace GarroVik
                             StopPushListen();
                             // This counter is never reset in the code shown. Each pass therefore
                             // lengthens the delay computed by GetServerInterval.
-                            khmYwwVmj2x++;
-                            h43YFYpXZK7 = true;
+                            pushRetryCount++;
+                            isFromReconnect = true;
                             Log.Information(uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(348700), new object[]
                             {
-                                khmYwwVmj2x,
+                                pushRetryCount,
                                 fromModule
                             });
-                            SeldeVia.Utility.WaitSeconds(GetServerInterval(khmYwwVmj2x), uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(348804));
+                            SeldeVia.Utility.WaitSeconds(GetServerInterval(pushRetryCount), uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(348804));
                             // The push and post URLs are reset before every attempt, so the new
                             // socket is started against freshly chosen addresses.
                             AirSetting.ResetPushAndPostUrl();
@@ -684,11 +684,11 @@ namespace GarroVik
                             // This blocks for up to the connecting timeout, given in seconds and
                             // converted to milliseconds, so the loop condition sees the outcome of
                             // this attempt.
-                            AirWatch.StartWait(PhJYwJhwQmb.ConnectingTimeout * 1000, uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(344488));
+                            AirWatch.StartWait(pushSetting.ConnectingTimeout * 1000, uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(344488));
                             // The equality check means the failure notice is raised once, on
                             // exactly the BatchRetryCount-th attempt, and not again on later
                             // attempts.
-                            if (khmYwwVmj2x == PhJYwJhwQmb.BatchRetryCount)
+                            if (pushRetryCount == pushSetting.BatchRetryCount)
                             {
                                 if (!AirConfig.Shares.NotShowPushFailure)
                                 {
@@ -736,9 +736,9 @@ namespace GarroVik
         {
             get
             {
-                // The getter reads the backing field rFRYwdb6yf8 directly, while the setter writes
+                // The getter reads the backing field pushConnectState directly, while the setter writes
                 // through PushConnectState.
-                return rFRYwdb6yf8 == AirPushConnectState.Connected;
+                return pushConnectState == AirPushConnectState.Connected;
             }
             set
             {
@@ -772,9 +772,9 @@ namespace GarroVik
 
         private void CloseWebSocket()
         {
-            if (wArYwnADwpV != null)
+            if (webSocket != null)
             {
-                ftWYwhDU3Ca(wArYwnADwpV, uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(349104));
+                ftWYwhDU3Ca(webSocket, uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(349104));
             }
         }
 
@@ -791,7 +791,7 @@ namespace GarroVik
 
         private int GetServerInterval(int everyTimeTryCount)
         {
-            int maxTimeCout = PhJYwJhwQmb.CnnInterval;
+            int maxTimeCout = pushSetting.CnnInterval;
             // The delay grows linearly with the attempt count, plus a random jitter. With
             // CnnInterval 10 and attempt 3 the wait lies between 30 and 48, in the unit that
             // WaitSeconds expects.
