@@ -104,13 +104,13 @@ namespace GarroVik
                     AirThreadName.LoginThread,
                     delegate
                     {
-                        this.rdnYeElZZBc(acct, pwd, useToken);
+                        this.DoLogin(acct, pwd, useToken);
                     },
                     null);
             }
             else
             {
-                this.rdnYeElZZBc(acct, pwd, useToken);
+                this.DoLogin(acct, pwd, useToken);
             }
         }
 
@@ -229,7 +229,7 @@ namespace GarroVik
             string url = string.Format(Transform.Words[160612],
                                        url1,
                                        WebHelper.Shares.UrlEncode(deviceKey),
-                                       kwVYwLxpaVv(deviceKey),
+                                       PushVerify(deviceKey),
                                        action,
                                        Transform.Words[40776],
                                        Transform.Words[39938],
@@ -478,7 +478,7 @@ namespace GarroVik
                                            deviceId,refresh,
                                            url, 
                                            expire, 
-                                           kwVYwLxpaVv(deviceId),
+                                           PushVerify(deviceId),
                                            action);
 
             if (!string.IsNullOrEmpty(tmpData))

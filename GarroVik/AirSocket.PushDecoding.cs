@@ -87,7 +87,7 @@ namespace GarroVik
                 // check below is skipped for it.
                 if (dic.ContainsKey(uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(304868)))
                 {
-                    dRIYedPvhrJ(dic);
+                    RecvConfig(dic);
                     return;
                 }
 
@@ -172,7 +172,7 @@ namespace GarroVik
                     {
                         if (device != null)
                         {
-                            ldYYei4cd4t(device);
+                            SendPCInfo(device);
                         }
                     }
                     else if (msgType == uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(340504) || msgType == uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(40890))
@@ -181,7 +181,7 @@ namespace GarroVik
                         // missing, the message is dropped.
                         if (device != null && dic.ContainsKey(uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(59610)))
                         {
-                            C2WYeCaxaVr(device, dic, false, msgType);
+                            RecvDevInfo(device, dic, false, msgType);
                         }
                     }
                     else if (msgType == uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(347366))
@@ -192,10 +192,10 @@ namespace GarroVik
                             {
                                 // The same handler as above runs with the third argument true. The
                                 // follow-up call then runs even when the payload key is missing.
-                                C2WYeCaxaVr(device, dic, true, msgType);
+                                RecvDevInfo(device, dic, true, msgType);
                             }
 
-                            ldYYei4cd4t(device);
+                            SendPCInfo(device);
                         }
                     }
                     else if (msgType == uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(47512))
@@ -244,7 +244,7 @@ namespace GarroVik
                     }
                     else if (msgType == uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(347422))
                     {
-                        ubPYeO8X3KR();
+                        GetUserInfo();
                     }
                     else if (msgType == uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(41048))
                     {
@@ -538,7 +538,7 @@ namespace GarroVik
             if (dic.ContainsKey(uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(348264)) && dic.GetBool(uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(348264)))
             {
                 AirSetting.ResetPushAndPostUrl();
-                ThreadManager.Shares.Start(uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(348288), new ThreadStart(MM3YwEcvZet), null, ThreadPriority.Normal);
+                ThreadManager.Shares.Start(uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(348288), new ThreadStart(RestartPushListenSilently4), null, ThreadPriority.Normal);
             }
         }
 
@@ -774,7 +774,7 @@ namespace GarroVik
         {
             if (webSocket != null)
             {
-                ftWYwhDU3Ca(webSocket, uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(349104));
+                DisposeWebSocket(webSocket, uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(349104));
             }
         }
 
