@@ -316,8 +316,8 @@ namespace SeldeVia
                     return IntPtr.Zero;
                 case string text:
                     return StringToCFString(text);
-                case bool flag:
-                    return CFRetain(Marshal.ReadIntPtr(NativeLibrary.GetExport(Library, flag ? "kCFBooleanTrue" : "kCFBooleanFalse")));
+                case bool boolean:
+                    return CFRetain(Marshal.ReadIntPtr(NativeLibrary.GetExport(Library, boolean ? "kCFBooleanTrue" : "kCFBooleanFalse")));
                 case float:
                 case double:
                 case decimal:

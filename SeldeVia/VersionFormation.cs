@@ -17,20 +17,20 @@ namespace SeldeVia
                 if (arrVersion != null)
                 {
 
-                    int num = arrVersion.Length;
-                    if (num >= 1)
+                    int partCount = arrVersion.Length;
+                    if (partCount >= 1)
                     {
                         lngVersion += Convert.ToInt64(filterString(arrVersion[0])) * 1000000000000;
                     }
-                    if (num >= 2)
+                    if (partCount >= 2)
                     {
                         lngVersion += Convert.ToInt64(filterString(arrVersion[1])) * 100000000;
                     }
-                    if (num >= 3)
+                    if (partCount >= 3)
                     {
                         lngVersion += Convert.ToInt64(filterString(arrVersion[2])) * 10000;
                     }
-                    if (num >= 4)
+                    if (partCount >= 4)
                     {
                         lngVersion += Convert.ToInt64(filterString(arrVersion[3]));
                     }
