@@ -2315,7 +2315,7 @@ public class iPhoneDevice : AirDeviceBase
 	/// </summary>
 	public string[] OperationGetFiles(nint afcHandle, string strPath, bool includeDirectory)
 	{
-		List<string> list = new List<string>();
+		List<string> files = new List<string>();
 		nint path = IntPtr.Zero;
 		try
 		{
@@ -2332,7 +2332,7 @@ public class iPhoneDevice : AirDeviceBase
 				CoreFoundation.CFRelease(path);
 			}
 		}
-		return list.ToArray();
+		return files.ToArray();
 	}
 
 	public long OperationFileSize(nint afcHandle, string strPath)
@@ -2811,27 +2811,27 @@ public class iPhoneDevice : AirDeviceBase
 
 	public bool OperationDownFromPhone(nint afcHandle, string fileOnPhone, string fileOnPC)
 	{
-		List<string> list = null;
-		return OperationDownFromPhone(afcHandle, fileOnPhone, fileOnPC, null, ref list);
+		List<string> downloadedFiles = null;
+		return OperationDownFromPhone(afcHandle, fileOnPhone, fileOnPC, null, ref downloadedFiles);
 	}
 
 	public bool OperationDownFromPhone(nint afcHandle, string fileOnPhone, string fileOnPC, DataTransferEventHandler progressCallback)
 	{
-		List<string> list = null;
-		return OperationDownFromPhone(afcHandle, fileOnPhone, fileOnPC, progressCallback, ref list);
+		List<string> downloadedFiles = null;
+		return OperationDownFromPhone(afcHandle, fileOnPhone, fileOnPC, progressCallback, ref downloadedFiles);
 	}
 
-	public bool OperationDownFromPhone(nint afcHandle, string fileOnPhone, string fileOnPC, DataTransferEventHandler progressCallback, ref List<string> list)
+	public bool OperationDownFromPhone(nint afcHandle, string fileOnPhone, string fileOnPC, DataTransferEventHandler progressCallback, ref List<string> downloadedFiles)
 	{
 		bool cancel = false;
-		return DownFromPhoneRecursive(afcHandle, fileOnPhone, fileOnPC, progressCallback, ref list, ref cancel);
+		return DownFromPhoneRecursive(afcHandle, fileOnPhone, fileOnPC, progressCallback, ref downloadedFiles, ref cancel);
 	}
 
 	/// <summary>
 	/// Downloads a device file or tree. Any existing local file at the target is deleted first, and
 	/// failure to delete returns false.
 	/// </summary>
-	private bool DownFromPhoneRecursive(nint afcHandle, string fileOnPhone, string fileOnPC, DataTransferEventHandler progressCallback, ref List<string> list, ref bool cancel)
+	private bool DownFromPhoneRecursive(nint afcHandle, string fileOnPhone, string fileOnPC, DataTransferEventHandler progressCallback, ref List<string> downloadedFiles, ref bool cancel)
 	{
 		if (File.Exists(fileOnPC))
 		{
@@ -2981,9 +2981,9 @@ public class iPhoneDevice : AirDeviceBase
 			{
 				progressCallback(dataTransferEventArgs);
 			}
-			if (result && list != null)
+			if (result && downloadedFiles != null)
 			{
-				list.Add(fileOnPC);
+				downloadedFiles.Add(fileOnPC);
 			}
 		}
 		else
@@ -2992,16 +2992,16 @@ public class iPhoneDevice : AirDeviceBase
 			{
 				Directory.CreateDirectory(fileOnPC);
 			}
-			if (list != null)
+			if (downloadedFiles != null)
 			{
-				list.Add(fileOnPC);
+				downloadedFiles.Add(fileOnPC);
 			}
 			string dirPathOnPC = fileOnPC + Path.DirectorySeparatorChar.ToString();
 			// OperationGetFiles returns no entries, so this loop only runs when it yields names.
 			string[] files = OperationGetFiles(afcHandle, fileOnPhone, true);
 			foreach (string file in files)
 			{
-				if (!DownFromPhoneRecursive(afcHandle, fileOnPhone.TrimEnd('/'.ToString().ToCharArray()) + StringTable.Get(22786) + file, dirPathOnPC, progressCallback, ref list, ref cancel))
+				if (!DownFromPhoneRecursive(afcHandle, fileOnPhone.TrimEnd('/'.ToString().ToCharArray()) + StringTable.Get(22786) + file, dirPathOnPC, progressCallback, ref downloadedFiles, ref cancel))
 				{
 					result = false;
 				}

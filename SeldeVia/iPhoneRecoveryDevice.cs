@@ -26,7 +26,7 @@ namespace SeldeVia
 		{
 			get
 			{
-				object obj = null;
+				object options = null;
 				try
 				{
 					// Returns null when the call yields no pointer or throws; the exception is
@@ -34,14 +34,14 @@ namespace SeldeVia
 					IntPtr modePtr = AMRecoveryMode.AMRecoveryModeDeviceCopyParameters(_device, IntPtr.Zero, IntPtr.Zero);
 					if (modePtr != IntPtr.Zero)
 					{
-						obj = CoreFoundation.ManagedTypeFromCFType(modePtr);
+						options = CoreFoundation.ManagedTypeFromCFType(modePtr);
 					}
 				}
 				catch (Exception ex)
 				{
 					Common.LogException(ex.ToString(), "iPhoneRecoveryDevice::AuthlnstallPreflightOptions");
 				}
-				return obj;
+				return options;
 			}
 		}
 
