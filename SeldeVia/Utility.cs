@@ -259,17 +259,17 @@ namespace SeldeVia
             bool IsUTF8 = true;    //编码是否为UTF8   
             bool isUTF8_3B = false;//是否含有3位的UTF8编码字符   
             int nBytes = 0;           //UTF8可用1-6个字节编码,实用中多用大于3个字节的编码   
-            int b = 0;
+            int blockCount = 0;
             byte[] buffer = new byte[10000];
-            int ptr = 0;  //缓存字节数   
+            int carryBytes = 0;  //缓存字节数   
             fs.Seek(0, SeekOrigin.Begin);
-            while (b < 5 && !isUTF8_3B && IsUTF8)//检测10000字节 ,如果有3字节utf8编码 则认为已经编码处理  
+            while (blockCount < 5 && !isUTF8_3B && IsUTF8)//检测10000字节 ,如果有3字节utf8编码 则认为已经编码处理  
             {
                 int i = 0;
-                var tb = fs.Read(buffer, 0, 10000);
-                while (i < ptr)
+                var bytesRead = fs.Read(buffer, 0, 10000);
+                while (i < carryBytes)
                 {
-                    if (buffer[i] >= 0x80 && buffer[i] <= 0xBF && i < tb)
+                    if (buffer[i] >= 0x80 && buffer[i] <= 0xBF && i < bytesRead)
                     {
                         i++;
                     }
@@ -279,7 +279,7 @@ namespace SeldeVia
                         break;
                     }
                 }
-                while (i < tb && IsUTF8)
+                while (i < bytesRead && IsUTF8)
                 {
                     byte val = buffer[i];
                     if (val >= 0xFC)
@@ -299,7 +299,7 @@ namespace SeldeVia
                         nBytes = 0;
                         IsUTF8 = false;
                     }
-                    if ((i + nBytes) <= tb)
+                    if ((i + nBytes) <= bytesRead)
                     {
                         if (nBytes > 1)
                         {
@@ -316,11 +316,11 @@ namespace SeldeVia
                     }
                     else
                     {
-                        ptr = (i + nBytes - tb);
+                        carryBytes = (i + nBytes - bytesRead);
                     }
                     i += nBytes;
                 }
-                b++;
+                blockCount++;
             }
             return IsUTF8;
         }
