@@ -79,22 +79,22 @@ namespace quameVik.CoreModule
         public static NSObject LoadNibNamed(Type type, NSObject owner = null)
         {
             NSObject result = null;
-            string[] array = type.FullName.Split(new char[1]
+            string[] nameParts = type.FullName.Split(new char[1]
             {
                 '.'
             }, StringSplitOptions.RemoveEmptyEntries);
             // A full name with no segments makes the array empty, so this index throws rather than
             // returning null.
-            string text = array[array.Length - 1];
-            if (!string.IsNullOrEmpty(text))
+            string nibName = nameParts[nameParts.Length - 1];
+            if (!string.IsNullOrEmpty(nibName))
             {
                 if (type.IsSubclassOf(typeof(NSView)))
                 {
-                    return new NSViewController(text, NSBundle.MainBundle).View;
+                    return new NSViewController(nibName, NSBundle.MainBundle).View;
                 }
                 if (type.IsSubclassOf(typeof(NSWindow)))
                 {
-                    return new NSWindowController(text).Window;
+                    return new NSWindowController(nibName).Window;
                 }
             }
             return result;
@@ -117,14 +117,14 @@ namespace quameVik.CoreModule
             NSObject result = null;
             if (aryValue != null)
             {
-                for (nuint num = (nuint)0uL; num < aryValue.Count; num++)
+                for (nuint index = 0; index < aryValue.Count; index++)
                 {
-                    IntPtr intPtr = aryValue.ValueAt(num);
+                    IntPtr handle = aryValue.ValueAt(index);
                     // Wraps each raw handle only to read its class name; the returned object comes
                     // from TryGetNSObject instead.
-                    if (new NSObject(intPtr).Class.Name == nibName)
+                    if (new NSObject(handle).Class.Name == nibName)
                     {
-                        result = (NSObject)Runtime.TryGetNSObject(intPtr);
+                        result = (NSObject)Runtime.TryGetNSObject(handle);
                         break;
                     }
                 }
