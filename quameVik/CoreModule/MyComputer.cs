@@ -95,7 +95,7 @@ namespace quameVik.CoreModule
         /// </summary>
         public static List<string> GetFileNamesFromClipboard()
         {
-            List<string> list = new List<string>();
+            List<string> fileNames = new List<string>();
 
             string NSFilenamesType = NSPasteboard.NSFilenamesType;
 
@@ -116,15 +116,15 @@ namespace quameVik.CoreModule
                         break;
                     }
 
-                    foreach (object item2 in (IList)objValue)
+                    foreach (object fileName in (IList)objValue)
                     {
-                        list.Add(item2.ToString());
+                        fileNames.Add(fileName.ToString());
                     }
                     break;
                 }
             }
 
-            return list;
+            return fileNames;
         }
 
         /// <summary>
