@@ -106,7 +106,7 @@ namespace quameVik.Android
         /// null to dequeue the oldest entry or get null when empty; blnClear empties the queue and
         /// returns null.
         /// </summary>
-        static LogEventArgs QueueLogInfo(LogEventArgs a, bool blnClear = false)
+        static LogEventArgs QueueLogInfo(LogEventArgs entry, bool blnClear = false)
         {
             LogEventArgs objReturn = null;
             lock (objLockQueue)
@@ -116,7 +116,7 @@ namespace quameVik.Android
                     queueLogInfo.Clear();
                     return null;
                 }
-                if (a == null)
+                if (entry == null)
                 {
                     if (queueLogInfo.Count > 0)
                     {
@@ -125,7 +125,7 @@ namespace quameVik.Android
                 }
                 else
                 {
-                    queueLogInfo.Enqueue(a);
+                    queueLogInfo.Enqueue(entry);
                 }
                 
             }
@@ -135,11 +135,11 @@ namespace quameVik.Android
         /// Enqueues first, then starts the drain thread only if none is alive; objLock keeps two
         /// callers from both starting a thread.
         /// </summary>
-        static void LogToMain(LogEventArgs a)
+        static void LogToMain(LogEventArgs entry)
         {
             lock (objLock)
             {
-                QueueLogInfo(a);
+                QueueLogInfo(entry);
                 if (ThreadMgr.CheckThreadIsAlive(threadLog))
                 {
                     return;

@@ -2081,23 +2081,23 @@ namespace quameVik.Android
                 // Messages without data or an event type, or with CodeResponse equal to
                 // int.MinValue, are rejected. A non-zero code is only logged, and the message is
                 // still processed.
-                RTCSignalData obj = MyJson.DeserializeFromJsonString<RTCSignalData>(strJson);
-                if (obj == null || string.IsNullOrEmpty(obj.Data) || string.IsNullOrEmpty(obj.EventType) || obj.CodeResponse == int.MinValue)
+                RTCSignalData signalData = MyJson.DeserializeFromJsonString<RTCSignalData>(strJson);
+                if (signalData == null || string.IsNullOrEmpty(signalData.Data) || string.IsNullOrEmpty(signalData.EventType) || signalData.CodeResponse == int.MinValue)
                 {
                     Log(string.Format("Obj数据格式异常：{0}", strJson), false);
                     return;
                 }
-                if (obj.CodeResponse != 0)
+                if (signalData.CodeResponse != 0)
                 {
                     Log($"CodeResponse错误，具体信息：{strJson}", false);
                 }
                 RTCCallbackType type;
                 // Unknown event names map to None and fall through to the default logging branch.
-                if (Enum.TryParse(obj.EventType, out type) == false)
+                if (Enum.TryParse(signalData.EventType, out type) == false)
                 {
                     type = RTCCallbackType.None;
                 }
-                string data = obj.Data;
+                string data = signalData.Data;
                 switch (type)
                 {
                     case RTCCallbackType.IceConnectionState:
@@ -2214,8 +2214,8 @@ namespace quameVik.Android
                         Log(strJson, true);
                         break;
                     case RTCCallbackType.NoticeRTCStats:
-                        object obj2 = MyJson.ConvertFromJsonString(data);
-                        OnHandleRTCStatsJson(obj2);
+                        object stats = MyJson.ConvertFromJsonString(data);
+                        OnHandleRTCStatsJson(stats);
                         // Stats are parsed before the RtcStats step is set, so the wait in StopRTC
                         // returns with the fields already updated.
                         Set(RTCStep.RtcStats);

@@ -404,13 +404,13 @@ namespace quameVik.Android
                 else
                 {
                     #region 数据回调
-                    skSocketBodyForPushUser item2 = MyJson.DeserializeFromJsonString<skSocketBodyForPushUser>(msg.body);
+                    skSocketBodyForPushUser body = MyJson.DeserializeFromJsonString<skSocketBodyForPushUser>(msg.body);
                     List<skSocketDataForPush> dataPush = null;
                     switch (msg.ptype)
                     {
                         case "push":
                             #region 消息PUSH
-                            switch (item2.uri)
+                            switch (body.uri)
                             {
                                 case "/sdctl/push/user":
                                     break;
@@ -422,10 +422,10 @@ namespace quameVik.Android
                         // Compared against ptype, not uri, so app data is parsed only when ptype
                         // itself equals this path.
                         case "/sdctl/push/app":
-                            dataPush = MyJson.DeserializeFromJsonString<List<skSocketDataForPush>>(item2.datas);
+                            dataPush = MyJson.DeserializeFromJsonString<List<skSocketDataForPush>>(body.datas);
                             break;
                     }
-                    OnCallback(msg, item2, dataPush);
+                    OnCallback(msg, body, dataPush);
                     #endregion
                 }
             }

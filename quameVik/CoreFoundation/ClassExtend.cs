@@ -595,9 +595,9 @@ namespace quameVik.CoreFoundation
                 pp = view.ConvertPointToView(posInView, view.Window.ContentView);
                 // The window's screen origin is added to the point in the content view's
                 // coordinates to give a screen point.
-                CGPoint pp2 = view.Window.ConvertPointToScreen(CGPoint.Empty);
+                CGPoint windowOrigin = view.Window.ConvertPointToScreen(CGPoint.Empty);
 
-                pp = new CGPoint(pp2.X + pp.X, pp2.Y + pp.Y);
+                pp = new CGPoint(windowOrigin.X + pp.X, windowOrigin.Y + pp.Y);
             }
 
             return pp;
@@ -609,8 +609,8 @@ namespace quameVik.CoreFoundation
             CGPoint pp = CGPoint.Empty;
             if (view != null && view.Window != null)
             {
-                CGPoint pp1 = view.Window.ConvertPointFromScreen(posInSceen);
-                pp = view.Window.ContentView.ConvertPointToView(pp1, view);
+                CGPoint pointInWindow = view.Window.ConvertPointFromScreen(posInSceen);
+                pp = view.Window.ContentView.ConvertPointToView(pointInWindow, view);
             }
 
             return pp;
