@@ -124,9 +124,9 @@ namespace GarroVik{
 		/// <param name="logFileOfAirPlay">日志文件名</param>
 		public static bool StartService (string handle, string airPlayServiceName, string logFileOfAirPlay) {
 			bool ret = false;
-			int iPort = AirConfig.Share.AirPlay_Raop_Port;
-			int iPort2 = AirConfig.Share.AirPlay_Port;
-			int iPort3 = AirConfig.Share.AirPlay_Mirror_Port;
+			int raopPort = AirConfig.Share.AirPlay_Raop_Port;
+			int airPlayPort = AirConfig.Share.AirPlay_Port;
+			int mirrorPort = AirConfig.Share.AirPlay_Mirror_Port;
 			try
 			{
 				mstrCurrentHandle = handle;
@@ -142,33 +142,33 @@ namespace GarroVik{
 					airPlayServiceName = mName;
 				}
 
-				JsonObject obj = new JsonObject ();
+				JsonObject options = new JsonObject ();
 
-				obj.Add ("log_file_name", logFileOfAirPlay);
-				obj.Add ("airserver", airPlayServiceName);
-				obj.Add ("time_out", 3);
-				obj.Add ("fps", 30);
+				options.Add ("log_file_name", logFileOfAirPlay);
+				options.Add ("airserver", airPlayServiceName);
+				options.Add ("time_out", 3);
+				options.Add ("fps", 30);
 
-				obj.Add ("raop_port", iPort);
-				obj.Add ("airplay_port", iPort2);
-				obj.Add ("mirror_port", iPort3);
+				options.Add ("raop_port", raopPort);
+				options.Add ("airplay_port", airPlayPort);
+				options.Add ("mirror_port", mirrorPort);
 
 
-				obj.Add ("IpAddr", Common.GetIPAddress ());
-				obj.Add ("MacAddr", Common.GetMacAddress ());
+				options.Add ("IpAddr", Common.GetIPAddress ());
+				options.Add ("MacAddr", Common.GetMacAddress ());
 
-				string str = JsonParser.SaveString (obj);
-				ret = DllHelper.Start (handle, mHandleAirPlay, str);
-				Log.Write ("StartService->{0}:{1},{2}", handle, ret, str);
+				string optionsJson = JsonParser.SaveString (options);
+				ret = DllHelper.Start (handle, mHandleAirPlay, optionsJson);
+				Log.Write ("StartService->{0}:{1},{2}", handle, ret, optionsJson);
 			} catch(Exception ex) {
 				Log.Warning(ex.ToString(), "MyAirplay.StartService");
 			} finally {
 				// Runs even when Start fails or throws, so every call moves the three stored ports
 				// up by one; for example, a RAOP port of 5000 is sent as 5000 and saved as 5001
 				// for the next start.
-				AirConfig.Share.AirPlay_Raop_Port = iPort + 1;
-				AirConfig.Share.AirPlay_Port = iPort2 + 1;
-				AirConfig.Share.AirPlay_Mirror_Port = iPort3 + 1;
+				AirConfig.Share.AirPlay_Raop_Port = raopPort + 1;
+				AirConfig.Share.AirPlay_Port = airPlayPort + 1;
+				AirConfig.Share.AirPlay_Mirror_Port = mirrorPort + 1;
 
 			}
 			// Setting Status raises StatusChanged, so listeners learn the outcome after the ports

@@ -63,14 +63,14 @@ namespace GarroVik
 			Bottom = 0;
 			if(split != null)
 			{
-				string[] array = split.Split(new char[]
+				string[] parts = split.Split(new char[]
 				{
 					','
 				});
-				Left = float.Parse(array[0]);
-				Top = float.Parse(array[1]);
-				Right = float.Parse(array[2]);
-				Bottom = float.Parse(array[3]);
+				Left = float.Parse(parts[0]);
+				Top = float.Parse(parts[1]);
+				Right = float.Parse(parts[2]);
+				Bottom = float.Parse(parts[3]);
 			}
 		}
 		/// <summary>
@@ -85,7 +85,7 @@ namespace GarroVik
 			Bottom = 0;
 			if(split != null)
 			{
-				string[] array = split.Replace("P_", "").Split(new char[]
+				string[] parts = split.Replace("P_", "").Split(new char[]
 				{
 					','
 				});
@@ -93,34 +93,34 @@ namespace GarroVik
 				// the positional Left,Top,Right,Bottom form applies.
 				if(split.Contains("P_L_"))
 				{
-					array = split.Split(new char[] { ',' });
-					for(int i = 0; i < array.Length; i++)
+					parts = split.Split(new char[] { ',' });
+					for(int i = 0; i < parts.Length; i++)
 					{
-						string text = array[i];
-						if(text.Contains("P_L_"))
+						string part = parts[i];
+						if(part.Contains("P_L_"))
 						{
-							Left = float.Parse(text.Replace("P_L_", ""));
+							Left = float.Parse(part.Replace("P_L_", ""));
 						}
-						else if(text.Contains("P_R_"))
+						else if(part.Contains("P_R_"))
 						{
-							Right = float.Parse(text.Replace("P_R_", ""));
+							Right = float.Parse(part.Replace("P_R_", ""));
 						}
-						else if(text.Contains("P_B_"))
+						else if(part.Contains("P_B_"))
 						{
-							Bottom = float.Parse(text.Replace("P_B_", ""));
+							Bottom = float.Parse(part.Replace("P_B_", ""));
 						}
-						else if(text.Contains("P_T_"))
+						else if(part.Contains("P_T_"))
 						{
-							Top = float.Parse(text.Replace("P_T_", ""));
+							Top = float.Parse(part.Replace("P_T_", ""));
 						}
 					}
 				}
 				else
 				{
-					Left = float.Parse(array[0]);
-					Top = float.Parse(array[1]);
-					Right = float.Parse(array[2]);
-					Bottom = float.Parse(array[3]);
+					Left = float.Parse(parts[0]);
+					Top = float.Parse(parts[1]);
+					Right = float.Parse(parts[2]);
+					Bottom = float.Parse(parts[3]);
 				}
 				// The nine slices run row by row from the bottom: 0 to 2 bottom, 3 to 5 middle, 6
 				// to 8 top. Corners keep their size, and only the middle column and row stretch.
@@ -211,14 +211,14 @@ namespace GarroVik
 		/// </summary>
 		public static int CheckAccess(string service)
 		{
-			int num = 0;
+			int preflightResult = 0;
 			if(TCC.TCCHModule == IntPtr.Zero)
 			{
 				TCC.TCCHModule = TCC.LoadLibrary("/System/Library/PrivateFrameworks/TCC.framework/TCC");
 			}
 			if(TCC.TCCHModule == IntPtr.Zero)
 			{
-				return num;
+				return preflightResult;
 			}
 			// The resolved pointer is cached in a static, so dlsym runs only once per process.
 			if(TCC.AccessPreflightPtr == IntPtr.Zero)
@@ -227,22 +227,22 @@ namespace GarroVik
 			}
 			if(TCC.AccessPreflightPtr == IntPtr.Zero)
 			{
-				return num;
+				return preflightResult;
 			}
-			IntPtr service2 = TCC.CFStringMakeConstantString(service);
+			IntPtr cfService = TCC.CFStringMakeConstantString(service);
 			TCC.AccessPreflightDelegate accessPreflight = (TCC.AccessPreflightDelegate)Marshal.GetDelegateForFunctionPointer(TCC.AccessPreflightPtr, typeof(TCC.AccessPreflightDelegate));
 			if(accessPreflight == null)
 			{
-				return num;
+				return preflightResult;
 			}
-			num = accessPreflight(service2, IntPtr.Zero);
+			preflightResult = accessPreflight(cfService, IntPtr.Zero);
 			TCC.CloseLibrary(TCC.TCCHModule);
 			Log.Debug("check access:{0},{1}", new object[]
 			{
-				num,
+				preflightResult,
 				service
 			});
-			return num;
+			return preflightResult;
 		}
 		/// <summary>
 		/// The outcome arrives through callback, not through the return value. If loading or symbol
@@ -272,15 +272,15 @@ namespace GarroVik
 				return;
 			}
 			BlockLiteral blockLiteral = default(BlockLiteral);
-			BlockLiteral* ptr = &blockLiteral;
+			BlockLiteral* blockPtr = &blockLiteral;
 			// The block carries callback as its Target, and AccessBlock.Callback reads it back
 			// from there.
 			blockLiteral.SetupBlock(TCC.AccessBlock.Handler, callback);
-			IntPtr service2 = TCC.CFStringMakeConstantString(service);
-			int num = accessRequest(service2, IntPtr.Zero, (IntPtr)(void*)ptr);
+			IntPtr cfService = TCC.CFStringMakeConstantString(service);
+			int requestResult = accessRequest(cfService, IntPtr.Zero, (IntPtr)(void*)blockPtr);
 			Log.Debug("kTCCServiceScreenCapture:access request:{0},{1}", new object[]
 			{
-				num,
+				requestResult,
 				service
 			});
 			TCC.CloseLibrary(TCC.TCCHModule);

@@ -416,7 +416,7 @@ namespace GarroVik
         /// </summary>
         public static bool DisenableLoginItem()
         {
-            bool flag = false;
+            bool removed = false;
             try
             {
                 var loginItems = IntPtr.Zero;
@@ -427,14 +427,14 @@ namespace GarroVik
                     loginItemsArray = LSSharedFileListCopySnapshot(loginItems, IntPtr.Zero);
                     if (loginItemsArray != IntPtr.Zero)
                     {
-                        NSObject[] array = Foundation.NSArray.ArrayFromHandle<NSObject>(loginItemsArray);
-                        for (uint i = 0; i < array.Length; i++)
+                        NSObject[] items = Foundation.NSArray.ArrayFromHandle<NSObject>(loginItemsArray);
+                        for (uint i = 0; i < items.Length; i++)
                         {
-                            NSObject temp = array[i];
-                            if (temp.Description.Contains(Common.App_Name))
+                            NSObject item = items[i];
+                            if (item.Description.Contains(Common.App_Name))
                             {
-                                LSSharedFileListItemRemove(loginItems, temp.Handle);
-                                flag = true;
+                                LSSharedFileListItemRemove(loginItems, item.Handle);
+                                removed = true;
                             }
                         }
                         CFRelease(loginItemsArray);
@@ -446,7 +446,7 @@ namespace GarroVik
             {
                 Log.Warning(ex, "[Other]DisenableLoginItem");
             }
-            return flag;
+            return removed;
         }
 
         public static bool SMLoginItemSetEnabledHelper(bool aEnabled)
