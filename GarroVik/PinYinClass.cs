@@ -28,25 +28,25 @@ namespace GarroVik
 					// Encode as GB2312 so each Chinese character becomes a lead/trail byte pair.
 					// Single bytes are ASCII and take the else branch below.
 					byte[] bytes = SeldeVia.StaticMethods.GetEncoding(SeldeVia.TextEncodings.GB2312).GetBytes(strChinese);
-					int num = 0;
-					int num2 = 0;
+					int index = 0;
+					int pinYinIndex = 0;
 					StringBuilder stringBuilder = new StringBuilder();
 					string value = "";
-					while (num < bytes.Length)
+					while (index < bytes.Length)
 					{
 						// A lead byte of 129 or more with a trail byte of 64 or more is read as
 						// one two-byte character, and the loop advances by 2.
-						if (bytes[num] >= 129 && bytes[num + 1] >= 64)
+						if (bytes[index] >= 129 && bytes[index + 1] >= 64)
 						{
-							int num3 = Convert.ToInt32(bytes[num]);
-							switch (num3)
+							int leadByte = bytes[index];
+							switch (leadByte)
 							{
 								// Lead byte 162 is a symbol row. Its trail byte minus 160 picks
 								// the name in symbolNames.
 								case 162:
-									if (bytes[num + 1] > 160)
+									if (bytes[index + 1] > 160)
 									{
-										value = PinYinClass.symbolNames[Convert.ToInt32(bytes[num + 1]) - 160];
+										value = PinYinClass.symbolNames[bytes[index + 1] - 160];
 									}
 									else if ((options & PinYinOptions.UnknowChineseToQuestion) == PinYinOptions.UnknowChineseToQuestion)
 									{
@@ -60,7 +60,7 @@ namespace GarroVik
 								case 163:
 									// Lead byte 163 holds full-width ASCII. For example, trail 193
 									// minus 128 gives 65, which is 'A'.
-									value = Convert.ToChar(bytes[num + 1] - 128).ToString();
+									value = Convert.ToChar(bytes[index + 1] - 128).ToString();
 									if ((options & PinYinOptions.KeepExceptAsciiChar) != PinYinOptions.KeepExceptAsciiChar)
 									{
 										// When KeepExceptAsciiChar is not set, a full-width character
@@ -78,14 +78,14 @@ namespace GarroVik
 									}
 									break;
 								default:
-									if (num3 != 166)
+									if (leadByte != 166)
 									{
 										// The table is indexed by lead minus 129 and trail minus
 										// 64. For example, bytes 176,161 give cell [47,97].
 										// Entries are stored one higher, so 0 becomes -1, meaning
 										// no pinyin.
-										num2 = PinYinClass.pinYinCodeIndex[Convert.ToInt32(bytes[num]) - 129, bytes[num + 1] - 64] - 1;
-										if (num2 < 0)
+										pinYinIndex = PinYinClass.pinYinCodeIndex[bytes[index] - 129, bytes[index + 1] - 64] - 1;
+										if (pinYinIndex < 0)
 										{
 											if ((options & PinYinOptions.UnknowChineseToQuestion) == PinYinOptions.UnknowChineseToQuestion)
 											{
@@ -98,11 +98,11 @@ namespace GarroVik
 										}
 										else if ((options & PinYinOptions.FirstCharacterOnly) == PinYinOptions.FirstCharacterOnly)
 										{
-											value = PinYinClass.pinYinNames[num2].ToUpper().Substring(0, 1);
+											value = PinYinClass.pinYinNames[pinYinIndex].ToUpper().Substring(0, 1);
 										}
 										else
 										{
-											value = PinYinClass.pinYinNames[num2].ToUpper();
+											value = PinYinClass.pinYinNames[pinYinIndex].ToUpper();
 										}
 									}
 									else
@@ -114,17 +114,17 @@ namespace GarroVik
 									break;
 							}
 							stringBuilder.Append(value);
-							num += 2;
+							index += 2;
 						}
 						else
 						{
 							// A single byte is kept only if KeepExceptAsciiChar is set or it is a
 							// letter or digit. It is uppercased either way.
-							if ((options & PinYinOptions.KeepExceptAsciiChar) == PinYinOptions.KeepExceptAsciiChar || (bytes[num] >= 97 && bytes[num] <= 122) || (bytes[num] >= 65 && bytes[num] <= 90) || (bytes[num] >= 48 && bytes[num] <= 57))
+							if ((options & PinYinOptions.KeepExceptAsciiChar) == PinYinOptions.KeepExceptAsciiChar || (bytes[index] >= 97 && bytes[index] <= 122) || (bytes[index] >= 65 && bytes[index] <= 90) || (bytes[index] >= 48 && bytes[index] <= 57))
 							{
-								stringBuilder.Append(Convert.ToChar(bytes[num]).ToString().ToUpper());
+								stringBuilder.Append(Convert.ToChar(bytes[index]).ToString().ToUpper());
 							}
-							num++;
+							index++;
 						}
 					}
 					result = stringBuilder.ToString();
