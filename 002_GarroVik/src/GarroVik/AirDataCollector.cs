@@ -130,11 +130,9 @@ namespace GarroVik
 							}
 							task = this.taskQueue.Dequeue();
 						}
-						bool flag = task != null;
-						if (flag)
+						if (task != null)
 						{
-							bool flag2 = task.RetryCount > 0;
-							if (flag2)
+							if (task.RetryCount > 0)
 							{
 								// Waits one second before each retry. Because retried tasks go to
 								// the tail, new tasks queued meanwhile run first.
@@ -142,8 +140,7 @@ namespace GarroVik
 							}
 							// RetryCount is checked before it is incremented. A task whose count
 							// is already 10 is dropped after its last failure.
-							bool flag3 = !task.Handler(task.Data) && task.RetryCount < 10;
-							if (flag3)
+							if (!task.Handler(task.Data) && task.RetryCount < 10)
 							{
 								task.RetryCount++;
 								lock (this.taskQueue)
@@ -192,16 +189,14 @@ namespace GarroVik
 			bool result = true;
 			try
 			{
-				bool flag = objPara == null;
-				if (flag)
+				if (objPara == null)
 				{
 					result = true;
 				}
 				else
 				{
 					string[] array = objPara as string[];
-					bool flag2 = array == null || array.Length != 4;
-					if (flag2)
+					if (array == null || array.Length != 4)
 					{
 						Log.Information("SendPushClickStat paras error", new object[0]);
 						result = true;
@@ -255,8 +250,7 @@ namespace GarroVik
 					}.ToSaveString(), null);
 						string url = string.Format(AirSetting.UrlPushCollect, text5);
 						ExecuteResult @string = WebHelper.Shares.GetString(url, AirSocket.Shares.SessionToken, 30, true);
-						bool flag3 = @string.Code == 1;
-						if (flag3)
+						if (@string.Code == 1)
 						{
 							result = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(@string.ToString(), null));
 						}
@@ -292,13 +286,11 @@ namespace GarroVik
 			string urlAdvertisementStat = AirSetting.UrlAdvertisementStat;
 			string data = objPara as string;
 			ExecuteResult executeResult = WebHelper.Shares.PostData(urlAdvertisementStat, data, 20, 1, null);
-			bool flag = executeResult.Code == 1;
 			bool result;
-			if (flag)
+			if (executeResult.Code == 1)
 			{
 				string text = executeResult.ToString();
-				bool flag2 = text.IsNotEmpty();
-				if (flag2)
+				if (text.IsNotEmpty())
 				{
 					result = JSonHelper.IsStatSuccess(text);
 					return result;
@@ -332,13 +324,11 @@ namespace GarroVik
 			string q = (objPara as string[])[0];
 			string url = string.Format(AirSetting.UrlCtrolLog, q);
 			ExecuteResult @string = WebHelper.Shares.GetString(url);
-			bool flag = @string.Code == 1;
 			bool result;
-			if (flag)
+			if (@string.Code == 1)
 			{
 				string text = @string.ToString();
-				bool flag2 = text.IsNotEmpty();
-				if (flag2)
+				if (text.IsNotEmpty())
 				{
 					result = JSonHelper.IsStatSuccess(text);
 					return result;
@@ -372,13 +362,11 @@ namespace GarroVik
 			string q = (objPara as string[])[0];
 			string url = string.Format(AirSetting.UrlStreamingLog, q);
 			ExecuteResult @string = WebHelper.Shares.GetString(url);
-			bool flag = @string.Code == 1;
 			bool result;
-			if (flag)
+			if (@string.Code == 1)
 			{
 				string text = @string.ToString();
-				bool flag2 = text.IsNotEmpty();
-				if (flag2)
+				if (text.IsNotEmpty())
 				{
 					result = JSonHelper.IsStatSuccess(text);
 					return result;
@@ -434,16 +422,14 @@ namespace GarroVik
 			bool result = true;
 			try
 			{
-				bool flag = objPara == null;
-				if (flag)
+				if (objPara == null)
 				{
 					result = true;
 				}
 				else
 				{
 					string[] array = objPara as string[];
-					bool flag2 = array == null || array.Length != 12;
-					if (flag2)
+					if (array == null || array.Length != 12)
 					{
 						Log.Information("SendAirMirrorStat paras error", new object[0]);
 						result = true;
@@ -532,12 +518,10 @@ namespace GarroVik
 						jsonObject2.Add("data", c);
 						string saveString = jsonObject2.ToSaveString();
 						ExecuteResult executeResult = WebHelper.Shares.PostDataForTextHtml(AirSetting.UrlForwardClient, saveString, 20);
-						bool flag3 = executeResult.Code == 1;
-						if (flag3)
+						if (executeResult.Code == 1)
 						{
 							string text13 = executeResult.ToString();
-							bool flag4 = text13.IsNotEmpty();
-							if (flag4)
+							if (text13.IsNotEmpty())
 							{
 								result = JSonHelper.IsStatSuccess(text13);
 							}
@@ -571,12 +555,10 @@ namespace GarroVik
 				// The encrypted text is upper-cased before posting.
 				encryptString = AirHelper.GetEncryptString(encryptString, null).ToUpper();
 				ExecuteResult executeResult = WebHelper.Shares.PostDataForTextHtml(AirSetting.UrlPushStat, encryptString, 20);
-				bool flag = executeResult.Code == 1;
-				if (flag)
+				if (executeResult.Code == 1)
 				{
 					string text = executeResult.ToString();
-					bool flag2 = text.IsNotEmpty();
-					if (flag2)
+					if (text.IsNotEmpty())
 					{
 						text = AirHelper.GetDecryptString(text, null);
 						return JSonHelper.IsStatSuccess(text);
@@ -605,8 +587,7 @@ namespace GarroVik
 			JsonObject jsonObject = new JsonObject();
 			try
 			{
-				bool flag = !dictPush.ContainsKey("message_id");
-				if (flag)
+				if (!dictPush.ContainsKey("message_id"))
 				{
 					return null;
 				}
@@ -614,8 +595,7 @@ namespace GarroVik
 				{
 					// The general flag stores every state. The success and fail flags each store
 					// only their matching states.
-					bool flag2 = AirConfig.Shares.EnableSendPushStat || (AirConfig.Shares.EnableSendSuccesPushStat && (pushState == AirPushState.DecryptSuccess || pushState == AirPushState.RecvSuceess)) || (AirConfig.Shares.EnableSendFailPushStat && pushState == AirPushState.DecryptFail);
-					if (flag2)
+					if (AirConfig.Shares.EnableSendPushStat || (AirConfig.Shares.EnableSendSuccesPushStat && (pushState == AirPushState.DecryptSuccess || pushState == AirPushState.RecvSuceess)) || (AirConfig.Shares.EnableSendFailPushStat && pushState == AirPushState.DecryptFail))
 					{
 						int result2;
 						// A missing or non-numeric "msg_type" leaves msg_type at 0.
@@ -669,8 +649,7 @@ namespace GarroVik
 			JObject jObject = new JObject();
 			try
 			{
-				bool flag = AirConfig.Shares.EnableSendPushStat || (AirConfig.Shares.EnableSendSuccesPushStat && pushState == AirPushState.SendSuccess) || (AirConfig.Shares.EnableSendFailPushStat && pushState == AirPushState.SendFailed) || (AirConfig.Shares.EnablePreSendSuccesPushStat && pushState == AirPushState.PreSend);
-				if (flag)
+				if (AirConfig.Shares.EnableSendPushStat || (AirConfig.Shares.EnableSendSuccesPushStat && pushState == AirPushState.SendSuccess) || (AirConfig.Shares.EnableSendFailPushStat && pushState == AirPushState.SendFailed) || (AirConfig.Shares.EnablePreSendSuccesPushStat && pushState == AirPushState.PreSend))
 				{
 					// Key lookups start from an empty-string token. TryGetValue sets the output to
 					// null when a key is missing, so a missing "msg_type" gives 0.
@@ -725,8 +704,7 @@ namespace GarroVik
 			try
 			{
 				this.actionCollectDB.AddRow(strStat);
-				bool flag = this.actionCollectDB.GetCount() > 20;
-				if (flag)
+				if (this.actionCollectDB.GetCount() > 20)
 				{
 					this.StartPushStatThread(false);
 				}
@@ -745,8 +723,7 @@ namespace GarroVik
 		{
 			try
 			{
-				bool flag = !this.pushStatThread.IsALiveExt();
-				if (flag)
+				if (!this.pushStatThread.IsALiveExt())
 				{
 					this.pushStatThread = new Thread(new ParameterizedThreadStart(this.DoPushStat))
 					{
@@ -768,36 +745,32 @@ namespace GarroVik
 		/// </summary>
 		private void DoPushStat(object objMustSend)
 		{
-			bool flag = objMustSend != null && bool.Parse(objMustSend.ToString());
+			bool mustSend = objMustSend != null && bool.Parse(objMustSend.ToString());
 			lock(pushStatLock)
 			{
 				try
 				{
-					bool flag2 = flag || this.actionCollectDB.GetCount() > 20;
-					if (flag2)
+					if (mustSend || this.actionCollectDB.GetCount() > 20)
 					{
 						List<JsonObject> list = new List<JsonObject>();
 						DataRow[] allRow = this.actionCollectDB.GetAllRow();
 						List<DataRow> list2 = new List<DataRow>();
 						foreach (DataRow dataRow in allRow)
 						{
-							bool flag3 = list.Count == 100;
-							if (flag3)
+							if (list.Count == 100)
 							{
 								break;
 							}
 							// Rows whose text does not parse are neither sent nor deleted, so they
 							// stay in the table.
 							JsonObject jsonObject = JsonParser.ParseString(dataRow["value_text"].ToString());
-							bool flag4 = jsonObject != null;
-							if (flag4)
+							if (jsonObject != null)
 							{
 								list.Add(jsonObject);
 								list2.Add(dataRow);
 							}
 						}
-						bool flag5 = this.SendPushStat(list);
-						if (flag5)
+						if (this.SendPushStat(list))
 						{
 							// Only the rows that were sent are deleted, and only after the server
 							// reports success. Rows added during the send are kept.
@@ -828,8 +801,7 @@ namespace GarroVik
 			try
 			{
 				object[] array = objInfo as object[];
-				bool flag = array == null || array.Length != 3;
-				if (flag)
+				if (array == null || array.Length != 3)
 				{
 					Log.Information("SendPCStartUpStat, paras error", new object[0]);
 					return true;
@@ -863,16 +835,14 @@ namespace GarroVik
 				DateTime value = DateTimeHelper.FromMilliseconds(lngStartUpTime);
 				// "start" maps to Launch and "exit" maps to UnLaunch. Any other type is tracked as
 				// AutoExit, but strType itself is still sent unchanged.
-				bool flag = strType.Compare("start");
 				string action;
-				if (flag)
+				if (strType.Compare("start"))
 				{
 					action = "Launch";
 				}
 				else
 				{
-					bool flag2 = strType.Compare("exit");
-					if (flag2)
+					if (strType.Compare("exit"))
 					{
 						action = "UnLaunch";
 					}
@@ -973,16 +943,14 @@ namespace GarroVik
 				string text2 = ((device != null) ? device.DeviceID : "");
 				int num = shares.User.IsVip ? 1 : 0;
 				// Only the part of each id before the first "@" is kept.
-				bool flag = text.Contains("@");
-				if (flag)
+				if (text.Contains("@"))
 				{
 					text = text.Split(new string[]
 					{
 					"@"
 					}, StringSplitOptions.None)[0];
 				}
-				bool flag2 = text2.Contains("@");
-				if (flag2)
+				if (text2.Contains("@"))
 				{
 					text2 = text2.Split(new string[]
 					{
@@ -1073,8 +1041,7 @@ namespace GarroVik
 			bool result = true;
 			try
 			{
-				bool flag = objPara == null;
-				if (flag)
+				if (objPara == null)
 				{
 					result = true;
 				}
@@ -1083,18 +1050,15 @@ namespace GarroVik
 					string[] array = objPara as string[];
 					// Exactly 9 strings are required. Any other input is logged and dropped by
 					// returning true.
-					bool flag2 = array == null || array.Length != 9;
-					if (flag2)
+					if (array == null || array.Length != 9)
 					{
-						bool flag3 = array == null;
-						if (flag3)
+						if (array == null)
 						{
 							Log.Information("SendPCLoginStat paras == null", new object[0]);
 						}
 						else
 						{
-							bool flag4 = array.Length != 9;
-							if (flag4)
+							if (array.Length != 9)
 							{
 								Log.Information("SendPCLoginStat paras.Length != 9", new object[0]);
 							}
@@ -1160,8 +1124,7 @@ namespace GarroVik
 			bool result = true;
 			try
 			{
-				bool flag = objPara == null;
-				if (flag)
+				if (objPara == null)
 				{
 					result = true;
 				}
@@ -1169,8 +1132,7 @@ namespace GarroVik
 				{
 					string[] array = objPara as string[];
 					// Exactly 13 strings are required. Index 0 is never read.
-					bool flag2 = array == null || array.Length != 13;
-					if (flag2)
+					if (array == null || array.Length != 13)
 					{
 						Log.Information("SendLinkDeviceStat paras error", new object[0]);
 						result = true;
@@ -1270,16 +1232,14 @@ namespace GarroVik
 						}
 					};
 						// proxy_failed_code is added only when result is not "0".
-						bool flag4 = !text.Compare("0");
-						if (flag4)
+						if (!text.Compare("0"))
 						{
 						    jobject.Add("proxy_failed_code", text5);
 						}
 						string text10 = AirHelper.GetEncryptString(jobject.ToString(Formatting.None, new JsonConverter[0]), null);
 						string url = string.Format(AirSetting.UrlLinkDeviceStat, new object[0]);
 						ExecuteResult executeResult = WebHelper.Shares.PostDataForTextHtml(url, text10, 20);
-						bool flag5 = executeResult.Code == 1;
-						if (flag5)
+						if (executeResult.Code == 1)
 						{
 							result = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(executeResult.ToString(), null));
 						}
@@ -1304,8 +1264,7 @@ namespace GarroVik
 			bool result = true;
 			try
 			{
-				bool flag = objPara == null;
-				if (flag)
+				if (objPara == null)
 				{
 					result = true;
 				}
@@ -1313,8 +1272,7 @@ namespace GarroVik
 				{
 					string[] array = objPara as string[];
 					// Exactly 9 strings are required. Indexes 1 and 4 are ignored.
-					bool flag2 = array == null || array.Length != 9;
-					if (flag2)
+					if (array == null || array.Length != 9)
 					{
 						Log.Information("SendErrorStat paras error", new object[0]);
 						result = true;
@@ -1397,8 +1355,7 @@ namespace GarroVik
 						string encryptString = AirHelper.GetEncryptString(jobject.ToString(Formatting.None, new JsonConverter[0]), null);
 						string url = string.Format(AirSetting.UrlErrorCollection, encryptString);
 						string @string = WebHelper.Shares.GetString(url).ToString();
-						bool flag3 = !@string.IsEmpty();
-						if (flag3)
+						if (!@string.IsEmpty())
 						{
 							@string = AirHelper.GetDecryptString(@string, null);
 							result = JSonHelper.IsStatSuccess(@string);
@@ -1489,8 +1446,7 @@ namespace GarroVik
 				softVersion,
 				product
 			};
-			bool flag = blnIsUpdate;
-			if (flag)
+			if (blnIsUpdate)
 			{
 				// Update stats bypass the retry queue and get a single attempt, made on a separate
 				// thread.
@@ -1512,16 +1468,14 @@ namespace GarroVik
 			bool result = true;
 			try
 			{
-				bool flag = objPara == null;
-				if (flag)
+				if (objPara == null)
 				{
 					result = true;
 				}
 				else
 				{
 					string[] array = objPara as string[];
-					bool flag2 = array == null || array.Length < 13;
-					if (flag2)
+					if (array == null || array.Length < 13)
 					{
 						Log.Information("SendDeviceOpStat paras error", new object[0]);
 						result = true;
@@ -1543,19 +1497,16 @@ namespace GarroVik
 						string text13 = array[12];
 						string softVersion = string.Empty;
 						string product = string.Empty;
-						bool flag3 = array.Length > 13;
-						if (flag3)
+						if (array.Length > 13)
 						{
 							softVersion = array[13];
 						}
-						bool flag4 = array.Length > 14;
-						if (flag4)
+						if (array.Length > 14)
 						{
 							product = array[14];
 						}
 						// An empty soft version falls back to the running app's version.
-						bool flag5 = softVersion.IsEmpty();
-						if (flag5)
+						if (softVersion.IsEmpty())
 						{
 							softVersion = Common.GetSoftVersion();
 						}
@@ -1650,8 +1601,7 @@ namespace GarroVik
 						string text14 = AirSocket.Shares.User.SessionToken;
 						string url = string.Format(AirSetting.UrlPhoneOpStat, encryptString);
 						string @string = WebHelper.Shares.GetString(url, text14).ToString();
-						bool flag6 = !@string.IsEmpty();
-						if (flag6)
+						if (!@string.IsEmpty())
 						{
 							@string = AirHelper.GetDecryptString(@string, null);
 							result = JSonHelper.IsStatSuccess(@string);
@@ -1765,8 +1715,7 @@ namespace GarroVik
 			bool result = true;
 			try
 			{
-				bool flag = objPara == null;
-				if (flag)
+				if (objPara == null)
 				{
 					result = true;
 				}
@@ -1774,8 +1723,7 @@ namespace GarroVik
 				{
 					string[] array = objPara as string[];
 					// At least 16 strings are required. Extra elements are ignored.
-					bool flag2 = array == null || array.Length < 16;
-					if (flag2)
+					if (array == null || array.Length < 16)
 					{
 						Log.Warning("SendAirCloudStat paras error", new object[0]);
 						result = true;
@@ -1895,8 +1843,7 @@ namespace GarroVik
 					}.ToSaveString(), null);
 						string url = string.Format(AirSetting.UrlAirCloudStat, encryptString);
 						string @string = WebHelper.Shares.GetString(url, 30, "").ToString();
-						bool flag3 = @string.IsNotEmpty();
-						if (flag3)
+						if (@string.IsNotEmpty())
 						{
 							@string = AirHelper.GetDecryptString(@string, null);
 							result = JSonHelper.IsStatSuccess(@string);
@@ -1979,16 +1926,14 @@ namespace GarroVik
 			bool result = true;
 			try
 			{
-				bool flag = objPara == null;
-				if (flag)
+				if (objPara == null)
 				{
 					result = true;
 				}
 				else
 				{
 					string[] array = objPara as string[];
-					bool flag2 = array == null || array.Length != 13;
-					if (flag2)
+					if (array == null || array.Length != 13)
 					{
 						Log.Information("SendAirIMEStat paras error", new object[0]);
 						result = true;
@@ -2094,8 +2039,7 @@ namespace GarroVik
 						string text14 = AirSocket.Shares.User.SessionToken;
 						string url = string.Format(AirSetting.UrlAirIMEStat, encryptString);
 						string @string = WebHelper.Shares.GetString(url, text14).ToString();
-						bool flag3 = !@string.IsEmpty();
-						if (flag3)
+						if (!@string.IsEmpty())
 						{
 							@string = AirHelper.GetDecryptString(@string, null);
 							result = JSonHelper.IsStatSuccess(@string);
@@ -2146,16 +2090,14 @@ namespace GarroVik
 			bool result = true;
 			try
 			{
-				bool flag = objPara == null;
-				if (flag)
+				if (objPara == null)
 				{
 					result = true;
 				}
 				else
 				{
 					object[] array = objPara as object[];
-					bool flag2 = array == null || array.Length != 7;
-					if (flag2)
+					if (array == null || array.Length != 7)
 					{
 						Log.Information("SendPCLogStat paras error", new object[0]);
 						result = true;
@@ -2170,8 +2112,7 @@ namespace GarroVik
 						string text4 = array[5].ToString();
 						long num2 = (long)array[6];
 						// An event time of 0 is replaced with the current Unix time in seconds.
-						bool flag3 = num2 == 0L;
-						if (flag3)
+						if (num2 == 0L)
 						{
 							num2 = DateTimeHelper.CurrentUnixSeconds;
 						}
@@ -2226,12 +2167,10 @@ namespace GarroVik
 						string encryptString = AirHelper.GetEncryptString(jsonArray.ToSaveString(), null);
 						string urlLog = AirSetting.UrlLog;
 						ExecuteResult executeResult = WebHelper.Shares.PostDataForTextHtml(urlLog, encryptString, 20);
-						bool flag4 = executeResult.Code == 1;
-						if (flag4)
+						if (executeResult.Code == 1)
 						{
 							result = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(executeResult.ToString(), null));
-							bool flag5 = result;
-							if (flag5)
+							if (result)
 							{
 								// After a successful send, the local log file in the documents
 								// folder is deleted.
