@@ -249,10 +249,10 @@ namespace GarroVik
 						}
 					}.ToSaveString(), null);
 						string url = string.Format(AirSetting.UrlPushCollect, text5);
-						ExecuteResult @string = WebHelper.Shares.GetString(url, AirSocket.Shares.SessionToken, 30, true);
-						if (@string.Code == 1)
+						ExecuteResult executeResult = WebHelper.Shares.GetString(url, AirSocket.Shares.SessionToken, 30, true);
+						if (executeResult.Code == 1)
 						{
-							result = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(@string.ToString(), null));
+							result = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(executeResult.ToString(), null));
 						}
 						// The analytics event is tracked on every attempt, including retries.
 						GA.TrackEvent("PushStat: Main", "PushStat: Main", "", null);
@@ -289,10 +289,10 @@ namespace GarroVik
 			bool result;
 			if (executeResult.Code == 1)
 			{
-				string text = executeResult.ToString();
-				if (text.IsNotEmpty())
+				string response = executeResult.ToString();
+				if (response.IsNotEmpty())
 				{
-					result = JSonHelper.IsStatSuccess(text);
+					result = JSonHelper.IsStatSuccess(response);
 					return result;
 				}
 			}
@@ -323,14 +323,14 @@ namespace GarroVik
 			// here, and that exception is caught by the worker loop.
 			string q = (objPara as string[])[0];
 			string url = string.Format(AirSetting.UrlCtrolLog, q);
-			ExecuteResult @string = WebHelper.Shares.GetString(url);
+			ExecuteResult executeResult = WebHelper.Shares.GetString(url);
 			bool result;
-			if (@string.Code == 1)
+			if (executeResult.Code == 1)
 			{
-				string text = @string.ToString();
-				if (text.IsNotEmpty())
+				string response = executeResult.ToString();
+				if (response.IsNotEmpty())
 				{
-					result = JSonHelper.IsStatSuccess(text);
+					result = JSonHelper.IsStatSuccess(response);
 					return result;
 				}
 			}
@@ -361,14 +361,14 @@ namespace GarroVik
 			// here, and that exception is caught by the worker loop.
 			string q = (objPara as string[])[0];
 			string url = string.Format(AirSetting.UrlStreamingLog, q);
-			ExecuteResult @string = WebHelper.Shares.GetString(url);
+			ExecuteResult executeResult = WebHelper.Shares.GetString(url);
 			bool result;
-			if (@string.Code == 1)
+			if (executeResult.Code == 1)
 			{
-				string text = @string.ToString();
-				if (text.IsNotEmpty())
+				string response = executeResult.ToString();
+				if (response.IsNotEmpty())
 				{
-					result = JSonHelper.IsStatSuccess(text);
+					result = JSonHelper.IsStatSuccess(response);
 					return result;
 				}
 			}
@@ -520,10 +520,10 @@ namespace GarroVik
 						ExecuteResult executeResult = WebHelper.Shares.PostDataForTextHtml(AirSetting.UrlForwardClient, saveString, 20);
 						if (executeResult.Code == 1)
 						{
-							string text13 = executeResult.ToString();
-							if (text13.IsNotEmpty())
+							string response = executeResult.ToString();
+							if (response.IsNotEmpty())
 							{
-								result = JSonHelper.IsStatSuccess(text13);
+								result = JSonHelper.IsStatSuccess(response);
 							}
 						}
 					}
@@ -557,11 +557,11 @@ namespace GarroVik
 				ExecuteResult executeResult = WebHelper.Shares.PostDataForTextHtml(AirSetting.UrlPushStat, encryptString, 20);
 				if (executeResult.Code == 1)
 				{
-					string text = executeResult.ToString();
-					if (text.IsNotEmpty())
+					string response = executeResult.ToString();
+					if (response.IsNotEmpty())
 					{
-						text = AirHelper.GetDecryptString(text, null);
-						return JSonHelper.IsStatSuccess(text);
+						response = AirHelper.GetDecryptString(response, null);
+						return JSonHelper.IsStatSuccess(response);
 					}
 				}
 				return false;
@@ -874,9 +874,9 @@ namespace GarroVik
 				lngUsingDuration.ToString(""),
 				Common.GetMacAddress()
 				});
-				string @string = WebHelper.Shares.GetString(url).ToString();
+				string response = WebHelper.Shares.GetString(url).ToString();
 				GA.TrackEvent("SendPCStartUpStat", action, "", null);
-				result = JSonHelper.IsStatSuccess(@string);
+				result = JSonHelper.IsStatSuccess(response);
 			}
 			catch (Exception ex)
 			{
@@ -1354,11 +1354,11 @@ namespace GarroVik
 					};
 						string encryptString = AirHelper.GetEncryptString(jobject.ToString(Formatting.None, new JsonConverter[0]), null);
 						string url = string.Format(AirSetting.UrlErrorCollection, encryptString);
-						string @string = WebHelper.Shares.GetString(url).ToString();
-						if (!@string.IsEmpty())
+						string response = WebHelper.Shares.GetString(url).ToString();
+						if (!response.IsEmpty())
 						{
-							@string = AirHelper.GetDecryptString(@string, null);
-							result = JSonHelper.IsStatSuccess(@string);
+							response = AirHelper.GetDecryptString(response, null);
+							result = JSonHelper.IsStatSuccess(response);
 						}
 						// The error code must parse as an int. Otherwise the exception is logged
 						// and the task is dropped, even if the stat was already sent.
@@ -1600,11 +1600,11 @@ namespace GarroVik
 						string encryptString = AirHelper.GetEncryptString(jobject.ToString(Formatting.None, new JsonConverter[0]), null);
 						string text14 = AirSocket.Shares.User.SessionToken;
 						string url = string.Format(AirSetting.UrlPhoneOpStat, encryptString);
-						string @string = WebHelper.Shares.GetString(url, text14).ToString();
-						if (!@string.IsEmpty())
+						string response = WebHelper.Shares.GetString(url, text14).ToString();
+						if (!response.IsEmpty())
 						{
-							@string = AirHelper.GetDecryptString(@string, null);
-							result = JSonHelper.IsStatSuccess(@string);
+							response = AirHelper.GetDecryptString(response, null);
+							result = JSonHelper.IsStatSuccess(response);
 						}
 						// The analytics label maps type "0" to Success, "1" to Failed, "-1" to
 						// Cancel_Success and "-2" to Cancel_Failed. Any other type is used as it
@@ -1842,11 +1842,11 @@ namespace GarroVik
 						}
 					}.ToSaveString(), null);
 						string url = string.Format(AirSetting.UrlAirCloudStat, encryptString);
-						string @string = WebHelper.Shares.GetString(url, 30, "").ToString();
-						if (@string.IsNotEmpty())
+						string response = WebHelper.Shares.GetString(url, 30, "").ToString();
+						if (response.IsNotEmpty())
 						{
-							@string = AirHelper.GetDecryptString(@string, null);
-							result = JSonHelper.IsStatSuccess(@string);
+							response = AirHelper.GetDecryptString(response, null);
+							result = JSonHelper.IsStatSuccess(response);
 						}
 					}
 				}
@@ -2038,11 +2038,11 @@ namespace GarroVik
 					}.ToString(Formatting.None, new JsonConverter[0]), null);
 						string text14 = AirSocket.Shares.User.SessionToken;
 						string url = string.Format(AirSetting.UrlAirIMEStat, encryptString);
-						string @string = WebHelper.Shares.GetString(url, text14).ToString();
-						if (!@string.IsEmpty())
+						string response = WebHelper.Shares.GetString(url, text14).ToString();
+						if (!response.IsEmpty())
 						{
-							@string = AirHelper.GetDecryptString(@string, null);
-							result = JSonHelper.IsStatSuccess(@string);
+							response = AirHelper.GetDecryptString(response, null);
+							result = JSonHelper.IsStatSuccess(response);
 						}
 					}
 				}
