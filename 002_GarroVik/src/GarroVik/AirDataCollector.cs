@@ -203,21 +203,21 @@ namespace GarroVik
 					}
 					else
 					{
-						string text = array[0];
-						string text2 = array[1];
-						string text3 = array[2];
-						string text4 = array[3];
+						string pushId = array[0];
+						string accountId = array[1];
+						string deviceId = array[2];
+						string type = array[3];
 						// The JSON payload is encrypted and then placed into the URL format string
 						// as its only argument.
-						string text5 = AirHelper.GetEncryptString(new JsonObject
+						string encryptedData = AirHelper.GetEncryptString(new JsonObject
 					{
 						{
 							"l",
-							text2
+							accountId
 						},
 						{
 							"did",
-							text3
+							deviceId
 						},
 						{
 							"os_version",
@@ -229,11 +229,11 @@ namespace GarroVik
 						},
 						{
 							"type",
-							text4
+							type
 						},
 						{
 							"_id",
-							text
+							pushId
 						},
 						{
 							"app_type",
@@ -248,7 +248,7 @@ namespace GarroVik
 							Common.GetChannelID()
 						}
 					}.ToSaveString(), null);
-						string url = string.Format(AirSetting.UrlPushCollect, text5);
+						string url = string.Format(AirSetting.UrlPushCollect, encryptedData);
 						ExecuteResult executeResult = WebHelper.Shares.GetString(url, AirSocket.Shares.SessionToken, 30, true);
 						if (executeResult.Code == 1)
 						{
