@@ -183,7 +183,7 @@ namespace GarroVik
 
 		private static List<AirDevice> GetConnectedDevices (bool hostAllowed, JsonObject adbDevices, bool plugStatus, string methodName)
 		{
-			List<AirDevice> list = new List<AirDevice> ();
+			List<AirDevice> devices = new List<AirDevice> ();
 			try
 			{
 				using (new NSAutoreleasePool ())
@@ -197,10 +197,10 @@ namespace GarroVik
 							GetPlugedUSBDevices func = Marshal.GetDelegateForFunctionPointer<GetPlugedUSBDevices> (symbol);
 							if (func != null)
 							{
-								IntPtr ptr = func ();
-								if (ptr != IntPtr.Zero)
+								IntPtr arrayHandle = func ();
+								if (arrayHandle != IntPtr.Zero)
 								{
-									list = GetConnectedDevices (NSArray.ArrayFromHandle<NSDictionary> (ptr), hostAllowed, adbDevices, plugStatus, methodName + ".GetConnectedDevices");
+									devices = GetConnectedDevices (NSArray.ArrayFromHandle<NSDictionary> (arrayHandle), hostAllowed, adbDevices, plugStatus, methodName + ".GetConnectedDevices");
 								}
 							}
 						}
@@ -212,7 +212,7 @@ namespace GarroVik
 			{
 				Log.Warning (ex);
 			}
-			return list;
+			return devices;
 		}
 
 		/// <summary>
@@ -221,7 +221,7 @@ namespace GarroVik
 		/// </summary>
 		private static List<AirDevice> GetConnectedDevices (NSDictionary[] array, bool hostAllowed, JsonObject adbDevices, bool plugStatus, string methodName)
 		{
-			List<AirDevice> list = new List<AirDevice> ();
+			List<AirDevice> devices = new List<AirDevice> ();
 			try
 			{
 				Log.Debug ("GetConnectedDevices>>>", array, methodName);
@@ -229,17 +229,17 @@ namespace GarroVik
 				{
 					for (uint i = 0; i < array.Length; i++)
 					{
-						NSDictionary dictionary = array[(int)i];
-						string cFUUIDString = dictionary.ValueForKey ((NSString)"kUSBVendorName").ToString ();
-						dictionary.ValueForKey ((NSString)"kUSBiSerialNumberString").ToString ();
+						NSDictionary usbInfo = array[(int)i];
+						string cFUUIDString = usbInfo.ValueForKey ((NSString)"kUSBVendorName").ToString ();
+						usbInfo.ValueForKey ((NSString)"kUSBiSerialNumberString").ToString ();
 						// Embedded NUL characters are stripped so the value can be compared with
 						// adb serial keys.
-						string text3 = dictionary.ContainsKey ((NSString)"kUSBCurrentConfiguration") ? dictionary.ValueForKey ((NSString)"kUSBCurrentConfiguration").ToString ().Replace ("\x00", "") : "";
-						string text4 = dictionary.ValueForKey ((NSString)"kUSBAddress").ToString ();
-						bool flag = cFUUIDString.Compare (GetAndroidVendorHex ());
-						if ((plugStatus || !flag) && text3.IsNotEmpty () && !text4.ContainsEx ("00000000a"))
+						string deviceId = usbInfo.ContainsKey ((NSString)"kUSBCurrentConfiguration") ? usbInfo.ValueForKey ((NSString)"kUSBCurrentConfiguration").ToString ().Replace ("\x00", "") : "";
+						string usbAddress = usbInfo.ValueForKey ((NSString)"kUSBAddress").ToString ();
+						bool matchesVendorHex = cFUUIDString.Compare (GetAndroidVendorHex ());
+						if ((plugStatus || !matchesVendorHex) && deviceId.IsNotEmpty () && !usbAddress.ContainsEx ("00000000a"))
 						{
-							Log.Write ("Android device found>>>", text3);
+							Log.Write ("Android device found>>>", deviceId);
 
 							var airDeivce = new AirDevice
 							{
@@ -247,9 +247,9 @@ namespace GarroVik
 								AppVersion = "8.0.13",
 								CastPlayState = CastPlayStateEnum.Connected,
 								CastType = CastTypeEnum.UsbPlay,
-								DeviceID = text3,
-								Name = text4,
-								DeviceType = flag ? AirDeviceType.Other : AirDeviceType.AndroidPhone,
+								DeviceID = deviceId,
+								Name = usbAddress,
+								DeviceType = matchesVendorHex ? AirDeviceType.Other : AirDeviceType.AndroidPhone,
 								RS_Key =  Common.NewGuid(),
 							};
 							if (airDeivce.IsAndroid ())
@@ -257,15 +257,15 @@ namespace GarroVik
 								AppendVidToAdbIni (cFUUIDString);
 								if (adbDevices != null)
 								{
-									if (!adbDevices.ContainsKey (text3))
+									if (!adbDevices.ContainsKey (deviceId))
 									{
-										Log.Write ("Connected sn not found>>>", text3, adbDevices);
+										Log.Write ("Connected sn not found>>>", deviceId, adbDevices);
 									}
 									else
 									{
 										// Authorized only when adb reports the state "device";
 										// other states leave IsAuthorized at its default.
-										airDeivce.IsAuthorized = adbDevices.GetString (text3).Compare ("device");
+										airDeivce.IsAuthorized = adbDevices.GetString (deviceId).Compare ("device");
 									}
 								}
 								///refresh device properties
@@ -279,7 +279,7 @@ namespace GarroVik
 							}
 
 							///add to the result
-							list.Add (airDeivce);
+							devices.Add (airDeivce);
 						}
 					}
 				}
@@ -288,7 +288,7 @@ namespace GarroVik
 			{
 				Log.Warning (ex);
 			}
-			return list;
+			return devices;
 		}
 
 		public void RefreshDeviceInfo (AirDevice device)
@@ -470,10 +470,10 @@ namespace GarroVik
 							GetPlugedUSBDevices func = Marshal.GetDelegateForFunctionPointer<GetPlugedUSBDevices> (symbol);
 							if (func != null)
 							{
-								IntPtr ptr = func ();
-								if (ptr != IntPtr.Zero)
+								IntPtr arrayHandle = func ();
+								if (arrayHandle != IntPtr.Zero)
 								{
-									var array = NSArray.ArrayFromHandle<NSDictionary> (ptr);
+									var array = NSArray.ArrayFromHandle<NSDictionary> (arrayHandle);
 									// When no entry qualifies, the list is built at once with no
 									// adb listing; otherwise adb is polled until it reports all
 									// qualifying entries.
@@ -723,7 +723,7 @@ namespace GarroVik
 		/// </summary>
 		private static bool AppendVidToAdbIni (string vid)
 		{
-			bool flag = false;
+			bool written = false;
 			try
 			{
 				if (!vid.Compare (GetAndroidVendorHex ()))
@@ -736,10 +736,10 @@ namespace GarroVik
 						ADBIniContent += content;
 						using (FileStream fileStream = new FileStream (fileName, FileMode.Append))
 						{
-							byte[] array = Encoding.UTF8.GetBytes (content);
-							fileStream.Write (array, 0, array.Length);
+							byte[] bytes = Encoding.UTF8.GetBytes (content);
+							fileStream.Write (bytes, 0, bytes.Length);
 							fileStream.Close ();
-							flag = true;
+							written = true;
 						}
 					}
 				}
@@ -748,7 +748,7 @@ namespace GarroVik
 			{
 				Log.Warning (ex);
 			}
-			return flag;
+			return written;
 		}
 
 		private void WriteVidsToAdbIni (NSDictionary[] array)
@@ -772,8 +772,8 @@ namespace GarroVik
 								{
 									var addContent = cFUUIDString + "\n";
 									content += addContent;
-									byte[] array2 = Encoding.UTF8.GetBytes (addContent);
-									fileStream.Write (array2, 0, array2.Length);
+									byte[] bytes = Encoding.UTF8.GetBytes (addContent);
+									fileStream.Write (bytes, 0, bytes.Length);
 									flasg = true;
 								}
 							}
