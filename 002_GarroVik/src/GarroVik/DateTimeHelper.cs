@@ -30,19 +30,19 @@ namespace GarroVik
 		public static int DateDiff(DateTime firstDate, DateTime secondDate, string diffType)
 		{
 			TimeSpan timeSpan = firstDate.Subtract(secondDate);
-			string text = diffType.ToLower();
-			if (text == "m")
+			string unit = diffType.ToLower();
+			if (unit == "m")
 			{
 				return Convert.ToInt32(timeSpan.TotalMinutes);
 			}
-			if (text == "s")
+			if (unit == "s")
 			{
 				return Convert.ToInt32(timeSpan.TotalSeconds);
 			}
-			if (text == "y")
+			if (unit == "y")
 			{
 				// A year is taken as 365 days, so 730 days gives 2 and 547 days rounds to 1.
-				return Convert.ToInt32((double)timeSpan.TotalDays / 365.0);
+				return Convert.ToInt32(timeSpan.TotalDays / 365.0);
 			}
 			return 0;
 		}
@@ -188,12 +188,12 @@ namespace GarroVik
 		{
 			// Partial days round up, so 1.2 days ahead gives 2. Any time already past, even by one
 			// second, gives -1, and a time up to one day past can give 0.
-			int num = (int)Math.Ceiling((dt - DateTime.Now).TotalDays);
-			if (num < 0)
+			int days = (int)Math.Ceiling((dt - DateTime.Now).TotalDays);
+			if (days < 0)
 			{
-				num = -1;
+				days = -1;
 			}
-			return num;
+			return days;
 		}
 
 		public static int GetDiffDayWithToDay(DateTime dt)
@@ -201,9 +201,9 @@ namespace GarroVik
 			// Both dates are sent through their short date text and back, which drops the time of
 			// day. The result counts calendar days from dt up to today and is positive when dt is
 			// in the past.
-			DateTime value = Convert.ToDateTime(DateTime.Now.ToShortDateString());
-			DateTime value2 = Convert.ToDateTime(dt.ToShortDateString());
-			TimeSpan timeSpan = value.Subtract(value2);
+			DateTime today = Convert.ToDateTime(DateTime.Now.ToShortDateString());
+			DateTime day = Convert.ToDateTime(dt.ToShortDateString());
+			TimeSpan timeSpan = today.Subtract(day);
 			return timeSpan.Days;
 		}
 
@@ -219,7 +219,7 @@ namespace GarroVik
 
 		public static string FormatDate(DateTime dtArrive)
 		{
-			string text = string.Empty;
+			string formatted = string.Empty;
 			try
 			{
 				string currentUILanguage = AirConfig.Shares.CurrentUILanguage;
@@ -252,27 +252,27 @@ namespace GarroVik
 				// result.
 				if (currentUILanguage.StartsWith("en", StringComparison.OrdinalIgnoreCase))
 				{
-					text = dtArrive.ToString("MMM dd yyyy");
+					formatted = dtArrive.ToString("MMM dd yyyy");
 				}
 				else if (currentUILanguage.StartsWith("ko", StringComparison.OrdinalIgnoreCase))
 				{
-					text = dtArrive.ToString("yyyy-MM-dd");
+					formatted = dtArrive.ToString("yyyy-MM-dd");
 				}
 				else
 				{
-					text = dtArrive.ToString("MM-dd-yyyy", cultureInfo);
+					formatted = dtArrive.ToString("MM-dd-yyyy", cultureInfo);
 				}
 			}
 			catch (Exception ex)
 			{
 				Log.Warning(ex, "FormatDate Exception");
 			}
-			return text;
+			return formatted;
 		}
 
 		public static string FormatDateTime(DateTime dtArrive)
 		{
-			string text = string.Empty;
+			string formatted = string.Empty;
 			try
 			{
 				string currentUILanguage = AirConfig.Shares.CurrentUILanguage;
@@ -302,22 +302,22 @@ namespace GarroVik
 				{
 					// "hh" and "tt" give a 12-hour clock with AM/PM; the other languages use the
 					// 24-hour "HH".
-					text = dtArrive.ToString("MMM dd yyyy hh:mm:ss tt");
+					formatted = dtArrive.ToString("MMM dd yyyy hh:mm:ss tt");
 				}
 				else if (currentUILanguage.StartsWith("ko", StringComparison.OrdinalIgnoreCase))
 				{
-					text = dtArrive.ToString("yyyy-MM-dd HH:mm:ss");
+					formatted = dtArrive.ToString("yyyy-MM-dd HH:mm:ss");
 				}
 				else
 				{
-					text = dtArrive.ToString("MM-dd-yyyy HH:mm:ss", cultureInfo);
+					formatted = dtArrive.ToString("MM-dd-yyyy HH:mm:ss", cultureInfo);
 				}
 			}
 			catch (Exception ex)
 			{
 				Log.Warning(ex, "FormatDate Exception");
 			}
-			return text;
+			return formatted;
 		}
 
 		public static string FormatTime(long timestamp)
@@ -327,7 +327,7 @@ namespace GarroVik
 
 		public static string FormatTime(DateTime dtArrive)
 		{
-			string text = string.Empty;
+			string formatted = string.Empty;
 			try
 			{
 				string currentUILanguage = AirConfig.Shares.CurrentUILanguage;
@@ -360,78 +360,78 @@ namespace GarroVik
 				{
 					if (currentUILanguage.StartsWith("ko", StringComparison.OrdinalIgnoreCase))
 					{
-						// Quoted text in the format string is copied out literally, so only the
+						// Quoted formatted in the format string is copied out literally, so only the
 						// time part comes from the date.
-						text = dtArrive.ToString("'오늘' HH:mm:ss");
+						formatted = dtArrive.ToString("'오늘' HH:mm:ss");
 					}
 					else
 					{
-						text = dtArrive.ToString("'Today' HH:mm:ss");
+						formatted = dtArrive.ToString("'Today' HH:mm:ss");
 					}
 				}
 				else if (dtArrive.Year == DateTime.Now.Year)
 				{
 					if (currentUILanguage.StartsWith("en", StringComparison.OrdinalIgnoreCase))
 					{
-						text = dtArrive.ToString(ResourcesHelper.GetString("timeStringFormatInMonthDay"));
+						formatted = dtArrive.ToString(ResourcesHelper.GetString("timeStringFormatInMonthDay"));
 					}
 					else if (currentUILanguage.StartsWith("ko", StringComparison.OrdinalIgnoreCase))
 					{
-						text = dtArrive.ToString("M월 d일 HH:mm:ss", cultureInfo);
+						formatted = dtArrive.ToString("M월 d일 HH:mm:ss", cultureInfo);
 					}
 					else
 					{
-						text = dtArrive.ToString(ResourcesHelper.GetString("timeStringFormatInMonthDay"), cultureInfo);
+						formatted = dtArrive.ToString(ResourcesHelper.GetString("timeStringFormatInMonthDay"), cultureInfo);
 					}
 				}
 				else if (currentUILanguage.StartsWith("en", StringComparison.OrdinalIgnoreCase))
 				{
-					text = dtArrive.ToString("MMM dd yyyy");
+					formatted = dtArrive.ToString("MMM dd yyyy");
 				}
 				else if (currentUILanguage.StartsWith("ko", StringComparison.OrdinalIgnoreCase))
 				{
-					text = dtArrive.ToString("yyyy-MM-dd");
+					formatted = dtArrive.ToString("yyyy-MM-dd");
 				}
 				else
 				{
-					text = dtArrive.ToString("MM-dd-yyyy", cultureInfo);
+					formatted = dtArrive.ToString("MM-dd-yyyy", cultureInfo);
 				}
 			}
 			catch (Exception ex)
 			{
 				Log.Warning(ex, "FormatDate Exception");
 			}
-			return text;
+			return formatted;
 		}
 
 		public static string FormatDuration(long timeSeconds, bool longTimeFormat = false)
 		{
-			string text = string.Empty;
+			string formatted = string.Empty;
 			// The duration is split into hours, minutes and seconds; 3725 gives 1, 2 and 5.
-			long num = timeSeconds / 3600;
-			long num2 = (timeSeconds - num * 3600) / 60;
-			long num3 = timeSeconds - num * 3600 - num2 * 60;
+			long hours = timeSeconds / 3600;
+			long minutes = (timeSeconds - hours * 3600) / 60;
+			long seconds = timeSeconds - hours * 3600 - minutes * 60;
 			if (longTimeFormat)
 			{
-				text = $"{num.ToString().PadLeft(2, '0')}:{num2.ToString().PadLeft(2, '0')}:{num3.ToString().PadLeft(2, '0')}";
+				formatted = $"{hours.ToString().PadLeft(2, '0')}:{minutes.ToString().PadLeft(2, '0')}:{seconds.ToString().PadLeft(2, '0')}";
 			}
-			else if (num > 0L && (num2 > 0L || num3 > 0L))
+			else if (hours > 0L && (minutes > 0L || seconds > 0L))
 			{
-				text = $"{num.ToString().PadLeft(2, '0')}:{num2.ToString().PadLeft(2, '0')}:{num3.ToString().PadLeft(2, '0')}";
+				formatted = $"{hours.ToString().PadLeft(2, '0')}:{minutes.ToString().PadLeft(2, '0')}:{seconds.ToString().PadLeft(2, '0')}";
 			}
-			else if (num2 > 0L || num3 > 0L)
+			else if (minutes > 0L || seconds > 0L)
 			{
-				text = $"{num2.ToString().PadLeft(2, '0')}:{num3.ToString().PadLeft(2, '0')}";
+				formatted = $"{minutes.ToString().PadLeft(2, '0')}:{seconds.ToString().PadLeft(2, '0')}";
 			}
-			else if (num > 0L)
+			else if (hours > 0L)
 			{
-				text = num.ToString();
+				formatted = hours.ToString();
 			}
-			else if (num == 0L)
+			else if (hours == 0L)
 			{
-				text = "00";
+				formatted = "00";
 			}
-			return text;
+			return formatted;
 		}
 
 		/// <summary>
@@ -440,19 +440,19 @@ namespace GarroVik
 		/// </summary>
 		public static string FormatHours(int value)
 		{
-			long num = value / 60;
-			long num2 = value - num * 60;
-			if (num > 0 && num2 > 0)
+			long hours = value / 60;
+			long minutes = value - hours * 60;
+			if (hours > 0 && minutes > 0)
 			{
-				return $"{num}h {num2}m";
+				return $"{hours}h {minutes}m";
 			}
-			if (num > 0)
+			if (hours > 0)
 			{
-				return num + "h";
+				return hours + "h";
 			}
-			if (num2 > 0)
+			if (minutes > 0)
 			{
-				return num2 + "m";
+				return minutes + "m";
 			}
 			return "0m";
 		}
