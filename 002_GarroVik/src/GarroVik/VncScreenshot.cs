@@ -56,66 +56,66 @@ namespace GarroVik
 				}
 				else
 				{
-					var num = strReceive.IndexOf("\"x\":") + 4;
+					var valueStart = strReceive.IndexOf("\"x\":") + 4;
 					// A value runs up to the next ',' or ']'. If neither follows, IndexOfAny gives
 					// -1, Substring throws, and the catch returns false.
-					var num2 = strReceive.IndexOfAny(new[]
+					var valueEnd = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
-					}, num);
-					var x = int.Parse(strReceive.Substring(num, num2 - num));
-					num = strReceive.IndexOf("\"y\":") + 4;
-					num2 = strReceive.IndexOfAny(new[]
+					}, valueStart);
+					var x = int.Parse(strReceive.Substring(valueStart, valueEnd - valueStart));
+					valueStart = strReceive.IndexOf("\"y\":") + 4;
+					valueEnd = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
-					}, num);
-					var y = int.Parse(strReceive.Substring(num, num2 - num));
-					num = strReceive.IndexOf("\"width\":") + 8;
-					num2 = strReceive.IndexOfAny(new[]
+					}, valueStart);
+					var y = int.Parse(strReceive.Substring(valueStart, valueEnd - valueStart));
+					valueStart = strReceive.IndexOf("\"width\":") + 8;
+					valueEnd = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
-					}, num);
-					var width = int.Parse(strReceive.Substring(num, num2 - num));
-					num = strReceive.IndexOf("\"height\":") + 9;
-					num2 = strReceive.IndexOfAny(new[]
+					}, valueStart);
+					var width = int.Parse(strReceive.Substring(valueStart, valueEnd - valueStart));
+					valueStart = strReceive.IndexOf("\"height\":") + 9;
+					valueEnd = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
-					}, num);
-					var height = int.Parse(strReceive.Substring(num, num2 - num));
-					num = strReceive.IndexOf("\"len\":") + 6;
-					num2 = strReceive.IndexOfAny(new[]
+					}, valueStart);
+					var height = int.Parse(strReceive.Substring(valueStart, valueEnd - valueStart));
+					valueStart = strReceive.IndexOf("\"len\":") + 6;
+					valueEnd = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
-					}, num);
-					var len = int.Parse(strReceive.Substring(num, num2 - num));
-					num = strReceive.IndexOf("\"end\":") + 6;
-					num2 = strReceive.IndexOfAny(new[]
+					}, valueStart);
+					var len = int.Parse(strReceive.Substring(valueStart, valueEnd - valueStart));
+					valueStart = strReceive.IndexOf("\"end\":") + 6;
+					valueEnd = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
-					}, num);
+					}, valueStart);
 					// Only the exact text "true" sets IsEnd. Any other text, including "True",
 					// gives false.
-					bool end = strReceive.Substring(num, num2 - num) == "true";
-					num = strReceive.IndexOf("\"direction\":") + 12;
-					num2 = strReceive.IndexOfAny(new[]
+					bool end = strReceive.Substring(valueStart, valueEnd - valueStart) == "true";
+					valueStart = strReceive.IndexOf("\"direction\":") + 12;
+					valueEnd = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
-					}, num);
-					var direction = strReceive.Substring(num, num2 - num);
-					num = strReceive.IndexOf("\"imeboard\":") + 11;
-					num2 = strReceive.IndexOfAny(new[]
+					}, valueStart);
+					var direction = strReceive.Substring(valueStart, valueEnd - valueStart);
+					valueStart = strReceive.IndexOf("\"imeboard\":") + 11;
+					valueEnd = strReceive.IndexOfAny(new[]
 					{
 						',',
 						']'
-					}, num);
-					var imeboard = int.Parse(strReceive.Substring(num, num2 - num));
+					}, valueStart);
+					var imeboard = int.Parse(strReceive.Substring(valueStart, valueEnd - valueStart));
 					var lockScreen = false;
 					// The key's mere presence marks the screen locked. Its value is never read.
 					if (strReceive.Contains("\"screen\":"))
