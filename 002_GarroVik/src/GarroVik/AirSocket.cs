@@ -370,25 +370,25 @@ namespace GarroVik
                         toke = "YOUR_DEFAULT_TOKEN";
                     }
 
-                    JObject jObject = new JObject();
+                    JObject payload = new JObject();
                     // With no type, cmd and token are joined as "cmd~token" under clientTransData;
                     // with a type, cmd is sent raw under that key and the token is not included.
                     if (type == null)
                     {
-                        jObject.Add("clientTransData", JToken.FromObject(string.Format("{0}~{1}", cmd, toke)));
+                        payload.Add("clientTransData", JToken.FromObject(string.Format("{0}~{1}", cmd, toke)));
                     }
                     else
                     {
-                        jObject.Add(type, cmd);
+                        payload.Add(type, cmd);
                     }
-                    JObject jObject2 = new JObject();
-                    jObject2.Add("cid", JToken.FromObject(strPid));
-                    jObject2.Add("op", JToken.FromObject("clientTransData"));
-                    jObject2.Add("server_enc", JToken.FromObject("true"));
-                    jObject2.Add("device_id", JToken.FromObject(this.DeviceID));
-                    jObject2.Add("data", jObject);
+                    JObject frame = new JObject();
+                    frame.Add("cid", JToken.FromObject(strPid));
+                    frame.Add("op", JToken.FromObject("clientTransData"));
+                    frame.Add("server_enc", JToken.FromObject("true"));
+                    frame.Add("device_id", JToken.FromObject(this.DeviceID));
+                    frame.Add("data", payload);
                     // Formatting.None keeps the frame on a single line with no indentation.
-                    var txt = (jObject2).ToString(Newtonsoft.Json.Formatting.None);
+                    var txt = frame.ToString(Newtonsoft.Json.Formatting.None);
                     dev.PipeWebSocket.Send(txt, "");
 
 
@@ -691,7 +691,7 @@ namespace GarroVik
             {
                 ExecuteResult executeResult = ExecuteResult.Empty;
                 JsonObject jsonObject = null;
-                int num = 0;
+                int returnCode = 0;
                 string requestPara = string.Empty;
                 string reseponsePara = string.Empty;
 
@@ -772,17 +772,17 @@ namespace GarroVik
                 }
                 else
                 {
-                    num = executeResult.ReturnCode;
+                    returnCode = executeResult.ReturnCode;
                     reseponsePara = executeResult.Message;
                     if (jsonObject != null && jsonObject.ContainsKey("message"))
                     {
                         reseponsePara = LocalizationExtensions.GetString(jsonObject, "message", false);
                     }
-                    Serilog.Log.Information("请求/signIn:-1100000  {0} {1}", num, reseponsePara);
-                    // Any positive num, such as 40001, is reported negated as -40001; zero or
+                    Serilog.Log.Information("请求/signIn:-1100000  {0} {1}", returnCode, reseponsePara);
+                    // Any positive returnCode, such as 40001, is reported negated as -40001; zero or
                     // negative codes pass through unchanged.
-                    var err = new LoginEventArgs((-1100000 + num > 0) ? (-num) : num, reseponsePara, jsonObject, isAutoLogin);
-                    if (num == -2 || num == -3)
+                    var err = new LoginEventArgs((-1100000 + returnCode > 0) ? (-returnCode) : returnCode, reseponsePara, jsonObject, isAutoLogin);
+                    if (returnCode == -2 || returnCode == -3)
                     {
                         DoLoginDBLog(null, 0.ToString(), AirErrorCode.UserNameOrPwdError, reseponsePara, string.Empty, false);
                     }
@@ -790,7 +790,7 @@ namespace GarroVik
                     {
                         DoLoginDBLog(null, 0.ToString(), AirErrorCode.Signin, reseponsePara, string.Empty, false);
                     }
-                    switch (num)
+                    switch (returnCode)
                     {
                         case -1:
                             LoginCallBackSend(AirMsgType.UserLoginFailed, err);
@@ -802,12 +802,12 @@ namespace GarroVik
                             LoginCallBackSend(AirMsgType.UserLoginPasswordIsNotCorrect, err);
                             return;
                         default:
-                            if (num == -99999)
+                            if (returnCode == -99999)
                             {
                                 LoginCallBackSend(AirMsgType.ServicesError, err);
                                 return;
                             }
-                            switch (num)
+                            switch (returnCode)
                             {
                                 case -4:
                                 case 40001:
