@@ -115,14 +115,14 @@ namespace GarroVik.S3
           blkputRet.Length,
           task.CompleteBlockSize
                 });
-                byte[] array = new byte[blkputRet.Length];
+                byte[] blockData = new byte[blkputRet.Length];
                 using (FileStream fileStream = File.OpenRead(task.FilePath))
                 {
                     fileStream.Seek(blkputRet.Offset, SeekOrigin.Begin);
-                    fileStream.Read(array, 0, (int)blkputRet.Length);
+                    fileStream.Read(blockData, 0, (int)blkputRet.Length);
                 }
                 // Null or not OK means every retry was used up or the task was cancelled.
-                BlkputRet blkputRet2 = retryMkBlock(array, blkputRet.Index);
+                BlkputRet blkputRet2 = retryMkBlock(blockData, blkputRet.Index);
                 if (blkputRet2 == null || !blkputRet2.OK)
                 {
                     updateStatus(TaskStatusEnum.Failed);
@@ -134,8 +134,8 @@ namespace GarroVik.S3
             {
                 task.ProgressValue = (task.FileSize > 0) ? (int)(task.CompletedSize * 100 / task.FileSize) : 100;
                 fire(task);
-                bool flag = mkComplete();
-                updateStatus((!flag) ? TaskStatusEnum.Failed : TaskStatusEnum.Completed);
+                bool completed = mkComplete();
+                updateStatus((!completed) ? TaskStatusEnum.Failed : TaskStatusEnum.Completed);
             }
         }
 
@@ -233,15 +233,15 @@ namespace GarroVik.S3
         private BlkputRet mkBlock(byte[] block, int index)
         {
             string url = string.Format((task.TransferFrom == AirTransferFrom.LogFile) ? AirSetting.UrlS3FeedbackAuthPart : AirSetting.UrlS3PartAuth, task.CloudKey, ComputeSHA256(block), index + 1, task.CloudToken);
-            string text = WebHelper.Shares.GetString(url, 20, "").ToString();
-            string url2 = string.Format(AirSetting.UrlS3PartUpload, task.CloudBucket, task.CloudKey, index + 1, task.CloudToken);
-            if (!string.IsNullOrEmpty(text))
+            string token = WebHelper.Shares.GetString(url, 20, "").ToString();
+            string uploadUrl = string.Format(AirSetting.UrlS3PartUpload, task.CloudBucket, task.CloudKey, index + 1, task.CloudToken);
+            if (!string.IsNullOrEmpty(token))
             {
-                string text2 = uploadBlock(url2, text, block);
-                if (!string.IsNullOrEmpty(text2))
+                string etag = uploadBlock(uploadUrl, token, block);
+                if (!string.IsNullOrEmpty(etag))
                 {
                     BlkputRet blkputRet = new BlkputRet();
-                    blkputRet.ETag = text2;
+                    blkputRet.ETag = etag;
                     blkputRet.OK = true;
                     return blkputRet;
                 }
@@ -306,14 +306,14 @@ namespace GarroVik.S3
                 string authorization = headers["Authorization"].ToString();
                 string headerValue2 = headers["header-2"].ToString();
                 string contentType = headers["header-3"].ToString();
-                long num = blkdata.Length;
+                long contentLength = blkdata.Length;
                 NSMutableUrlRequest request = new NSMutableUrlRequest(NSUrl.FromString(url));
                 request.HttpMethod = "PUT";
                 request["Authorization"] = authorization;
                 request["Content-Type"] = contentType;
                 request["header-2"] = headerValue2;
                 request["header-1"] = headerValue1;
-                request["Content-Length"] = num.ToString();
+                request["Content-Length"] = contentLength.ToString();
                 request.CachePolicy = NSUrlRequestCachePolicy.UseProtocolCachePolicy;
                 request.TimeoutInterval = 20.0;
                 Stream stream = new MemoryStream(blkdata, 0, blkdata.Length);
@@ -337,7 +337,7 @@ namespace GarroVik.S3
                 waitEvent.Reset();
                 TBUrlConnectionDelegate ucd = new TBUrlConnectionDelegate(new TaskInfo
                 {
-                    FileSize = num,
+                    FileSize = contentLength,
                     IsBlockChild = true,
                     Status = TaskStatusEnum.Start,
                     Url = url
