@@ -99,12 +99,12 @@ namespace GarroVik
 		public global::System.Data.DataRow[] GetAllRow()
 		{
 			int count = dt.Rows.Count;
-			global::System.Data.DataRow[] array = new global::System.Data.DataRow[count];
+			global::System.Data.DataRow[] rows = new global::System.Data.DataRow[count];
 			for (int i = 0; i < count; i++)
 			{
-				array[i] = dt.Rows[i];
+				rows[i] = dt.Rows[i];
 			}
-			return array;
+			return rows;
 		}
 
 		/// <summary>
@@ -113,13 +113,13 @@ namespace GarroVik
 		/// </summary>
 		public global::System.Data.DataRow[] GetRows(int rowCount)
 		{
-			int num = ((dt.Rows.Count > rowCount) ? rowCount : dt.Rows.Count);
-			global::System.Data.DataRow[] array = new global::System.Data.DataRow[num];
-			for (int i = 0; i < num; i++)
+			int count = ((dt.Rows.Count > rowCount) ? rowCount : dt.Rows.Count);
+			global::System.Data.DataRow[] rows = new global::System.Data.DataRow[count];
+			for (int i = 0; i < count; i++)
 			{
-				array[i] = dt.Rows[i];
+				rows[i] = dt.Rows[i];
 			}
-			return array;
+			return rows;
 		}
 
 		public void AddRow(string strJson)
@@ -179,14 +179,14 @@ namespace GarroVik
 					{
 						for (int j = 0; j < a.Length; j++)
 						{
-							// Scanning from the end keeps indexes below num valid after RemoveAt.
+							// Scanning from the end keeps indexes below rowIndex valid after RemoveAt.
 							// With rows 1, 2 and 3 and a row with id 2 given, index 1 is removed
 							// and the scan ends.
-							for (int num = dt.Rows.Count - 1; num >= 0; num--)
+							for (int rowIndex = dt.Rows.Count - 1; rowIndex >= 0; rowIndex--)
 							{
-								if (dt.Rows[num][global::uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(307868)].ToString() == a[j][global::uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(307868)].ToString())
+								if (dt.Rows[rowIndex][global::uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(307868)].ToString() == a[j][global::uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(307868)].ToString())
 								{
-									dt.Rows.RemoveAt(num);
+									dt.Rows.RemoveAt(rowIndex);
 									break;
 								}
 							}
