@@ -420,7 +420,7 @@ namespace GarroVik
         /// </summary>
         private void _SendAsync() 
         {
-            bool flag = true;
+            bool isPending = true;
             SocketAsyncEventArgs args = null;
             try
             {
@@ -439,7 +439,7 @@ namespace GarroVik
                     args.SetBuffer(databyte, 0, databyte.Length);
                     if (this.client != null)
                     {
-                        flag = this.client.SendAsync(args);
+                        isPending = this.client.SendAsync(args);
                     }
                 }
             }
@@ -450,14 +450,14 @@ namespace GarroVik
 
             // SendAsync returns false when it finished at once and Completed will not fire, so the
             // callback is called here directly.
-            if (!flag)
+            if (!isPending)
             {
                 SendCompleted(this.Client, args);
             } 
         }
         private void _ReceiveAsync()
         {
-            bool flag = true;
+            bool isPending = true;
             try
             {
                 if (this.client == null || !this.client.Connected) return;
@@ -465,7 +465,7 @@ namespace GarroVik
                 {
                     this.tcpReceiveEa = CreateReceiveEventArgs();
                 }
-                flag =  this.client.ReceiveAsync(this.tcpReceiveEa);
+                isPending =  this.client.ReceiveAsync(this.tcpReceiveEa);
             }
             catch (Exception ex)
             {
@@ -474,7 +474,7 @@ namespace GarroVik
 
             // As with sending, a receive that completes at once is handled directly; a long run of
             // instant reads recurses through ReceiveCompleted.
-            if (!flag)
+            if (!isPending)
             {
                 ReceiveCompleted(this.client, this.tcpReceiveEa);
             }
