@@ -91,14 +91,14 @@ namespace GarroVik
                     if (bItem.Mail.IsNotEmpty())
                     {
                         //mail设备需要按mail地址排序
-                        int num = string.Compare(aItem.DisplayName, bItem.DisplayName, true);
-                        if (0 == num)
+                        int byDisplayName = string.Compare(aItem.DisplayName, bItem.DisplayName, true);
+                        if (0 == byDisplayName)
                         {
                             return string.Compare(aItem.Name, bItem.Name, true);
                         }
                         else 
                         {
-                            return num;
+                            return byDisplayName;
                         }
                     }
                     else 
@@ -117,8 +117,8 @@ namespace GarroVik
                 {
                     // When neither item has a Mail, order by Name and fall back to the IP address
                     // text when names match.
-                    int num2 = string.Compare(aItem.Name, bItem.Name, true);
-                    if (0 == num2)
+                    int byName = string.Compare(aItem.Name, bItem.Name, true);
+                    if (0 == byName)
                     {
                         string ip1 = aItem.NetOption.IPAddress;
                         string ip2 = bItem.NetOption.IPAddress;
@@ -126,7 +126,7 @@ namespace GarroVik
                         return string.Compare(ip1, ip2, true);
                     }
                     else {
-                        return num2;
+                        return byName;
                     }
                 }
             }
