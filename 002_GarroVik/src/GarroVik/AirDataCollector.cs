@@ -1940,19 +1940,19 @@ namespace GarroVik
 					}
 					else
 					{
-						string text = array[0];
-						string text2 = array[1];
-						string text3 = array[2];
-						string text4 = array[3];
-						string text5 = array[4];
-						string text6 = array[5];
-						string text7 = array[6];
-						string text8 = array[7];
-						string text9 = array[8];
-						string text10 = array[9];
-						string text11 = array[10];
-						string text12 = array[11];
-						string text13 = array[12];
+						string type = array[0];
+						string resultCode = array[1];
+						string accountId = array[2];
+						string model = array[3];
+						string deviceId = array[4];
+						string account = array[5];
+						string localLan = array[6];
+						string sdkLevel = array[7];
+						string appVersion = array[8];
+						string rooted = array[9];
+						string channel = array[10];
+						string startId = array[11];
+						string duration = array[12];
 						string encryptString = AirHelper.GetEncryptString(new JObject
 					{
 						{
@@ -1961,19 +1961,19 @@ namespace GarroVik
 						},
 						{
 							"account",
-							text6
+							account
 						},
 						{
 							"l",
-							text3
+							accountId
 						},
 						{
 							"type",
-							text
+							type
 						},
 						{
 							"result",
-							text2
+							resultCode
 						},
 						{
 							"client_ip",
@@ -1981,7 +1981,7 @@ namespace GarroVik
 						},
 						{
 							"local_lan",
-							text7
+							localLan
 						},
 						{
 							"os_version",
@@ -2001,19 +2001,19 @@ namespace GarroVik
 						},
 						{
 							"model_name",
-							text4
+							model
 						},
 						{
 							"did",
-							text5
+							deviceId
 						},
 						{
 							"sdk_level",
-							text8
+							sdkLevel
 						},
 						{
 							"app_version",
-							text9
+							appVersion
 						},
 						{
 							"timestamp",
@@ -2021,24 +2021,24 @@ namespace GarroVik
 						},
 						{
 							"rooted",
-							text10
+							rooted
 						},
 						{
 							"channel",
-							text11
+							channel
 						},
 						{
 							"start_id",
-							text12
+							startId
 						},
 						{
 							"duration",
-							text13
+							duration
 						}
 					}.ToString(Formatting.None, new JsonConverter[0]), null);
-						string text14 = AirSocket.Shares.User.SessionToken;
+						string sessionToken = AirSocket.Shares.User.SessionToken;
 						string url = string.Format(AirSetting.UrlAirIMEStat, encryptString);
-						string response = WebHelper.Shares.GetString(url, text14).ToString();
+						string response = WebHelper.Shares.GetString(url, sessionToken).ToString();
 						if (!response.IsEmpty())
 						{
 							response = AirHelper.GetDecryptString(response, null);
