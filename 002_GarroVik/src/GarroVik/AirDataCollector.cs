@@ -1482,19 +1482,19 @@ namespace GarroVik
 					}
 					else
 					{
-						string text = array[0];
-						string text2 = array[1];
-						string text3 = array[2];
-						string text4 = array[3];
-						string text5 = array[4];
-						string text6 = array[5];
-						string text7 = array[6];
-						string text8 = array[7];
-						string text9 = array[8];
-						string text10 = array[9];
-						string text11 = array[10];
-						string text12 = array[11];
-						string text13 = array[12];
+						string type = array[0];
+						string resultCode = array[1];
+						string accountId = array[2];
+						string model = array[3];
+						string deviceId = array[4];
+						string account = array[5];
+						string errorCode = array[6];
+						string errorInfo = array[7];
+						string localLan = array[8];
+						string sdkLevel = array[9];
+						string appVersion = array[10];
+						string rooted = array[11];
+						string channel = array[12];
 						string softVersion = string.Empty;
 						string product = string.Empty;
 						if (array.Length > 13)
@@ -1514,19 +1514,19 @@ namespace GarroVik
 					{
 						{
 							"account",
-							text6
+							account
 						},
 						{
 							"l",
-							text3
+							accountId
 						},
 						{
 							"type",
-							text
+							type
 						},
 						{
 							"result",
-							text2
+							resultCode
 						},
 						{
 							"client_ip",
@@ -1534,15 +1534,15 @@ namespace GarroVik
 						},
 						{
 							"error_code",
-							text7
+							errorCode
 						},
 						{
 							"error_info",
-							text8
+							errorInfo
 						},
 						{
 							"local_lan",
-							text9
+							localLan
 						},
 						{
 							"os_version",
@@ -1562,19 +1562,19 @@ namespace GarroVik
 						},
 						{
 							"model_name",
-							text4
+							model
 						},
 						{
 							"did",
-							text5
+							deviceId
 						},
 						{
 							"sdk_level",
-							text10
+							sdkLevel
 						},
 						{
 							"app_version",
-							text11
+							appVersion
 						},
 						{
 							"client_id",
@@ -1586,11 +1586,11 @@ namespace GarroVik
 						},
 						{
 							"rooted",
-							text12
+							rooted
 						},
 						{
 							"channel",
-							text13
+							channel
 						},
 						{
 							"product",
@@ -1598,9 +1598,9 @@ namespace GarroVik
 						}
 					};
 						string encryptString = AirHelper.GetEncryptString(jobject.ToString(Formatting.None, new JsonConverter[0]), null);
-						string text14 = AirSocket.Shares.User.SessionToken;
+						string sessionToken = AirSocket.Shares.User.SessionToken;
 						string url = string.Format(AirSetting.UrlPhoneOpStat, encryptString);
-						string response = WebHelper.Shares.GetString(url, text14).ToString();
+						string response = WebHelper.Shares.GetString(url, sessionToken).ToString();
 						if (!response.IsEmpty())
 						{
 							response = AirHelper.GetDecryptString(response, null);
@@ -1609,25 +1609,24 @@ namespace GarroVik
 						// The analytics label maps type "0" to Success, "1" to Failed, "-1" to
 						// Cancel_Success and "-2" to Cancel_Failed. Any other type is used as it
 						// is.
-						string text15 = text;
 						string value;
-						if (!(text == "0"))
+						if (!(type == "0"))
 						{
-							if (text == "1")
+							if (type == "1")
 							{
 								value = "Failed";
 							}
-							else if (text == "-1")
+							else if (type == "-1")
 							{
 								value = "Cancel_Success";
 							}
-							else if (text == "-2")
+							else if (type == "-2")
 							{
 								value = "Cancel_Failed";
 							}
 							else
 							{
-								value = text15;
+								value = type;
 							}
 						}
 						else
@@ -1636,7 +1635,7 @@ namespace GarroVik
 						}
 						// The error_code value must parse as an int, or the exception causes the
 						// task to be dropped after the send.
-						GA.TrackEvent(string.Format("Alvenor_device_op_{0}", value), ((AirErrorCode)int.Parse(text7)).ToString(), "", null);
+						GA.TrackEvent(string.Format("Alvenor_device_op_{0}", value), ((AirErrorCode)int.Parse(errorCode)).ToString(), "", null);
 					}
 				}
 			}
