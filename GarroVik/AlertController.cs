@@ -178,17 +178,17 @@ namespace GarroVik
         }
         #endregion
 
-        public AlertController(string title,string defaultButton,string msg):this(title,defaultButton,null,null,msg,"",1000)
+        public AlertController(string title,string defaultButton,string msg):this(title,defaultButton,null,null,msg,"",DefaultButtonCode)
         {
             
         }
 
-        public AlertController(string title, string defaultButton, string alternateButton, string msg) : this(title, defaultButton, alternateButton, null, msg, "", 1000) 
+        public AlertController(string title, string defaultButton, string alternateButton, string msg) : this(title, defaultButton, alternateButton, null, msg, "", DefaultButtonCode) 
         {
 
         }
 
-        public AlertController(string title, string defaultButton, string alternateButton, string otherButton, string msg) : this(title, defaultButton, alternateButton, otherButton, msg, "", 1000)
+        public AlertController(string title, string defaultButton, string alternateButton, string otherButton, string msg) : this(title, defaultButton, alternateButton, otherButton, msg, "", DefaultButtonCode)
         {
 
         }
@@ -385,7 +385,7 @@ namespace GarroVik
             if (_defaultButton.IsNotEmpty())
             {
                 //设置Default button
-                _btnDefault = Configuration?.Invoke(1000, _defaultButton) ?? getButton(_defaultButton, NSViewResizingMask.MinXMargin | NSViewResizingMask.MaxYMargin);
+                _btnDefault = Configuration?.Invoke(DefaultButtonCode, _defaultButton) ?? getButton(_defaultButton, NSViewResizingMask.MinXMargin | NSViewResizingMask.MaxYMargin);
                 Window.ContentView.AddSubview(_btnDefault);
 
                 baseRect = _btnDefault.Frame;
@@ -395,12 +395,12 @@ namespace GarroVik
                 var wDefault = baseRect.Width < wVerify ? wVerify : baseRect.Width + 10;
                 _btnDefault.Frame = new CGRect(width - wDefault - 10, y, wDefault, baseRect.Height);
                 _btnDefault.Activated += (sender, e) => {
-                    onCloseWindow( 1000);
+                    onCloseWindow( DefaultButtonCode);
                 };
                 // The alternate button is placed to the left of this edge.
                 width = _btnDefault.Frame.Left;
 
-                if (_cancelButton == 1000)
+                if (_cancelButton == DefaultButtonCode)
                 {
                     DefaultButton = _btnDefault;
                 }
@@ -430,7 +430,7 @@ namespace GarroVik
 
             if (_otherButton.IsNotEmpty())
             {
-                _btnOther = Configuration?.Invoke(1002, _otherButton) ?? getButton(_otherButton, NSViewResizingMask.MaxXMargin | NSViewResizingMask.MaxYMargin);
+                _btnOther = Configuration?.Invoke(OtherButtonCode, _otherButton) ?? getButton(_otherButton, NSViewResizingMask.MaxXMargin | NSViewResizingMask.MaxYMargin);
                 Window.ContentView.AddSubview(_btnOther);
 
                 baseRect = _btnOther.Frame;
@@ -443,10 +443,10 @@ namespace GarroVik
 
                 _btnOther.Activated += (sender, e) =>
                 {
-                    onCloseWindow(1002);
+                    onCloseWindow(OtherButtonCode);
                 };
 
-                if (_cancelButton == 1002)
+                if (_cancelButton == OtherButtonCode)
                 {
                     DefaultButton = _btnOther;
                 }
@@ -584,7 +584,7 @@ namespace GarroVik
         }
 
         private int _cancelButton;
-        public const int Code1000 = 1000, Code1002 = 1002;
+        public const int DefaultButtonCode = 1000, OtherButtonCode = 1002;
         /// <summary>
         /// A timer of zero or less falls back to the configured AutoCloseTimes. Each second the
         /// chosen button shows the remaining seconds, e.g. "OK(3)", then code 1000 is sent
@@ -624,7 +624,7 @@ namespace GarroVik
                         }
                         else
                         {
-                            onCloseWindow(1000);
+                            onCloseWindow(DefaultButtonCode);
                         }
                     }
                     catch (Exception ex) {

@@ -188,14 +188,14 @@ namespace GarroVik
                 {
                     Action = code =>
                         {
-                            if (code == AlertController.Code1000)
+                            if (code == AlertController.DefaultButtonCode)
                             {
                                 if (allowCloseWin)
                                 {
                                     CloseWindow(false, closeAirService, false, closeBySourceLogout);
                                 }
                             }
-                            else if (code == AlertController.Code1002)
+                            else if (code == AlertController.OtherButtonCode)
                             {
                                 // The trial button first opens the trial page and records the
                                 // click, then closes the window like OK does.
@@ -210,7 +210,7 @@ namespace GarroVik
                         },
                     Configuration = (code, title) =>
                     {
-                        if (code == AlertController.Code1002)
+                        if (code == AlertController.OtherButtonCode)
                         {
                             return getFreeReceviceMemberButton(title);
                         }

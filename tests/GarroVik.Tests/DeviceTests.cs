@@ -137,7 +137,7 @@ namespace GarroVik.Tests
 		{
 			var alert = Assert.IsType<AlertController> (cast.Window.AttachedSheet?.WindowController);
 			var message = alert.MessageText;
-			alert.PerformClick (AlertController.Code1000);
+			alert.PerformClick (AlertController.DefaultButtonCode);
 			return message;
 		}
 

@@ -148,7 +148,7 @@ namespace GarroVik.Tests
 			Assert.Equal ("99", AirConfig.Shares.GetHotKeys ("Back"));
 			var alert = Assert.IsType<AlertController> (setting.Window.AttachedSheet?.WindowController);
 			RunMainLoopUntil (() => App.KeyWindow == alert.Window);
-			alert.PerformClick (AlertController.Code1000);
+			alert.PerformClick (AlertController.DefaultButtonCode);
 			Assert.Null (setting.Window.AttachedSheet);
 
 			back.PerformClick (null);
