@@ -76,33 +76,33 @@ namespace GarroVik
             var nwindow = this.Window;
             // The title bar height is taken from the content height and added back to viewMain.
             // This makes viewMain cover the full 557-point window, hidden title bar included.
-            float num = (float)NSView_Extension.TitleHeight(nwindow);
+            float titleHeight = (float)NSView_Extension.TitleHeight(nwindow);
             nwindow.AcceptsMouseMovedEvents = true;
             nwindow.HasShadow = true;
             nwindow.IsOpaque = false;
             nwindow.MovableByWindowBackground = true;
-            nwindow.Delegate = (INSWindowDelegate)new TBWindowDelegate(0.0f);
+            nwindow.Delegate = new TBWindowDelegate(0.0f);
             nwindow.Title = "";
             this.Window.Identifier = "switchdesktop";
             nwindow.ReleasedWhenClosed = true;
-            this.Window.SetContentSize(new CoreGraphics.CGSize(920f, 557f - num));
+            this.Window.SetContentSize(new CoreGraphics.CGSize(920f, 557f - titleHeight));
             this.ShouldCascadeWindows = false;
-            NSView_Extension.StandWindowButtonHide(nwindow, NSWindowButton.MiniaturizeButton, (EventHandler)null);
-            NSView_Extension.StandWindowButtonHide(nwindow, NSWindowButton.ZoomButton, (EventHandler)null);
+            NSView_Extension.StandWindowButtonHide(nwindow, NSWindowButton.MiniaturizeButton, null);
+            NSView_Extension.StandWindowButtonHide(nwindow, NSWindowButton.ZoomButton, null);
             // Only the close button gets a handler, so closing through it stops the capture timer
             // before the window goes away.
             NSView_Extension.StandWindowButtonHide(nwindow, NSWindowButton.CloseButton, new EventHandler(this.btnClose_Activated));
             // Uses the content size set just above, so this line must stay after SetContentSize.
-            this.viewMain.SetFrameSize(new CoreGraphics.CGSize(nwindow.ContentView.Frame.Size.Width, nwindow.ContentView.Frame.Size.Height + num));
+            this.viewMain.SetFrameSize(new CoreGraphics.CGSize(nwindow.ContentView.Frame.Size.Width, nwindow.ContentView.Frame.Size.Height + titleHeight));
             this.viewMain.SetFrameOrigin(CoreGraphics.CGPoint.Empty);
-            TBTitleView object1 = this.viewMain.ToObject<TBTitleView>();
-            object1.BackgroundColor = ThemeColor.FromRgba((byte)239, (byte)239, (byte)239, 1f);
-            object1.CornerRadius = 4f;
-            object1.DrawLeftBar = false;
-            object1.DrawGarroVikLogo = false;
-            object1.DrawTitleBar = false;
-            object1.StandWindowButtons = StandWindowButtonEnum.All;
-            this.Window.SetTitleView((NSView)object1, true);
+            TBTitleView titleView = this.viewMain.ToObject<TBTitleView>();
+            titleView.BackgroundColor = ThemeColor.FromRgba(239, 239, 239, 1f);
+            titleView.CornerRadius = 4f;
+            titleView.DrawLeftBar = false;
+            titleView.DrawGarroVikLogo = false;
+            titleView.DrawTitleBar = false;
+            titleView.StandWindowButtons = StandWindowButtonEnum.All;
+            this.Window.SetTitleView(titleView, true);
         }
 
         private void btnClose_Activated(object sender, EventArgs e)
@@ -121,7 +121,7 @@ namespace GarroVik
         private void initControls()
         {
             var frame = this.Window.Frame;
-            this.btnShareDesktop.ToObject<tbButton>().ToGreenStyle((string)"Cast_PCcast_Switch_Cast_Btn".LocalString(), frame.Width, 18f, 28f, 20f, 0, 100f, 0.0f);
+            this.btnShareDesktop.ToObject<tbButton>().ToGreenStyle("Cast_PCcast_Switch_Cast_Btn".LocalString(), frame.Width, 18f, 28f, 20f, 0, 100f, 0.0f);
             this.initScreens();
         }
 
@@ -135,7 +135,7 @@ namespace GarroVik
             this._appPid = Common.GetCurrentApplicationPid();
             this.scrScreens.BackgroundColor = NSColor.Clear;
             float x = 30f;
-            float num2 = 30f;
+            float documentWidth = 30f;
             NSView documentView = new NSView();
             NSScreen[] screens = NSScreen.Screens;
             for (int index = 0; index < screens.Length; ++index)
@@ -146,7 +146,7 @@ namespace GarroVik
                 int displayId = screens[index].GetDisplayID();
                 ScreenCaptureView screenCaptureView = new ScreenCaptureView()
                 {
-                    Image = ScreenCaptureHelper.ScreenCapture((nint)this._appPid, displayId),
+                    Image = ScreenCaptureHelper.ScreenCapture(this._appPid, displayId),
                     Identifier = "screen-" + index.ToString(),
                     ScreenID = displayId,
                     DisplayID = index + 1
@@ -171,16 +171,16 @@ namespace GarroVik
                 screenCaptureView.IsCurrentScreen = displayId == this._device.MirrorObject.CurrentScreen;
                 screenCaptureView.IsSelected = displayId == this._device.MirrorObject.CurrentScreen;
                 x += 420f;
-                num2 += 420f;
-                documentView.AddSubview((NSView)screenCaptureView);
+                documentWidth += 420f;
+                documentView.AddSubview(screenCaptureView);
                 screenCaptureView.NeedsDisplay = true;
             }
             // Takes off the trailing 20-point gap after the last thumbnail.
-            num2 -= 20f;
-            this.scrScreens.DocumentView = (NSObject)documentView;
+            documentWidth -= 20f;
+            this.scrScreens.DocumentView = documentView;
             var frame = this.viewMain.Frame;
-            documentView.Frame = new CoreGraphics.CGRect(0.0f, 0.0f, num2, 280f);
-            ((NSView)this.scrScreens).Frame = new CoreGraphics.CGRect(20f, 130f, frame.Width - 40f, 300f);
+            documentView.Frame = new CoreGraphics.CGRect(0.0f, 0.0f, documentWidth, 280f);
+            this.scrScreens.Frame = new CoreGraphics.CGRect(20f, 130f, frame.Width - 40f, 300f);
             this.startCaptureTimer();
         }
 
@@ -198,7 +198,7 @@ namespace GarroVik
                 {
                     ScreenCaptureView screenCaptureView = nsView.GetSubViewForIdentifier("screen-" + index.ToString())?.ToObject<ScreenCaptureView>();
                     if (screenCaptureView != null)
-                        screenCaptureView.Image = ScreenCaptureHelper.ScreenCapture((nint)this._appPid, screenCaptureView.ScreenID);
+                        screenCaptureView.Image = ScreenCaptureHelper.ScreenCapture(this._appPid, screenCaptureView.ScreenID);
                 }
             }));
         }
@@ -214,14 +214,14 @@ namespace GarroVik
             NSTimer tmrCapture = this._tmrCapture;
             if (tmrCapture != null)
                 tmrCapture.Invalidate();
-            this._tmrCapture = (NSTimer)null;
+            this._tmrCapture = null;
         }
 
         private void initControlTitles()
         {
-            this.lblTitle.StringValue = (string)"Cast_PCcast_Switch_Btn".LocalString();
+            this.lblTitle.StringValue = "Cast_PCcast_Switch_Btn".LocalString();
             this.lblTitle.SizeToFit();
-            ((NSView)this.lblTitle).ToCenter(0.0f, (float)((NSView)this.lblTitle).Frame.Y);
+            this.lblTitle.ToCenter(0.0f, (float)this.lblTitle.Frame.Y);
         }
 
         private void initControlActions()
@@ -237,17 +237,17 @@ namespace GarroVik
         {
             foreach (NSView subview in this.scrScreens.DocumentView.ToObject<NSView>().Subviews)
             {
-                ScreenCaptureView object1 = subview.ToObject<ScreenCaptureView>();
-                if (object1.IsSelected)
+                ScreenCaptureView screenCaptureView = subview.ToObject<ScreenCaptureView>();
+                if (screenCaptureView.IsSelected)
                 {
-                    Log.Debug("Switch Desktop -> {0}, Old Screen -> {1}", (object)object1.ScreenID, (object)this._device.MirrorObject.CurrentScreen);
+                    Log.Debug("Switch Desktop -> {0}, Old Screen -> {1}", screenCaptureView.ScreenID, this._device.MirrorObject.CurrentScreen);
                     // This update is skipped when there is no dock window, but the device below is
                     // still switched.
-                    this._dockWindow?.SetCurrentScreen(object1.ScreenID, nameof(btnShareDesktop_Activated));
+                    this._dockWindow?.SetCurrentScreen(screenCaptureView.ScreenID, nameof(btnShareDesktop_Activated));
                     if (this._device.IsLiveCast)
-                        AirRTCLiving.Shares.SetCurrentScreen(_device.DeviceID, object1.DisplayID - 1, object1.ScreenID);
+                        AirRTCLiving.Shares.SetCurrentScreen(_device.DeviceID, screenCaptureView.DisplayID - 1, screenCaptureView.ScreenID);
                     else
-                        AirRTCDaemon.Shares.SetCurrentScreen(_device.TargetID, object1.DisplayID - 1, object1.ScreenID);
+                        AirRTCDaemon.Shares.SetCurrentScreen(_device.TargetID, screenCaptureView.DisplayID - 1, screenCaptureView.ScreenID);
                     break;
                 }
             }
@@ -271,17 +271,17 @@ namespace GarroVik
             if (this.btnShareDesktop != null)
             {
                 this.btnShareDesktop.Dispose();
-                this.btnShareDesktop = (NSButton)null;
+                this.btnShareDesktop = null;
             }
             if (this.lblTitle != null)
             {
                 this.lblTitle.Dispose();
-                this.lblTitle = (NSTextField)null;
+                this.lblTitle = null;
             }
             if (this.scrScreens != null)
             {
                 this.scrScreens.Dispose();
-                this.scrScreens = (NSScrollView)null;
+                this.scrScreens = null;
             }
             if (this.viewMain == null)
                 return;
