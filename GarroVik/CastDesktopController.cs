@@ -1147,8 +1147,7 @@ namespace GarroVik
                 }
             };
             this.txtInitDescript.SetParagraphStyle(4, NSTextAlignment.Left, null, null, 14, true);
-            string str1 = "Cast_PCcast_Content".LocalString();
-            this.txtInitDescript.CreateAttributes(str1);
+            this.txtInitDescript.CreateAttributes("Cast_PCcast_Content".LocalString());
 
 
             var viewframe = this.viewInit.Frame;
