@@ -120,7 +120,7 @@ namespace GarroVik
                     ',',
                     ']'
                 }, pos);
-                int flag = int.Parse (strReceive.Substring (pos, nextPos - pos));
+                int imeBoard = int.Parse (strReceive.Substring (pos, nextPos - pos));
        
                 bool lockScreen = false;
                 if (strReceive.Contains ("screenoff=1")) {
@@ -131,7 +131,7 @@ namespace GarroVik
                 vncScreenshot.IsEnd = end;
                 vncScreenshot.LockScreen = lockScreen;
                 vncScreenshot.Rotation = (ScreenRotationEnum)rotation.ToInt32();
-                vncScreenshot.ImeBoard = flag;
+                vncScreenshot.ImeBoard = imeBoard;
                 result = true;
             } catch(Exception e) {
                 Log.Warning(e, "VncScreenshot.Convert");
