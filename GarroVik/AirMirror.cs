@@ -742,9 +742,9 @@ namespace GarroVik
 		{
 			List<byte> arSendData = new List<byte>();
 			
-			 byte[] bMsgType = ((int)MSG_CTS_POINTER_EVENT).ToBytes(4);
+			 byte[] bMsgType = MSG_CTS_POINTER_EVENT.ToBytes(4);
 			 arSendData.AddRange(bMsgType);
-			 arSendData.AddRange(((int)24).ToBytes(4));
+			 arSendData.AddRange(24.ToBytes(4));
 
 			arSendData.AddRange(bMsgType);
 			arSendData.AddRange(Convert.ToInt32(theEvent.MouseEventType).ToBytes(4));
@@ -814,7 +814,7 @@ namespace GarroVik
 			if (!_useStreaming)
 			{
 				arSendData.AddRange(touchevent);
-				arSendData.AddRange(((int)iCmdLen).ToBytes(4));
+				arSendData.AddRange(iCmdLen.ToBytes(4));
 			}
 
 			arSendData.AddRange(1.ToBytes(1));
@@ -822,7 +822,7 @@ namespace GarroVik
 			arSendData.AddRange(((int)theEvent.TouchType).ToBytes(1));
 			arSendData.AddRange(5.ToBytes(1));
 			arSendData.AddRange(1.ToBytes(1));//x count
-			arSendData.AddRange(((int)cs).ToBytes(1));  // cs
+			arSendData.AddRange(cs.ToBytes(1));  // cs
 			arSendData.AddRange(2.ToBytes(1));//x type
 			arSendData.AddRange(1.ToBytes(1));//x count
 			arSendData.AddRange(0.ToBytes(1));//point index
@@ -1002,9 +1002,9 @@ namespace GarroVik
 					// Key Event
 					var byteKeyMsg = (MSG_CTS_FUNC_KEY_EVENT).ToBytes(4);
 					arSendData.AddRange(byteKeyMsg);
-					arSendData.AddRange(((int)16).ToBytes(4));
+					arSendData.AddRange(16.ToBytes(4));
 					arSendData.AddRange(byteKeyMsg);
-					arSendData.AddRange(((int)key).ToBytes(4));
+					arSendData.AddRange(key.ToBytes(4));
 				}
 
 				sendFixationLenght(arSendData.ToArray());
