@@ -2548,18 +2548,18 @@ namespace GarroVik
 
 
         public bool SetCameraFlashOpenState { set; get; }
-        public ExecuteCameraResult SetCameraFlash(int flag)
+        public ExecuteCameraResult SetCameraFlash(int openState)
 		{
 			IsSetCameraFlash = true;
 			IgnoreCameraDestroy++;
-			SetCameraFlashOpenState = flag == 1;
+			SetCameraFlashOpenState = openState == 1;
 
 			string url = "";
 			if (UseStream)
 				url = AirPhoneInterface.URL_CAMERA_STREAM_OPEN_FLASH;
 			else
 				url = AirPhoneInterface.URL_Camera_Flash;
-			string uri = flag == 1 ? string.Format(url, 1, "&flashTime=30000") :
+			string uri = openState == 1 ? string.Format(url, 1, "&flashTime=30000") :
 											string.Format(url, 0, "");
 			
 			ExecuteCameraResult result = doCameraCommand(uri);
