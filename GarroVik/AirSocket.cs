@@ -2089,7 +2089,7 @@ namespace GarroVik
 					{
 						return false;
 					}
-					if (blnIsEnctry && AirConfig.Shares.IsEncryptionMode && dev != null && dev.PubKey.Length > 0 && retryCount < 2)
+					if (blnIsEnctry && AirConfig.Shares.IsEncryptionMode && dev != null && dev.PubKey.Length > 0 && retryCount < MAX_RETRY_PUBLICKEY_COUNT)
 					{
 						dictMsg["body"] = AirEncryption.ShareInstance.EncryptData(szBody, dev.PubKey);
 						dictMsg["etype"] = "2";
