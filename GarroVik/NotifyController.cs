@@ -1324,8 +1324,8 @@ namespace GarroVik
 		private void replyAction(AirNotify airNotify, string replyText)
 		{
 			//Click replay successfully
-			var flag = _replySocket.ClickReply(airNotify.Device, airNotify, replyText);
-			if (!flag)
+			var replied = _replySocket.ClickReply(airNotify.Device, airNotify, replyText);
+			if (!replied)
 			{
 				try
 				{
@@ -1342,7 +1342,7 @@ namespace GarroVik
 					Log.Warning(ex, "btnSend_Action");
 				}
 			}
-			if (flag)
+			if (replied)
 			{
 				TD.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.SendReplyStatus, FunctionSucceed.Succeed, getBehaviorAction(airNotify, _cntReplayKey));
 			}
