@@ -327,11 +327,11 @@ namespace GarroVik
         }
 
         // 设置是否被高亮
-        public void setHighlighted(bool flag)
+        public void setHighlighted(bool highlighted)
         {
             // Unlike the IsHighlighted setter, this always requests a redraw, even when the flag
             // is unchanged.
-            _isHighlighted = flag;
+            _isHighlighted = highlighted;
             this.NeedsDisplay = true;
         }
 
