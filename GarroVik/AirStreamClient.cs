@@ -522,41 +522,41 @@ namespace GarroVik
 
 				if (currTargetId != null && currTargetId.Equals(targetId))
 				{
-					byte[] array = new byte[length];
-					for (int b = 0; b < length; b++)
+					byte[] reportBytes = new byte[length];
+					for (int offset = 0; offset < length; offset++)
 					{
-						array[b] = Marshal.ReadByte(report, b);
+						reportBytes[offset] = Marshal.ReadByte(report, offset);
 					}
 					if (length < 154)
 					{
 						return;
 					}
 
-					BitConverter.ToInt64(array, 0);
-					BitConverter.ToUInt64(array, 8);
+					BitConverter.ToInt64(reportBytes, 0);
+					BitConverter.ToUInt64(reportBytes, 8);
 					// Offsets used here: bytes received is a u64 at 16; width, height and frames
 					// are u32 at 32, 36 and 40. The strings are 16-byte, NUL-padded UTF-8 fields
 					// at 74 (local IP), 90 (local type), 106 (remote IP), 122 (remote type) and
 					// 138 (protocol).
-					UInt64 bytesreceived = BitConverter.ToUInt64(array, 16);
-					BitConverter.ToInt32(array, 24);
-					BitConverter.ToUInt32(array, 28);
-					UInt32 width = BitConverter.ToUInt32(array, 32);
-					UInt32 height = BitConverter.ToUInt32(array, 36);
-					UInt32 frame_received = BitConverter.ToUInt32(array, 40);
-					BitConverter.ToUInt32(array, 44);
-					BitConverter.ToUInt32(array, 48);
-					Encoding.UTF8.GetString(array, 52, 6).TrimEnd('\0');
-					Encoding.UTF8.GetString(array, 58, 16).TrimEnd('\0');
-					string localip = Encoding.UTF8.GetString(array, 74, 16);
+					UInt64 bytesreceived = BitConverter.ToUInt64(reportBytes, 16);
+					BitConverter.ToInt32(reportBytes, 24);
+					BitConverter.ToUInt32(reportBytes, 28);
+					UInt32 width = BitConverter.ToUInt32(reportBytes, 32);
+					UInt32 height = BitConverter.ToUInt32(reportBytes, 36);
+					UInt32 frame_received = BitConverter.ToUInt32(reportBytes, 40);
+					BitConverter.ToUInt32(reportBytes, 44);
+					BitConverter.ToUInt32(reportBytes, 48);
+					Encoding.UTF8.GetString(reportBytes, 52, 6).TrimEnd('\0');
+					Encoding.UTF8.GetString(reportBytes, 58, 16).TrimEnd('\0');
+					string localip = Encoding.UTF8.GetString(reportBytes, 74, 16);
 					localip = localip.TrimEnd('\0');
-					string local_type = Encoding.UTF8.GetString(array, 90, 16);
+					string local_type = Encoding.UTF8.GetString(reportBytes, 90, 16);
 					local_type = local_type.TrimEnd('\0');
-					string remoteip = Encoding.UTF8.GetString(array, 106, 16);
+					string remoteip = Encoding.UTF8.GetString(reportBytes, 106, 16);
 					remoteip = remoteip.TrimEnd('\0');
-					string remote_type = Encoding.UTF8.GetString(array, 122, 16);
+					string remote_type = Encoding.UTF8.GetString(reportBytes, 122, 16);
 					remote_type = remote_type.TrimEnd('\0');
-					string protocol = Encoding.UTF8.GetString(array, 138, 16);
+					string protocol = Encoding.UTF8.GetString(reportBytes, 138, 16);
 					protocol = protocol.TrimEnd('\0');
 					var device = getDevice(targetId);
 					if (device != null)
