@@ -86,12 +86,12 @@ namespace GarroVik
 		public global::System.Data.DataRow[] GetAllRow()
 		{
 			int count = dt.Rows.Count;
-			global::System.Data.DataRow[] array = new global::System.Data.DataRow[count];
+			global::System.Data.DataRow[] rows = new global::System.Data.DataRow[count];
 			for (int i = 0; i < count; i++)
 			{
-				array[i] = dt.Rows[i];
+				rows[i] = dt.Rows[i];
 			}
-			return array;
+			return rows;
 		}
 
 		public void AddRow(string strJson)
@@ -100,8 +100,8 @@ namespace GarroVik
 			{
 				global::System.Data.DataRow dataRow = dt.NewRow();
 				dataRow[global::uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(305172)] = strJson;
-				global::System.Data.DataRow[] a = new global::System.Data.DataRow[1] { dataRow };
-				operation(a, isAdd: true);
+				global::System.Data.DataRow[] rows = new global::System.Data.DataRow[1] { dataRow };
+				operation(rows, isAdd: true);
 			}
 			catch (global::System.Exception e)
 			{
@@ -115,8 +115,8 @@ namespace GarroVik
 			{
 				return;
 			}
-			global::System.Data.DataRow[] a = new global::System.Data.DataRow[1] { row };
-			operation(a, isAdd: false);
+			global::System.Data.DataRow[] rows = new global::System.Data.DataRow[1] { row };
+			operation(rows, isAdd: false);
 		}
 
 		public void DeleteRow(global::System.Data.DataRow[] rows)
@@ -131,7 +131,7 @@ namespace GarroVik
 		/// Adds and removals are serialised on gometoObj; reads and SaveDataTable do not take this
 		/// lock.
 		/// </summary>
-		private void operation(global::System.Data.DataRow[] a, bool isAdd)
+		private void operation(global::System.Data.DataRow[] rows, bool isAdd)
 		{
 			lock (gometoObj)
 			{
@@ -139,30 +139,30 @@ namespace GarroVik
 				{
 					if (isAdd)
 					{
-						for (int i = 0; i < a.Length; i++)
+						for (int i = 0; i < rows.Length; i++)
 						{
-							dt.Rows.Add(a[i]);
+							dt.Rows.Add(rows[i]);
 						}
-						a = null;
+						rows = null;
 					}
 					else
 					{
-						for (int j = 0; j < a.Length; j++)
+						for (int j = 0; j < rows.Length; j++)
 						{
-							// Rows are matched by the text of their id, not by reference, so a row
+							// Rows are matched by the text of their id, not by reference, so rows row
 							// from an earlier GetAllRow call still finds its live copy. The
 							// backward scan stops at the first match, removing at most one row per
 							// given row.
-							for (int num = dt.Rows.Count - 1; num >= 0; num--)
+							for (int rowIndex = dt.Rows.Count - 1; rowIndex >= 0; rowIndex--)
 							{
-								if (dt.Rows[num][global::uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(307868)].ToString() == a[j][global::uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(307868)].ToString())
+								if (dt.Rows[rowIndex][global::uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(307868)].ToString() == rows[j][global::uxtTpcnOoJBD6ty78jx.G0jgJpnNIO66g3PNpFP.TiQNarfireE(307868)].ToString())
 								{
-									dt.Rows.RemoveAt(num);
+									dt.Rows.RemoveAt(rowIndex);
 									break;
 								}
 							}
 						}
-						a = null;
+						rows = null;
 					}
 				}
 				catch (global::System.Exception e)
