@@ -51,12 +51,12 @@ namespace GarroVik
             if (obj == null)
                 return false;
 
-            Diff obj2 = (obj as Diff);
-            if(obj2 == null)
+            Diff other = (obj as Diff);
+            if(other == null)
                 return false;
 
             // Return true if the fields match:
-            return (obj2.operation == this.operation) && (obj2.text == this.text);
+            return (other.operation == this.operation) && (other.text == this.text);
 
         }
 
