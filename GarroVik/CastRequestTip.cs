@@ -487,7 +487,7 @@ namespace GarroVik {
 				// dialog closes with none. On failure the dialog stays open for a retry.
 				if (obj != -1) {
 					BeginInvokeOnMainThread (() => {
-						NSTimer.CreateScheduledTimer (3, obj0 => {
+						NSTimer.CreateScheduledTimer (3, timer => {
 							onCloseWindow (ResponseCodeEnum.none, 0);
 						});
 					});
