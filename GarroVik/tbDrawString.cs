@@ -203,12 +203,12 @@ namespace GarroVik
                             index = 0;
                             while (index<Values.Length)
                             {
-                                var str2 = "{" + index + "}";
+                                var placeholder = "{" + index + "}";
                                 var start = 0;
                                 // The placeholders must appear in index order. If "{i}" comes
                                 // before "{i-1}" or is missing, IndexOf or Substring throws and
                                 // the empty catch stops drawing values partway.
-                                var end = str.IndexOf(str2);
+                                var end = str.IndexOf(placeholder);
                                 using (var sText = new NSString(str.Substring(start, end)))
                                 {
                                     var w = sText.StringSize(_dictStr).Width;
@@ -225,7 +225,7 @@ namespace GarroVik
 
                                 // Keeps only the text after this placeholder so the next search
                                 // starts from there.
-                                str = str.Substring(end + str2.Length);
+                                str = str.Substring(end + placeholder.Length);
 
                                 index++;
                             }
