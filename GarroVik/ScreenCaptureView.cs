@@ -63,7 +63,7 @@ namespace GarroVik
             get
             {
                 if (this._trackingArea == null)
-                    this._trackingArea = new NSTrackingArea(this.Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveAlways | NSTrackingAreaOptions.InVisibleRect, (NSObject)this, (NSDictionary)null);
+                    this._trackingArea = new NSTrackingArea(this.Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveAlways | NSTrackingAreaOptions.InVisibleRect, this, null);
                 return this._trackingArea;
             }
             set
@@ -81,9 +81,9 @@ namespace GarroVik
         {
             using (new NSAutoreleasePool())
             {
-                NSTrackingArea nstrackingArea1 = this.TrackingArea;
-                this.TrackingArea = (NSTrackingArea)null;
-                this.RemoveTrackingArea(nstrackingArea1);
+                NSTrackingArea oldTrackingArea = this.TrackingArea;
+                this.TrackingArea = null;
+                this.RemoveTrackingArea(oldTrackingArea);
                 this.AddTrackingArea(this.TrackingArea);
             }
         }
@@ -156,57 +156,56 @@ namespace GarroVik
             // 10-point line are visible.
             if (this.IsSelected || this._mouseEntered)
             {
-                NSBezierPath nsBezierPath = new NSBezierPath()
+                NSBezierPath borderPath = new NSBezierPath()
                 {
                     LineWidth = 10f
                 };
-                nsBezierPath.MoveTo(new CGPoint(0.0f, 0.0f));
-                nsBezierPath.LineTo(new CGPoint((float)bounds.Width, 0.0f));
-                nsBezierPath.LineTo(new CGPoint((float)bounds.Width, (float)bounds.Height));
-                nsBezierPath.LineTo(new CGPoint(0.0f, (float)bounds.Height));
-                nsBezierPath.ClosePath();
+                borderPath.MoveTo(new CGPoint(0.0f, 0.0f));
+                borderPath.LineTo(new CGPoint((float)bounds.Width, 0.0f));
+                borderPath.LineTo(new CGPoint((float)bounds.Width, (float)bounds.Height));
+                borderPath.LineTo(new CGPoint(0.0f, (float)bounds.Height));
+                borderPath.ClosePath();
                 if (this.IsSelected)
                     ThemeColor.GreenColor.Set();
                 else
                     ThemeColor.GrayColor.Set();
-                nsBezierPath.Stroke();
-                nsBezierPath.Dispose();
+                borderPath.Stroke();
+                borderPath.Dispose();
             }
             // Badge is 57×36 at the top edge. In this unflipped view, y = height − 36 is the top
             // of the view.
-            CGRect rect1 = new CGRect(0.0f, (float)bounds.Height - 36f, 57f, 36f);
+            CGRect badgeRect = new CGRect(0.0f, (float)bounds.Height - 36f, 57f, 36f);
             ThemeColor.SilverColor.ToAlpha(0.8f).Set();
-            NSBezierPath.FillRect(rect1);
-            NSBezierPath nsBezierPath1 = new NSBezierPath()
+            NSBezierPath.FillRect(badgeRect);
+            NSBezierPath badgePath = new NSBezierPath()
             {
                 LineWidth = 0.2f
             };
-            nsBezierPath1.MoveTo(new CGPoint((float)rect1.X, (float)rect1.Y));
-            nsBezierPath1.LineTo(new CGPoint((float)rect1.Width, (float)rect1.Y));
-            nsBezierPath1.LineTo(new CGPoint((float)rect1.Width, (float)rect1.Bottom));
-            nsBezierPath1.LineTo(new CGPoint((float)rect1.X, (float)rect1.Bottom));
-            nsBezierPath1.ClosePath();
+            badgePath.MoveTo(new CGPoint((float)badgeRect.X, (float)badgeRect.Y));
+            badgePath.LineTo(new CGPoint((float)badgeRect.Width, (float)badgeRect.Y));
+            badgePath.LineTo(new CGPoint((float)badgeRect.Width, (float)badgeRect.Bottom));
+            badgePath.LineTo(new CGPoint((float)badgeRect.X, (float)badgeRect.Bottom));
+            badgePath.ClosePath();
             ThemeColor.WhiteColor.Set();
-            nsBezierPath1.Stroke();
-            nsBezierPath1.Dispose();
-            NSMutableDictionary textAttrible1 = this.getTextAttrible((NSObject)ThemeColor.WhiteColor, ThemeFont.SystemFontOfSize(22f));
-            NSString nsString1 = new NSString(this.DisplayID.ToString());
-            CGSize size1 = nsString1.StringSize((NSDictionary)textAttrible1);
-            CGRect rect2 = LocalizationExtensions.ToInt(new CGRect(0.0f, rect1.Y + (rect1.Height - size1.Height) / 2f, rect1.Width, size1.Height));
-            nsString1.DrawInRect(rect2, (NSDictionary)textAttrible1);
-            textAttrible1.Dispose();
-            nsString1.Dispose();
+            badgePath.Stroke();
+            badgePath.Dispose();
+            NSMutableDictionary textAttributes = this.getTextAttrible(ThemeColor.WhiteColor, ThemeFont.SystemFontOfSize(22f));
+            NSString displayNumber = new NSString(this.DisplayID.ToString());
+            CGSize textSize = displayNumber.StringSize(textAttributes);
+            CGRect numberRect = LocalizationExtensions.ToInt(new CGRect(0.0f, badgeRect.Y + (badgeRect.Height - textSize.Height) / 2f, badgeRect.Width, textSize.Height));
+            displayNumber.DrawInRect(numberRect, textAttributes);
+            textAttributes.Dispose();
+            displayNumber.Dispose();
             // The "casting" label is drawn only on the current screen, on top of its dark overlay.
             if (!this.IsCurrentScreen)
                 return;
-            CGRect cgRect = bounds;
-            NSString nsString2 = new NSString("Cast_PCcast_Statu_Casting".LocalString());
-            textAttrible1 = this.getTextAttrible((NSObject)ThemeColor.WhiteColor, ThemeFont.SystemFontOfSize(14f));
-            size1 = nsString2.StringSize((NSDictionary)textAttrible1);
-            CGRect rect3 = LocalizationExtensions.ToInt(new CGRect(0.0f, (cgRect.Height - size1.Height) / 2f, cgRect.Width, size1.Height));
-            nsString2.DrawInRect(rect3, (NSDictionary)textAttrible1);
-            textAttrible1.Dispose();
-            nsString2.Dispose();
+            NSString castingText = new NSString("Cast_PCcast_Statu_Casting".LocalString());
+            textAttributes = this.getTextAttrible(ThemeColor.WhiteColor, ThemeFont.SystemFontOfSize(14f));
+            textSize = castingText.StringSize(textAttributes);
+            CGRect castingRect = LocalizationExtensions.ToInt(new CGRect(0.0f, (bounds.Height - textSize.Height) / 2f, bounds.Width, textSize.Height));
+            castingText.DrawInRect(castingRect, textAttributes);
+            textAttributes.Dispose();
+            castingText.Dispose();
         }
 
         /// <summary>
@@ -220,15 +219,15 @@ namespace GarroVik
             base.MouseDown(theEvent);
             if (this.Activated != null)
             {
-                ActionViewEventArgs a = new ActionViewEventArgs();
-                nfloat localX = this.ConvertPointFromView(theEvent.LocationInWindow, (NSView)null).X;
-                if ((double)localX <= (double)((NSView)this).Frame.Width / 3.0)
-                    a.Orietation = RotationOrietation.Left;
-                else if ((double)localX >= (double)((NSView)this).Frame.Width - (double)((NSView)this).Frame.Width / 3.0)
-                    a.Orietation = RotationOrietation.Right;
+                ActionViewEventArgs args = new ActionViewEventArgs();
+                nfloat localX = this.ConvertPointFromView(theEvent.LocationInWindow, null).X;
+                if ((double)localX <= (double)this.Frame.Width / 3.0)
+                    args.Orietation = RotationOrietation.Left;
+                else if ((double)localX >= (double)this.Frame.Width - (double)this.Frame.Width / 3.0)
+                    args.Orietation = RotationOrietation.Right;
                 else
-                    a.Orietation = RotationOrietation.Middle;
-                this.Activated((object)this, a);
+                    args.Orietation = RotationOrietation.Middle;
+                this.Activated(this, args);
             }
             this.IsSelected = true;
             this.NeedsDisplay = true;
@@ -240,30 +239,29 @@ namespace GarroVik
         /// </summary>
         private NSMutableDictionary getTextAttrible(NSObject textColor, NSFont font)
         {
-            NSMutableDictionary nsMutableDictionary = new NSMutableDictionary();
+            NSMutableDictionary textAttributes = new NSMutableDictionary();
             try
             {
-                NSMutableParagraphStyle nsMutableParagraphStyle1 = new NSMutableParagraphStyle();
-                nsMutableParagraphStyle1.Alignment = NSTextAlignment.Center;
-                NSMutableParagraphStyle nsMutableParagraphStyle2 = nsMutableParagraphStyle1;
+                NSMutableParagraphStyle paragraphStyle = new NSMutableParagraphStyle();
+                paragraphStyle.Alignment = NSTextAlignment.Center;
                 try
                 {
-                    nsMutableParagraphStyle2.LineBreakMode = NSLineBreakMode.Clipping;
+                    paragraphStyle.LineBreakMode = NSLineBreakMode.Clipping;
                 }
                 catch (Exception ex)
                 {
                     Log.Warning(ex, "tbSpeciaButton.getTextAttrible.setLineBreakMode");
-                    nsMutableParagraphStyle2.LineBreakMode = NSLineBreakMode.Clipping;
+                    paragraphStyle.LineBreakMode = NSLineBreakMode.Clipping;
                 }
-                nsMutableDictionary.SetValueForKey(textColor, NSStringAttributeKey.ForegroundColor);
-                nsMutableDictionary.SetValueForKey((NSObject)nsMutableParagraphStyle2, NSStringAttributeKey.ParagraphStyle);
-                nsMutableDictionary.SetValueForKey((NSObject)font, NSStringAttributeKey.Font);
+                textAttributes.SetValueForKey(textColor, NSStringAttributeKey.ForegroundColor);
+                textAttributes.SetValueForKey(paragraphStyle, NSStringAttributeKey.ParagraphStyle);
+                textAttributes.SetValueForKey(font, NSStringAttributeKey.Font);
             }
             catch (Exception ex)
             {
                 Log.Warning(ex, "tbSpeciaButton.getTextAttrible");
             }
-            return nsMutableDictionary;
+            return textAttributes;
         }
     }
 }
