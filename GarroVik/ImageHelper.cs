@@ -19,12 +19,12 @@ namespace GarroVik
             {
                 CoreGraphics.CGRect rect = new CoreGraphics.CGRect(0f, 0f, sourceImage.Size.Width, sourceImage.Size.Height);
                 CoreGraphics.CGSize size = rect.Size;
-                CoreGraphics.CGSize cGSize = new CoreGraphics.CGSize(size.Width, size.Height);
-                if (!cGSize.IsEmpty)
+                CoreGraphics.CGSize imageSize = new CoreGraphics.CGSize(size.Width, size.Height);
+                if (!imageSize.IsEmpty)
                 {
-                    nSImage = new AppKit.NSImage(cGSize);
+                    nSImage = new AppKit.NSImage(imageSize);
                     nSImage.LockFocus();
-                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, cGSize.Width, cGSize.Height), new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, imageSize.Width, imageSize.Height), new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
                     ThemeColor.LightGray.Set();
                     AppKit.NSBezierPath.StrokeRect(rect);
                     nSImage.UnlockFocus();
@@ -45,11 +45,11 @@ namespace GarroVik
             using (new Foundation.NSAutoreleasePool())
             {
                 CoreGraphics.CGRect rect = new CoreGraphics.CGRect(0f, 0f, sourceImage.Size.Width, sourceImage.Size.Height);
-                CoreGraphics.CGSize size1 = rect.Size;
-                CoreGraphics.CGSize cGSize = new CoreGraphics.CGSize(size1.Width, size1.Height);
-                if (!cGSize.IsEmpty)
+                CoreGraphics.CGSize sourceSize = rect.Size;
+                CoreGraphics.CGSize imageSize = new CoreGraphics.CGSize(sourceSize.Width, sourceSize.Height);
+                if (!imageSize.IsEmpty)
                 {
-                    nSImage = new AppKit.NSImage(cGSize);
+                    nSImage = new AppKit.NSImage(imageSize);
                     nSImage.LockFocus();
                     AppKit.NSBezierPath nSBezierPath = new AppKit.NSBezierPath();
                     nSBezierPath.MoveTo(new CoreGraphics.CGPoint(radius, rect.MaxY()));
@@ -68,7 +68,7 @@ namespace GarroVik
                     nSBezierPath.ClosePath();
                     nSBezierPath.WindingRule = AppKit.NSWindingRule.EvenOdd;
                     nSBezierPath.AddClip();
-                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, cGSize.Width, cGSize.Height), new CoreGraphics.CGRect(0f, 0f, size1.Width, size1.Height), AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, imageSize.Width, imageSize.Height), new CoreGraphics.CGRect(0f, 0f, sourceSize.Width, sourceSize.Height), AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
                     nSImage.UnlockFocus();
                     nSBezierPath.Stroke();
                     nSBezierPath.Dispose();
@@ -146,8 +146,8 @@ namespace GarroVik
 
             try
             {
-                CoreGraphics.CGSize size1 = srcImage.Size;
-                var destSize = new CoreGraphics.CGSize(size1.Width, size1.Height);
+                CoreGraphics.CGSize srcSize = srcImage.Size;
+                var destSize = new CoreGraphics.CGSize(srcSize.Width, srcSize.Height);
                 CoreGraphics.CGRect fromRect = new CoreGraphics.CGRect(CoreGraphics.CGPoint.Empty, srcImage.Size);
                 AppKit.NSGraphicsContext mCurrentContext = null;
                 AppKit.NSBitmapImageRep nSBitmap = srcImage.Representations()[0] as AppKit.NSBitmapImageRep;
@@ -157,7 +157,7 @@ namespace GarroVik
                 }
                 else
                 {
-                    destSize = new CoreGraphics.CGSize(size1.Width, size1.Height);
+                    destSize = new CoreGraphics.CGSize(srcSize.Width, srcSize.Height);
                 }
 
                 if (!destSize.IsEmpty)
