@@ -421,11 +421,11 @@ namespace GarroVik
 
                 JsonObject objtT = new JsonObject();
                 objtT.Add("list", array);
-                string strJson1 = objtT.ToSaveString();
+                string strJson = objtT.ToSaveString();
 
                 // This payload is sent as plain JSON, not encrypted like the other POSTs here.
                 // PUSH_STAT_SEND_COUNT is passed as the third argument of PostDataForTextHtml.
-                ExecuteResult result = WebHelper.Shares.PostDataForTextHtml(AirSetting.UrlForwardClient, strJson1, PUSH_STAT_SEND_COUNT);
+                ExecuteResult result = WebHelper.Shares.PostDataForTextHtml(AirSetting.UrlForwardClient, strJson, PUSH_STAT_SEND_COUNT);
                 if (result.Code == ExecuteResult.SUCCESS)
                 {
                     string content = result.ToString();
