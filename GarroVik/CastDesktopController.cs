@@ -320,9 +320,9 @@ namespace GarroVik
             if (_showHistoryMenu == null)
             {
                 var menudelegate = new tbNSMenuDelegate();
-                menudelegate.DidClose += (s1, e1) =>
+                menudelegate.DidClose += (menu, args) =>
                 {
-                    if ((s1 as NSMenu).Items.Length > 0)
+                    if ((menu as NSMenu).Items.Length > 0)
                     {
                         var ls = (_showHistoryMenu.Items[0].View).ToObject<CastShareHistory>();
                         ls?.Controller.UpdateMark(true);
@@ -367,8 +367,8 @@ namespace GarroVik
             // below the button's origin. The point is converted to window coordinates because the
             // synthetic event needs a window location.
             var toparent = btn.Superview.ConvertPointToView(new CGPoint(btn.Frame.X - viewframe.Width + btn.Frame.Width, (btn.Frame.Y - 30)), null);
-            var e2 = NSEvent.OtherEvent(NSEventType.ApplicationDefined, toparent, 0, 0, btn.Window.WindowNumber, btn.Window.GraphicsContext, 15, 0, 0);
-            NSMenu.PopUpContextMenu(_showHistoryMenu, e2, this.btnShowHistory);
+            var popupEvent = NSEvent.OtherEvent(NSEventType.ApplicationDefined, toparent, 0, 0, btn.Window.WindowNumber, btn.Window.GraphicsContext, 15, 0, 0);
+            NSMenu.PopUpContextMenu(_showHistoryMenu, popupEvent, this.btnShowHistory);
         }
 
         private void btnClearCode_Activated(object sender, EventArgs e)
