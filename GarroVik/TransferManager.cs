@@ -376,18 +376,18 @@ namespace GarroVik
         {
             // True only when the batch is still waiting and at least one item has not been
             // cancelled.
-            bool bQL0 = false;
+            bool hasUncancelledItem = false;
 
             BatchTask batchTask;
             if (waitingDict.TryGetValue(identity, out batchTask))
             {
-                bQL0 = batchTask.Items.Any((aa) =>
+                hasUncancelledItem = batchTask.Items.Any((item) =>
                 {
-                    return !aa.IsCancelled;
+                    return !item.IsCancelled;
                 });
             }
 
-            return bQL0;
+            return hasUncancelledItem;
         }
 
         /// <summary>
