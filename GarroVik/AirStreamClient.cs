@@ -1117,11 +1117,11 @@ namespace GarroVik
 			var device = getDevice(targetId);
 			if (device != null)
 			{
-				var rect1 = new CGRect(CGPoint.Empty, new CGSize(width, height));
-				device.MirrorObject.DeviceResolution = rect1;
+				var resolution = new CGRect(CGPoint.Empty, new CGSize(width, height));
+				device.MirrorObject.DeviceResolution = resolution;
 				SetResolution(width, height, AirConfig.Shares.ImageFpsDesktop);
-				device.MirrorObject.DisplayResolution = rect1;
-				device.MirrorObject.OutputResolution = rect1;
+				device.MirrorObject.DisplayResolution = resolution;
+				device.MirrorObject.OutputResolution = resolution;
 				Log.Information("OnWebrtResolution->RealResolution:{0},DisplayResolution:{1},Device:{2}", device.MirrorObject.OutputResolution, device.MirrorObject.DisplayResolution, device.Info);
 			}
 		}
