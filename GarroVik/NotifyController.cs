@@ -523,8 +523,8 @@ namespace GarroVik
 		/// <param name="mouseAt"></param>
 		private void isMouseEntered(CGPoint mouseAt)
 		{
-			var point1 = (Window.ContentView.ConvertPointFromView(mouseAt, null));
-			if (Window.ContentView.IsMouseInRect(point1, Window.ContentView.Bounds))
+			var localPoint = (Window.ContentView.ConvertPointFromView(mouseAt, null));
+			if (Window.ContentView.IsMouseInRect(localPoint, Window.ContentView.Bounds))
 			{
 				hasRead = true;
 				IsMouseEntered = true;
@@ -1172,13 +1172,13 @@ namespace GarroVik
 			}
 		}
 
-		private void txtContent_ResizeEvent(object sender, tbNSEventArgs e2)
+		private void txtContent_ResizeEvent(object sender, tbNSEventArgs e)
 		{
 			try
 			{
 				// Grows the reply container by the text view's reported height change, then asks
 				// the owner to reposition the stacked popups.
-				viewContent.SetFrameSize(new CGSize(viewContent.Frame.Width, viewContent.Frame.Height + e2.NewHeight));
+				viewContent.SetFrameSize(new CGSize(viewContent.Frame.Width, viewContent.Frame.Height + e.NewHeight));
 				AirSocket.Shares.OnCallBack(AirMsgType.ResetNotifyWindowLocation);
 			}
 			catch (Exception ex)
@@ -1187,7 +1187,7 @@ namespace GarroVik
 			}
 		}
 
-		private void txtMessage_ResizeEvent(object sender, tbNSEventArgs e2)
+		private void txtMessage_ResizeEvent(object sender, tbNSEventArgs e)
 		{
 			try
 			{
@@ -1195,7 +1195,7 @@ namespace GarroVik
 				// Keeps the reply container centered horizontally, 3 points above the buttons, and
 				// the message view 10 points below the title as it grows.
 				viewContent.SetFrameOrigin(new CGPoint((windowSize.Width - viewContent.Frame.Width) / 2, btnCancel.Frame.Height + 3).ToInt());
-				scrViewMessage.SetFrameSize(new CGSize(scrViewMessage.Frame.Width, scrViewMessage.Frame.Height + e2.NewHeight));
+				scrViewMessage.SetFrameSize(new CGSize(scrViewMessage.Frame.Width, scrViewMessage.Frame.Height + e.NewHeight));
 				scrViewMessage.SetFrameOrigin(new CGPoint(scrViewMessage.Frame.X, lblTitle.Frame.Location.Y - scrViewMessage.Frame.Height - 10));
 				AirSocket.Shares.OnCallBack(AirMsgType.ResetNotifyWindowLocation);
 			}
