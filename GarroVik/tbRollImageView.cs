@@ -42,36 +42,34 @@ namespace GarroVik
 						// loops.
 						_rectBounds.X -= RollTimer;
 					}
-					CGRect targetv1 = _rectBounds;
-					targetv1.X = targetv1.X + targetv1.Width - SplitValue;
-					var targetx1 = CGRect.Empty;
-					var sourcex1 = CGRect.Empty;
+					var imageRect = CGRect.Empty;
+					var drawRect = CGRect.Empty;
 					// Draws the still-visible tail of the image: with X = -30 and width 200,
-					// source starts at 0 and target at 30, both 170 wide.
-					sourcex1 = new CGRect(0, 0, size.Width - (0 - _rectBounds.X), size.Height);
-					targetx1 = new CGRect(0 - _rectBounds.X, 0, size.Width - (0 - _rectBounds.X), size.Height);
-					Image.DrawInRect(sourcex1, targetx1, NSCompositingOperation.SourceOver, 1f);
+					// the image from 30 on is drawn at 0, both 170 wide.
+					drawRect = new CGRect(0, 0, size.Width - (0 - _rectBounds.X), size.Height);
+					imageRect = new CGRect(0 - _rectBounds.X, 0, size.Width - (0 - _rectBounds.X), size.Height);
+					Image.DrawInRect(drawRect, imageRect, NSCompositingOperation.SourceOver, 1f);
 
 					// The next copy starts SplitValue points before the previous one ends, so
 					// copies overlap by that amount.
-					nfloat p = sourcex1.Width - SplitValue;
+					nfloat p = drawRect.Width - SplitValue;
 					if (p + size.Width > Bounds.Width) {
 
-						sourcex1 = new CGRect(p, 0, Bounds.Width - p, size.Height);
-						targetx1 = new CGRect(0, 0, Bounds.Width - p, size.Height);
+						drawRect = new CGRect(p, 0, Bounds.Width - p, size.Height);
+						imageRect = new CGRect(0, 0, Bounds.Width - p, size.Height);
 
 					} else {
-						sourcex1 = new CGRect(p, 0, size.Width, size.Height);
-						targetx1 = new CGRect(0, 0, size.Width, size.Height);
+						drawRect = new CGRect(p, 0, size.Width, size.Height);
+						imageRect = new CGRect(0, 0, size.Width, size.Height);
 					}				
-					Image.DrawInRect(sourcex1, targetx1, NSCompositingOperation.SourceOver, 1f);
+					Image.DrawInRect(drawRect, imageRect, NSCompositingOperation.SourceOver, 1f);
 
 					// A third copy fills any gap still left at the right edge.
-					if (sourcex1.Left + sourcex1.Width < Bounds.Width) {
-						p = sourcex1.Left + sourcex1.Width - SplitValue;
-						sourcex1 = new CGRect(p, 0, Bounds.Width - p, size.Height);
-						targetx1 = new CGRect(0, 0, Bounds.Width - p, size.Height);
-						Image.DrawInRect(sourcex1, targetx1, NSCompositingOperation.SourceOver, 1f);
+					if (drawRect.Left + drawRect.Width < Bounds.Width) {
+						p = drawRect.Left + drawRect.Width - SplitValue;
+						drawRect = new CGRect(p, 0, Bounds.Width - p, size.Height);
+						imageRect = new CGRect(0, 0, Bounds.Width - p, size.Height);
+						Image.DrawInRect(drawRect, imageRect, NSCompositingOperation.SourceOver, 1f);
 					}
 				}
 			} catch (Exception x) {
