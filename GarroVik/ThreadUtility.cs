@@ -329,9 +329,9 @@ namespace GarroVik
                 }
             }
             catch (ThreadAbortException) { }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Log.Debug(ex1, string.Format("ThreadManager.Abort:{0}", name));
+                Log.Debug(ex, string.Format("ThreadManager.Abort:{0}", name));
             }
         }
 
@@ -355,9 +355,9 @@ namespace GarroVik
                     Remove(name);
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Log.Debug(ex1, string.Format("ThreadManager.Abort:{0}", name));
+                Log.Debug(ex, string.Format("ThreadManager.Abort:{0}", name));
             }
         }
 
@@ -386,9 +386,9 @@ namespace GarroVik
                     });
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Log.Debug(ex1, string.Format("ThreadManager.AbortAll:{0}", startWith));
+                Log.Debug(ex, string.Format("ThreadManager.AbortAll:{0}", startWith));
             }
         }
 
@@ -406,9 +406,9 @@ namespace GarroVik
                     isAlive = true;
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Log.Warning(ex1, "ThreadManager.IsAlive");
+                Log.Warning(ex, "ThreadManager.IsAlive");
             }
 
             return isAlive;
@@ -441,9 +441,9 @@ namespace GarroVik
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Log.Debug(ex1, "ThreadManager.AbortAll");
+                Log.Debug(ex, "ThreadManager.AbortAll");
             }
         }
 
@@ -457,9 +457,9 @@ namespace GarroVik
                     return (a != null && a.Name.Compare(name));
                 });
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Log.Warning(ex1, "ThreadManager.Exists");
+                Log.Warning(ex, "ThreadManager.Exists");
             }
 
             return exists;
@@ -477,9 +477,9 @@ namespace GarroVik
                     });
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Log.Debug(ex1, string.Format("ThreadManager.Remove:{0}", name));
+                Log.Debug(ex, string.Format("ThreadManager.Remove:{0}", name));
             }
         }
     }
