@@ -141,9 +141,9 @@ namespace GarroVik
                         }
                     }
                 }
-                catch (Exception e2)
+                catch (Exception ex)
                 {
-                    Log.Warning(e2, "TaskManager.TaskAction.Start");
+                    Log.Warning(ex, "TaskManager.TaskAction.Start");
                 }
 
             };
