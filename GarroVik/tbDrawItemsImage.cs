@@ -328,23 +328,23 @@ namespace GarroVik
 						// The height is measured with the link fragments appended, exactly as
 						// DrawRect will draw them. Otherwise the text could overflow its rect. The
 						// first link node is skipped both here and when drawing.
-						var textContent1 = new NSMutableAttributedString (a.Content as string, a.Attrible);
+						var measuredText = new NSMutableAttributedString (a.Content as string, a.Attrible);
 
                         if(a.LinkNodes != null && a.LinkNodes.Count > 1)
                         {
                             for (int i = 1; i < a.LinkNodes.Count; i++)
                             {
                                 var item = a.LinkNodes[i];
-                                textContent1.Append (new NSAttributedString (item.Value, null, ThemeColor.LinkUrlColor, null, null, null, null, NSUnderlineStyle.Single, NSUnderlineStyle.None, null, 0.0f, null, null, false, null, NSLigatureType.Default));
+                                measuredText.Append (new NSAttributedString (item.Value, null, ThemeColor.LinkUrlColor, null, null, null, null, NSUnderlineStyle.Single, NSUnderlineStyle.None, null, 0.0f, null, null, false, null, NSLigatureType.Default));
                             }
                         }
 
 						// Passing a zero height as the bound leaves the height open, so the text
 						// wraps at textWidth and grows downward.
-						var tmpSize = textContent1.BoundingRectWithSize (new CGSize (textWidth, textHeight), NSStringDrawingOptions.UsesLineFragmentOrigin);
+						var tmpSize = measuredText.BoundingRectWithSize (new CGSize (textWidth, textHeight), NSStringDrawingOptions.UsesLineFragmentOrigin);
 
 						textHeight = tmpSize.Height;
-						textContent1.Dispose();
+						measuredText.Dispose();
 					}
 					a.Margin = new CGRect (textLeft, textTop, textWidth, textHeight).ToInt();
 					textContent.Dispose();
