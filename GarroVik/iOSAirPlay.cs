@@ -468,14 +468,14 @@ namespace GarroVik
             {
                 if (hVideoData == IntPtr.Zero || imgWidth == 0 || imgHeight == 0)
                     return;
-                var mirrorObject = getDevice(deviceID, true);
-                if (mirrorObject == null)
+                var device = getDevice(deviceID, true);
+                if (device == null)
                 {
                     return;
                 }
 
                 var imgDataLength = imgWidth * imgHeight * 4;
-                var item = new CGRect(0, 0, imgWidth, imgHeight);
+                var imageRect = new CGRect(0, 0, imgWidth, imgHeight);
 
                 var bitsPerComponent = (IntPtr)8;
                 var bytePerRow = (IntPtr)(imgWidth * 4);
@@ -493,20 +493,20 @@ namespace GarroVik
 
                 var args = new AirMirrorScreenshotArgs
                 {
-                    DisplayRect = item,
-                    OutputRect = item,
-                    IsFirst = mirrorObject.IsFirstImage,
+                    DisplayRect = imageRect,
+                    OutputRect = imageRect,
+                    IsFirst = device.IsFirstImage,
                     CGImage = cgImage,
                     DataLength = imgDataLength,
                     Rotation = ScreenRotationEnum.Rotation0,
                     FromStream = true,
                     ScreenRotation = ScreenRotationEnum.Rotation0,
                     ImageMode = AirFeatureTypeEnum.Backup_AndroidDirect,
-                    CurrentConnect = mirrorObject.MirrorObject.CurrentConnect,
-                    ImageSize = item.Size
+                    CurrentConnect = device.MirrorObject.CurrentConnect,
+                    ImageSize = imageRect.Size
                 };
 
-                mirrorObject.MirrorObject.OnScreenshotCallback(args);
+                device.MirrorObject.OnScreenshotCallback(args);
             }
             catch (Exception ex)
             {
