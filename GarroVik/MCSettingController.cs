@@ -1428,12 +1428,12 @@ namespace GarroVik
             set
             {
                 var match = false;
-                var array = new []
+                var frameButtons = new []
                 {
                     radFrame20,
                     radFrame40, radFrame60, radFrame80, radFrame100, radFrame120
                 };
-                foreach (var item in array)
+                foreach (var item in frameButtons)
                 {
                     if (item.Title.ToInt32() == value)
                     {
