@@ -25,19 +25,19 @@ namespace GarroVik
         /// </summary>
         public static NSImage ScreenCapture(nint ownerPid, int screenId)
         {
-            NSImage nsImage = (NSImage)null;
+            NSImage nsImage = null;
             try
             {
                 NSScreen screen = screenId.GetScreen();
                 if (screen == null)
-                    return (NSImage)null;
+                    return null;
                 CGRect frame = screen.Frame;
                 // The image handle comes from a Create call and has to be given back with
                 // CGImageRelease below, on the same path.
-                IntPtr displayId = ScreenCaptureHelper.CGDisplayCreateImage(((NSObject)screen.DeviceDescription[(NSObject)new NSString("NSScreenNumber")]).ToString().ToInt32());
-                if (displayId != (IntPtr)0)
+                IntPtr imageHandle = ScreenCaptureHelper.CGDisplayCreateImage(screen.DeviceDescription[(NSObject)new NSString("NSScreenNumber")].ToString().ToInt32());
+                if (imageHandle != IntPtr.Zero)
                 {
-                    CGImage image = new CGImage(displayId);
+                    CGImage image = new CGImage(imageHandle);
                     if (image != null)
                     {
                         nsImage = new NSImage(image, LocalizationExtensions.ToInt(new CGSize(frame.Width * 0.2f, frame.Height * 0.2f)));
@@ -45,7 +45,7 @@ namespace GarroVik
                     }
                     // Releases the reference that CGDisplayCreateImage gave out. The CGImage
                     // wrapper above was disposed separately.
-                    ScreenCaptureHelper.CGImageRelease(displayId);
+                    ScreenCaptureHelper.CGImageRelease(imageHandle);
                 }
             }
             catch (Exception ex)
