@@ -332,7 +332,7 @@ namespace GarroVik
                 // AppKit, so ShouldSelectRowEvent is raised by hand for that case.
                 if (!isGroup && clickRow == oldRow)
                 {
-                    ShouldSelectRowEvent?.Invoke(this, new ShouldSelectRowEventArg((NSNotification)null, oldRow, clickRow));
+                    ShouldSelectRowEvent?.Invoke(this, new ShouldSelectRowEventArg(null, oldRow, clickRow));
                 }
             }
 
