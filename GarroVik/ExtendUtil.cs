@@ -36,7 +36,7 @@ namespace GarroVik
             if (queue.Count > 0)
             {
                 result = true;
-                value = (T)((object)queue.Dequeue());
+                value = (T)queue.Dequeue();
             }
             else
             {
