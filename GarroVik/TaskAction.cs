@@ -958,7 +958,7 @@ namespace GarroVik
                     JObject body = new JObject();
                     body.Add("device_model", SeldeVia.Common.GetComputerName());
                     body.Add("msg", _task.Body);
-                    body.Add("command_type", (int)0);
+                    body.Add("command_type", 0);
                     // The body is sent as a JSON string inside the header, not as a nested object.
                     deviceInfo.Add("body", body.ToString());
 
