@@ -58,7 +58,7 @@ namespace GarroVik
 			if (partialString.Length > _maxLength) {
 				newString = partialString.Substring (0, _maxLength);
 				if (_textField != null && _textField.IsEqualOrSubclassOf<ActionTextField> ()) {
-					var loc = ((NSControl)_textField).CurrentEditor.SelectedRange.Location;
+					var loc = _textField.CurrentEditor.SelectedRange.Location;
 					if (loc < _maxLength)
 						loc++;
 					_textField.ToObject<ActionTextField> ().CurrentRange = new NSRange(loc,0);
