@@ -510,13 +510,13 @@ namespace GarroVik
 					txtShowPwd.StringValue = txtPwd.StringValue;
 					txtShowPwd.BecomeFirstResponder ();
 					if (txtShowPwd.CurrentEditor != null) {
-						((NSText)txtShowPwd.CurrentEditor).SelectedRange = new NSRange (txtShowPwd.StringValue.Length, 0);
+						txtShowPwd.CurrentEditor.SelectedRange = new NSRange (txtShowPwd.StringValue.Length, 0);
 					}
 				} else {
 					txtPwd.StringValue = txtShowPwd.StringValue;
 					txtPwd.BecomeFirstResponder ();
 					if (txtPwd.CurrentEditor != null) {
-						((NSText)txtPwd.CurrentEditor).SelectedRange = new NSRange (txtPwd.StringValue.Length, 0);
+						txtPwd.CurrentEditor.SelectedRange = new NSRange (txtPwd.StringValue.Length, 0);
 					}
 				}
 			}
