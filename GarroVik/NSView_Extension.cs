@@ -147,7 +147,7 @@ namespace GarroVik
             var btn= window.StandardWindowButton(b);
             if(btn!=null)
             {
-                ((NSView)btn).Hidden = true;
+                btn.Hidden = true;
                 if(action!=null)
                 {
                     btn.Activated += action;
@@ -356,16 +356,16 @@ namespace GarroVik
                 // character, the attachment; every other key is treated as a link.
                 if (item.Key.Compare("bold") || item.Key.Compare("italic") || item.Key.Compare("italicbold") || item.Key.Compare("bolditalic"))
                 {
-                    ((NSMutableAttributedString)textView.TextStorage).RemoveAttribute(NSStringAttributeKey.Font, new NSRange(item.Location, item.Value.Length));
+                    textView.TextStorage.RemoveAttribute(NSStringAttributeKey.Font, new NSRange(item.Location, item.Value.Length));
                 }
                 else if (item.Key.Compare("image_cell"))
                 {
-                    ((NSMutableAttributedString)textView.TextStorage).RemoveAttribute(NSStringAttributeKey.Attachment, new NSRange(item.Location, 1));
+                    textView.TextStorage.RemoveAttribute(NSStringAttributeKey.Attachment, new NSRange(item.Location, 1));
 
                 }
                 else
                 {
-                    ((NSMutableAttributedString)textView.TextStorage).RemoveAttribute(NSStringAttributeKey.Link, new NSRange(item.Location, item.Value.Length));
+                    textView.TextStorage.RemoveAttribute(NSStringAttributeKey.Link, new NSRange(item.Location, item.Value.Length));
                 }
             }
             // The text is emptied after the attributes are removed, so the node ranges still refer
@@ -387,13 +387,13 @@ namespace GarroVik
             // carry over onto the new text.
             if (textView.Value.Length > 0)
             {
-                ((NSMutableAttributedString)textView.TextStorage).RemoveAttribute(NSStringAttributeKey.Link, new NSRange(0, textView.Value.Length));
-                ((NSMutableAttributedString)textView.TextStorage).RemoveAttribute(NSStringAttributeKey.Font, new NSRange(0, textView.Value.Length));
+                textView.TextStorage.RemoveAttribute(NSStringAttributeKey.Link, new NSRange(0, textView.Value.Length));
+                textView.TextStorage.RemoveAttribute(NSStringAttributeKey.Font, new NSRange(0, textView.Value.Length));
             }
             // The plain text is set before ranges are applied; node locations are offsets into
             // this rebuilt value.
             textView.Value = nodes.ToValue();
-            ((NSMutableAttributedString)textView.TextStorage).AddAttribute(NSStringAttributeKey.Cursor, NSCursor.ArrowCursor, new NSRange(0, textView.Value.Length));
+            textView.TextStorage.AddAttribute(NSStringAttributeKey.Cursor, NSCursor.ArrowCursor, new NSRange(0, textView.Value.Length));
             foreach (var item in nodes)
             {
                 if (!item.Key.IsEmpty())
@@ -403,19 +403,19 @@ namespace GarroVik
                     // text.
                     if (item.Key.ContainsEx("link"))
                     {
-                        ((NSMutableAttributedString)textView.TextStorage).AddAttribute(NSStringAttributeKey.Link, new NSString(item.Value), range);
+                        textView.TextStorage.AddAttribute(NSStringAttributeKey.Link, new NSString(item.Value), range);
                     }
                     else if (item.Key.Compare("bold"))
                     {
-                        ((NSMutableAttributedString)textView.TextStorage).AddAttribute(NSStringAttributeKey.Font, ThemeFont.BoldSystemFontOfSize(font.FamilyName, font.PointSize), range);
+                        textView.TextStorage.AddAttribute(NSStringAttributeKey.Font, ThemeFont.BoldSystemFontOfSize(font.FamilyName, font.PointSize), range);
                     }
                     else if (item.Key.Compare("italic"))
                     {
-                        ((NSMutableAttributedString)textView.TextStorage).AddAttribute(NSStringAttributeKey.Font, ThemeFont.ItalicSystemFontOfSize(font.FamilyName, font.PointSize), range);
+                        textView.TextStorage.AddAttribute(NSStringAttributeKey.Font, ThemeFont.ItalicSystemFontOfSize(font.FamilyName, font.PointSize), range);
                     }
                     else if (item.Key.Compare("italicbold") || item.Key.Compare("bolditalic"))
                     {
-                        ((NSMutableAttributedString)textView.TextStorage).AddAttribute(NSStringAttributeKey.Font, ThemeFont.ItalicBoldSystemFontOfSize(font.FamilyName, font.PointSize), range);
+                        textView.TextStorage.AddAttribute(NSStringAttributeKey.Font, ThemeFont.ItalicBoldSystemFontOfSize(font.FamilyName, font.PointSize), range);
                     }
                 }
             }
@@ -444,7 +444,7 @@ namespace GarroVik
             nfloat width = maxWidth <= 0 ? rect.Width : maxWidth;
             // maxWidth 0 or less keeps the field's current width as the wrap limit; the cell
             // reports the size the text needs within these bounds.
-            var newSize = ((NSCell)textField.Cell).CellSizeForBounds(new CGRect(0, 0, width, maxHeight));
+            var newSize = textField.Cell.CellSizeForBounds(new CGRect(0, 0, width, maxHeight));
             return new CGRect(0, 0, newSize.Width+ adjustWidth, newSize.Height).ToInt();
         }
         /// <summary>
