@@ -88,8 +88,7 @@ namespace GarroVik
 
             try
             {
-                AppKit.NSImage nSImage1 = image;
-                CoreGraphics.CGSize size = nSImage1.Size;
+                CoreGraphics.CGSize size = image.Size;
                 System.nfloat nWidth = size.Width;
                 System.nfloat nHeight = size.Height;
                 CoreGraphics.CGRect mImageDrawRect = CoreGraphics.CGRect.Empty;
@@ -110,21 +109,21 @@ namespace GarroVik
                     mImageDrawRect = new CoreGraphics.CGRect(0f, 0f, nWidth, nHeight);
                 }
 
-                nSImage1.LockFocus();
+                image.LockFocus();
                 if (AppKit.NSGraphicsContext.CurrentContext != null)
                 {
                     AppKit.NSGraphicsContext.CurrentContext.ImageInterpolation = AppKit.NSImageInterpolation.Medium;
                     AppKit.NSGraphicsContext.CurrentContext.ShouldAntialias = true;
                 }
-                nSImage1.UnlockFocus();
-                nSImage = new NSImage(nSImage1.Size);
+                image.UnlockFocus();
+                nSImage = new NSImage(image.Size);
                 nSImage.LockFocus();
                 NSAffineTransform nSTransform = new NSAffineTransform();
                 nSTransform.Translate(0.5f * size.Width, 0.5f * size.Height);
                 nSTransform.RotateByDegrees(deg);
                 nSTransform.Translate(-0.5f * size.Width, -0.5f * size.Height);
                 nSTransform.Concat();
-                nSImage1.DrawInRect(mImageDrawRect, new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                image.DrawInRect(mImageDrawRect, new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
                 nSImage.UnlockFocus();
                 nSImage.Size = new CoreGraphics.CGSize(mImageDrawRect.Width, mImageDrawRect.Height);
             }
