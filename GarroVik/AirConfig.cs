@@ -748,8 +748,8 @@ namespace GarroVik
         {
             try
             {
-                var k2 = new NSString(key);
-                if (this.configDictionary.ContainsKey(k2))
+                var nsKey = new NSString(key);
+                if (this.configDictionary.ContainsKey(nsKey))
                 {
                     return true;
                 }
