@@ -996,9 +996,9 @@ namespace GarroVik
 							// For a PC source the display resolution is reset only when the aspect
 							// ratio changes. For example, 1920x1080 to 1280x720 keeps it, since
 							// both are 16:9.
-							var rate1 = device.MirrorObject.DisplayResolution.Width / device.MirrorObject.DisplayResolution.Height;
-							var rate2 = currRect.Width / currRect.Height;
-							if (rate1 != rate2)
+							var displayRatio = device.MirrorObject.DisplayResolution.Width / device.MirrorObject.DisplayResolution.Height;
+							var newRatio = currRect.Width / currRect.Height;
+							if (displayRatio != newRatio)
 							{
 								device.MirrorObject.SetResolution(currRect);
 							}
