@@ -2923,16 +2923,16 @@ namespace GarroVik
 					JsonObject jobj = JsonParser.ParseString(strRespones);
 					if (jobj != null)
 					{
-						string url1 = jobj.GetString("forward_ws_url");
-						string url2 = jobj.GetString("forward_wss_url");
-						if (url2.IsNotEmpty() && !Common.IsLessMacOS10x08())
+						string wsUrl = jobj.GetString("forward_ws_url");
+						string wssUrl = jobj.GetString("forward_wss_url");
+						if (wssUrl.IsNotEmpty() && !Common.IsLessMacOS10x08())
 						{
-							VncSocket.Url = url2;
+							VncSocket.Url = wssUrl;
 							return true;
 						}
-						else if (url1.IsNotEmpty())
+						else if (wsUrl.IsNotEmpty())
 						{
-							VncSocket.Url = url1;
+							VncSocket.Url = wsUrl;
 							return true;
 						}
 					}
