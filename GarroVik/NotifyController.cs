@@ -651,7 +651,7 @@ namespace GarroVik
 				stopTask();
 				var airNotify = notify as AirNotify;
 				var device = airNotify.Device;
-				// _airNotify is replaced after the reply-mode check. In that branch notify1 is
+				// _airNotify is replaced after the reply-mode check. In that branch currentNotify is
 				// therefore the current conversation, and its Content is extended with the new
 				// Content.
 				//是否已读
@@ -665,15 +665,15 @@ namespace GarroVik
 				{
 					try
 					{
-						var notify1 = _airNotify as AirNotify;
-						notify1.Content = notify1.Content + "\r" + airNotify.Content;
-						setlblMessageStringValue(notify1);
+						var currentNotify = _airNotify as AirNotify;
+						currentNotify.Content = currentNotify.Content + "\r" + airNotify.Content;
+						setlblMessageStringValue(currentNotify);
 
-						txtMessage.Value = notify1.Content;
+						txtMessage.Value = currentNotify.Content;
 						// Scrolls to the last character. The range start is Length - 1, so content
 						// must be non-empty here; the surrounding try absorbs the exception
 						// otherwise.
-						txtMessage.ScrollRangeToVisible(new NSRange(notify1.Content.Length - 1, 1));
+						txtMessage.ScrollRangeToVisible(new NSRange(currentNotify.Content.Length - 1, 1));
 					}
 					catch (Exception ex)
 					{
