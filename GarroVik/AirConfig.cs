@@ -292,14 +292,14 @@ namespace GarroVik
 
                     if (dataObj.ContainsKey("iOSDeviceProducts"))
                     {
-                        var array = dataObj.GetArray("iOSDeviceProducts");
-                        if (array != null)
+                        var products = dataObj.GetArray("iOSDeviceProducts");
+                        if (products != null)
                         {
                             // The product table is rebuilt from scratch on every parse. The
                             // product type is the key, so two entries with the same product make
                             // Add throw and abort the rest of Parse.
                             iOSDeviceProducts = new Dictionary<string, iOsDeviceProductInfo>();
-                            foreach (var token in array)
+                            foreach (var token in products)
                             {
                                 var item = token.ToObject<JsonObject>();
                                 var info = new iOsDeviceProductInfo
