@@ -248,8 +248,8 @@ namespace GarroVik
                     // Empty entries are dropped, so blank lines and back-to-back CRLFs raise no
                     // event. A multibyte UTF-8 character split across reads is decoded only after
                     // the whole buffer is joined.
-                    var array = System.Text.Encoding.UTF8.GetString(bytes, 0, end).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                    foreach (var msg in array)
+                    var lines = System.Text.Encoding.UTF8.GetString(bytes, 0, end).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    foreach (var msg in lines)
                     {
                         // Lines beginning with '$' are swallowed here and never reach
                         // MessageReceived.
