@@ -261,14 +261,14 @@ namespace GarroVik
 
         void setlblTitle(string title, int index)
         {
-            var array = title.Split('^');
+            var parts = title.Split('^');
             // A text with no '^' has only a title, so it is centred alone and the prompt is
             // hidden.
-            var hideLink = array.Length == 1;
+            var hideLink = parts.Length == 1;
             lblPrompt.Hidden = hideLink;
             if (!hideLink)
-                lblPrompt.StringValue = array[1];
-            lblTitle.StringValue = array[0];
+                lblPrompt.StringValue = parts[1];
+            lblTitle.StringValue = parts[0];
             var constraintSize = new CoreGraphics.CGSize(580, 50);
 
             const float margin = 12;
