@@ -100,19 +100,19 @@ namespace GarroVik
 		{
 			// Components hold one gray value in a monochrome space and red, green, blue in RGB;
 			// any other space leaves all three at zero.
-			nfloat[] array = color.CGColor.Components;
+			nfloat[] components = color.CGColor.Components;
 			red = 0;
 			green = 0;
 			blue = 0;
 
 			if (color.CGColor.ColorSpace.Model == CoreGraphics.CGColorSpaceModel.Monochrome) {
-				red = array [0];
-				green = array [0];
-				blue = array [0];
+				red = components [0];
+				green = components [0];
+				blue = components [0];
 			} else if (color.CGColor.ColorSpace.Model == CoreGraphics.CGColorSpaceModel.RGB) {
-				red = array [0];
-				green = array [1];
-				blue = array [2];
+				red = components [0];
+				green = components [1];
+				blue = components [2];
 			}
 		}
 		#endregion
