@@ -119,14 +119,14 @@ namespace GarroVik
 			this = default(tbPadding);
 			try
 			{
-				string[] array = PointString.Split(new char[]
+				string[] values = PointString.Split(new char[]
 				{
 					','
 				});
-                m_WidthLeft = Convert.ToInt32(array[0]);
-				this.m_HeightTop = Convert.ToInt32(array[1]);
-				this.m_WidthRight = Convert.ToInt32(array[2]);
-				this.m_HeightButtom = Convert.ToInt32(array[3]);
+                m_WidthLeft = Convert.ToInt32(values[0]);
+				this.m_HeightTop = Convert.ToInt32(values[1]);
+				this.m_WidthRight = Convert.ToInt32(values[2]);
+				this.m_HeightButtom = Convert.ToInt32(values[3]);
 			}
 			catch
 			{
