@@ -415,12 +415,12 @@ namespace GarroVik
 
 
                 // The server takes a list, so the single record is wrapped as {"list":[record]}.
-                JsonArray array = new JsonArray();
-                array.Add(objt);
+                JsonArray list = new JsonArray();
+                list.Add(objt);
 
 
                 JsonObject objtT = new JsonObject();
-                objtT.Add("list", array);
+                objtT.Add("list", list);
                 string strJson = objtT.ToSaveString();
 
                 // This payload is sent as plain JSON, not encrypted like the other POSTs here.
@@ -455,13 +455,13 @@ namespace GarroVik
             // encrypted "[]".
             try
             {
-                JsonArray array = new JsonArray();
+                JsonArray statItems = new JsonArray();
                 foreach (var item in lstStatItems)
                 {
-                    array.Add(item);
+                    statItems.Add(item);
                 }
 
-                string strJson = array.ToSaveString();
+                string strJson = statItems.ToSaveString();
                 // The encrypted text is upper-cased before sending, and the reply is decrypted
                 // before the success check.
                 strJson = AirHelper.GetEncryptString(strJson).ToUpper();
@@ -1664,10 +1664,10 @@ namespace GarroVik
                 objt.Add("level", intLevvel);
                 objt.Add("function_name", strFunctionName);
 
-                JsonArray array = new JsonArray();
-                array.Add(objt);
+                JsonArray records = new JsonArray();
+                records.Add(objt);
 
-                string strJson = AirHelper.GetEncryptString(array.ToSaveString());
+                string strJson = AirHelper.GetEncryptString(records.ToSaveString());
 
                 string strUrl = AirSetting.UrlLog;
                 ExecuteResult result = WebHelper.Shares.PostDataForTextHtml(strUrl, strJson, PUSH_STAT_SEND_COUNT);
