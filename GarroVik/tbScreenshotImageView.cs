@@ -729,9 +729,9 @@ namespace GarroVik
                 if (touches.Count == 2)
                 {
                     _initialPoint = theEvent.LocationInWindow;
-                    var array = touches.ToArray<NSTouch>();
-                    _initialTouches[0] = array[0];
-                    _initialTouches[1] = array[1];
+                    var touchPair = touches.ToArray<NSTouch>();
+                    _initialTouches[0] = touchPair[0];
+                    _initialTouches[1] = touchPair[1];
                     _currentTouches[0] = _initialTouches[0];
                     _currentTouches[1] = _initialTouches[1];
                     onMouseEvent(_initialPoint, MouseEventTypeEnum.MouseDown);
@@ -1216,26 +1216,26 @@ namespace GarroVik
                 // initial pair.
                 if (touches.Count == 2 && _initialTouches[0] != null)
                 {
-                    var array = touches.ToArray<NSTouch>();
+                    var touchPair = touches.ToArray<NSTouch>();
                     _currentTouches[0] = null;
                     _currentTouches[1] = null;
-                    var tmp = array[0];
-                    if (tmp.Identity.Equals(_initialTouches[0].Identity))
+                    var touch = touchPair[0];
+                    if (touch.Identity.Equals(_initialTouches[0].Identity))
                     {
-                        _currentTouches[0] = tmp;
+                        _currentTouches[0] = touch;
                     }
                     else
                     {
-                        _currentTouches[1] = tmp;
+                        _currentTouches[1] = touch;
                     }
-                    tmp = array[1];
-                    if (tmp.Identity.Equals(_initialTouches[0].Identity))
+                    touch = touchPair[1];
+                    if (touch.Identity.Equals(_initialTouches[0].Identity))
                     {
-                        _currentTouches[0] = tmp;
+                        _currentTouches[0] = touch;
                     }
                     else
                     {
-                        _currentTouches[1] = tmp;
+                        _currentTouches[1] = touch;
                     }
 
                     var offset = CGPoint.Empty;
@@ -1261,8 +1261,8 @@ namespace GarroVik
             {
                 // Uses the first ended touch as the release position, measured against the first
                 // initial touch in the same way as moves.
-                var array = theEvent.TouchesMatchingPhase(NSTouchPhase.Ended, this).ToArray<NSTouch>();
-                var touch = array[0];
+                var endedTouches = theEvent.TouchesMatchingPhase(NSTouchPhase.Ended, this).ToArray<NSTouch>();
+                var touch = endedTouches[0];
 
                 var offset = CGPoint.Empty;
 
