@@ -168,8 +168,8 @@ namespace GarroVik
 							if (getUSBDevices != null) {
 								var res = getUSBDevices.Invoke ();
 								if (res != IntPtr.Zero) {
-									var array = NSArray.ArrayFromHandle<NSDictionary> (res);
-									devs=parseUsbDevices(array,getInfo,adbDevices,getAllUsbDevices, fromModule+"->getUsbDevices");
+									var usbDevices = NSArray.ArrayFromHandle<NSDictionary> (res);
+									devs=parseUsbDevices(usbDevices,getInfo,adbDevices,getAllUsbDevices, fromModule+"->getUsbDevices");
 								}
 							}
 
@@ -191,14 +191,14 @@ namespace GarroVik
 			}
 		}
 
-		static List<AirDevice> parseUsbDevices(NSDictionary[] array,bool getInfo,JsonObject adbDevices,bool getAllUsbDevices,string fromModule)
+		static List<AirDevice> parseUsbDevices(NSDictionary[] usbDevices,bool getInfo,JsonObject adbDevices,bool getAllUsbDevices,string fromModule)
 		{
 			var list = new List<AirDevice> ();
 			try{
-				Log.Debug ("USB Info: {0} from : {1}", array,fromModule);
-				if (array.Length > 0) {
-					for (uint i = 0; i < array.Length; i++) {
-						NSDictionary go = array [i];
+				Log.Debug ("USB Info: {0} from : {1}", usbDevices,fromModule);
+				if (usbDevices.Length > 0) {
+					for (uint i = 0; i < usbDevices.Length; i++) {
+						NSDictionary go = usbDevices [i];
 						string vendorId = go.ValueForKey ((NSString)"VendorID").ToString();
 						string productId =  go.ValueForKey ((NSString)"ProductID").ToString();
 						var serial = go.ContainsKey((NSString)"Serial Number") ? go.ValueForKey ((NSString)"Serial Number").ToString().Replace("\t",""):"";//只匹配Android手机
@@ -420,13 +420,13 @@ namespace GarroVik
 			});
 		}
 
-		private static bool matchDevices(NSDictionary[] array,JsonObject adbDevices)
+		private static bool matchDevices(NSDictionary[] usbDevices,JsonObject adbDevices)
 		{
 			try
 			{
 				int matches = 0;
 				int count = 0;
-				foreach (var go in array)
+				foreach (var go in usbDevices)
 				{
 					var vendorId = go.ValueForKey((NSString)"VendorID").ToString();
 					var serial = go.ContainsKey((NSString)"Serial Number") ? go.ValueForKey((NSString)"Serial Number").ToString().Replace("\t", ""):"";//只匹配Android手机
@@ -451,12 +451,12 @@ namespace GarroVik
 		/// True when no device has both a serial number and a non-Apple vendor ID, so adb need not
 		/// be consulted.
 		/// </summary>
-		private static bool isOnlyiOSDevices(NSDictionary[] array)
+		private static bool isOnlyiOSDevices(NSDictionary[] usbDevices)
 		{
 			bool onlyOne=true;
-			for (uint i = 0; i < array.Length; i++)
+			for (uint i = 0; i < usbDevices.Length; i++)
 			{
-				NSDictionary go = array[i];
+				NSDictionary go = usbDevices[i];
 				string vendorId = go.ValueForKey((NSString)"VendorID").ToString();
 				var serial = go.ContainsKey((NSString)"Serial Number") ? go.ValueForKey((NSString)"Serial Number").ToString().Replace("\t", "") : "";//只匹配Android手机
 				if (serial.IsNotEmpty() && !vendorId.Compare(iOSType))
@@ -486,24 +486,24 @@ namespace GarroVik
 								var res = getUSBDevices.Invoke();
 								if (res != IntPtr.Zero)
 								{
-									var array = NSArray.ArrayFromHandle<NSDictionary>(res);
+									var usbDevices = NSArray.ArrayFromHandle<NSDictionary>(res);
 									// With only Apple devices the list is built at once; otherwise
 									// parsing waits until adb reports the phones or the retries
 									// run out.
-									if (isOnlyiOSDevices(array))
+									if (isOnlyiOSDevices(usbDevices))
 									{
-										_allUsbDevices = parseUsbDevices(array, false, null, true, "USBDetector.startUsb");
+										_allUsbDevices = parseUsbDevices(usbDevices, false, null, true, "USBDetector.startUsb");
 										startMonitor(false);
 									}
 									else
 									{
 										getAdbDevices(adbDevices => 
-											matchDevices(array,adbDevices),//判断adb devices返回值是否匹配上当前符合条件的usb连接方式
+											matchDevices(usbDevices,adbDevices),//判断adb devices返回值是否匹配上当前符合条件的usb连接方式
 											adbDevices=>
 										{
 											ThreadManager.Shares.Start("afterStartUsb",()=>
 											{
-												_allUsbDevices = parseUsbDevices(array, false, adbDevices, true, "USBDetector");
+												_allUsbDevices = parseUsbDevices(usbDevices, false, adbDevices, true, "USBDetector");
 												ConnectionChanged?.Invoke(new USBDeviceConnectEventArgs() { IsRefresh = true });
 											},()=>
 											{
@@ -525,13 +525,13 @@ namespace GarroVik
 			}
 		}
 
-		private static void findUSBDevice(NSDictionary[] array, JsonObject adbDevices)
+		private static void findUSBDevice(NSDictionary[] usbDevices, JsonObject adbDevices)
 		{
 			try
 			{
 				ThreadManager.Shares.Start("findUsbDeviceThread", () =>
 				{
-					var devices = parseUsbDevices(array, true, adbDevices, true, "findUSBDevice");
+					var devices = parseUsbDevices(usbDevices, true, adbDevices, true, "findUSBDevice");
 					foreach (var item in devices)
 					{
 						// Only devices not already in the list are added and announced, so
@@ -595,15 +595,15 @@ namespace GarroVik
 			{
 				try
 				{
-					var array = NSArray.ArrayFromHandle<NSDictionary>(handle);
-					if (isOnlyiOSDevices(array))
+					var usbDevices = NSArray.ArrayFromHandle<NSDictionary>(handle);
+					if (isOnlyiOSDevices(usbDevices))
 					{
-						findUSBDevice(array, null);
+						findUSBDevice(usbDevices, null);
 					}
 					else
 					{
-						getAdbDevices(adbDevices => matchDevices(array, adbDevices),
-							adbDevices => findUSBDevice(array, adbDevices),
+						getAdbDevices(adbDevices => matchDevices(usbDevices, adbDevices),
+							adbDevices => findUSBDevice(usbDevices, adbDevices),
 							"USBDetector.findUSBDevice");
 					}
 				}
@@ -692,16 +692,16 @@ namespace GarroVik
 			return isWrite;
 		}
 
-		private void catchUSBDevice(NSDictionary[] array)
+		private void catchUSBDevice(NSDictionary[] usbDevices)
 		{
 			try{
-				if (array.Length > 0) {
+				if (usbDevices.Length > 0) {
 					var adbIniFile = System.IO.Path.Combine(System.IO.Path.Combine(NSString.FromHandle(NSHomeDirectory()),".android"),"adb_usb.ini");
 					var content=ADBIniContent;
 					bool isFound=false;
 					using (var stream = new System.IO.FileStream(adbIniFile,System.IO.FileMode.Append)) {
-						for (uint i = 0; i < array.Length; i++) {
-							var vid = array [i].ValueForKey ((NSString)"VendorID").ToString ();
+						for (uint i = 0; i < usbDevices.Length; i++) {
+							var vid = usbDevices [i].ValueForKey ((NSString)"VendorID").ToString ();
 							if (!vid.Compare (iOSType)&&!content.ContainsEx(vid)) {
 								var toWrite = vid + "\n";
 								content += toWrite;
