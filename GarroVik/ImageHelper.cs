@@ -485,10 +485,10 @@ namespace GarroVik
             {
                 try
                 {
-                    AppKit.NSImage nSImage1 = backgroupImage;
-                    if (nSImage1.IsValid())
+                    AppKit.NSImage image = backgroupImage;
+                    if (image.IsValid())
                     {
-                        CoreGraphics.CGSize size = nSImage1.Size;
+                        CoreGraphics.CGSize size = image.Size;
                         Foundation.NSMutableDictionary nSMutableDictionary = null;
                         Foundation.NSDictionary nDictionary = null;
                         CoreGraphics.CGRect fFromRect = CoreGraphics.CGRect.Empty;
@@ -497,7 +497,7 @@ namespace GarroVik
                         nSImage.LockFocus();
                         fDestRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
                         fFromRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
-                        nSImage1.Draw(fFromRect, fDestRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f, true, nDictionary);
+                        image.Draw(fFromRect, fDestRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f, true, nDictionary);
                         nSMutableDictionary = getTextAttrible(textColor, ThemeFont.SystemFontOfSize(tipCount > 10 ? 10f : 11f));
                         Foundation.NSString nSTipContent = new Foundation.NSString(tipCount > 99 ? "99" : tipCount.ToString());
                         CoreGraphics.CGSize nSstrSize = nSTipContent.StringSize(nSMutableDictionary);
@@ -515,13 +515,13 @@ namespace GarroVik
                             nDictionary.Dispose();
                         }
 
-                        if (nSImage1 != null && nSImage1 != backgroupImage)
+                        if (image != null && image != backgroupImage)
                         {
-                            nSImage1.Dispose();
+                            image.Dispose();
                         }
 
                         nDictionary = null;
-                        nSImage1 = null;
+                        image = null;
                         nSMutableDictionary = null;
                     }
                 }
@@ -542,10 +542,10 @@ namespace GarroVik
             {
                 try
                 {
-                    AppKit.NSImage nSImage1 = ResourcesHelper.GetImage("number-tip.png");
-                    if (nSImage1.IsValid())
+                    AppKit.NSImage tipImage = ResourcesHelper.GetImage("number-tip.png");
+                    if (tipImage.IsValid())
                     {
-                        CoreGraphics.CGSize size = nSImage1.Size;
+                        CoreGraphics.CGSize size = tipImage.Size;
                         Foundation.NSMutableDictionary nSMutableDictionary = null;
                         Foundation.NSDictionary nDictionary = null;
                         CoreGraphics.CGRect fFromRect = CoreGraphics.CGRect.Empty;
@@ -554,7 +554,7 @@ namespace GarroVik
                         nSImage.LockFocus();
                         fDestRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
                         fFromRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
-                        nSImage1.Draw(fFromRect, fDestRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f, true, nDictionary);
+                        tipImage.Draw(fFromRect, fDestRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f, true, nDictionary);
                         nSMutableDictionary = getTextAttrible(AppKit.NSColor.White, ThemeFont.SystemFontOfSize(tipCount > 10 ? 10f : 11f));
                         Foundation.NSString nSTipContent = new Foundation.NSString(tipCount > 99 ? "99" : tipCount.ToString());
                         CoreGraphics.CGSize nSstrSize = nSTipContent.StringSize(nSMutableDictionary);
@@ -572,13 +572,13 @@ namespace GarroVik
                             nDictionary.Dispose();
                         }
 
-                        if (nSImage1 != null)
+                        if (tipImage != null)
                         {
-                            nSImage1.Dispose();
+                            tipImage.Dispose();
                         }
 
                         nDictionary = null;
-                        nSImage1 = null;
+                        tipImage = null;
                         nSMutableDictionary = null;
                     }
                 }
