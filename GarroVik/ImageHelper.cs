@@ -24,7 +24,7 @@ namespace GarroVik
                 {
                     nSImage = new AppKit.NSImage(imageSize);
                     nSImage.LockFocus();
-                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, imageSize.Width, imageSize.Height), new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, imageSize.Width, imageSize.Height), new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, 1f);
                     ThemeColor.LightGray.Set();
                     AppKit.NSBezierPath.StrokeRect(rect);
                     nSImage.UnlockFocus();
@@ -68,7 +68,7 @@ namespace GarroVik
                     nSBezierPath.ClosePath();
                     nSBezierPath.WindingRule = AppKit.NSWindingRule.EvenOdd;
                     nSBezierPath.AddClip();
-                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, imageSize.Width, imageSize.Height), new CoreGraphics.CGRect(0f, 0f, sourceSize.Width, sourceSize.Height), AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, imageSize.Width, imageSize.Height), new CoreGraphics.CGRect(0f, 0f, sourceSize.Width, sourceSize.Height), AppKit.NSCompositingOperation.SourceOver, 1f);
                     nSImage.UnlockFocus();
                     nSBezierPath.Stroke();
                     nSBezierPath.Dispose();
@@ -123,7 +123,7 @@ namespace GarroVik
                 nSTransform.RotateByDegrees(deg);
                 nSTransform.Translate(-0.5f * size.Width, -0.5f * size.Height);
                 nSTransform.Concat();
-                image.DrawInRect(mImageDrawRect, new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                image.DrawInRect(mImageDrawRect, new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, 1f);
                 nSImage.UnlockFocus();
                 nSImage.Size = new CoreGraphics.CGSize(mImageDrawRect.Width, mImageDrawRect.Height);
             }
@@ -173,7 +173,7 @@ namespace GarroVik
                     AppKit.NSBezierPath bp = AppKit.NSBezierPath.FromRoundedRect(new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height), radius, radius);
                     bp.WindingRule = AppKit.NSWindingRule.EvenOdd;
                     bp.AddClip();
-                    srcImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height), fromRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                    srcImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height), fromRect, AppKit.NSCompositingOperation.SourceOver, 1f);
                     radiusColor.Set();
                     bp.Stroke();
                     nSImage.UnlockFocus();
@@ -234,7 +234,7 @@ namespace GarroVik
                 bp.AddClip();
                 fDestRect = new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height);
                 fFromRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
-                srcImage.DrawInRect(fDestRect, fFromRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                srcImage.DrawInRect(fDestRect, fFromRect, AppKit.NSCompositingOperation.SourceOver, 1f);
                 ThemeColor.RedColor.Set();
                 bp.Stroke();
 
@@ -292,7 +292,7 @@ namespace GarroVik
 
                 fDestRect = new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height);
                 fFromRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
-                srcImage.DrawInRect(fDestRect, fFromRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                srcImage.DrawInRect(fDestRect, fFromRect, AppKit.NSCompositingOperation.SourceOver, 1f);
 
                 nSImage.UnlockFocus();
                 bp.Dispose();
@@ -305,11 +305,11 @@ namespace GarroVik
 
                     fDestRect = new CoreGraphics.CGRect((size.Width - destSize.Width) / 2, (size.Height - destSize.Height) / 2, destSize.Width, destSize.Height).ToInt();
                     fFromRect = new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height);
-                    nSImage.DrawInRect(fDestRect, fFromRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                    nSImage.DrawInRect(fDestRect, fFromRect, AppKit.NSCompositingOperation.SourceOver, 1f);
 
                     fDestRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
                     fFromRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
-                    bgImage.DrawInRect(fDestRect, fFromRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                    bgImage.DrawInRect(fDestRect, fFromRect, AppKit.NSCompositingOperation.SourceOver, 1f);
                     mGroupImage.UnlockFocus();
                     nSImage = mGroupImage;
                 }
@@ -372,7 +372,7 @@ namespace GarroVik
                     bp.WindingRule = AppKit.NSWindingRule.EvenOdd;
                     bp.AddClip();
 
-                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height), new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height), new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, 1f);
                     if (radiusColor != null)
                     {
                         radiusColor.Set();
@@ -448,7 +448,7 @@ namespace GarroVik
                     bp.AddClip();
 
 
-                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height), new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f);
+                    sourceImage.DrawInRect(new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height), new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height), AppKit.NSCompositingOperation.SourceOver, 1f);
                     radiusColor.Set();
                     bp.Stroke();
                     nSImage.UnlockFocus();
@@ -497,7 +497,7 @@ namespace GarroVik
                         nSImage.LockFocus();
                         fDestRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
                         fFromRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
-                        image.Draw(fFromRect, fDestRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f, true, nDictionary);
+                        image.Draw(fFromRect, fDestRect, AppKit.NSCompositingOperation.SourceOver, 1f, true, nDictionary);
                         nSMutableDictionary = getTextAttrible(textColor, ThemeFont.SystemFontOfSize(tipCount > 10 ? 10f : 11f));
                         Foundation.NSString nSTipContent = new Foundation.NSString(tipCount > 99 ? "99" : tipCount.ToString());
                         CoreGraphics.CGSize nSstrSize = nSTipContent.StringSize(nSMutableDictionary);
@@ -554,7 +554,7 @@ namespace GarroVik
                         nSImage.LockFocus();
                         fDestRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
                         fFromRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
-                        tipImage.Draw(fFromRect, fDestRect, AppKit.NSCompositingOperation.SourceOver, (System.nfloat)1f, true, nDictionary);
+                        tipImage.Draw(fFromRect, fDestRect, AppKit.NSCompositingOperation.SourceOver, 1f, true, nDictionary);
                         nSMutableDictionary = getTextAttrible(AppKit.NSColor.White, ThemeFont.SystemFontOfSize(tipCount > 10 ? 10f : 11f));
                         Foundation.NSString nSTipContent = new Foundation.NSString(tipCount > 99 ? "99" : tipCount.ToString());
                         CoreGraphics.CGSize nSstrSize = nSTipContent.StringSize(nSMutableDictionary);
