@@ -179,6 +179,13 @@ namespace GarroVik
                         }
 
                     }
+                    else
+                    {
+                        using (var sText = new NSString(str))
+                        {
+                            strWidth += sText.StringSize(_dictStr).Width;
+                        }
+                    }
 
                     if (Alignment == NSTextAlignment.Right)
                     {
