@@ -303,13 +303,13 @@ namespace GarroVik
                     NSImage mGroupImage = new NSImage(size);
                     mGroupImage.LockFocus();
 
-                    fDestRect = new CoreGraphics.CGRect((size.Width - destSize.Width) / 2, (size.Height - destSize.Height) / 2, destSize.Width, destSize.Height).ToInt();
-                    fFromRect = new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height);
-                    nSImage.DrawInRect(fDestRect, fFromRect, AppKit.NSCompositingOperation.SourceOver, 1f);
-
                     fDestRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
                     fFromRect = new CoreGraphics.CGRect(0f, 0f, size.Width, size.Height);
                     bgImage.DrawInRect(fDestRect, fFromRect, AppKit.NSCompositingOperation.SourceOver, 1f);
+
+                    fDestRect = new CoreGraphics.CGRect((size.Width - destSize.Width) / 2, (size.Height - destSize.Height) / 2, destSize.Width, destSize.Height).ToInt();
+                    fFromRect = new CoreGraphics.CGRect(0f, 0f, destSize.Width, destSize.Height);
+                    nSImage.DrawInRect(fDestRect, fFromRect, AppKit.NSCompositingOperation.SourceOver, 1f);
                     mGroupImage.UnlockFocus();
                     nSImage = mGroupImage;
                 }
