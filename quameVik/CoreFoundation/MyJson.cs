@@ -845,10 +845,9 @@ namespace quameVik.CoreFoundation
 							}
 						}
 						// When no public member matched a key, the raw dictionary is returned in
-						// place of the new instance, so a caller asking for type t can receive a
-						// Dictionary<object, object> and fail on a cast such as the one in
-						// DeserializeFromObject<T>.
-						if (validProing == 0)
+						// place of the new instance only if it is itself a t, such as a
+						// Dictionary<object, object>; any other t keeps the new instance or default.
+						if (validProing == 0 && t.IsInstanceOfType(objValue))
 						{
 							value = objValue;
 						}
