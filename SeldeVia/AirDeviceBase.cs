@@ -67,10 +67,9 @@ namespace SeldeVia
                 _OS_BuildVersion = value;
                 // VersionNumber is only guessed from the build string while it is still 0, so a
                 // number set earlier through OS_Version is kept. The comparison is
-                // case-insensitive and ordinal by culture, so a build like "44d" passes both
-                // tests: the first sets 1340, and the second is then skipped because VersionNumber
-                // is no longer 0.
-                if (VersionNumber == 0 && string.Compare(value, "43c", true) > 0)
+                // case-insensitive and by culture: a build after "43c" up to "44c" gives 1340, and
+                // a later one, such as "44d", gives 1400.
+                if (VersionNumber == 0 && string.Compare(value, "43c", true) > 0 && string.Compare(value, "44c", true) <= 0)
                     VersionNumber = 1340;
                 if (VersionNumber == 0 && string.Compare(value, "44c", true) > 0)
                     VersionNumber = 1400;
