@@ -2069,17 +2069,17 @@ public class iPhoneDevice : AirDeviceBase
 	}
 
 	/// <summary>
-	/// The recursive argument is ignored here. Both branches pass recursive: true.
+	/// The recursive argument is passed on: without it only the directory itself is removed.
 	/// </summary>
 	public void DeleteDirectoryByAFC(string strPath, bool recursive, FileDeleteHandler callback)
 	{
 		if (jailbroken)
 		{
-			DeleteDirectory(defaultAfcHandle, StringTable.Get(137916) + strPath, recursive: true, callback);
+			DeleteDirectory(defaultAfcHandle, StringTable.Get(137916) + strPath, recursive, callback);
 		}
 		else
 		{
-			DeleteDirectory(mobileAfcHandle, strPath, recursive: true, callback);
+			DeleteDirectory(mobileAfcHandle, strPath, recursive, callback);
 		}
 	}
 
