@@ -80,8 +80,8 @@ namespace GarroVik
                     AndroidUsbDll.Android_Clipboard(m_android_text);
                 }
                 ImageQualityEnum tempImageQuality = (ImageQualityEnum)imageQuality;
-                // The preset and max size are passed to Format but never placed in the text, so
-                // only this value reaches the command.
+                // The display buffer, the preset (as the frame-rate cap) and the max size all go
+                // into the command.
                 int v_maxheigt = 8;
                 nfloat v_max_size = 1024;
                 String appParams = String.Format("-s {0} -p {1}", m_device.DeviceID,AirConfig.Shares.AndroidPlayPort);
@@ -97,8 +97,8 @@ namespace GarroVik
                         v_max_size = 480;
                         break;
                 }
-                // Gives, for example, "-s <id> -p <port> --display-buffer=8".
-                appParams += String.Format(" --display-buffer={0}", v_maxheigt, imagePreset, v_max_size);
+                // Gives, for example, "-s <id> -p <port> --display-buffer=8 --max-fps 30 --max-size 720".
+                appParams += String.Format(" --display-buffer={0} --max-fps {1} --max-size {2}", v_maxheigt, imagePreset, v_max_size);
                 Log.Write("Android Usb命令参数：", m_device.Info,appParams);
 
                 AndroidUsbDll.start_android(appParams);
