@@ -167,6 +167,7 @@ namespace GarroVik
                             {
                                 var fileNameArr = fileName.Split(".");
                                 if (fileNameArr.Length > 3 &&
+                                    fileNameArr[2].Length >= 8 &&
                                     fileNameArr[2].Substring(0, 8).ToInt32() < faDate)
                                 {
                                     file.DeleteFile();
@@ -176,6 +177,7 @@ namespace GarroVik
                             {
                                 var fileNameArr = fileName.Split("_");
                                 if (fileNameArr.Length > 2 &&
+                                    fileNameArr[2].Length >= 8 &&
                                     fileNameArr[2].Substring(0, 8).ToInt32() < faDate)
                                 {
                                     file.DeleteFile();
