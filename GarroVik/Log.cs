@@ -166,7 +166,7 @@ namespace GarroVik
                             if (fileName.StartsWith("liver.log.", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 var fileNameArr = fileName.Split(".");
-                                if (fileNameArr.Length > 3 &&
+                                if (fileNameArr.Length > 2 &&
                                     fileNameArr[2].Length >= 8 &&
                                     fileNameArr[2].Substring(0, 8).ToInt32() < faDate)
                                 {

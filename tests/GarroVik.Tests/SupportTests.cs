@@ -214,5 +214,31 @@ namespace GarroVik.Tests
 				upload.Window.Close ();
 			});
 		}
+
+		/// <summary>
+		/// At launch (AppDelegate.deleteHistory) the browser plugin's liver logs older than seven days go, with the date
+		/// in the third dot piece (liver.log.&lt;date&gt;_&lt;time&gt;) or the third underscore piece; a name whose
+		/// third underscore piece holds no date is passed over and stops none of the others.
+		/// </summary>
+		[Fact]
+		public void OldLiverLogsArePrunedAtLaunchPastANameWithoutADate ()
+		{
+			string named (string form, int daysAgo) => Path.Combine (Folder.LogsFolder, string.Format (form, DateTime.Now.AddDays (-daysAgo).ToString ("yyyyMMdd")));
+			var old = new [] { named ("liver.log.{0}_180142", 10), named ("liver_1_{0}_180142.log", 10), named ("liver_2_{0}_180142.log", 10), named ("liver_3_{0}_180142.log", 10) };
+			var undated = named ("liver_113_1_2_2.log.{0}_180142", 10);
+			var recent = named ("liver_1_{0}_180142.log", 2);
+			var all = old.Append (undated).Append (recent).ToArray ();
+			foreach (var file in all)
+				File.WriteAllText (file, "");
+			try {
+				Log.DeleteHistoryLog (DateTime.Now.AddDays (-7).ToString ("yyyyMMdd").ToInt32 ());
+
+				Assert.All (old, file => Assert.False (File.Exists (file), Path.GetFileName (file) + " was kept"));
+				Assert.True (File.Exists (recent));
+			} finally {
+				foreach (var file in all)
+					File.Delete (file);
+			}
+		}
 	}
 }
