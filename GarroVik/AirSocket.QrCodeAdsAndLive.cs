@@ -370,15 +370,16 @@ namespace GarroVik
 
         #region 小部件事件
         /// <summary>
-        /// Each of these entry points re-enters an overload with the same parameters inside
-        /// Task.Run. It depends on a distinct overload being resolved, because otherwise the call
-        /// would recurse and queue tasks without end.
+        /// Each of these entry points sends its notification command to the phone inside
+        /// Task.Run and does not wait for the reply.
         /// </summary>
         public void ClickReply(AirDevice dev, AirNotify notify, string strReplyMsg)
         {
             Task.Run(() =>
             {
-                ClickReply(dev, notify, strReplyMsg);
+                GetDataFromPhone(dev, string.Format(AirPhoneInterface.URL_NOTIFY_QUICK_REPLY, notify.ApkID, notify.MsgID,
+                    WebHelper.Shares.UrlEncode(strReplyMsg), WebHelper.Shares.UrlEncode(notify.Title),
+                    WebHelper.Shares.UrlEncode(notify.ChatId), WebHelper.Shares.UrlEncode(notify.SbnKey)));
             });
         }
         public void ClickAction(AirDevice dev, AirNotify notify, string strAction)
