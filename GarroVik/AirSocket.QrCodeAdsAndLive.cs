@@ -386,21 +386,22 @@ namespace GarroVik
         {
             Task.Run(() =>
             {
-                ClickAction(dev, notify, strAction);
+                GetDataFromPhone(dev, string.Format(AirPhoneInterface.URL_NOTIFY_ACTION_SINGLE, notify.ApkID, notify.MsgID, strAction));
             });
         }
         public void ClearSingleNotification(AirDevice dev, AirNotify notify)
         {
             Task.Run(() =>
             {
-                ClearSingleNotification(dev, notify);
+                GetDataFromPhone(dev, string.Format(AirPhoneInterface.URL_NOTIFY_CLEAR_SINGLE,
+                    notify.ApkID, notify.MsgID, notify.ChatId, WebHelper.Shares.UrlEncode(notify.SbnKey)));
             });
         }
         public void OpenNotification(AirDevice dev, AirNotify notify)
         {
             Task.Run(() =>
             {
-                OpenNotification(dev, notify);
+                GetDataFromPhone(dev, string.Format(AirPhoneInterface.URL_NOTIFY_CLICK_SINGLE, notify.ApkID, notify.MsgID));
             });
         }
         #endregion
