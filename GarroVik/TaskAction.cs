@@ -869,10 +869,10 @@ namespace GarroVik
                                 if (client != null)
                                     Log.Information("TaskAction.startSocketTask.Receive.Receipt error -> Connected = {0}", client.Connected);
                                 Log.Warning(e, "TaskAction.startSocketTask.Receipt");
+                                replyType = TaskReplyType.Fail;
                             }
                             // A file counts as sent only if the receiver confirms with a second
-                            // reply after the data. A receive error leaves replyType as Success
-                            // from the handshake.
+                            // reply after the data. A receive error counts as a failure.
                             isSuccess = (replyType == TaskReplyType.Success);
                         }
                     }

@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using Cloud;
 using SeldeVia;
 using Xunit;
@@ -124,6 +128,56 @@ namespace GarroVik.Tests
 
             Assert.True(db.DeleteFileTransfer(task.Identify));
             Assert.Empty(db.GetFileTransfers(device.DeviceID));
+        }
+
+        static byte[] Read(Socket socket, int count)
+        {
+            var data = new byte[count];
+            for (int got = 0, n; got < count; got += n)
+                Assert.True((n = socket.Receive(data, got, count - got, SocketFlags.None)) > 0, "the connection ended early");
+            return data;
+        }
+
+        // A file sent to another Mac over its file port (TransferManager → TaskAction): the receiver takes the header
+        // and every byte, then the connection drops before its receipt. The record says Failed, not Completed.
+        [Fact]
+        public void AFileSentWhoseReceiptNeverComesIsRecordedAsFailed()
+        {
+            var path = Path.Combine(TestHome.Path, "Mum's letter.txt");
+            var content = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("Dear all, it's spring here. ", 400)));
+            File.WriteAllBytes(path, content);
+            var receiver = new TcpListener(IPAddress.Loopback, 0);
+            receiver.Start();
+            var device = new AirDevice(NewId("mac"));
+            device.NetOption = new AirNetOption { IPAddress = "127.0.0.1", FilePort = ((IPEndPoint)receiver.LocalEndpoint).Port };
+            var task = new TaskInfo(false, device) { FileName = Path.GetFileName(path), FilePath = path, FileSize = content.Length };
+            var ended = new ManualResetEventSlim();
+            TaskActionDelegate update = (t, e) => { if (t == task && !t.IsRunning) ended.Set(); };
+            TransferManager.ShareInstance.TaskUpdate += update;
+            try
+            {
+                TransferManager.ShareInstance.Add(task);
+                var accepting = receiver.AcceptSocketAsync();
+                Assert.True(accepting.Wait(TimeSpan.FromSeconds(20)), "the file was not sent");
+                using (var peer = accepting.Result)
+                {
+                    peer.ReceiveTimeout = 10000;
+                    var length = Read(peer, 4);
+                    Array.Reverse(length);
+                    Read(peer, BitConverter.ToInt32(length, 0));
+                    peer.Send(new byte[] { 0, 0, 0, 1 }); // the header is taken
+                    Assert.Equal(content, Read(peer, content.Length));
+                    peer.LingerState = new LingerOption(true, 0); // closed with a reset: no receipt
+                }
+                Assert.True(ended.Wait(TimeSpan.FromSeconds(20)), "the transfer did not end");
+                Assert.Equal(TaskStatusEnum.Failed, task.Status);
+                Assert.Equal(TaskStatusEnum.Failed, Assert.Single(AirFileTransferDB.ShareInstance.GetFileTransfers(device.DeviceID)).Status);
+            }
+            finally
+            {
+                TransferManager.ShareInstance.TaskUpdate -= update;
+                receiver.Stop();
+            }
         }
 
         [Fact]

@@ -859,9 +859,10 @@ namespace GarroVik {
                                     Log.Information ("******SocketException socket.Connected->[{0}]", socket0.Connected);
                                 }
 
-                                // If this final receive throws, nInfoAck still holds the Success
-                                // from the info ack, so the file is counted as sent.
-                                Log.Warning (sE, "Will show socket exception as no error", new object[] { });
+                                // If this final receive throws, the file is not confirmed and
+                                // counts as failed.
+                                Log.Warning (sE, "Will show socket exception as an error", new object[] { });
+                                nInfoAck = TaskReplyType.Fail;
                             }
                             result = nInfoAck == TaskReplyType.Success;
                         }
