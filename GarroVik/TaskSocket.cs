@@ -37,9 +37,10 @@ namespace GarroVik
                     _client.Receive(arrHeaderLength, 0, 4, SocketFlags.None);
                     Array.Reverse(arrHeaderLength);
                     int intHeaderLength = BitConverter.ToInt32(arrHeaderLength, 0);
-                    if (intHeaderLength <= 0)
+                    // The header is JSON text: a length over 16 MB is no header and ends the request as an empty one does.
+                    if (intHeaderLength <= 0 || intHeaderLength > 1024 * 1024 * 16)
                     {
-                        Log.Information("TaskSocket.Start -> Empty Request!");
+                        Log.Information("TaskSocket.Start -> Empty or oversized Request!");
                         break;
                     }
 

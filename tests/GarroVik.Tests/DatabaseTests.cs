@@ -180,6 +180,31 @@ namespace GarroVik.Tests
             }
         }
 
+        // A connection to the file port that is no transfer (here a web request, handed on as AirFileServer hands each
+        // connection): its first four bytes ("GET ") are no header length to reserve some 1.1 GB for.
+        [Fact]
+        public void AWebRequestOnTheFilePortIsEndedWithoutReservingItsFirstBytesAsAHeader()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using var client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                client.Connect((IPEndPoint)listener.LocalEndpoint);
+                client.Send(Encoding.ASCII.GetBytes("GET / HTTP/1.1\r\nHost: mac\r\n\r\n"));
+                client.Shutdown(SocketShutdown.Send);
+                var server = listener.AcceptSocket();
+                server.ReceiveTimeout = 5000;
+                long before = GC.GetAllocatedBytesForCurrentThread();
+                TransferManager.ShareInstance.Add(new TaskSocket(server));
+                Assert.InRange(GC.GetAllocatedBytesForCurrentThread() - before, 0, 1024 * 1024);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         [Fact]
         public void AnalyticsRowsOutliveARestartAndOnlyTheUploadedBatchIsDropped()
         {

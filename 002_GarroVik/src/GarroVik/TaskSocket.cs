@@ -46,9 +46,10 @@ namespace GarroVik
 
                     int totalSize = BitConverter.ToInt32(bits, 0);
 
-                    if (totalSize <= 0)
+                    // The header is JSON text: a length over 16 MB is no header and ends the request as an empty one does.
+                    if (totalSize <= 0 || totalSize > 1024 * 1024 * 16)
                     {
-                        Log.Information("receive data is empty:");
+                        Log.Information("receive data is empty or oversized:");
                         return;
                     }
 
