@@ -213,12 +213,12 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Throws if Device is null, which it is after the parameterless or single-argument
+        /// Device is empty when the task has none, as after the parameterless or single-argument
         /// constructor.
         /// </summary>
         public override string ToString()
         {
-            return string.Format("Device={3};FileName={2};Status={0};CompletedTime={1}", Status, CompletedTime, FileName, Device.Name);
+            return string.Format("Device={3};FileName={2};Status={0};CompletedTime={1}", Status, CompletedTime, FileName, Device?.Name);
         }
 
         public bool CanDelete
