@@ -168,7 +168,8 @@ namespace GarroVik
 			var item = _items.Find((aa) => { return aa != null && aa.Task.Identify.Compare(key); });
 			if (item != null)
 			{
-				reCalcTotalValue(false, item.Task);
+				if (item.Task.IsDownload == false)
+					reCalcTotalValue(false, item.Task);
 				result = _items.Remove(item);
 			}
 			return result;

@@ -205,6 +205,33 @@ namespace GarroVik.Tests
             }
         }
 
+        // A device's transfer counters (TransferManager.TaskUpdateForDevice) count its uploads only: cancelling a
+        // download that waits beside a running upload leaves the upload counted.
+        [Fact]
+        public void CancellingAWaitingDownloadLeavesTheRunningUploadCounted()
+        {
+            var device = new AirDevice(NewId("phone"));
+            var upload = new TaskInfo(false, device) { FileName = "Dad's notes.txt", FilePath = Path.Combine(TestHome.Path, "Dad's notes.txt"), FileSize = 10 };
+            var download = new TaskInfo(true, device) { FileName = "Holiday's photo.jpg", FileSize = 2048 };
+            TaskActionCollection counted = null;
+            Action<TaskInfo, TaskActionCollection> update = (t, c) => counted = t == download ? c : counted;
+            TransferManager.ShareInstance.TaskUpdateForDevice += update;
+            try
+            {
+                TransferManager.ShareInstance.Add(upload);
+                TransferManager.ShareInstance.Add(download);
+                TransferManager.ShareInstance.Cancel(download);
+                Assert.Equal(TaskStatusEnum.Cancel, download.Status);
+                Assert.True(upload.IsRunning);
+                Assert.Equal(1, counted.TotalCount);
+            }
+            finally
+            {
+                TransferManager.ShareInstance.TaskUpdateForDevice -= update;
+                TransferManager.ShareInstance.Cancel(upload);
+            }
+        }
+
         [Fact]
         public void AnalyticsRowsOutliveARestartAndOnlyTheUploadedBatchIsDropped()
         {

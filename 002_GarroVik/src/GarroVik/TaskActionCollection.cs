@@ -210,7 +210,10 @@ namespace GarroVik
             var item = _taskActionsLocks.Find(aa => aa != null && aa.Task.Identify.Compare(key));
             if (item != null)
             {
-                UpdateCount(false, item.Task);
+                if (!item.Task.IsDownload)
+                {
+                    UpdateCount(false, item.Task);
+                }
                 isDone = _taskActionsLocks.Remove(item);
             }
             return isDone;
