@@ -156,8 +156,9 @@ namespace GarroVik
 
 		public bool Remove(TaskAction item)
 		{
-			// Counters are adjusted before removal, even if the item is not in the list.
-			reCalcTotalValue(false, item.Task);
+			// An upload's counters are adjusted before removal, even if the item is not in the list.
+			if (item.Task.IsDownload == false)
+				reCalcTotalValue(false, item.Task);
 			var result = _items.Remove(item);
 			return result;
 		}

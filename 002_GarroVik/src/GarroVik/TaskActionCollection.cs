@@ -198,9 +198,12 @@ namespace GarroVik
 
         public bool Remove(TaskAction item)
         {
-            // Counts are adjusted even if the item is not in the list. Because Refresh runs first,
-            // the item is still present while HasRunningTask is checked.
-            UpdateCount(false, item.Task);
+            // An upload's counts are adjusted even if the item is not in the list. Because Refresh
+            // runs first, the item is still present while HasRunningTask is checked.
+            if (!item.Task.IsDownload)
+            {
+                UpdateCount(false, item.Task);
+            }
             return _taskActionsLocks.Remove(item);
         }
 
