@@ -1065,7 +1065,7 @@ public class iPhoneDevice : AirDeviceBase
 
 	internal void LoadTimeZoneOffset()
 	{
-		// Only the digits of the reported value are kept before conversion to seconds.
+		// The reported offset in seconds; Common.GetDigit keeps its minus sign west of UTC.
 		timeZoneOffset = Convert.ToInt32(Common.GetDigit(string.Concat(GetDeviceValue(DeviceInfoKey.TimeZoneOffsetFromUTC))));
 	}
 
@@ -1089,6 +1089,7 @@ public class iPhoneDevice : AirDeviceBase
 				error = Connect();
 				if (error != kAMDError.kAMDSuccess)
 				{
+					connectError = error;
 					return result;
 				}
 				// Marked as started so the GetDeviceValue calls in LoadDeviceInfo read without
@@ -1129,6 +1130,7 @@ public class iPhoneDevice : AirDeviceBase
 				error = StartSession(false);
 				if (error != kAMDError.kAMDSuccess)
 				{
+					connectError = error;
 					break;
 				}
 				LoadTimeZoneOffset();
@@ -1775,6 +1777,7 @@ public class iPhoneDevice : AirDeviceBase
 				if (MobileDevice.AFCFileInfoOpen(afcHandle, pathPtr, ref info) == 0)
 				{
 					result = true;
+					MobileDevice.AFCKeyValueClose(info);
 				}
 			}
 			else if (MobileDevice.AFCGetFileInfo(afcHandle, pathPtr, ref info, ref infoSize) == 0)
@@ -2375,6 +2378,7 @@ public class iPhoneDevice : AirDeviceBase
 				if (MobileDevice.AFCFileInfoOpen(afcHandle, strPath2, ref info) == 0)
 				{
 					result = true;
+					MobileDevice.AFCKeyValueClose(info);
 				}
 			}
 			else if (MobileDevice.AFCGetFileInfo(afcHandle, strPath2, ref info, ref infoSize) == 0)
@@ -2932,6 +2936,10 @@ public class iPhoneDevice : AirDeviceBase
 								dataTransferEventArgs.TransSize += read;
 								read = phoneFile.Read(buffer, 0, buffer.Length);
 							}
+							if (read < 0)
+							{
+								result = false;
+							}
 							phoneFile.Close();
 							dataTransferEventArgs.LastTransSize = 0;
 							dataTransferEventArgs.TransSize = dataTransferEventArgs.FileSize;
@@ -2977,6 +2985,7 @@ public class iPhoneDevice : AirDeviceBase
 				}
 				result = false;
 			}
+			dataTransferEventArgs.Success = result;
 			if (progressCallback != null)
 			{
 				progressCallback(dataTransferEventArgs);
