@@ -924,7 +924,7 @@ namespace quameVik.Android
                     }
                     break;
                 case RTCControlType.Audio:
-                    state = isPause ? RTCControlOperate.Single_Live_Stop : RTCControlOperate.Single_Mute_Audio;
+                    state = isPause ? RTCControlOperate.Pause_Audio : RTCControlOperate.Resume_Audio;
                     if (isLocal)
                     {
                         owner = 4;
