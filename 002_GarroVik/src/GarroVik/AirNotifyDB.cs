@@ -323,7 +323,7 @@ namespace GarroVik
                 sqlValue.Append(",'" + Common.EncryptDES(info.AppInfo.ToString(), AirDB_SECURITY_KEY, AirDB_SECURITY_KEY) +
                                 "'");
                 sqlkey.Append(",PID");
-                sqlValue.Append(",0");
+                sqlValue.Append(",'" + SqlEscape(info.PID) + "'");
                 sql += string.Format(sqlHead, sqlkey.ToString().TrimStart(','), sqlValue.ToString().TrimStart(','));
 
                 if (SqlClass.ExecuteNoneQuery(sql, sqlconn, null, null, ref sqlErrMsg) > 0)
@@ -371,7 +371,7 @@ namespace GarroVik
             {
                 var sqlErrMsg = string.Empty;
                 var sql = string.Empty;
-                var strSqlHead = "DELETE FROM NotifyInfo  WHERE ID={0} ";
+                var strSqlHead = "DELETE FROM NotifyInfo  WHERE PID={0} ";
 
                 sql += string.Format(strSqlHead, "@ID");
 
