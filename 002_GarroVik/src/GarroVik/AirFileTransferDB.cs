@@ -542,7 +542,7 @@ check_status INTEGER NOT NULL DEFAULT 0)";
 
                 //7. state
                 sbOne.Append(", state");
-                sbTwo.Append(", '" + (task.IsCloud ? 3 : (task.IsDownload ? 2 : 1)) + "'");
+                sbTwo.Append(", '" + task.GetState() + "'");
 
                 //8. check status
                 sbOne.Append(", check_status");
@@ -550,7 +550,7 @@ check_status INTEGER NOT NULL DEFAULT 0)";
 
                 //11. is read
                 sbOne.Append(", is_read");
-                sbTwo.Append(", '" + 0 + "'");
+                sbTwo.Append(", '" + (task.IsRead ? "1" : "0") + "'");
 
                 //12. expire_time
                 sbOne.Append(", expire_time");
@@ -582,10 +582,6 @@ check_status INTEGER NOT NULL DEFAULT 0)";
                 //8. Duration
                 sbOne.Append(", duration");
                 sbTwo.Append(", '" + task.Duration + "'");
-
-                //9. State
-                sbOne.Append(", state");
-                sbTwo.Append(", '" + (task.IsRead ? "1" : "0") + "'");
 
                 sbOne.Append(", is_download");
                 sbTwo.Append(", '" + (task.IsDownload ? "1" : "0") + "'");
@@ -1065,7 +1061,7 @@ check_status INTEGER NOT NULL DEFAULT 0)";
                 retValue.FileSize = Common.GetValue<long>(dr["file_size"], 0);
 
                 //5. progress size
-                retValue.ProgressSize = Common.GetValue<long>(dr["progress_size"], 0);
+                retValue.ProgressSize = Common.GetValue<long>(dr["completed_size"], 0);
 
                 //15. CloudType
                 retValue.CloudType = Common.GetValue<string>(dr["cloud_type"], "");
